@@ -1,0 +1,12 @@
+namespace Enums
+{
+    /// <summary>
+    /// VICTORY sits at zero, so a default-initialised outcome reads as a victory.
+    /// </summary>
+    public enum GameEndOutcome
+    {
+        VICTORY = 0,
+        DEFEAT = 1,
+        RETREAT = 2,
+    }
+}

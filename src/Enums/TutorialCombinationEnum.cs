@@ -1,0 +1,11 @@
+namespace Enums
+{
+    public enum TutorialCombinationEnum
+    {
+        /// <summary>
+        /// Tells how multiple tutorial conditions combine: all must hold, or any.
+        /// </summary>
+        AND = 0,
+        OR = 1,
+    }
+}

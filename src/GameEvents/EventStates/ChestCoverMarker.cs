@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GameEvents.EventStates
+{
+    /// <summary>
+    /// Tags the child that GameEventStateOpenChest rotates as the lid.
+    /// </summary>
+    public class ChestCoverMarker : MonoBehaviour
+    {
+    }
+}

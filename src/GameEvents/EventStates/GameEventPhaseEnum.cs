@@ -1,0 +1,12 @@
+namespace GameEvents.EventStates
+{
+    public enum GameEventPhaseEnum
+    {
+        /// <summary>
+        /// Stages of a game event: entered, ticking, exited.
+        /// </summary>
+        OnEnter,
+        OnTick,
+        OnExit,
+    }
+}

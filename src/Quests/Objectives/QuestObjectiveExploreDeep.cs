@@ -1,0 +1,17 @@
+using Managers;
+using UnityEngine;
+
+namespace Quests.Objectives
+{
+    public class QuestObjectiveExploreDeep : QuestObjectiveCompletion
+    {
+        [SerializeField] protected Game.GameSetupData _gameSetupDataReference;
+
+        protected override int GetCurrentCompletions()
+        {
+            string key = Helpers.AccountDataHelper.GetDungeonTagMaxDeepPropertyKey(_gameSetupDataReference.DungeonSetupTag);
+            // Clamped to the target so progress never shows past the required depth.
+            return Mathf.Min(GlobalManager.GameContext.AccountData.GetProperty(key), _requiredCompletions);
+        }
+    }
+}

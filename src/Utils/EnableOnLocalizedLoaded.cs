@@ -1,0 +1,9 @@
+using UI.Localized;
+using UnityEngine;
+
+namespace Utils
+{
+  public class EnableOnLocalizedLoaded : MonoBehaviour
+  {
+  }
+}

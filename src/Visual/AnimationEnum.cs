@@ -1,0 +1,11 @@
+namespace Visual {
+    public enum AnimationEnum {
+        /// <summary>
+        /// Animation states a unit can play.
+        /// </summary>
+        Idle,
+        Attack,
+        Death,
+        Hit
+    }
+}
