@@ -1,0 +1,189 @@
+// The host program: stands where the Unity player would. It registers the game's scenes, starts on the opening
+// scene, runs the frame loop at 60 frames a second and takes the player's input from standard input, one
+// action a line.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandIn;
+
+namespace Example
+{
+    public static class Host
+    {
+        const float FrameTime = 1f / 60f;
+
+        public static int Main()
+        {
+            Console.OutputEncoding = Encoding.UTF8;
+            PlayerLoop.Initialize(typeof(Boot.OpeningSceneLoader).Assembly);
+            SceneRegistry.Register("OpeningScene", OpeningScene.Build);
+            SceneRegistry.Register("DungeonScene", DungeonScene.Build);
+            SceneRegistry.LoadFirst("OpeningScene");
+            PlayerLoop.Step(FrameTime);
+            string line;
+            while (!PlayerLoop.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                Run(line.Trim());
+            }
+            PlayerLoop.Quit();
+            return 0;
+        }
+
+        static void Frames(int count)
+        {
+            for (var i = 0; i < count && !PlayerLoop.QuitRequested; i++)
+            {
+                PlayerLoop.Step(FrameTime);
+            }
+        }
+
+        static void Run(string line)
+        {
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var argument = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "":
+                case "#":
+                    return;
+                case "wait":
+                    Frames(Math.Max(1, (int)Math.Round(float.Parse(argument, CultureInfo.InvariantCulture) / FrameTime)));
+                    return;
+                case "click":
+                    Click(argument);
+                    break;
+                case "point":
+                    Point(argument);
+                    break;
+                case "press":
+                    Press(true);
+                    break;
+                case "release":
+                    Press(false);
+                    break;
+                case "type":
+                    TextInput.Type(argument);
+                    break;
+                case "key":
+                    InputHost.KeyDown(argument);
+                    break;
+                case "screen":
+                    Screen();
+                    return;
+                case "quit":
+                    PlayerLoop.QuitRequested = true;
+                    return;
+                default:
+                    Console.WriteLine($"Unknown input: {line}");
+                    return;
+            }
+            Frames(1);
+        }
+
+        // The active GameObject at a hierarchy path from a scene root, "Root/Child/Grandchild".
+        static GameObject Find(string path)
+        {
+            var parts = path.Split('/');
+            foreach (var root in SceneRegistry.Roots())
+            {
+                if (root.name != parts[0] || !root.activeInHierarchy)
+                {
+                    continue;
+                }
+                var found = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+                if (found != null && found.gameObject.activeInHierarchy)
+                {
+                    return found.gameObject;
+                }
+            }
+            Console.WriteLine($"No active object at {path}");
+            return null;
+        }
+
+        static PointerEventData Pointer() =>
+            new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+        static void Click(string path)
+        {
+            var target = Find(path);
+            if (target == null)
+            {
+                return;
+            }
+            Point(path);
+            ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerClickHandler);
+        }
+
+        static void Point(string path)
+        {
+            var target = Find(path);
+            var previous = PointerTarget.Current;
+            if (previous == target)
+            {
+                return;
+            }
+            if (previous != null)
+            {
+                ExecuteEvents.Execute(previous, Pointer(), ExecuteEvents.pointerExitHandler);
+            }
+            PointerTarget.Current = target;
+            PointerHits.Target = target;
+            if (target != null)
+            {
+                var camera = Camera.main;
+                var position = camera != null ? camera.WorldToScreenPoint(target.transform.position) : target.transform.position;
+                InputHost.MousePosition(new Vector2(position.x, position.y));
+                ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerEnterHandler);
+            }
+        }
+
+        static void Press(bool down)
+        {
+            InputHost.MouseButton(down);
+            var target = PointerTarget.Current;
+            if (target != null && down)
+            {
+                ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerDownHandler);
+            }
+        }
+
+        // Prints the texts active on screen with their paths, then the buttons that can be clicked.
+        static void Screen()
+        {
+            var texts = new List<string>();
+            var buttons = new List<string>();
+            foreach (var root in SceneRegistry.Roots().Where(r => r.activeInHierarchy))
+            {
+                foreach (var text in root.GetComponentsInChildren<TMP_Text>())
+                {
+                    if (!string.IsNullOrWhiteSpace(text.text))
+                    {
+                        texts.Add($"  {PathOf(text.transform)}: {text.text.Replace("\n", " / ")}");
+                    }
+                }
+                foreach (var button in root.GetComponentsInChildren<Button>())
+                {
+                    if (button.IsInteractable())
+                    {
+                        buttons.Add($"  {PathOf(button.transform)}");
+                    }
+                }
+            }
+            Console.WriteLine("Screen texts:");
+            texts.ForEach(Console.WriteLine);
+            Console.WriteLine("Buttons:");
+            buttons.ForEach(Console.WriteLine);
+        }
+
+        static string PathOf(Transform transform) =>
+            transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
+    }
+}

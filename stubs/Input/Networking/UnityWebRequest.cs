@@ -1,0 +1,151 @@
+// Stand-in for UnityEngine.Networking.UnityWebRequest (Unity engine): real HTTP requests made with HttpClient on a
+// background task, honouring timeout, and completed back on the main thread so a coroutine can yield on them.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
+        static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+
+        readonly Uri m_Uri;
+        readonly string m_Method;
+        readonly List<KeyValuePair<string, string>> m_Headers = new List<KeyValuePair<string, string>>();
+        readonly DownloadHandler m_DownloadHandler;
+        UnityWebRequestAsyncOperation m_Operation;
+        CancellationTokenSource m_Cancel;
+        volatile bool m_Disposed;
+
+        UnityWebRequest(Uri uri, string method, DownloadHandler downloadHandler)
+        {
+            m_Uri = uri;
+            m_Method = method;
+            m_DownloadHandler = downloadHandler;
+        }
+
+        public int timeout { get; set; }
+        public Result result { get; private set; } = Result.InProgress;
+        public long responseCode { get; private set; }
+        public ulong downloadedBytes { get; private set; }
+        public DownloadHandler downloadHandler => m_DownloadHandler;
+
+        public static UnityWebRequest Get(string uri)
+        {
+            if (!Uri.TryCreate(uri, UriKind.Absolute, out var parsed))
+            {
+                throw new ArgumentException("Cannot parse the URI '" + uri + "'", nameof(uri));
+            }
+            return new UnityWebRequest(parsed, "GET", new DownloadHandler());
+        }
+
+        public void SetRequestHeader(string name, string value)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                throw new ArgumentException("Cannot set a request header with a null or empty name");
+            }
+            if (m_Operation != null)
+            {
+                throw new InvalidOperationException("UnityWebRequest has already been sent and its request headers cannot be altered");
+            }
+            m_Headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
+            m_Headers.Add(new KeyValuePair<string, string>(name, value ?? ""));
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (m_Disposed)
+            {
+                throw new ObjectDisposedException(nameof(UnityWebRequest));
+            }
+            if (m_Operation != null)
+            {
+                throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
+            }
+            m_Operation = new UnityWebRequestAsyncOperation();
+            var context = SynchronizationContext.Current ?? UnityStandIn.PlayerLoop.Context;
+            m_Cancel = new CancellationTokenSource();
+            if (timeout > 0)
+            {
+                m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            }
+            var token = m_Cancel.Token;
+            Task.Run(() => Run(token)).ContinueWith(task =>
+            {
+                var outcome = task.IsCompletedSuccessfully ? task.Result : (Result.ConnectionError, 0L, (byte[])null);
+                context.Post(_ => Finish(outcome), null);
+            }, TaskScheduler.Default);
+            return m_Operation;
+        }
+
+        async Task<(Result result, long code, byte[] body)> Run(CancellationToken token)
+        {
+            try
+            {
+                using (var message = new HttpRequestMessage(new HttpMethod(m_Method), m_Uri))
+                {
+                    foreach (var header in m_Headers)
+                    {
+                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                    using (var response = await s_Client.SendAsync(message, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false))
+                    {
+                        var body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
+                        var code = (long)response.StatusCode;
+                        return (code >= 400 ? Result.ProtocolError : Result.Success, code, body);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // Refused connection, unknown host, timeout or abort: Unity reports all as a connection error.
+                return (Result.ConnectionError, 0L, null);
+            }
+        }
+
+        void Finish((Result result, long code, byte[] body) outcome)
+        {
+            result = outcome.result;
+            responseCode = outcome.code;
+            downloadedBytes = (ulong)(outcome.body?.Length ?? 0);
+            m_DownloadHandler.Data = outcome.body;
+            m_Cancel?.Dispose();
+            m_Cancel = null;
+            m_Operation.Complete();
+        }
+
+        public void Dispose()
+        {
+            if (m_Disposed)
+            {
+                return;
+            }
+            m_Disposed = true;
+            if (m_Operation != null && !m_Operation.isDone)
+            {
+                m_Cancel?.Cancel();
+            }
+        }
+    }
+
+    public class DownloadHandler
+    {
+        internal byte[] Data;
+
+        internal DownloadHandler() { }
+
+        public string text => Data == null ? "" : Encoding.UTF8.GetString(Data);
+    }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        internal UnityWebRequestAsyncOperation() { }
+    }
+}

@@ -1,0 +1,165 @@
+// Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus, and the host's typing hook.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    [Flags]
+    public enum FontStyles { Bold = 1 }
+
+    public abstract class TMP_Text : Graphic
+    {
+        [SerializeField] string m_text = "";
+        [SerializeField] FontStyles m_fontStyle;
+
+        public virtual string text { get => m_text; set => m_text = value; }
+        public void SetText(string sourceText) => text = sourceText;
+        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
+
+        public float alpha
+        {
+            get => color.a;
+            set
+            {
+                var c = color;
+                c.a = value;
+                color = c;
+            }
+        }
+
+        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text { }
+
+    public class TMP_SubMesh : MonoBehaviour { }
+
+    public class TMP_FontAsset : ScriptableObject { }
+
+    public class MaterialReferenceManager
+    {
+        static readonly List<TMP_FontAsset> s_FontAssets = new List<TMP_FontAsset>();
+
+        public static void AddFontAsset(TMP_FontAsset fontAsset)
+        {
+            if (fontAsset != null && !s_FontAssets.Contains(fontAsset))
+            {
+                s_FontAssets.Add(fontAsset);
+            }
+        }
+    }
+
+    public class TMP_InputField : Selectable
+    {
+        static TMP_InputField s_Focused;
+
+        [SerializeField] string m_Text = "";
+        [SerializeField] int m_CharacterLimit;
+        [SerializeField] UnityEvent<string> m_OnValueChanged = new UnityEvent<string>();
+        [SerializeField] UnityEvent<string> m_OnSubmit = new UnityEvent<string>();
+        bool m_Focused;
+
+        internal static TMP_InputField Focused => s_Focused != null && s_Focused.m_Focused && s_Focused.isActiveAndEnabled ? s_Focused : null;
+
+        public UnityEvent<string> onValueChanged => m_OnValueChanged ??= new UnityEvent<string>();
+        public UnityEvent<string> onSubmit => m_OnSubmit ??= new UnityEvent<string>();
+        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
+        public bool isFocused => m_Focused;
+
+        // Setting the text cuts it to characterLimit and notifies onValueChanged when it changes.
+        public string text { get => m_Text; set => SetText(value); }
+
+        void SetText(string value)
+        {
+            value ??= "";
+            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
+            {
+                value = value.Substring(0, m_CharacterLimit);
+            }
+            if (value == m_Text)
+            {
+                return;
+            }
+            m_Text = value;
+            onValueChanged.Invoke(value);
+        }
+
+        public void ActivateInputField()
+        {
+            if (!isActiveAndEnabled || !IsInteractable())
+            {
+                return;
+            }
+            if (s_Focused != null && s_Focused != this)
+            {
+                s_Focused.DeactivateInputField();
+            }
+            s_Focused = this;
+            m_Focused = true;
+        }
+
+        public void DeactivateInputField(bool clearSelection = false)
+        {
+            m_Focused = false;
+            if (ReferenceEquals(s_Focused, this))
+            {
+                s_Focused = null;
+            }
+            var eventSystem = EventSystem.current;
+            if (clearSelection && eventSystem != null && eventSystem.currentSelectedGameObject == gameObject)
+            {
+                eventSystem.SetSelected(null);
+            }
+        }
+
+        internal override void OnSelected() => ActivateInputField();
+        internal override void OnDeselected() => DeactivateInputField();
+
+        internal void TypeText(string typed) => SetText(m_Text + typed);
+
+        internal void SubmitText()
+        {
+            onSubmit.Invoke(m_Text);
+            DeactivateInputField();
+        }
+
+        void OnDisable() => DeactivateInputField();
+    }
+}
+
+namespace UnityStandIn
+{
+    // Host hook for the keyboard's text: types into, or submits, the focused TMP_InputField.
+    public static class TextInput
+    {
+        // Appends to the focused field (cut to its characterLimit), firing onValueChanged; false when none is focused.
+        public static bool Type(string typed)
+        {
+            var field = TMPro.TMP_InputField.Focused;
+            if (field == null)
+            {
+                return false;
+            }
+            field.TypeText(typed);
+            return true;
+        }
+
+        // Enter: fires the focused field's onSubmit with its text, then drops focus; false when none is focused.
+        public static bool Submit()
+        {
+            var field = TMPro.TMP_InputField.Focused;
+            if (field == null)
+            {
+                return false;
+            }
+            field.SubmitText();
+            return true;
+        }
+    }
+}
