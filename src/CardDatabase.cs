@@ -4,7 +4,6 @@ using System.Linq;
 using Cards;
 using Cards.Shelves;
 using Cards.Upgrades;
-using DCGDOTS;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "DcgAssets/Card Database")]
@@ -36,7 +35,7 @@ public class CardDatabase : ScriptableObject
 			if (prefab.TryGetComponent(out CardDefinition def))
 			{
 				// Cards left at None are skipped without a log entry.
-				if (def.CardId != Enums.CardId.None)
+				if (def.CardId != Enums.CardId.NONE)
 				{
 					if (_index.ContainsKey(def.CardId))
 					{
@@ -100,7 +99,7 @@ public class CardDatabase : ScriptableObject
 
 		foreach (LibraryShelfDefinition shelf in Resources.LoadAll<LibraryShelfDefinition>(ShelfResourcesFolder))
 		{
-			if (shelf.Id == Enums.LibraryShelfId.None)
+			if (shelf.Id == Enums.LibraryShelfId.NONE)
 			{
 				Debug.LogError($"CardDatabase : Library shelf '{shelf.name}' has no id and was skipped.", shelf);
 				continue;

@@ -43,7 +43,7 @@ namespace Buffs
         /// Used when restoring a buff snapshot: the snapshot's duration/amount/unique tags/features
         /// feed the buff's normal Initialize path.
         /// </summary>
-        public static BuffSetupData CreateRuntime(int duration, int primaryAmount, string dungeonUniqueTag, string targetUniqueTag, int features = 0)
+        public static BuffSetupData CreateRuntime(int duration, int primaryAmount = 0, string dungeonUniqueTag = null, string targetUniqueTag = null, int features = 0)
         {
             // HideAndDontSave keeps the object out of the hierarchy and out of saved scenes. The
             // caller must destroy it, because it is not cleaned up with the scene.

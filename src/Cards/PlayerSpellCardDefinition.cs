@@ -1,4 +1,3 @@
-using Player.Stats;
 using PlayerSpells;
 using UnityEngine;
 

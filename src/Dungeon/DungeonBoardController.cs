@@ -236,14 +236,14 @@ namespace Dungeon
             gameContext.DisableInteraction();
             dialog.Open(
                 CLOSES_EXIT_LABEL,
-                onYes: () =>
+                onConfirm: () =>
                 {
                     gameContext.EnableInteraction();
                     if (_dungeonTilePlacementController.PlacingDungeonTileController == null) return;
                     _exitPathCheck.Retire();
                     ConfirmPlacement();
                 },
-                onNo: () =>
+                onCancel: () =>
                 {
                     gameContext.EnableInteraction();
                     // No leaves the tile in placement mode and adds the same short pause as a

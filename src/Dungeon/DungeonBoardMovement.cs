@@ -1,5 +1,4 @@
 using DungeonTiles;
-using DungeonTriggers;
 using Encounters;
 using Enums;
 using Events;

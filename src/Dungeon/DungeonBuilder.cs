@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DungeonTiles;
 using Entities;
+using Enums;
 using Helpers;
 using UnityEngine;
 using Utils;

@@ -15,7 +15,7 @@ namespace Dungeon
         [SerializeField] private GameObject _placementPlane;
         private DungeonTileController _placingDungeonTileController;
         private TilePosition _placingPosition;
-        private DungeonTileVisual.DungeonTileConnectionAlert _placingTileAlert;
+        private Visual.DungeonTileVisual.DungeonTileConnectionAlert _placingTileAlert;
 
         public TilePosition PlacingPosition { get { return _placingPosition; } }
         public DungeonTileController PlacingDungeonTileController { get { return _placingDungeonTileController; } }

@@ -1,5 +1,4 @@
 using Encounters;
-using GameEntities.Dungeon;
 using UnityEngine;
 
 namespace DungeonTiles

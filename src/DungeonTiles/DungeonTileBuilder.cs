@@ -1,6 +1,5 @@
 using Encounters;
 using Game.Save;
-using GameEntities.Dungeon;
 using System.Collections.Generic;
 using UnityEngine;
 using Visual.DungeonTileVisual;

@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Encounters;
-using DungeonTiles.Helpers;
+using Helpers;
 using LazySquirrelLabs.MinMaxRangeAttribute;
 using Enums;
 using Game.Save;
 using Visual.DungeonTileVisual;
 using Managers;
-using GameEntities.Dungeon;
 using System;
 
 namespace DungeonTiles

@@ -321,7 +321,7 @@ namespace Encounters
             {
                 // A remaining HP of zero or less counts as a defeat; the outcome flag is set even
                 // when terminateOnDefeat is false.
-                if (Combat.CombatLogic.InflictsDamage(damage: damage, victim: combatUnit) <= 0)
+                if (Combat.CombatLogic.InflictsDamage(damage: damage, defender: combatUnit) <= 0)
                 {
                     combatOutcome |= CombatOutcomeEnum.DEFENDER_DEAD;
 
@@ -435,7 +435,7 @@ namespace Encounters
             }
         }
 
-        public void Trigger(bool onExploration)
+        public void Trigger(bool onExploration = false)
         {
             if (!IsTriggerable())
             {

@@ -80,7 +80,7 @@ namespace Encounters
         public void SetForcedAmount(int forcedAmount) => _forcedAmount = forcedAmount;
         public void SetLootTableOverride(Loot.LootTableBase lootTableOverride) => _lootTableOverride = lootTableOverride;
 
-        public static EncounterDefinition CreateTransient(string name, GameObject encounterControllerPrefab, GameObject gameEntityPrefab, GameObject encounterSpawnerObject, int forcedAmount)
+        public static EncounterDefinition CreateTransient(string name, GameObject encounterControllerPrefab, GameObject gameEntityPrefab, GameObject encounterSpawnerObject, int forcedAmount = NO_FORCED_AMOUNT)
         {
             // Runtime-only definition, hidden and never saved with the scene.
             var encounterDefinition = new GameObject(name) { hideFlags = HideFlags.HideAndDontSave }.AddComponent<EncounterDefinition>();

@@ -9,5 +9,6 @@ namespace Enums
         CONNECTED = 1,
         OPEN = 2,
         CLOSED = 3,
+        NOT_CONNECTED = 4,
     }
 }

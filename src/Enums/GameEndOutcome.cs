@@ -5,6 +5,7 @@ namespace Enums
     /// </summary>
     public enum GameEndOutcome
     {
+        NONE = -1,
         VICTORY = 0,
         DEFEAT = 1,
         RETREAT = 2,

@@ -10,5 +10,6 @@ namespace Enums
         ADVENTURER = 1,
         WITCH = 2,
         DRUID = 3,
+        NONE = 0,
     }
 }

@@ -3,6 +3,7 @@ namespace Enums
     [System.Flags]
     public enum ItemTagEnum
     {
+        NONE = 0,
         /// <summary>
         /// Flags, so an item carries any combination of tags, for example RESOURCE | NOT_SELLABLE.
         /// </summary>

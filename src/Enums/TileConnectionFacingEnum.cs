@@ -12,5 +12,7 @@ namespace Enums
         EMPTY = 4,
         DOOR = 5,
         OPENING = 6,
+        ARCH = 7,
+        GATE = 8,
     }
 }

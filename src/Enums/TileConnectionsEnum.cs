@@ -7,6 +7,13 @@ namespace Enums
     [System.Flags]
     public enum TileConnectionsEnum : byte
     {
+        /// <summary>
+        /// No connection. None, CLOSED and DEFAULT are other names callers use for it.
+        /// </summary>
+        NONE = 0,
+        None = NONE,
+        CLOSED = NONE,
+        DEFAULT = NONE,
         N1 = 1 << 0,
         N2 = 1 << 1,
         E1 = 1 << 2,
@@ -14,7 +21,7 @@ namespace Enums
         S1 = 1 << 4,
         S2 = 1 << 5,
         /// <summary>
-        /// O is the west side; the eight bits are all in use, so a ninth member cannot fit in the
+        /// O is the west side; the eight bits are all in use, so no further side bit fits in the
         /// byte.
         /// </summary>
         O1 = 1 << 6,

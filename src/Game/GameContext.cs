@@ -295,7 +295,7 @@ namespace Game
             }
         }
 
-        public void IncrementDungeonLevel(int amount)
+        public void IncrementDungeonLevel(int amount = 1)
         {
             _dungeonLevel += amount;
             Debug.Log("GAME CONTEXT : Incrementing dungeon level to " + _dungeonLevel);

@@ -10,7 +10,7 @@ namespace Helpers
     /// Component lookups on card objects; getters report a missing component through their return
     /// value.
     /// </summary>
-    public class CardHelper
+    public static class CardHelper
     {
         public static bool IsType(GameObject cardObject, EntityTypeEnum entityTypeEnum)
         {
@@ -55,7 +55,7 @@ namespace Helpers
         /// <summary>
         /// Setters do nothing silently when the object has no CardReadyPosition.
         /// </summary>
-        public static void SetCardReadyPosition(GameObject cardObject, Vector3 position)
+        public static void SetCardReadyPosition(this GameObject cardObject, Vector3 position)
         {
             CardReadyPosition cardReadyPosition;
             if (!cardObject.TryGetComponent(out cardReadyPosition))
@@ -65,7 +65,7 @@ namespace Helpers
             cardReadyPosition.SetReadyPosition(position);
         }
 
-        public static void SetCardReadyRotation(GameObject cardObject, Quaternion rotation)
+        public static void SetCardReadyRotation(this GameObject cardObject, Quaternion rotation)
         {
             CardReadyPosition cardReadyPosition;
             if (!cardObject.TryGetComponent(out cardReadyPosition))

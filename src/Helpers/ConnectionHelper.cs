@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Helpers
 {
-    public class ConnectionHelper
+    public static class ConnectionHelper
     {
         /// <summary>
         /// Each rotation index selects one two-bit side of the connection byte: 3 is bits 0-1, 12
@@ -21,7 +21,7 @@ namespace Helpers
             return returnValue;
         }
 
-        public static TileConnectionsEnum FromRelativeToAbsolute(TileConnectionsEnum connections,
+        public static TileConnectionsEnum FromRelativeToAbsolute(this TileConnectionsEnum connections,
             TileRotationEnum rotation)
         {
             var numberShift = ShiftStepsFromRotationEnum(rotation);
@@ -36,7 +36,7 @@ namespace Helpers
             return result;
         }
 
-        public static TileConnectionsEnum FromAbsoluteToRelative(TileConnectionsEnum connections,
+        public static TileConnectionsEnum FromAbsoluteToRelative(this TileConnectionsEnum connections,
             TileRotationEnum rotation)
         {
             var numberShift = ShiftStepsFromRotationEnum(rotation);
@@ -75,7 +75,7 @@ namespace Helpers
         /// A slot on one side meets the opposite slot on the facing side, with the two slots
         /// swapped (N1 meets S2, E1 meets O2). This keeps slots lined up along the shared edge.
         /// </summary>
-        public static TileConnectionsEnum BuildMatchingConnection(TileConnectionsEnum connections)
+        public static TileConnectionsEnum BuildMatchingConnection(this TileConnectionsEnum connections)
         {
             TileConnectionsEnum result = 0;
             if (connections.HasFlag(TileConnectionsEnum.N1)) result |= TileConnectionsEnum.S2;
@@ -89,12 +89,12 @@ namespace Helpers
             return result;
         }
 
-        public static bool FacingIsWall(TileConnectionFacingEnum facing)
+        public static bool FacingIsWall(this TileConnectionFacingEnum facing)
         {
             return facing is TileConnectionFacingEnum.WALL or TileConnectionFacingEnum.DOOR or TileConnectionFacingEnum.ARCH or TileConnectionFacingEnum.GATE;
         }
 
-        public static TilePosition GetPositionOfMatchingTileByConnectionSide(DungeonTileController dungeonTileController,
+        public static TilePosition GetPositionOfMatchingTileByConnectionSide(this DungeonTileController dungeonTileController,
             TileConnectionsEnum absoluteConnectionEnum)
         {
             return GetPositionOfMatchingTileByConnectionSide(dungeonTileController.Position, absoluteConnectionEnum);
@@ -104,7 +104,7 @@ namespace Helpers
         /// This expects exactly one absolute flag. A combined or empty value hits the default
         /// branch and returns the input position unchanged, with only a warning logged.
         /// </summary>
-        public static TilePosition GetPositionOfMatchingTileByConnectionSide(TilePosition position,
+        public static TilePosition GetPositionOfMatchingTileByConnectionSide(this TilePosition position,
             TileConnectionsEnum absoluteConnectionEnum)
         {
             TilePosition returnValue = position;

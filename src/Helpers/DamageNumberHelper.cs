@@ -7,7 +7,7 @@ using Visual.DamageNumbers;
 
 namespace Helpers
 {
-    public class DamageNumberHelper
+    public static class DamageNumberHelper
     {
         public static void SpawnDamageNumber(GameObject gameObject, string message, Transform followTransform,
             ResourceTypeEnum resourceType)
@@ -115,8 +115,8 @@ namespace Helpers
         /// <summary>
         /// Find the DamageNumberSpawner Component for a specific spawnerId and spawns a DamageNumber with it.
         /// </summary>
-        public static void SpawnDamageNumber(Transform tranformPosition, string message,
-            DamageNumberSpawnerId spawnerId, bool followTransform)
+        public static void SpawnDamageNumber(this Transform tranformPosition, string message,
+            DamageNumberSpawnerId spawnerId, bool followTransform = false)
         {
             var damageNumber = DamageNumberSpawnerBoard.GetSpawner(spawnerId);
             // The tranformPosition argument must not be null, because its position is read before

@@ -9,7 +9,7 @@ namespace Helpers
     /// <summary>
     /// Maps entity ids to families through inclusive id ranges, and spawns the pickup popups.
     /// </summary>
-    public class GameEntityHelper
+    public static class GameEntityHelper
     {
         private static readonly Dictionary<Enums.EntityFamilyTypeEnum, (Enums.GameEntityIdRange first, Enums.GameEntityIdRange last)> _entityFamilyRanges;
 
@@ -95,7 +95,7 @@ namespace Helpers
             return gameEntity.ID.Equals(gameEntityId);
         }
 
-        public static bool IsTileElementType(GameObject gameObject, Enums.TileElementEnum TileElementId)
+        public static bool IsTileElementType(this GameObject gameObject, Enums.TileElementEnum TileElementId)
         {
             if(!gameObject.TryGetComponent<Visual.DungeonTileVisual.DungeonTileElementType>(out var tileElementType))
             {

@@ -7,7 +7,7 @@ namespace Helpers
     /// Interaction is toggled by enabling or disabling the InteractionController; objects without
     /// one are silently ignored.
     /// </summary>
-    public class InteractionHelper
+    public static class InteractionHelper
     {
         public static bool TryGetInteractionController(GameObject gameObject, out InteractionController interactionController)
         {
@@ -17,7 +17,7 @@ namespace Helpers
             return interactionController != null;
         }
 
-        public static void DisableInteraction(GameObject targetObject)
+        public static void DisableInteraction(this GameObject targetObject)
         {
             if (!TryGetInteractionController(targetObject, out var controller))
             {
@@ -26,7 +26,7 @@ namespace Helpers
             controller.enabled = false;            
         }
 
-        public static void EnableInteraction(GameObject targetObject)
+        public static void EnableInteraction(this GameObject targetObject)
         {
             if (!TryGetInteractionController(targetObject, out var controller))
             {

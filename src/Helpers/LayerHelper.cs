@@ -64,7 +64,7 @@ namespace Helpers
         /// Sets `gameObject` and every descendant to exactly `layer`.
         /// Does nothing for a null object or a negative layer.
         /// </summary>
-        public static void SetLayerRecursively(UnityEngine.GameObject gameObject, int layer)
+        public static void SetLayerRecursively(this UnityEngine.GameObject gameObject, int layer)
         {
             if (gameObject == null || layer < 0)
             {

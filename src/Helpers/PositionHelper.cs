@@ -8,7 +8,7 @@ namespace Helpers
     /// which does the per frame travel. Without the component a warning is logged and
     /// the instant setters fall back to the transform.
     /// </summary>
-    public class PositionHelper
+    public static class PositionHelper
     {
         /// <summary>
         /// Logs a warning on every call for an object without the component. A null gameObject is
@@ -25,7 +25,7 @@ namespace Helpers
             return false;
         }
 
-        public static void SetCallbackOnMovementComplete(GameObject gameObject, Action callback)
+        public static void SetCallbackOnMovementComplete(this GameObject gameObject, Action callback)
         {
             // Without the component the callback is never set, so it will never fire.
             if (TryGetSmoother(gameObject, out Visual.PositionSmoother smoother))
@@ -68,7 +68,7 @@ namespace Helpers
         }
 
         public static void SmoothPosition(
-            GameObject gameObject,
+            this GameObject gameObject,
             Vector3 localPosition,
             float transitionTime = 0)
         {
@@ -97,7 +97,7 @@ namespace Helpers
         /// it.
         /// </summary>
         public static void SmoothPositionFromOffset(
-            GameObject gameObject,
+            this GameObject gameObject,
             Vector3 offsetTranslation,
             float transitionTime = 0)
         {
@@ -108,7 +108,7 @@ namespace Helpers
         }
 
         public static void SmoothRotation(
-            GameObject gameObject,
+            this GameObject gameObject,
             Quaternion localRotation,
             float transitionTime = 0)
         {

@@ -5,7 +5,6 @@ using Game.Experience;
 using Player;
 using Stats;
 using Enums;
-using Chronicles;
 
 namespace Managers
 {

@@ -1,6 +1,5 @@
 using Campaigns;
 using Events;
-using QuickStart;
 using UI;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Managers;
 using TMPro;
 using UI.Dialogs;
 using UI.Inventory;
-using UI.Tooltips;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,6 +1,5 @@
 using Enums;
 using Stats;
-using UI.Tooltips;
 using UnityEngine;
 
 namespace Market

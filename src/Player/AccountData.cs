@@ -8,7 +8,6 @@ using Heroes;
 using Helpers;
 using Telemetry;
 using Inventory;
-using Map;
 using Managers;
 using Quests;
 using TMPro;
@@ -169,9 +168,9 @@ namespace Player
             _spendableXpSeeded = true;
             OnSpendableXpChanged?.Invoke();
         }
-        public void AddTotalGamesPlayed(int amount) => _totalGamesPlayed += amount;
-        public void AddTotalGamesLost(int amount) => _totalGamesLost += amount;
-        public void AddTotalGamesRetreated(int amount) => _totalGamesRetreated += amount;
+        public void AddTotalGamesPlayed(int amount = 1) => _totalGamesPlayed += amount;
+        public void AddTotalGamesLost(int amount = 1) => _totalGamesLost += amount;
+        public void AddTotalGamesRetreated(int amount = 1) => _totalGamesRetreated += amount;
         public void AddTotalGoldLooted(int amount) => _totalGoldLooted += amount;
         public void AddTotalExploredTileCount(int amount) => _totalExploredTileCount += amount;
         public void AddTotalPlacedTileCount(int amount) => _totalPlacedTileCount += amount;
@@ -305,7 +304,7 @@ namespace Player
         public int GetProperty(string propertyName) =>
             _propertyLookup.TryGetValue(propertyName, out var value) ? value : 0;
 
-        public void IncreaseProperty(string propertyName, int amount)
+        public void IncreaseProperty(string propertyName, int amount = 1)
         {
             if (_propertyLookup.ContainsKey(propertyName))
                 _propertyLookup[propertyName] += amount;

@@ -19,7 +19,7 @@ namespace Quests
         public Sprite Icon => _icon;
 
         /// <summary>False until a card has been chosen.</summary>
-        public bool IsValid => _cardId != CardId.None;
+        public bool IsValid => _cardId != CardId.NONE;
 
         public QuestCardRewardEntry(CardId cardId, Sprite icon = null)
         {

@@ -16,6 +16,7 @@ namespace Settings
         NONE = 0,
         EXPLORATION = 1,
         CHAIN_DEATH = 2,
-        ENGAGE = 3
+        ENGAGE = 3,
+        Functional = 4
     }
 }

@@ -31,10 +31,10 @@ namespace Settings
 
         public static readonly IReadOnlyList<SettingChoice> ScaleChoices = new[]
         {
-            new SettingChoice("0.9", label: "90%"),
-            new SettingChoice("1", label: "100%"),
-            new SettingChoice("1.1", label: "110%"),
-            new SettingChoice("1.25", label: "125%"),
+            new SettingChoice("0.9", text: "90%"),
+            new SettingChoice("1", text: "100%"),
+            new SettingChoice("1.1", text: "110%"),
+            new SettingChoice("1.25", text: "125%"),
         };
 
         private void Awake()

@@ -268,7 +268,7 @@ namespace Telemetry
                 return;
             }
 
-            if (damage.Source == DamageEventSourceEnum.CARD)
+            if (damage.Source == DamageEventSourceEnum.CARDS)
             {
                 _data.LastDamageKind = CauseCard;
                 // A card damage is matched to the card being dragged at that moment; with none,

@@ -6,7 +6,7 @@ using Game;
 using Helpers;
 using Managers;
 using Player;
-using Tutorial.Interaction;
+using Interaction;
 using UI.Tutorial;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using DG.Tweening;
 using Events;
-using Items;
-using Runtime;
 using Stats;
 using UI.Tooltip;
 using UnityEngine;

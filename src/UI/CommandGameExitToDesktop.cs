@@ -43,7 +43,7 @@ namespace UI
                 return;
             }
 
-            confirmation.Open(QuestionKey, QuitNow, onConfirmTextKey: ConfirmKey);
+            confirmation.Open(QuestionKey, QuitNow, confirmLabel: ConfirmKey);
         }
 
         public void QuitNow()

@@ -1,6 +1,5 @@
 using Game;
 using Managers;
-using UI.GenericMessageDialog;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using Dungeon;
 using Game.Objective;
-using Game.Trap;
 using Managers;
 using System;
 using System.Collections.Generic;

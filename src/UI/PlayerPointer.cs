@@ -276,7 +276,7 @@ namespace UI
         /// <param name="context"></param>
         public void OnAltClickEvent(InputAction.CallbackContext context)
         {
-            InteractionEventEnum interactionEvent = context.ReadValueAsButton() ? InteractionEventEnum.ALT_DOWN : InteractionEventEnum.ALT_RELEASE;
+            InteractionEventEnum interactionEvent = context.ReadValueAsButton() ? InteractionEventEnum.DOWN_ALT : InteractionEventEnum.RELEASE_ALT;
             foreach (Action action in _availableActionList)
             {
                 action.ActivateAction(GlobalManager.GameContext, interactionEvent);

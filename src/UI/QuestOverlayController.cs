@@ -260,7 +260,7 @@ namespace UI
                 {
                     // The tween is regenerated so the entrance animation plays from the avatar's
                     // new anchored position instead of the one it was built with.
-                    _characterEntranceTween.CreateTween(regenerateTween: true, andPlay: true);
+                    _characterEntranceTween.CreateTween(regenerateIfExists: true, andPlay: true);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using Managers;
-using Runtime;
 using UnityEngine;
 
 

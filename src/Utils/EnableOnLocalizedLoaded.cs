@@ -1,4 +1,3 @@
-using UI.Localized;
 using UnityEngine;
 
 namespace Utils

@@ -81,7 +81,7 @@ namespace Visual
                 }
                 else
                 {
-                    meshRenderer.renderingLayerMask &= ~_illuminatedRenderingLayer;
+                    meshRenderer.renderingLayerMask &= ~_illuminatedRenderingLayer.value;
                 }
             }
             

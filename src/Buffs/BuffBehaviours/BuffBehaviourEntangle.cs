@@ -1,6 +1,6 @@
 using Enums;
 using Events;
-using Managers.GlobalManager;
+using static Managers.GlobalManager;
 
 namespace Buffs.BuffBehaviours
 {

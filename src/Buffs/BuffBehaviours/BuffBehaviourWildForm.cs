@@ -5,7 +5,7 @@ namespace Buffs.BuffBehaviours
     public class BuffBehaviourWildForm : BuffBehaviour
     {
         /// <summary>
-        /// Heals once on apply; afterwards every uncancelled player ATTACK deals 1 more damage.
+        /// Heals once on apply; afterwards every uncancelled player COMBAT hit deals 1 more damage.
         /// </summary>
         public override void OnApply()
         {
@@ -15,7 +15,7 @@ namespace Buffs.BuffBehaviours
 
         void OnBeforePlayerDealDamage(BeforePlayerDealDamageEvent eventData)
         {
-            if (eventData.IsCancelled || eventData.Source != DamageEventSourceEnum.ATTACK)
+            if (eventData.IsCancelled || eventData.Source != DamageEventSourceEnum.COMBAT)
             {
                 return;
             }

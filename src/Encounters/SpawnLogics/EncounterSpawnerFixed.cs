@@ -1,5 +1,4 @@
 using Encounters;
-using Game.Manager;
 using Managers;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Encounters;
 using Game;
 using Game.Objective;
-using Game.Particle.GameEvents;
 using GameEntities;
 using Managers;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Helpers;
 using Game.Objective.Conditions;
+using Managers;
 using UnityEngine;
 
 namespace Game.Objective

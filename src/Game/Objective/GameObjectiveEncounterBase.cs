@@ -4,6 +4,7 @@ using Events;
 using GameEntities;
 using Helpers;
 using HighlightPlus;
+using Managers;
 using UnityEngine;
 
 namespace Game.Objective

@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using Attributes;
-using Attributes.AttributeTrackers;
 using DG.Tweening;
 using Encounters;
 using Enums;
 using Game.States;
 using GameRules;
 using Managers;
-using Meta;
 using UnityEngine;
 
 namespace Game.Save

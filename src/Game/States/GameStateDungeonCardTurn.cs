@@ -1,4 +1,4 @@
-using Attributes.AttributeTrackers;
+using Encounters;
 using Enums;
 using Events;
 using Helpers;

@@ -1,9 +1,7 @@
 using Enums;
+using Events;
 using Game.Save;
-using Localization;
 using Managers;
-using Meta;
-using UI.Panels;
 using UnityEngine;
 
 namespace Game.States

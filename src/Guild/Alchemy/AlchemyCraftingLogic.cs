@@ -61,7 +61,7 @@ namespace Guild.Alchemy
             {
                 // Id None is the unset value and cannot be saved or looked up, so such assets are
                 // never indexed.
-                if (recipe.Id == Enums.RecipeId.None)
+                if (recipe.Id == Enums.RecipeId.RECIPE_NONE)
                 {
                     Debug.LogError($"ALCHEMY : Recipe '{recipe.name}' has no RecipeId and was skipped.", recipe);
                     continue;
@@ -125,7 +125,7 @@ namespace Guild.Alchemy
             {
                 // Only assets added directly through AddRecipe(RecipeDefinition) can reach this
                 // point with id None, because indexed assets never carry it.
-                if (recipe.Id == Enums.RecipeId.None)
+                if (recipe.Id == Enums.RecipeId.RECIPE_NONE)
                 {
                     Debug.LogError($"ALCHEMY : Recipe '{recipe.name}' has no RecipeId and cannot be saved — assign one on the asset.", this);
                     continue;

@@ -2,7 +2,6 @@ using Encounters;
 using Enums;
 using Game;
 using Helpers;
-using Localization;
 using Managers;
 using UnityEngine;
 

@@ -41,7 +41,7 @@ namespace Traits.TraitBehaviours
                 holder,
                 Managers.GlobalManager.LocalizationManager.GetLocalizedStringOrDefault(TraitBehaviourName),
                 holder.transform,
-                default);
+                default(Color));
         }
     }
 }

@@ -5,7 +5,6 @@ using Cards.Shelves;
 
 using Enums;
 
-using InputControl;
 
 using TMPro;
 

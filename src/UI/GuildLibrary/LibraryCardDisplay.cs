@@ -43,7 +43,7 @@ namespace UI.GuildLibrary
         public float CardScale => _cardScale;
 
         /// <summary>Shows a card; a null definition hides whatever was shown.</summary>
-        public void Show(CardDefinition definition, bool owned)
+        public void Show(CardDefinition definition, bool owned = true)
         {
             Definition = definition;
 

@@ -242,7 +242,7 @@ namespace UI.GuildLibrary
                 Managers.GlobalManager.LocalizationManager.SetGlobalVariable("entity_name", entityName);
             }
 
-            dialog.Open(textKey, cost != null ? cost.Entries : null, onConfirm, confirmText: confirmKey, titleKeyOverride: titleKey, canPay: canPay);
+            dialog.Open(textKey, cost != null ? cost.Entries : null, onConfirm, confirmLabel: confirmKey, titleLabel: titleKey, confirmEnabled: canPay);
         }
 
         private void Redraw()

@@ -103,7 +103,7 @@ namespace UI.GuildLibrary
         }
 
         /// <summary>A reached level and its max, a rule's, or the player's copies of a card.</summary>
-        public static string Get(string key, int current, int total, int missing, string name = null)
+        public static string Get(string key, int current, int total, int missing = 0, string name = null)
         {
             var localizationManager = GlobalManager.LocalizationManager;
             localizationManager.SetGlobalVariable("current_amount", current);

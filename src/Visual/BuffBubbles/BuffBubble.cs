@@ -175,7 +175,7 @@ namespace Visual.BuffBubbles
         {
             Sprite icon = null;
             // The card face wins; the buff's own illustration is only a fallback.
-            if (_buff.SourceCardId != global::Cards.CardId.Invalid
+            if (_buff.SourceCardId != global::Enums.CardId.NONE
                 && GlobalManager.CardDatabase != null)
             {
                 global::Cards.CardDefinition card = GlobalManager.CardDatabase.GetPrefab(_buff.SourceCardId);

@@ -1,0 +1,9 @@
+namespace Events
+{
+    /// <summary>
+    /// Raised when an objective is achieved or failed.
+    /// </summary>
+    public struct GameObjectiveEvent
+    {
+    }
+}

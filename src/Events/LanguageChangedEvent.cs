@@ -1,0 +1,9 @@
+namespace Events
+{
+    /// <summary>
+    /// Raised when the selected language changes.
+    /// </summary>
+    public struct LanguageChangedEvent
+    {
+    }
+}

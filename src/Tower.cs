@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Tower : MonoBehaviour
+{
+    public int dmg;
+}
