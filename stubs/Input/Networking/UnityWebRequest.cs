@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequest (Unity engine): real HTTP requests made with HttpClient on a
 // background task, honouring timeout, and completed back on the main thread so a coroutine can yield on them.
+// A request built with the constructor sends its uploadHandler's bytes as the body and keeps no response body.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -19,6 +20,7 @@ namespace UnityEngine.Networking
         readonly string m_Method;
         readonly List<KeyValuePair<string, string>> m_Headers = new List<KeyValuePair<string, string>>();
         readonly DownloadHandler m_DownloadHandler;
+        UploadHandler m_UploadHandler;
         UnityWebRequestAsyncOperation m_Operation;
         CancellationTokenSource m_Cancel;
         volatile bool m_Disposed;
@@ -30,19 +32,42 @@ namespace UnityEngine.Networking
             m_DownloadHandler = downloadHandler;
         }
 
+        public UnityWebRequest(string url, string method)
+            : this(ParseUri(url), method, null)
+        {
+        }
+
         public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public long responseCode { get; private set; }
         public ulong downloadedBytes { get; private set; }
         public DownloadHandler downloadHandler => m_DownloadHandler;
 
+        public UploadHandler uploadHandler
+        {
+            get => m_UploadHandler;
+            set
+            {
+                if (m_Operation != null)
+                {
+                    throw new InvalidOperationException("UnityWebRequest has already been sent; cannot modify the upload handler");
+                }
+                m_UploadHandler = value;
+            }
+        }
+
         public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(ParseUri(uri), "GET", new DownloadHandler());
+        }
+
+        static Uri ParseUri(string uri)
         {
             if (!Uri.TryCreate(uri, UriKind.Absolute, out var parsed))
             {
                 throw new ArgumentException("Cannot parse the URI '" + uri + "'", nameof(uri));
             }
-            return new UnityWebRequest(parsed, "GET", new DownloadHandler());
+            return parsed;
         }
 
         public void SetRequestHeader(string name, string value)
@@ -91,9 +116,20 @@ namespace UnityEngine.Networking
             {
                 using (var message = new HttpRequestMessage(new HttpMethod(m_Method), m_Uri))
                 {
+                    if (m_UploadHandler != null)
+                    {
+                        // Unity labels an upload application/octet-stream unless a Content-Type header says otherwise.
+                        message.Content = new ByteArrayContent(m_UploadHandler.Data ?? Array.Empty<byte>());
+                        message.Content.Headers.TryAddWithoutValidation("Content-Type", "application/octet-stream");
+                    }
                     foreach (var header in m_Headers)
                     {
-                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                        // Content-Type, Content-Encoding and the like belong to the body's headers.
+                        if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value) && message.Content != null)
+                        {
+                            message.Content.Headers.Remove(header.Key);
+                            message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                        }
                     }
                     using (var response = await s_Client.SendAsync(message, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false))
                     {
@@ -115,7 +151,10 @@ namespace UnityEngine.Networking
             result = outcome.result;
             responseCode = outcome.code;
             downloadedBytes = (ulong)(outcome.body?.Length ?? 0);
-            m_DownloadHandler.Data = outcome.body;
+            if (m_DownloadHandler != null)
+            {
+                m_DownloadHandler.Data = outcome.body;
+            }
             m_Cancel?.Dispose();
             m_Cancel = null;
             m_Operation.Complete();
@@ -142,6 +181,18 @@ namespace UnityEngine.Networking
         internal DownloadHandler() { }
 
         public string text => Data == null ? "" : Encoding.UTF8.GetString(Data);
+    }
+
+    public class UploadHandler
+    {
+        internal readonly byte[] Data;
+
+        internal UploadHandler(byte[] data) => Data = data;
+    }
+
+    public sealed class UploadHandlerRaw : UploadHandler
+    {
+        public UploadHandlerRaw(byte[] data) : base(data == null ? null : (byte[])data.Clone()) { }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
