@@ -3,9 +3,12 @@
 // action a line.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -18,9 +21,14 @@ namespace Example
     {
         const float FrameTime = 1f / 60f;
 
+        // The TelemetryConfig the scene ships; its release endpoint names the collector's default port.
+        public const string TelemetryConfigPath = "Assets/Telemetry/TelemetryConfig.json";
+        const int DefaultTelemetryPort = 47816;
+
         public static int Main()
         {
             Console.OutputEncoding = Encoding.UTF8;
+            using var collector = StartTelemetryCollector();
             PlayerLoop.Initialize(typeof(Boot.OpeningSceneLoader).Assembly);
             SceneRegistry.Register("OpeningScene", OpeningScene.Build);
             SceneRegistry.Register("DungeonScene", DungeonScene.Build);
@@ -35,11 +43,41 @@ namespace Example
             return 0;
         }
 
+        // The local telemetry server: PROGRAM_TELEMETRY_PORT (default 47816) on 127.0.0.1, the config's key, and
+        // what it accepts written to PROGRAM_TELEMETRY_RECEIVED (default telemetry-received/ beside the data folder).
+        static TelemetryCollector StartTelemetryCollector()
+        {
+            var port = int.TryParse(Environment.GetEnvironmentVariable("PROGRAM_TELEMETRY_PORT"), out var p) ? p : DefaultTelemetryPort;
+            var folder = Environment.GetEnvironmentVariable("PROGRAM_TELEMETRY_RECEIVED");
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Path.Combine(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(Application.persistentDataPath)), "telemetry-received");
+            }
+            var config = UnityStandIn.Assets.Load<Telemetry.TelemetryConfig>(TelemetryConfigPath);
+            try
+            {
+                return new TelemetryCollector(port, config != null ? config.HmacKey : "", folder);
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine($"Telemetry collector: cannot listen on 127.0.0.1:{port} ({exception.Message})");
+                return null;
+            }
+        }
+
+        // Frames run as fast as they can, but take their real 1/60 s while a web request is in flight, so a
+        // request gets the wall-clock time the frames say has passed, as in the player.
         static void Frames(int count)
         {
             for (var i = 0; i < count && !PlayerLoop.QuitRequested; i++)
             {
+                var started = Stopwatch.GetTimestamp();
                 PlayerLoop.Step(FrameTime);
+                var left = FrameTime - Stopwatch.GetElapsedTime(started).TotalSeconds;
+                if (WebRequests.InFlight > 0 && left > 0)
+                {
+                    Thread.Sleep(TimeSpan.FromSeconds(left));
+                }
             }
         }
 

@@ -1,14 +1,25 @@
 // Starts the program as the start command does, in its own process with a fresh save folder, feeds it the
-// player's input lines and returns what it printed.
+// player's input lines and returns what it printed. The telemetry collector it starts keeps what it receives in
+// ReceivedPath.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Xunit;
+
+// Every run of the program listens on the telemetry collector's port, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
     public sealed class Player : IDisposable
     {
         public string DataPath { get; } = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+
+        public string ReceivedPath => DataPath + "-received";
+
+        // More settings for the program, e.g. PROGRAM_TELEMETRY_PORT.
+        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
 
         public string Play(params string[] lines)
         {
@@ -20,6 +31,11 @@ namespace Tests
                 UseShellExecute = false,
             };
             start.Environment["PROGRAM_DATA_PATH"] = DataPath;
+            start.Environment["PROGRAM_TELEMETRY_RECEIVED"] = ReceivedPath;
+            foreach (var setting in Settings)
+            {
+                start.Environment[setting.Key] = setting.Value;
+            }
             using var process = Process.Start(start);
             var error = process.StandardError.ReadToEndAsync();
             var output = process.StandardOutput.ReadToEndAsync();
@@ -38,9 +54,12 @@ namespace Tests
 
         public void Dispose()
         {
-            if (Directory.Exists(DataPath))
+            foreach (var folder in new[] { DataPath, ReceivedPath })
             {
-                Directory.Delete(DataPath, true);
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
             }
         }
     }

@@ -1,12 +1,22 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequest (Unity engine): real HTTP requests made with HttpClient on a
 // background task, honouring timeout, and completed back on the main thread so a coroutine can yield on them.
 // A request built with the constructor sends its uploadHandler's bytes as the body and keeps no response body.
+// UnityStandIn.WebRequests.InFlight counts the requests not yet completed, so the host can let real time pass
+// while the network works, as frames do in the player.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+
+namespace UnityStandIn
+{
+    public static class WebRequests
+    {
+        public static int InFlight => UnityEngine.Networking.UnityWebRequest.InFlight;
+    }
+}
 
 namespace UnityEngine.Networking
 {
@@ -15,6 +25,9 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+        static int s_InFlight;
+
+        internal static int InFlight => Volatile.Read(ref s_InFlight);
 
         readonly Uri m_Uri;
         readonly string m_Method;
@@ -102,6 +115,7 @@ namespace UnityEngine.Networking
                 m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             }
             var token = m_Cancel.Token;
+            Interlocked.Increment(ref s_InFlight);
             Task.Run(() => Run(token)).ContinueWith(task =>
             {
                 var outcome = task.IsCompletedSuccessfully ? task.Result : (Result.ConnectionError, 0L, (byte[])null);
@@ -157,6 +171,7 @@ namespace UnityEngine.Networking
             }
             m_Cancel?.Dispose();
             m_Cancel = null;
+            Interlocked.Decrement(ref s_InFlight);
             m_Operation.Complete();
         }
 
