@@ -74,5 +74,21 @@ namespace Tests
             Assert.Single(Queued(player));
             Assert.Empty(Received(player));
         }
+
+        [Fact]
+        public void FullQueueDropsTheOldestPayload()
+        {
+            using var player = new Player();
+            player.Settings["PROGRAM_TELEMETRY_PORT"] = "47899";
+            Directory.CreateDirectory(Telemetry(player, "queue"));
+            var old = Enumerable.Range(1, 50).Select(i => Telemetry(player, "queue/" + i.ToString("D19") + ".json.gz")).ToList();
+            old.ForEach(path => File.WriteAllBytes(path, new byte[] { 0 }));
+            var output = Play(player, Answer + "Agree", Continue);
+
+            Assert.Contains("queue full, dropped " + Path.GetFileName(old[0]), output);
+            Assert.Equal(50, Queued(player).Length);
+            Assert.False(File.Exists(old[0]));
+            Assert.True(File.Exists(old[1]));
+        }
     }
 }
