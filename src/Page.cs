@@ -35,14 +35,7 @@ public class Page : MonoBehaviour
     /// </summary>
     public void CloseInstant()
     {
-        MenuController menuController = GetComponentInParent<MenuController>(true);
-        if (menuController != null)
-        {
-            menuController.ClosePageInstant(this);
-            return;
-        }
-
-        Exit(true);
+        GetComponentInParent<MenuController>(true).ClosePageInstant(this);
     }
 
     /// <summary>

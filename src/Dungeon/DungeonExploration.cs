@@ -25,12 +25,9 @@ namespace Dungeon
         };
 
         /// <summary>
-        /// Every room of the grid loses its reachable flag, then every room the walk reaches gets
-        /// it back. A reached room goes into ExploredRoomList, blocked or not; the first time it is
-        /// reached it is also marked explored and goes into NewExploredRoomList, and so does its
-        /// tile into NewExploredTileControllerList. A room whose encounters block internal
-        /// connections is entered but not crossed to its other rooms, and one whose encounters
-        /// block passage is not left through its sides. External walls are never entered.
+        /// Every room loses its reachable flag and the rooms the walk reaches get it back, filling
+        /// the observer's lists (see Reach). A room's encounters may stop the walk going on through
+        /// its internal connections or through its sides; external walls are never entered.
         /// </summary>
         public void Explore(DungeonGrid dungeonGrid, List<DungeonTileRoom> startingRooms, ExplorationObserver explorationObserver)
         {
@@ -97,7 +94,9 @@ namespace Dungeon
         private static void Reach(DungeonTileRoom room, HashSet<DungeonTileRoom> reachedRooms,
             Queue<DungeonTileRoom> pendingRooms, ExplorationObserver explorationObserver)
         {
-            // Rooms without a tile, on an external wall or already reached are left alone.
+            // Rooms without a tile, on an external wall or already reached are left alone. A
+            // reached room goes into ExploredRoomList; the first time, it and its tile are also
+            // marked explored and listed as new.
             if (room == null || room.DungeonTileController == null || room.DungeonTileController.IsExternalWall)
                 return;
             if (!reachedRooms.Add(room))

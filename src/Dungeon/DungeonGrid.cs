@@ -46,8 +46,6 @@ namespace Dungeon
         public void ChangePositionPosition(int previousX, int previousY, int newX, int NewY)
         {
             DungeonTileController tile = _grid[previousX, previousY];
-            if (tile == null) return;
-
             tile.SetGridPosition(new TilePosition(newX, NewY, tile.Position.Rotation));
         }
 

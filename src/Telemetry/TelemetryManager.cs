@@ -61,7 +61,7 @@ namespace Telemetry
         /// <summary>True whenever telemetry is on for this build: both modes let the player change the answer.</summary>
         public bool OffersConsentChoice => _state != null;
 
-        public TelemetryConsent Consent => _state != null ? _state.Consent : TelemetryConsent.Unknown;
+        public TelemetryConsent Consent => _state.Consent;
 
         private bool IsEnabledForThisBuild => _config != null && (!Application.isEditor || _config.EnableInEditor);
 
@@ -72,18 +72,7 @@ namespace Telemetry
 
         private string Endpoint => IsDevelopment ? _config.DevEndpoint : _config.ReleaseEndpoint;
 
-        private static TelemetryManager Live
-        {
-            get
-            {
-                if (GlobalManager.Instance == null)
-                {
-                    return null;
-                }
-                TelemetryManager manager = GlobalManager.TelemetryManager;
-                return manager != null ? manager : null;
-            }
-        }
+        private static TelemetryManager Live => GlobalManager.Instance != null ? GlobalManager.TelemetryManager : null;
 
         private void Awake()
         {
@@ -110,7 +99,7 @@ namespace Telemetry
         private void Start()
         {
             // The dialog's texts need the tables, which may have loaded before this manager subscribed.
-            LocalizationManager localization = GlobalManager.Instance != null ? GlobalManager.LocalizationManager : null;
+            LocalizationManager localization = GlobalManager.LocalizationManager;
             if (localization != null && localization.TablesLoaded)
             {
                 AskForConsent();
@@ -140,7 +129,7 @@ namespace Telemetry
                 return;
             }
 
-            TelemetryConsentDialogController dialog = GlobalManager.Instance != null ? GlobalManager.TelemetryConsentDialogController : null;
+            TelemetryConsentDialogController dialog = GlobalManager.TelemetryConsentDialogController;
             if (dialog == null)
             {
                 return;
@@ -165,10 +154,6 @@ namespace Telemetry
 
         public void AnswerOptIn()
         {
-            if (_state == null)
-            {
-                return;
-            }
             _state.Consent = TelemetryConsent.Granted;
             _state.Save();
             Log("consent granted");
@@ -179,10 +164,6 @@ namespace Telemetry
         // for a later opt-in.
         public void AnswerOptOut()
         {
-            if (_state == null)
-            {
-                return;
-            }
             _state.Consent = TelemetryConsent.Denied;
             _state.Save();
             TelemetryPaths.DeleteQueue();
@@ -193,11 +174,6 @@ namespace Telemetry
         // The question with the current answer on its status line, in either mode.
         public void OpenConsentChoice()
         {
-            if (!OffersConsentChoice)
-            {
-                return;
-            }
-
             TelemetryConsentDialogController dialog = GlobalManager.TelemetryConsentDialogController;
             if (dialog == null)
             {
@@ -231,8 +207,7 @@ namespace Telemetry
             }
             manager._campaignLoaded = true;
             // Events the load recorded wait for the loaded account before a size flush.
-            if (manager.IsRecording && !string.IsNullOrEmpty(manager._campaignId)
-                && TelemetryPaths.ReadLines(TelemetryPaths.EconomyBufferFileFor(manager._campaignId)).Length >= manager._config.EconomyFlushSize)
+            if (manager.IsRecording && !string.IsNullOrEmpty(manager._campaignId) && manager.BufferIsFull(manager._campaignId))
             {
                 manager.Flush(manager._campaignId, out _, out _);
             }
@@ -261,7 +236,7 @@ namespace Telemetry
 
         private void DeleteCampaign(string campaignId)
         {
-            if (!IsRecording || string.IsNullOrEmpty(campaignId) || _state.IsPendingDeletion(campaignId))
+            if (!IsRecording || _state.IsPendingDeletion(campaignId))
             {
                 return;
             }
@@ -361,12 +336,9 @@ namespace Telemetry
         private static List<EconomyCostEntry> Cost(List<(ItemId item, int quantity)> totals)
         {
             List<EconomyCostEntry> cost = new List<EconomyCostEntry>();
-            if (totals != null)
+            foreach ((ItemId item, int quantity) in totals)
             {
-                foreach ((ItemId item, int quantity) in totals)
-                {
-                    cost.Add(new EconomyCostEntry { ItemId = item.ToString(), Quantity = quantity });
-                }
+                cost.Add(new EconomyCostEntry { ItemId = item.ToString(), Quantity = quantity });
             }
             return cost;
         }
@@ -388,11 +360,15 @@ namespace Telemetry
                 return;
             }
 
-            if (EconomyEventRecord.IsPriority(record.Action)
-                || (manager._campaignLoaded && TelemetryPaths.ReadLines(TelemetryPaths.EconomyBufferFileFor(campaignId)).Length >= manager._config.EconomyFlushSize))
+            if (EconomyEventRecord.IsPriority(record.Action) || (manager._campaignLoaded && manager.BufferIsFull(campaignId)))
             {
                 manager.Flush(campaignId, out _, out _);
             }
+        }
+
+        private bool BufferIsFull(string campaignId)
+        {
+            return TelemetryPaths.ReadLines(TelemetryPaths.EconomyBufferFileFor(campaignId)).Length >= _config.EconomyFlushSize;
         }
 
         // Numbers and stamps the event, then appends it as one JSON line to the campaign's buffer.
@@ -514,10 +490,10 @@ namespace Telemetry
                 ShiftCount = context.DungeonShiftCount,
                 Turns = context.GameTurnNumber,
                 Outcome = context.EndOutcome,
-                PlayerDead = player != null && player.UnitHP <= 0,
+                PlayerDead = player.UnitHP <= 0,
                 // The gold the hero carried out, as the account's gold-looted total counts it, and the
                 // part of it that landed in the vault.
-                GoldLooted = player != null ? player.GetResource(ResourceTypeEnum.GOLD) : 0,
+                GoldLooted = player.GetResource(ResourceTypeEnum.GOLD),
                 GoldEarned = GoldIn(bankedLoot),
                 PxEarned = transfer.BaseXp,
                 DungeonTier = transfer.Tier,
@@ -530,14 +506,11 @@ namespace Telemetry
         private static int GoldIn(IReadOnlyList<ItemStack> stacks)
         {
             int gold = 0;
-            if (stacks != null)
+            foreach (ItemStack stack in stacks)
             {
-                foreach (ItemStack stack in stacks)
+                if (stack.definition.Id == ItemId.ITEM_GOLD_COIN)
                 {
-                    if (stack != null && stack.definition != null && stack.definition.Id == ItemId.ITEM_GOLD_COIN)
-                    {
-                        gold += stack.quantity;
-                    }
+                    gold += stack.quantity;
                 }
             }
             return gold;
@@ -549,16 +522,8 @@ namespace Telemetry
             List<RunLootEntry> loot = new List<RunLootEntry>();
             foreach (IReadOnlyList<ItemStack> stacks in new[] { bankedLoot, foundGear })
             {
-                if (stacks == null)
-                {
-                    continue;
-                }
                 foreach (ItemStack stack in stacks)
                 {
-                    if (stack == null || stack.definition == null)
-                    {
-                        continue;
-                    }
                     string id = stack.definition.Id.ToString();
                     int index = loot.FindIndex(entry => entry.Id == id);
                     if (index >= 0)
@@ -589,7 +554,7 @@ namespace Telemetry
 
             TelemetryCampaignEntry entry = new TelemetryCampaignEntry { CampaignId = campaignId };
             string legacyPart = _state.LegacyCampaignPart;
-            if (_migratedFromLegacy && campaignId == _campaignId && legacyPart != null
+            if (_migratedFromLegacy && legacyPart != null
                 && !_state.Campaigns.Exists(other => other.CampaignPart == legacyPart))
             {
                 entry.CampaignPart = legacyPart;
@@ -638,10 +603,6 @@ namespace Telemetry
 
         private static AccountData AccountOf(string campaignId)
         {
-            if (GlobalManager.Instance == null || GlobalManager.GameContext == null)
-            {
-                return null;
-            }
             AccountData account = GlobalManager.GameContext.AccountData;
             return account != null && account.CampaignId == campaignId ? account : null;
         }
@@ -763,10 +724,9 @@ namespace Telemetry
                 }
 
                 string endpoint = Endpoint;
-                UnityWebRequest request = null;
-                try
+                bool accepted;
+                using (UnityWebRequest request = new UnityWebRequest(endpoint, "POST"))
                 {
-                    request = new UnityWebRequest(endpoint, "POST");
                     request.uploadHandler = new UploadHandlerRaw(body);
                     request.timeout = _config.TimeoutSeconds;
                     request.SetRequestHeader("Content-Type", "application/json");
@@ -779,32 +739,8 @@ namespace Telemetry
                         request.certificateHandler = new AcceptAnyCertificate();
                     }
 #endif
-                }
-                catch (Exception exception)
-                {
-                    Log("could not build the request for " + endpoint + " (" + exception.Message + ")");
-                    request?.Dispose();
-                    break;
-                }
 
-                bool accepted;
-                using (request)
-                {
-                    UnityWebRequestAsyncOperation operation = null;
-                    try
-                    {
-                        operation = request.SendWebRequest();
-                    }
-                    catch (Exception exception)
-                    {
-                        Log("could not start the request for " + endpoint + " (" + exception.Message + ")");
-                    }
-                    if (operation == null)
-                    {
-                        break;
-                    }
-
-                    yield return operation;
+                    yield return request.SendWebRequest();
 
                     accepted = request.result == UnityWebRequest.Result.Success
                                && request.responseCode >= 200 && request.responseCode < 300;
@@ -820,8 +756,8 @@ namespace Telemetry
                 }
 
                 TelemetryPaths.TryDelete(file);
-                Log("sent " + Path.GetFileName(file));
                 string name = Path.GetFileName(file);
+                Log("sent " + name);
                 if (_state.PendingDeletions.RemoveAll(deletion => deletion.QueueFile == name) > 0)
                 {
                     _state.Save();
@@ -860,7 +796,7 @@ namespace Telemetry
         private void Log(string message)
         {
             // A server being down is an expected state: nothing is logged without VerboseLog.
-            if (_config != null && _config.VerboseLog)
+            if (_config.VerboseLog)
             {
                 Debug.Log("TELEMETRY : " + message);
             }
