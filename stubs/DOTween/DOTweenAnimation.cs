@@ -7,7 +7,7 @@ namespace DG.Tweening
 {
     public class DOTweenAnimation : MonoBehaviour
     {
-        public enum AnimationType { None, Move, LocalMove, Scale, Fade }
+        public enum AnimationType { Move, LocalMove, Scale, Fade }
 
         public AnimationType animationType = AnimationType.Move;
         public float duration = 1f;

@@ -63,9 +63,7 @@ namespace DG.Tweening
 
         internal static void Call(TweenCallback callback)
         {
-            if (callback == null) return;
-            try { callback(); }
-            catch (Exception e) { Debug.LogException(e); }
+            if (callback != null) UnityStandIn.Messages.Guard(() => callback());
         }
 
         void Begin()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixer/AudioMixerGroup (Unity engine): playback state and mixer values kept; no sound is made.
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixer/AudioMixerGroup (Unity engine): source settings kept; no sound is made.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -30,8 +30,6 @@ namespace UnityEngine
         [SerializeField] int m_Priority = 128;
         [SerializeField] bool m_IgnoreListenerPause;
         [SerializeField] AudioMixerGroup m_OutputAudioMixerGroup;
-        bool m_Playing;
-        bool m_Paused;
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
@@ -43,22 +41,11 @@ namespace UnityEngine
         public bool ignoreListenerPause { get => m_IgnoreListenerPause; set => m_IgnoreListenerPause = value; }
         public AudioMixerGroup outputAudioMixerGroup { get => m_OutputAudioMixerGroup; set => m_OutputAudioMixerGroup = value; }
         public float time { get; set; }
-        public bool isPlaying => m_Playing && !m_Paused;
 
-        public void Play()
-        {
-            m_Playing = true;
-            m_Paused = false;
-        }
-
-        public void Pause() => m_Paused = m_Playing;
-        public void UnPause() => m_Paused = false;
-
-        public void Stop()
-        {
-            m_Playing = m_Paused = false;
-            time = 0f;
-        }
+        public void Play() { }
+        public void Pause() { }
+        public void UnPause() { }
+        public void Stop() => time = 0f;
 
         // A one-shot leaves the source's own clip and state alone.
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
@@ -75,19 +62,7 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         [SerializeField] List<string> m_ExposedParameters = new List<string>();
-        readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
 
-        public bool SetFloat(string name, float value)
-        {
-            if (!m_ExposedParameters.Contains(name)) return false;
-            m_Values[name] = value;
-            return true;
-        }
-
-        public bool GetFloat(string name, out float value)
-        {
-            value = m_Values.TryGetValue(name, out var v) ? v : 0f;
-            return m_ExposedParameters.Contains(name);
-        }
+        public bool SetFloat(string name, float value) => m_ExposedParameters.Contains(name);
     }
 }

@@ -12,8 +12,8 @@ namespace UnityEngine
         [SerializeField] bool m_Orthographic;
         [SerializeField] float m_OrthographicSize = 5f;
 
-        public static Camera main => FindObjectsByType<Camera>(FindObjectsSortMode.None)
-            .FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsByType<Camera>(FindObjectsInactive.Exclude)
+            .FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }

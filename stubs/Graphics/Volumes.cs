@@ -64,11 +64,7 @@ namespace UnityEngine.Rendering
     {
         [SerializeField] protected T m_Value;
 
-        public VolumeParameter(T value, bool overrideState = false)
-        {
-            m_Value = value;
-            this.overrideState = overrideState;
-        }
+        public VolumeParameter(T value) => m_Value = value;
 
         public virtual T value { get => m_Value; set => m_Value = value; }
 

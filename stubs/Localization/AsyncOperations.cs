@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.ResourceManagement.AsyncOperations and UnityEngine.AddressableAssets.Addressables
 // (Unity Addressables package): operation handles that finish on the stand-in's frame clock.
 using System;
-using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityStandIn;
@@ -15,7 +14,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         Failed
     }
 
-    public struct AsyncOperationHandle<TObject> : IEnumerator
+    public struct AsyncOperationHandle<TObject>
     {
         readonly ResourceOperation<TObject> m_Operation;
 
@@ -37,7 +36,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Exception OperationException => Op.Exception;
         public float PercentComplete => Op.PercentComplete;
         public AsyncOperationStatus Status => Op.Status;
-        public TObject Result => Op.Result;
         public Task<TObject> Task => Op.Source.Task;
 
         public TObject WaitForCompletion()
@@ -45,10 +43,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             Op.Complete();
             return Op.Result;
         }
-
-        object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
-        void IEnumerator.Reset() { }
     }
 
     // Counts `frames` EarlyUpdates (only those where `ready` holds), then runs `work`; an exception from it fails the

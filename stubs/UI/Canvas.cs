@@ -70,7 +70,6 @@ namespace UnityEngine
         Color m_Color = Color.white;
 
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
         internal Color color { get => m_Color; set => m_Color = value; }
     }
 

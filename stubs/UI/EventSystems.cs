@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents and the EventSystem with its host-fed raycast.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -21,15 +20,14 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        internal readonly EventSystem m_EventSystem;
-        internal BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        internal BaseEventData() { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1 }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
@@ -53,7 +51,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, e) => h.OnPointerExit((PointerEventData)e);
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
 
         // Calls the function on every active and enabled component of target implementing T; true when there was one.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -66,14 +63,7 @@ namespace UnityEngine.EventSystems
                 .Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>().ToList();
             foreach (var handler in handlers)
             {
-                try
-                {
-                    functor(handler, eventData);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                Messages.Guard(() => functor(handler, eventData));
             }
             return handlers.Count > 0;
         }

@@ -55,7 +55,7 @@ namespace UnityEngine.UI
         internal virtual void OnDeselected() { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [SerializeField] UnityEvent m_OnClick = new UnityEvent();
 
@@ -63,24 +63,14 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left)
-            {
-                Press();
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
-
-        void Press()
-        {
-            if (isActiveAndEnabled && IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
             {
                 onClick.Invoke();
             }
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [SerializeField] bool m_IsOn;
         [SerializeField] UnityEvent<bool> m_OnValueChanged = new UnityEvent<bool>();
@@ -104,17 +94,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left)
-            {
-                Flip();
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Flip();
-
-        void Flip()
-        {
-            if (isActiveAndEnabled && IsInteractable())
+            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable())
             {
                 isOn = !isOn;
             }
@@ -136,7 +116,6 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } } }
         public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
 
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)

@@ -1,6 +1,5 @@
 // Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus, and the host's typing hook.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -44,15 +43,8 @@ namespace TMPro
 
     public class MaterialReferenceManager
     {
-        static readonly List<TMP_FontAsset> s_FontAssets = new List<TMP_FontAsset>();
-
-        public static void AddFontAsset(TMP_FontAsset fontAsset)
-        {
-            if (fontAsset != null && !s_FontAssets.Contains(fontAsset))
-            {
-                s_FontAssets.Add(fontAsset);
-            }
-        }
+        // No text is drawn, so a registered font is not looked up again.
+        public static void AddFontAsset(TMP_FontAsset fontAsset) { }
     }
 
     public class TMP_InputField : Selectable
@@ -123,19 +115,13 @@ namespace TMPro
 
         internal void TypeText(string typed) => SetText(m_Text + typed);
 
-        internal void SubmitText()
-        {
-            onSubmit.Invoke(m_Text);
-            DeactivateInputField();
-        }
-
         void OnDisable() => DeactivateInputField();
     }
 }
 
 namespace UnityStandIn
 {
-    // Host hook for the keyboard's text: types into, or submits, the focused TMP_InputField.
+    // Host hook for the keyboard's text: types into the focused TMP_InputField.
     public static class TextInput
     {
         // Appends to the focused field (cut to its characterLimit), firing onValueChanged; false when none is focused.
@@ -147,18 +133,6 @@ namespace UnityStandIn
                 return false;
             }
             field.TypeText(typed);
-            return true;
-        }
-
-        // Enter: fires the focused field's onSubmit with its text, then drops focus; false when none is focused.
-        public static bool Submit()
-        {
-            var field = TMPro.TMP_InputField.Focused;
-            if (field == null)
-            {
-                return false;
-            }
-            field.SubmitText();
             return true;
         }
     }

@@ -1,6 +1,5 @@
-// Stand-in for the CameraShake package (gasgiant's MIT "Camera Shake"): shakes are registered and kept; the camera does not move.
+// Stand-in for the CameraShake package (gasgiant's MIT "Camera Shake"): shakes are accepted; the camera does not move.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace CameraShake
@@ -21,8 +20,6 @@ namespace CameraShake
 
     public class CameraShaker : MonoBehaviour
     {
-        readonly List<ICameraShake> m_Shakes = new List<ICameraShake>();
-
-        public void RegisterShake(ICameraShake shake) => m_Shakes.Add(shake);
+        public void RegisterShake(ICameraShake shake) { }
     }
 }

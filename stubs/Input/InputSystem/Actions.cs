@@ -109,7 +109,7 @@ namespace UnityEngine.InputSystem
                         v += direction;
                     }
                 }
-                var length = (float)Math.Sqrt(v.x * v.x + v.y * v.y);
+                var length = InputRuntime.Magnitude(v);
                 if (length > 1f)
                 {
                     v /= length;

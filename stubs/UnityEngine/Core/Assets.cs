@@ -94,7 +94,6 @@ namespace UnityStandIn
                     ScriptableObject.Wake(so);
                 }
             }
-            s_Cache[full] = asset;
             return asset;
         }
 
@@ -205,9 +204,8 @@ namespace UnityStandIn
             return blank;
         }
 
-        public static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name, false)).FirstOrDefault(t => t != null)
-            ?? throw new InvalidOperationException($"Asset type '{name}' not found.");
+        static Type FindType(string name) =>
+            SerializedFields.ResolveType(name) ?? throw new InvalidOperationException($"Asset type '{name}' not found.");
 
         internal static IEnumerable<string> FilesUnder(string folder)
         {
@@ -226,13 +224,7 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-
-        public static Object Load(string path, Type type)
-        {
-            var asset = UnityStandIn.Assets.Load("Resources/" + path, type);
-            return asset is GameObject go && type != null && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : asset;
-        }
+        public static T Load<T>(string path) where T : Object => UnityStandIn.Assets.Load<T>("Resources/" + path);
 
         public static T[] LoadAll<T>(string path) where T : Object =>
             UnityStandIn.Assets.FilesUnder(Path.Combine("Resources", path))

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -19,21 +18,18 @@ namespace UnityStandIn
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopySerialized(so, copy, new Dictionary<Object, Object>(), 0);
-                copy.name = so.name + "(Clone)";
-                ScriptableObject.Wake(copy);
-                return copy;
-            }
             var source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
             {
-                var plain = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopySerialized(original, plain, new Dictionary<Object, Object>(), 0);
-                plain.name = original.name + "(Clone)";
-                return plain;
+                // A ScriptableObject or another asset: a copy of its fields.
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopySerialized(original, copy, new Dictionary<Object, Object>(), 0);
+                copy.name = original.name + "(Clone)";
+                if (copy is ScriptableObject so)
+                {
+                    ScriptableObject.Wake(so);
+                }
+                return copy;
             }
             var map = new Dictionary<Object, Object>();
             var root = CreateTree(source, map);
@@ -135,9 +131,7 @@ namespace UnityStandIn
                 CopySerialized(value, boxed, map, depth + 1);
                 return boxed;
             }
-            var copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(type, true)
-                : RuntimeHelpers.GetUninitializedObject(type);
+            var copy = SerializedFields.CreateInstance(type);
             CopySerialized(value, copy, map, depth + 1);
             return copy;
         }

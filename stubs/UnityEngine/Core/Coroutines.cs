@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutine scheduler and yield instructions (Unity engine): nested IEnumerators,
-// WaitForSeconds(Realtime), WaitUntil/WaitWhile, end of frame, AsyncOperation and StopCoroutine.
+// WaitForSeconds(Realtime), AsyncOperation and StopCoroutine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,21 +19,12 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal bool Done;
         internal Func<bool> Ready;
-        internal bool AtEndOfFrame;
     }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float Seconds;
         public WaitForSeconds(float seconds) => Seconds = seconds;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -51,33 +42,16 @@ namespace UnityEngine
         public override bool keepWaiting => Time.unscaledTime < m_Until;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             progress = 1f;
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 }
@@ -123,10 +97,7 @@ namespace UnityStandIn
             }
         }
 
-        internal static void ResumeFrame() => Resume(false);
-        internal static void ResumeEndOfFrame() => Resume(true);
-
-        static void Resume(bool endOfFrame)
+        internal static void ResumeFrame()
         {
             foreach (var coroutine in s_Running.ToList())
             {
@@ -135,7 +106,7 @@ namespace UnityStandIn
                     coroutine.Done = true;
                     continue;
                 }
-                if (coroutine.AtEndOfFrame == endOfFrame && coroutine.Ready())
+                if (coroutine.Ready())
                 {
                     Advance(coroutine);
                 }
@@ -173,17 +144,12 @@ namespace UnityStandIn
                     }
                     continue;
                 }
-                coroutine.AtEndOfFrame = false;
                 var frame = Time.frameCount;
                 switch (top.Current)
                 {
                     case WaitForSeconds wait:
                         var until = Time.time + wait.Seconds;
                         coroutine.Ready = () => Time.time >= until;
-                        return;
-                    case WaitForEndOfFrame _:
-                        coroutine.AtEndOfFrame = true;
-                        coroutine.Ready = () => true;
                         return;
                     case Coroutine inner:
                         coroutine.Ready = () => inner.Done;

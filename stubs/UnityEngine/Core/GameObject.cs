@@ -16,8 +16,6 @@ namespace UnityEngine
         internal bool m_IsAsset;
         Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Array.Empty<Type>()) { }
 
         public GameObject(string name, params Type[] components)
@@ -49,11 +47,8 @@ namespace UnityEngine
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => !m_Destroyed && !m_IsAsset && m_ActiveSelf &&
             (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
 
         public SceneManagement.Scene scene => new SceneManagement.Scene(m_SceneHandle);
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -106,7 +101,7 @@ namespace UnityEngine
         {
             foreach (var attribute in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (var required in new[] { attribute.m_Type0, attribute.m_Type1, attribute.m_Type2 })
+                foreach (var required in new[] { attribute.m_Type0, attribute.m_Type1 })
                 {
                     if (required != null)
                     {
@@ -175,19 +170,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var result = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    result.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return result.ToArray();
-        }
-
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value || m_Destroyed)
@@ -220,11 +202,5 @@ namespace UnityEngine
             SceneRegistry.RemoveRoot(this);
             SceneRegistry.AddRoot(this);
         }
-
-        public static GameObject Find(string name) =>
-            SceneRegistry.AllSceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-
-        public static GameObject FindWithTag(string tag) =>
-            SceneRegistry.AllSceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
     }
 }

@@ -105,7 +105,6 @@ namespace UnityStandIn
             Coroutines.ResumeFrame();
             PreLateUpdate?.Invoke();
             CallAll("LateUpdate");
-            Coroutines.ResumeEndOfFrame();
             RunDestroys();
             SceneRegistry.ActivatePendingLoads();
             PostLateUpdate?.Invoke();
@@ -138,13 +137,13 @@ namespace UnityStandIn
             }
         }
 
-        public static void SendToAll(string message, params object[] args)
+        static void SendToAll(string message)
         {
             foreach (var behaviour in Behaviours())
             {
                 if (!behaviour.m_Destroyed && Messages.Has(behaviour.GetType(), message))
                 {
-                    Messages.Call(behaviour, message, args);
+                    Messages.Call(behaviour, message);
                 }
             }
         }
@@ -238,9 +237,6 @@ namespace UnityStandIn
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             s_Invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
 
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            s_Invokes.Any(i => ReferenceEquals(i.target, target) && i.method == method);
-
         static void RunInvokes()
         {
             var due = s_Invokes.Where(i => i.time <= Time.time).ToList();
@@ -319,15 +315,15 @@ namespace UnityStandIn
         public static int ExecutionOrder(Object target) =>
             target.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
-        public static object Call(Object target, string name, params object[] args)
+        // A message with one parameter gets its default value.
+        public static object Call(Object target, string name)
         {
             var method = Find(target.GetType(), name);
             if (method == null)
             {
                 return null;
             }
-            var parameters = method.GetParameters();
-            var callArgs = parameters.Length == 0 ? null : new[] { args != null && args.Length > 0 ? args[0] : null };
+            var callArgs = method.GetParameters().Length == 0 ? null : new object[] { null };
             object result = null;
             Guard(() => result = method.Invoke(target, callArgs));
             return result;

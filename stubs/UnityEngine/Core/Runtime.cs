@@ -13,15 +13,13 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
-        public static float realtimeSinceStartup => unscaledTime;
 
+        // Nothing sets a time scale, so scaled time runs with unscaled time.
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
-            deltaTime = dt * timeScale;
+            unscaledDeltaTime = deltaTime = dt;
             unscaledTime += dt;
-            time += deltaTime;
+            time += dt;
             frameCount++;
         }
     }
@@ -30,23 +28,17 @@ namespace UnityEngine
     {
         public static bool isDebugBuild => Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") == "1";
 
-        public static event Action<string> Logged;
+        static void Write(string kind, object message) =>
+            Console.Out.WriteLine(kind == null ? $"{message}" : $"{kind}: {message}");
 
-        static void Write(string kind, object message, Object context)
-        {
-            var line = kind == null ? $"{message}" : $"{kind}: {message}";
-            Console.Out.WriteLine(line);
-            Logged?.Invoke(line);
-        }
-
-        public static void Log(object message) => Write(null, message, null);
-        public static void Log(object message, Object context) => Write(null, message, context);
-        public static void LogWarning(object message) => Write("Warning", message, null);
-        public static void LogWarning(object message, Object context) => Write("Warning", message, context);
-        public static void LogError(object message) => Write("Error", message, null);
-        public static void LogError(object message, Object context) => Write("Error", message, context);
-        public static void LogException(Exception exception) => Write("Exception", exception, null);
-        public static void Break() => Write("Warning", "Debug.Break", null);
+        public static void Log(object message) => Write(null, message);
+        public static void Log(object message, Object context) => Write(null, message);
+        public static void LogWarning(object message) => Write("Warning", message);
+        public static void LogWarning(object message, Object context) => Write("Warning", message);
+        public static void LogError(object message) => Write("Error", message);
+        public static void LogError(object message, Object context) => Write("Error", message);
+        public static void LogException(Exception exception) => Write("Exception", exception);
+        public static void Break() => Write("Warning", "Debug.Break");
     }
 
     public static class Application

@@ -41,7 +41,6 @@ namespace UnityStandIn
 
         internal static string NameOf(int handle) => s_Loaded.TryGetValue(handle, out var s) ? s.Name : null;
         internal static int BuildIndexOf(int handle) => s_Loaded.TryGetValue(handle, out var s) ? s.BuildIndex : -1;
-        internal static bool IsLoaded(int handle) => s_Loaded.ContainsKey(handle);
 
         internal static void AddRoot(GameObject go)
         {
@@ -58,9 +57,6 @@ namespace UnityStandIn
                 scene.Roots.Remove(go);
             }
         }
-
-        internal static List<GameObject> RootsOf(int handle) =>
-            s_Loaded.TryGetValue(handle, out var scene) ? scene.Roots.Where(r => r).ToList() : new List<GameObject>();
 
         public static IEnumerable<GameObject> Roots() =>
             s_Loaded.Values.ToList().SelectMany(s => s.Roots.ToList()).Where(r => r);
@@ -141,7 +137,6 @@ namespace UnityStandIn
             CurrentSceneHandle = newHandle;
             entry.build();
             Debug.Log($"Scene '{name}' loaded.");
-            SceneManager.RaiseLoaded(new Scene(newHandle));
             PlayerLoop.AfterSceneLoaded();
         }
     }
@@ -153,8 +148,7 @@ namespace UnityEngine.SceneManagement
 
     public enum LoadSceneMode
     {
-        Single,
-        Additive
+        Single
     }
 
     public struct Scene
@@ -166,21 +160,12 @@ namespace UnityEngine.SceneManagement
         public string name => SceneRegistry.NameOf(m_Handle);
         public string path => name == null ? null : $"Assets/Scenes/{name}.unity";
         public int buildIndex => SceneRegistry.BuildIndexOf(m_Handle);
-        public int handle => m_Handle;
-        public bool isLoaded => SceneRegistry.IsLoaded(m_Handle);
         public bool IsValid() => m_Handle != 0 && name != null;
-        public GameObject[] GetRootGameObjects() => SceneRegistry.RootsOf(m_Handle).ToArray();
-
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
-        public override bool Equals(object obj) => obj is Scene s && s == this;
-        public override int GetHashCode() => m_Handle;
     }
 
     public static class SceneManager
     {
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() => new Scene(SceneRegistry.CurrentSceneHandle);
 
@@ -190,6 +175,5 @@ namespace UnityEngine.SceneManagement
             SceneRegistry.Queue(sceneName, true);
 
         internal static void RaiseUnloaded(Scene scene) => sceneUnloaded?.Invoke(scene);
-        internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
     }
 }

@@ -9,12 +9,9 @@ namespace UnityEngine
     {
         internal static readonly List<ScriptableObject> Loaded = new List<ScriptableObject>();
 
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            instance.name = "";
+            var instance = (T)Activator.CreateInstance(typeof(T), true);
             Wake(instance);
             return instance;
         }

@@ -41,7 +41,6 @@ namespace UnityEngine
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
         public IEnumerator GetEnumerator() => new List<Transform>(Children).GetEnumerator();
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.Children.IndexOf(this) : 0;
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -93,7 +92,6 @@ namespace UnityEngine
 
         public void SetAsFirstSibling() => MoveSibling(0);
         public void SetAsLastSibling() => MoveSibling(int.MaxValue);
-        public void SetSiblingIndex(int index) => MoveSibling(index);
 
         void MoveSibling(int index)
         {
@@ -149,12 +147,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
@@ -167,17 +159,10 @@ namespace UnityEngine
             set => m_LocalRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -191,8 +176,6 @@ namespace UnityEngine
             var unrotated = Quaternion.Inverse(m_LocalRotation) * (inParent - m_LocalPosition);
             return new Vector3(Divide(unrotated.x, m_LocalScale.x), Divide(unrotated.y, m_LocalScale.y), Divide(unrotated.z, m_LocalScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
@@ -222,11 +205,9 @@ namespace UnityEngine
             }
         }
 
-        public void LookAt(Transform target) => LookAt(target.position);
-
-        public void LookAt(Vector3 worldPosition)
+        public void LookAt(Transform target)
         {
-            var direction = worldPosition - position;
+            var direction = target.position - position;
             if (direction != Vector3.zero)
             {
                 rotation = Quaternion.LookRotation(direction, Vector3.up);
@@ -238,8 +219,7 @@ namespace UnityEngine
     {
         public enum Axis
         {
-            Horizontal,
-            Vertical
+            Horizontal
         }
 
         [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -322,18 +302,9 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var parentSize = ParentSize;
-            if (axis == Axis.Horizontal)
-            {
-                m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * parentSize.x;
-            }
-            else
-            {
-                m_SizeDelta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * parentSize.y;
-            }
-        }
+        // Axis has only Horizontal: the one the scripts size.
+        public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
+            m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * ParentSize.x;
 
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {

@@ -39,12 +39,6 @@ namespace UnityStandIn
             return EntriesOf(t).Select(e => e.Field);
         }
 
-        public static object ReadValue(JsonElement value, Type fieldType, Func<string, Type, object> resolveObjectRef)
-        {
-            if (TryRead(value, fieldType, false, null, resolveObjectRef, out object result)) return result;
-            return fieldType.IsValueType ? Activator.CreateInstance(fieldType) : null;
-        }
-
         public static void Populate(object target, string json, Func<string, Type, object> resolveObjectRef)
         {
             JsonDocument doc;
@@ -317,7 +311,8 @@ namespace UnityStandIn
             return true;
         }
 
-        private static Type ResolveType(string name)
+        // A full type name, assembly-qualified or not, looked up in the loaded assemblies; null when none has it.
+        internal static Type ResolveType(string name)
         {
             return TypesByName.GetOrAdd(name, n =>
             {

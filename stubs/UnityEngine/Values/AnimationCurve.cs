@@ -28,7 +28,8 @@ namespace UnityEngine
             Array.Sort(m_Curve, (p, q) => p.time.CompareTo(q.time));
         }
 
-        public AnimationCurve() { }
+        // For the serializer and Instantiate; the scripts build curves with Linear and EaseInOut.
+        AnimationCurve() { }
 
         public int length => m_Curve == null ? 0 : m_Curve.Length;
 

@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public static implicit operator RenderingLayerMask(uint bits) => new RenderingLayerMask { m_Bits = bits };
         public static implicit operator uint(RenderingLayerMask mask) => mask.m_Bits;
-        public static implicit operator int(RenderingLayerMask mask) => unchecked((int)mask.m_Bits);
     }
 
     public struct EntityId : IEquatable<EntityId>
