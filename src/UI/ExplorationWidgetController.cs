@@ -73,6 +73,7 @@ namespace UI
         /// </summary>
         public void RequestNewRun()
         {
+            _gameStarter.SetGameSetupData(_gameSetupData);
             if (!_gameStarter.HasResumableRun())
             {
                 _gameStarter.StartNewGame();
@@ -86,6 +87,7 @@ namespace UI
 
         public void RequestContinueRun()
         {
+            _gameStarter.SetGameSetupData(_gameSetupData);
             _gameStarter.ContinueRun();
         }
     }

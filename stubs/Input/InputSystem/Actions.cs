@@ -9,6 +9,9 @@ namespace UnityEngine.InputSystem
 {
     internal enum ActionPhase { Started, Performed, Canceled }
 
+    // A pass-through action performs on every change without going through Started first.
+    internal enum InputActionType { Value, Button, PassThrough }
+
     [Serializable]
     public sealed class InputAction
     {
@@ -16,6 +19,7 @@ namespace UnityEngine.InputSystem
         // "right:" is a part of a 2D vector composite, which makes the action's value a Vector2.
         [SerializeField] string m_Name;
         [SerializeField] string m_Binding;
+        [SerializeField] InputActionType m_Type = InputActionType.Button;
 
         [NonSerialized] bool m_Enabled;
         [NonSerialized] bool m_Actuated;
@@ -132,7 +136,7 @@ namespace UnityEngine.InputSystem
                 }
                 m_Actuated = true;
                 m_Value = value;
-                if (!wasActuated)
+                if (!wasActuated && m_Type != InputActionType.PassThrough)
                 {
                     Notify(ActionPhase.Started);
                 }

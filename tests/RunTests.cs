@@ -1,0 +1,113 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    // A run, from the hub of a campaign the program opens at its start: the Crypt, a 5 x 5 board whose start tile
+    // stands at (1, 0) with its entrance open to the north, and whose dungeon deck deals corridor cards. A corridor's
+    // hall opens east, an alcove hangs on the hall, and a cell behind a wall opens west; turned a quarter once, the hall
+    // opens south. The run is read from what the game shows and from the run snapshot it saves at each turn and on quit.
+    public class RunTests
+    {
+        [Fact]
+        public void StartingARunBuildsThePlayerDecksAndBoardAndBeginsTheFirstTurn()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", "screen");
+
+            var screen = Run.LastScreen(output);
+            Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)/Name: Firebolt", screen);
+            Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", screen);
+            Assert.Contains("Board/Dungeon/HUD/ActionPoints/Value: 0/1", screen);
+            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 1", screen);
+            Assert.DoesNotContain("Canvas/MainMenu", screen);
+            Assert.Contains("DungeonBoardController : Found 1 starting rooms in the dungeon", output);
+
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var root = snapshot.RootElement;
+            Assert.Equal(1, root.GetProperty("Player").GetProperty("HeroId").GetInt32()); // ADVENTURER
+            Assert.Equal(new[] { 1006 }, root.GetProperty("Decks").GetProperty("PlayerDeckSource").EnumerateArray().Select(c => c.GetInt32())); // FIREBOLT
+            Assert.Equal("corridor_card", root.GetProperty("Decks").GetProperty("FlippedDungeonCardKey").GetString());
+            Assert.Equal(9, root.GetProperty("Decks").GetProperty("DungeonDeckKeys").GetArrayLength());
+            Assert.False(Assert.Single(root.GetProperty("Objectives").EnumerateArray()).GetProperty("Achieved").GetBoolean());
+            Assert.Equal(2, root.GetProperty("Context").GetProperty("GamePhase").GetInt32()); // DUNGEON_CARD_TURN
+            Assert.Equal(new[] { "crypt_start 1,0", "goal 3,3" }, Run.Tiles(root));
+        }
+
+        [Fact]
+        public void PlayingATileCardPlacesItTurnedAndExploresWhatItJoins()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[] { "screen" }).ToArray());
+
+            Assert.Contains("PLACEMENT CONTROLLER : New position (1, 1, N) first time True", output);
+            Assert.Contains("[GameMetricsCollector] Turn 1 started. Explored tiles : 1/1", output);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var root = snapshot.RootElement;
+            var corridor = Run.Tile(root, "corridor");
+            Assert.Equal(1, corridor.GetProperty("Rotation").GetInt32()); // E: one quarter turn
+            Assert.True(corridor.GetProperty("Explored").GetBoolean());
+            Assert.Equal(1, root.GetProperty("Context").GetProperty("GameTurnNumber").GetInt32());
+            Assert.Equal(8, root.GetProperty("Decks").GetProperty("DungeonDeckKeys").GetArrayLength());
+            Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", Run.LastScreen(output));
+        }
+
+        [Fact]
+        public void SavingAndExitingFromTheInGameMenuReturnsToTheHubWithTheRunToContinue()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", "click Canvas/InGameMenu/Run/Pause", "wait 0.5",
+                "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1", "screen");
+
+            var screen = Run.LastScreen(output);
+            Assert.Contains("Canvas/MainMenu/Hub/Crypt/Saved/Continue/Label: Continue", screen);
+            Assert.DoesNotContain("Board/Dungeon", screen);
+            Assert.DoesNotContain("Canvas/InGameMenu", screen);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.True(snapshot.RootElement.GetProperty("Context").GetProperty("ResumeMidTurn").GetBoolean());
+        }
+    }
+
+    // Starting a run from the program's start: a campaign migrated from an old save, telemetry declined, the campaign
+    // continued, and the dungeon's Explore on the hub.
+    static class Run
+    {
+        public static string Start(Player player, string dungeon, params string[] lines)
+        {
+            Directory.CreateDirectory(player.DataPath);
+            File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}");
+            return player.Play(new[]
+            {
+                "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Continue", "wait 1",
+                $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1",
+            }.Concat(lines).ToArray());
+        }
+
+        // Drags the dealt corridor card onto the first free cell of the board, (1, 1), taps the placed tile the given
+        // number of times to turn it, and confirms the placement.
+        public static string[] PlayCorridor(int turns) => new[]
+        {
+            "point Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)", "press",
+            "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)", "release", "wait 0.5",
+        }.Concat(Enumerable.Repeat(new[] { "press", "release" }, turns).SelectMany(l => l))
+            .Concat(new[] { "wait 0.5", "key Enter", "wait 1" }).ToArray();
+
+        public static string LastScreen(string output) => output.Substring(output.LastIndexOf("Screen texts:"));
+
+        public static JsonDocument Snapshot(Player player, string tag)
+        {
+            var file = Directory.GetFiles(Path.Combine(player.DataPath, "campaigns"), $"runSnapshot_{tag}_*.json", SearchOption.AllDirectories);
+            return JsonDocument.Parse(File.ReadAllText(Assert.Single(file)));
+        }
+
+        // The board's tiles as "key x,y", column by column.
+        public static string[] Tiles(JsonElement root) => root.GetProperty("Board").GetProperty("Tiles").EnumerateArray()
+            .Select(t => $"{t.GetProperty("PrefabKey").GetString()} {t.GetProperty("X").GetInt32()},{t.GetProperty("Y").GetInt32()}").ToArray();
+
+        // The first tile of that key, column by column.
+        public static JsonElement Tile(JsonElement root, string key) =>
+            root.GetProperty("Board").GetProperty("Tiles").EnumerateArray().First(t => t.GetProperty("PrefabKey").GetString() == key);
+    }
+}
