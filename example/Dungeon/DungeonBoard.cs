@@ -145,10 +145,10 @@ namespace Example
         {
             var hud = Node("HUD", dungeon, typeof(Canvas));
             var actionPoints = Node("ActionPoints", hud.transform, typeof(ActionPointWidget));
-            Label("Label", actionPoints.transform, "ui_hud_action_points");
+            Localized(Text("Label", actionPoints.transform), "ui_hud_action_points");
             Set(Get<ActionPointWidget>(actionPoints), "_valueText", Text("Value", actionPoints.transform));
             var level = Node("DungeonLevel", hud.transform, typeof(DungeonLevelWidget));
-            Label("Label", level.transform, "ui_hud_dungeon_level");
+            Localized(Text("Label", level.transform), "ui_hud_dungeon_level");
             Set(Get<DungeonLevelWidget>(level), "_valueText", Text("Value", level.transform));
             winPanel = Panel("VictoryPanel", hud.transform, "ui_hud_victory");
             depthPanel = Panel("DepthPanel", hud.transform, "ui_hud_depth_reached");
@@ -159,7 +159,7 @@ namespace Example
         static GameObject Panel(string name, Transform parent, string key)
         {
             var panel = Node(name, parent, typeof(Image));
-            Label("Text", panel.transform, key);
+            Localized(Text("Text", panel.transform), key);
             panel.SetActive(false);
             return panel;
         }
@@ -315,24 +315,5 @@ namespace Example
             save.onClick.AddListener(save.gameObject.AddComponent<CommandPauseRun>().PauseRun);
             Button("Back", pause.transform, "ui_back").onClick.AddListener(menu.PopPage);
         }
-
-        static Button Button(string name, Transform parent, string key)
-        {
-            var button = Node(name, parent, typeof(Image), typeof(Button));
-            Label("Label", button.transform, key);
-            return Get<Button>(button);
-        }
-
-        // A text that translates its key itself.
-        static TMP_Text Label(string name, Transform parent, string key)
-        {
-            var label = Text(name, parent);
-            label.text = key;
-            label.gameObject.AddComponent<UI.Localizzation.LocalizedString>();
-            Set(label.GetComponent<UI.Localizzation.LocalizedString>(), "_tmpTextToLocalize", label);
-            return label;
-        }
-
-        static TMP_Text Text(string name, Transform parent) => Get<TextMeshProUGUI>(Node(name, parent, typeof(TextMeshProUGUI)));
     }
 }

@@ -137,12 +137,8 @@ namespace Example
             Set(dialog, "_titleText", Text("Title", panel.transform));
             Set(dialog, "_dialogText", Text("Text", panel.transform));
             Set(dialog, "_countdownText", Text("Countdown", panel.transform));
-            var confirm = Button("Confirm", panel.transform, null);
-            Set(dialog, "_confirmButton", confirm);
-            Set(dialog, "_confirmLabel", Label(confirm));
-            var cancel = Button("Cancel", panel.transform, null);
-            Set(dialog, "_cancelButton", cancel);
-            Set(dialog, "_cancelLabel", Label(cancel));
+            DialogButton(dialog, "_confirm", "Confirm", panel.transform);
+            DialogButton(dialog, "_cancel", "Cancel", panel.transform);
         }
 
         static void BuildTelemetryConsent(TelemetryConsentDialogController dialog, Transform canvas)
@@ -152,12 +148,8 @@ namespace Example
             Set(dialog, "_titleText", Text("Title", root.transform));
             Set(dialog, "_bodyText", Text("Body", root.transform));
             Set(dialog, "_statusText", Text("Status", root.transform));
-            var agree = Button("Agree", root.transform, null);
-            Set(dialog, "_agreeButton", agree);
-            Set(dialog, "_agreeLabel", Label(agree));
-            var decline = Button("Decline", root.transform, null);
-            Set(dialog, "_declineButton", decline);
-            Set(dialog, "_declineLabel", Label(decline));
+            DialogButton(dialog, "_agree", "Agree", root.transform);
+            DialogButton(dialog, "_decline", "Decline", root.transform);
         }
 
         static void BuildTextInput(TextInputDialogController dialog, Transform canvas)
@@ -170,12 +162,8 @@ namespace Example
             var field = Node("Field", panel.transform, typeof(Image), typeof(TMP_InputField));
             Set(dialog, "_inputField", Get<TMP_InputField>(field));
             Set(dialog, "_placeholderText", Text("Placeholder", field.transform));
-            var confirm = Button("Confirm", panel.transform, null);
-            Set(dialog, "_confirmButton", confirm);
-            Set(dialog, "_confirmLabel", Label(confirm));
-            var cancel = Button("Cancel", panel.transform, null);
-            Set(dialog, "_cancelButton", cancel);
-            Set(dialog, "_cancelLabel", Label(cancel));
+            DialogButton(dialog, "_confirm", "Confirm", panel.transform);
+            DialogButton(dialog, "_cancel", "Cancel", panel.transform);
         }
 
         static void BuildQuantity(QuantityDialogController dialog, Transform canvas)
@@ -195,9 +183,7 @@ namespace Example
             Set(dialog, "_maxQuantityText", Text("Max", panel.transform));
             Set(dialog, "_minusButton", Button("Minus", panel.transform, null));
             Set(dialog, "_plusButton", Button("Plus", panel.transform, null));
-            var confirm = Button("Confirm", panel.transform, null);
-            Set(dialog, "_confirmButton", confirm);
-            Set(dialog, "_confirmLabel", Label(confirm));
+            DialogButton(dialog, "_confirm", "Confirm", panel.transform);
             Set(dialog, "_closeButton", Button("Close", panel.transform, null));
         }
 
@@ -209,12 +195,8 @@ namespace Example
             Set(dialog, "_bodyText", Text("Body", root.transform));
             Set(dialog, "_latestVersionText", Text("LatestVersion", root.transform));
             Set(dialog, "_currentVersionText", Text("CurrentVersion", root.transform));
-            var download = Button("Download", root.transform, null);
-            Set(dialog, "_downloadButton", download);
-            Set(dialog, "_downloadLabel", Label(download));
-            var later = Button("Later", root.transform, null);
-            Set(dialog, "_laterButton", later);
-            Set(dialog, "_laterLabel", Label(later));
+            DialogButton(dialog, "_download", "Download", root.transform);
+            DialogButton(dialog, "_later", "Later", root.transform);
         }
 
         // The test snapshot list, whose row is a template inside the dialog that the controller hides and copies.
@@ -246,9 +228,7 @@ namespace Example
             Set(dialog, "_card", Get<LibraryCardDisplay>(card));
             Set(dialog, "_rosterText", Text("Roster", root.transform));
             Set(dialog, "_progressText", Text("Progress", root.transform));
-            var next = Button("Continue", root.transform, null);
-            Set(dialog, "_continueButton", next);
-            Set(dialog, "_continueLabel", Label(next));
+            DialogButton(dialog, "_continue", "Continue", root.transform);
         }
 
         static void BuildTutorialDialog(TutorialDialogController dialog, Transform canvas)
@@ -259,27 +239,12 @@ namespace Example
             Set(dialog, "_skipAllButton", Button("SkipAll", root.transform, "ui_tutorial_skip_all"));
         }
 
-        // A button with its label: a localization key the label translates itself, or empty for one its dialog sets.
-        static Button Button(string name, Transform parent, string key)
+        // A dialog's button and its label, set on the dialog's `field`Button and `field`Label.
+        static void DialogButton(object dialog, string field, string name, Transform parent)
         {
-            var button = Node(name, parent, typeof(Image), typeof(Button));
-            var label = Text("Label", button.transform);
-            if (key != null)
-            {
-                Localized(label, key);
-            }
-            return Get<Button>(button);
+            var button = Button(name, parent, null);
+            Set(dialog, field + "Button", button);
+            Set(dialog, field + "Label", button.transform.Find("Label").GetComponent<TMP_Text>());
         }
-
-        static TMP_Text Label(Button button) => button.transform.Find("Label").GetComponent<TMP_Text>();
-
-        // A text holding a localization key, which its LocalizedString turns into the table's entry.
-        static void Localized(TMP_Text text, string key)
-        {
-            text.text = key;
-            Set(text.gameObject.AddComponent<LocalizedString>(), "_tmpTextToLocalize", text);
-        }
-
-        static TMP_Text Text(string name, Transform parent) => Get<TextMeshProUGUI>(Node(name, parent, typeof(TextMeshProUGUI)));
     }
 }
