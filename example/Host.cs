@@ -125,7 +125,8 @@ namespace Example
             Frames(1);
         }
 
-        // The active GameObject at a hierarchy path from a scene root, "Root/Child/Grandchild".
+        // The active GameObject at a hierarchy path from a scene root, "Root/Child/Grandchild"; where siblings
+        // share a name, "Child[2]" is the second of them, and a name without an index the first.
         static GameObject Find(string path)
         {
             var parts = path.Split('/');
@@ -135,7 +136,11 @@ namespace Example
                 {
                     continue;
                 }
-                var found = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+                var found = root.transform;
+                for (var i = 1; i < parts.Length && found != null; i++)
+                {
+                    found = Child(found, parts[i]);
+                }
                 if (found != null && found.gameObject.activeInHierarchy)
                 {
                     return found.gameObject;
@@ -143,6 +148,17 @@ namespace Example
             }
             Console.WriteLine($"No active object at {path}");
             return null;
+        }
+
+        static Transform Child(Transform parent, string part)
+        {
+            var index = 1;
+            var open = part.LastIndexOf('[');
+            if (part.EndsWith("]") && open > 0 && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index))
+            {
+                part = part.Substring(0, open);
+            }
+            return parent.Cast<Transform>().Where(c => c.name == part).Skip(index - 1).FirstOrDefault();
         }
 
         static PointerEventData Pointer() =>
@@ -221,7 +237,14 @@ namespace Example
             buttons.ForEach(Console.WriteLine);
         }
 
-        static string PathOf(Transform transform) =>
-            transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
+        static string PathOf(Transform transform)
+        {
+            if (transform.parent == null)
+            {
+                return transform.name;
+            }
+            var index = transform.parent.Cast<Transform>().Where(c => c.name == transform.name).ToList().IndexOf(transform) + 1;
+            return PathOf(transform.parent) + "/" + transform.name + (index > 1 ? $"[{index}]" : "");
+        }
     }
 }

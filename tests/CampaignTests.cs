@@ -92,10 +92,28 @@ namespace Tests
             Assert.Contains(FirstRow + "Slot: Slot 1", output);
             Assert.Contains(FirstRow + "Filled/Guild: Unnamed guild", output);
             Assert.Contains(FirstRow + "Filled/Load/Label: Load", output);
-            Assert.Equal(4, Regex.Matches(output, Regex.Escape(FirstRow + "Empty/Text: Empty slot")).Count);
-            Assert.Contains(FirstRow + "Slot: Slot 5", output);
+            Assert.Equal(4, Regex.Matches(output, Regex.Escape(FirstRow.TrimEnd('/')) + @"\[[2-5]\]/Empty/Text: Empty slot").Count);
+            Assert.Contains(FirstRow.TrimEnd('/') + "[5]/Slot: Slot 5", output);
             Assert.Contains($"CAMPAIGN : opened {id} (slot 1, Loaded).", output);
             Assert.Contains(Hub, LastScreen(output));
+        }
+
+        [Fact]
+        public void TheSecondRowLoadsAndDeletesTheSecondCampaign()
+        {
+            using var player = new Player();
+            var first = CreatedId(CreateCampaign(player));
+            var second = Regex.Match(player.Play("wait 3", "click " + Entries + "NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2"),
+                @"CAMPAIGN : created ([0-9a-f]{32}) in slot 2\.").Groups[1].Value;
+            const string SecondRow = "Canvas/RootMenu/CampaignList/Rows/CampaignSlotRow(Clone)[2]/";
+            var loaded = player.Play("wait 3", "click " + Entries + "LoadCampaign", "click " + SecondRow + "Filled/Load", "wait 2");
+            player.Play("wait 3", "click " + Entries + "LoadCampaign", "click " + SecondRow + "Filled/Delete",
+                "click Canvas/ConfirmationDialog/Panel/Confirm", "type delete", "click Canvas/TextInputDialog/Panel/Confirm", "wait 1");
+
+            Assert.NotEmpty(second);
+            Assert.Contains($"CAMPAIGN : opened {second} (slot 2, Loaded).", loaded);
+            Assert.False(Directory.Exists(Data(player, $"campaigns/{second}")));
+            Assert.Equal(first, Assert.Single(Index(player).GetProperty("Campaigns").EnumerateArray()).GetProperty("CampaignId").GetString());
         }
 
         [Fact]

@@ -55,6 +55,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ATileCardDroppedOnAnotherCellIsPlacedThere()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 0, cell: "Cell(Clone)[7]"));
+
+            Assert.Contains("PLACEMENT CONTROLLER : New position (3, 1, N) first time True", output);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.Contains("corridor 3,1", Run.Tiles(snapshot.RootElement));
+        }
+
+        [Fact]
         public void SavingAndExitingFromTheInGameMenuReturnsToTheHubWithTheRunToContinue()
         {
             using var player = new Player();
@@ -85,12 +96,12 @@ namespace Tests
             }.Concat(lines).ToArray());
         }
 
-        // Drags the dealt corridor card onto the first free cell of the board, (1, 1), taps the placed tile the given
+        // Drags the dealt corridor card onto a cell of the board (the first, (1, 1), by default), taps the placed tile the given
         // number of times to turn it, and confirms the placement.
-        public static string[] PlayCorridor(int turns) => new[]
+        public static string[] PlayCorridor(int turns, string cell = "Cell(Clone)") => new[]
         {
             "point Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)", "press",
-            "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)", "release", "wait 0.5",
+            "point Board/Dungeon/Table/InteractionGrid/" + cell, "release", "wait 0.5",
         }.Concat(Enumerable.Repeat(new[] { "press", "release" }, turns).SelectMany(l => l))
             .Concat(new[] { "wait 0.5", "key Enter", "wait 1" }).ToArray();
 
