@@ -24,11 +24,14 @@ namespace Example
         // The TelemetryConfig the scene ships; its release endpoint names the collector's default port.
         public const string TelemetryConfigPath = "Assets/Telemetry/TelemetryConfig.json";
         const int DefaultTelemetryPort = 47816;
+        // The VersionCheckConfig's two addresses name the version server's default port.
+        const int DefaultVersionPort = 47817;
 
         public static int Main()
         {
             Console.OutputEncoding = Encoding.UTF8;
             using var collector = StartTelemetryCollector();
+            using var versionServer = StartVersionServer();
             PlayerLoop.Initialize(typeof(Boot.OpeningSceneLoader).Assembly);
             SceneRegistry.Register("OpeningScene", OpeningScene.Build);
             SceneRegistry.Register("DungeonScene", DungeonScene.Build);
@@ -47,7 +50,7 @@ namespace Example
         // what it accepts written to PROGRAM_TELEMETRY_RECEIVED (default telemetry-received/ beside the data folder).
         static TelemetryCollector StartTelemetryCollector()
         {
-            var port = int.TryParse(Environment.GetEnvironmentVariable("PROGRAM_TELEMETRY_PORT"), out var p) ? p : DefaultTelemetryPort;
+            var port = Port("PROGRAM_TELEMETRY_PORT", DefaultTelemetryPort);
             var folder = Environment.GetEnvironmentVariable("PROGRAM_TELEMETRY_RECEIVED");
             if (string.IsNullOrEmpty(folder))
             {
@@ -64,6 +67,25 @@ namespace Example
                 return null;
             }
         }
+
+        // The local version server: PROGRAM_VERSION_PORT (default 47817) on 127.0.0.1, serving the latest version
+        // PROGRAM_LATEST_VERSION and the download address PROGRAM_LATEST_LINK (a file without its setting is a 404).
+        static VersionServer StartVersionServer()
+        {
+            var port = Port("PROGRAM_VERSION_PORT", DefaultVersionPort);
+            try
+            {
+                return new VersionServer(port, Environment.GetEnvironmentVariable("PROGRAM_LATEST_VERSION"), Environment.GetEnvironmentVariable("PROGRAM_LATEST_LINK"));
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine($"Version server: cannot listen on 127.0.0.1:{port} ({exception.Message})");
+                return null;
+            }
+        }
+
+        static int Port(string setting, int fallback) =>
+            int.TryParse(Environment.GetEnvironmentVariable(setting), out var port) ? port : fallback;
 
         // Frames run as fast as they can, but take their real 1/60 s while a web request is in flight, so a
         // request gets the wall-clock time the frames say has passed, as in the player.
