@@ -50,6 +50,8 @@ namespace Example
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));
+            TutorialSteps.Build(canvas.transform);
+            DungeonAudio.Build(canvas, game.GetComponentInChildren<SoundBoard>(true));
             Wire(game.GetComponentInChildren<GlobalManager>(true), game, canvas, board);
 
             camera.SetActive(true);
@@ -76,7 +78,7 @@ namespace Example
             var experience = Node("Experience", game.transform, typeof(ExperienceManager));
             Node("Characters", game.transform, typeof(CharacterManager));
             var settings = Node("Settings", game.transform, typeof(SettingsService));
-            var sound = Node("Sound", game.transform, typeof(SoundBoard));
+            Node("Sound", game.transform, typeof(SoundBoard));
             Node("Tutorial", game.transform, typeof(TutorialManager));
             var versionCheck = Node("VersionCheck", game.transform, typeof(VersionCheckManager));
             var telemetry = Node("Telemetry", game.transform, typeof(TelemetryManager), typeof(RunTelemetryCollector));
@@ -104,13 +106,6 @@ namespace Example
             Set(Get<SettingsService>(settings), "_config", Assets.Load<SettingsConfig>("Assets/Settings/SettingsConfig.json"));
             Set(Get<SettingsService>(settings), "_audioMixer", Assets.Load<AudioMixer>("Assets/Audio/MainAudioMixer.json"));
 
-            var board = Get<SoundBoard>(sound);
-            Set(board, "_dungeonTileRotationCue", Cue("Assets/Audio/TileRotation.wav"));
-            Set(board, "_dungeonTilePlacedCue", Cue("Assets/Audio/TilePlaced.wav"));
-            Set(board, "_dungeonTileMovedCue", Cue("Assets/Audio/TileMoved.wav"));
-            Set(board, "_playerCardHandResetCue", Cue("Assets/Audio/HandReset.wav"));
-            Set(board, "_uiButtonOverCue", Cue("Assets/Audio/ButtonOver.wav"));
-
             Set(Get<VersionCheckManager>(versionCheck), "_config", Assets.Load<VersionCheckConfig>("Assets/VersionCheck/VersionCheckConfig.json"));
             Set(Get<TelemetryManager>(telemetry), "_config", Assets.Load<TelemetryConfig>(Host.TelemetryConfigPath));
             Set(Get<TelemetryManager>(telemetry), "_runCollector", Get<RunTelemetryCollector>(telemetry));
@@ -124,8 +119,6 @@ namespace Example
             Set(Get<T>(node), "_itemRegistry", items);
             return Get<T>(node);
         }
-
-        static SoundCue Cue(string clip) => new SoundCue { Clip = Assets.Load<AudioClip>(clip) };
 
         static LocalizedStringTable Table(string collection)
         {

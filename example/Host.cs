@@ -231,11 +231,13 @@ namespace Example
             }
         }
 
-        // Prints the texts active on screen with their paths, then the buttons that can be clicked.
+        // Prints the texts active on screen with their paths, then the buttons that can be clicked, then the audio sources
+        // that are playing, each clip with its mixer group and level.
         static void Screen()
         {
             var texts = new List<string>();
             var buttons = new List<string>();
+            var audio = new List<string>();
             foreach (var root in SceneRegistry.Roots().Where(r => r.activeInHierarchy))
             {
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
@@ -252,11 +254,19 @@ namespace Example
                         buttons.Add($"  {PathOf(button.transform)}");
                     }
                 }
+                foreach (var source in root.GetComponentsInChildren<AudioSource>())
+                {
+                    var group = source.outputAudioMixerGroup != null ? source.outputAudioMixerGroup.name : "Master";
+                    audio.AddRange(AudioOutput.Playing(source).Select(p =>
+                        string.Format(CultureInfo.InvariantCulture, "  {0}: {1} ({2}, volume {3:0.00})", PathOf(source.transform), p.clip.name, group, p.volume)));
+                }
             }
             Console.WriteLine("Screen texts:");
             texts.ForEach(Console.WriteLine);
             Console.WriteLine("Buttons:");
             buttons.ForEach(Console.WriteLine);
+            Console.WriteLine("Audio:");
+            audio.ForEach(Console.WriteLine);
         }
 
         static string PathOf(Transform transform)

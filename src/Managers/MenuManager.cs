@@ -17,8 +17,8 @@ namespace Managers {
         public MenuController MainMenuController => _mainMenuController;
 
         public void SwitchToMainMenu() {
-            _mainMenuController.TurnOn();
             _inGameMenuController.TurnOff();
+            _mainMenuController.TurnOn();
         }
 
         /// <summary>

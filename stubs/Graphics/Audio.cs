@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixer/AudioMixerGroup (Unity engine): source settings kept; no sound is made.
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixer/AudioMixerGroup (Unity engine): source settings kept; no sound is made,
+// but a source knows what it plays: its clip from Play until Pause or Stop (or the clip's end, unless it loops), and each one-shot until
+// its clip's length has passed, on unscaled time. UnityStandIn.AudioOutput lets the host read it.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -42,13 +45,46 @@ namespace UnityEngine
         public AudioMixerGroup outputAudioMixerGroup { get => m_OutputAudioMixerGroup; set => m_OutputAudioMixerGroup = value; }
         public float time { get; set; }
 
-        public void Play() { }
-        public void Pause() { }
-        public void UnPause() { }
-        public void Stop() => time = 0f;
+        bool m_Playing;
+        bool m_Paused;
+        float m_StartedAt;
+        readonly List<(AudioClip clip, float volumeScale, float end)> m_OneShots = new List<(AudioClip, float, float)>();
+
+        public bool isPlaying => Playing().Any();
+
+        public void Play()
+        {
+            m_Playing = true;
+            m_Paused = false;
+            m_StartedAt = Time.unscaledTime;
+        }
+
+        public void Pause() => m_Paused = m_Playing;
+        public void UnPause() => m_Paused = false;
+
+        public void Stop()
+        {
+            time = 0f;
+            m_Playing = m_Paused = false;
+        }
 
         // A one-shot leaves the source's own clip and state alone.
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null)
+            {
+                m_OneShots.Add((clip, volumeScale, Time.unscaledTime + clip.length / Mathf.Max(pitch, 0.01f)));
+            }
+        }
+
+        // The clips heard from this source now, each with the level it plays at.
+        internal IEnumerable<(AudioClip clip, float volume)> Playing()
+        {
+            m_OneShots.RemoveAll(shot => Time.unscaledTime >= shot.end);
+            var clipOn = m_Playing && !m_Paused && m_Clip != null && (m_Loop || Time.unscaledTime < m_StartedAt + m_Clip.length / Mathf.Max(pitch, 0.01f));
+            var heard = m_OneShots.Select(shot => (shot.clip, m_Volume * shot.volumeScale));
+            return isActiveAndEnabled ? (clipOn ? heard.Prepend((m_Clip, m_Volume)) : heard).ToList() : new List<(AudioClip, float)>();
+        }
     }
 }
 
@@ -64,5 +100,16 @@ namespace UnityEngine.Audio
         [SerializeField] List<string> m_ExposedParameters = new List<string>();
 
         public bool SetFloat(string name, float value) => m_ExposedParameters.Contains(name);
+    }
+}
+
+namespace UnityStandIn
+{
+    using UnityEngine;
+
+    // Host hook: what a source is heard playing now, each clip with the level it plays at.
+    public static class AudioOutput
+    {
+        public static IEnumerable<(AudioClip clip, float volume)> Playing(AudioSource source) => source.Playing();
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents and the EventSystem with its host-fed raycast.
+// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents, EventTrigger (its pointer-enter entries) and the EventSystem with its host-fed raycast.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -66,6 +67,33 @@ namespace UnityEngine.EventSystems
                 Messages.Guard(() => functor(handler, eventData));
             }
             return handlers.Count > 0;
+        }
+    }
+
+    public enum EventTriggerType { PointerEnter = 0 }
+
+    // The inspector's event entries on an object: each entry's callback runs when its event reaches the object.
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler
+    {
+        [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerEnter;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        [SerializeField] List<Entry> m_Delegates = new List<Entry>();
+
+        public List<Entry> triggers { get => m_Delegates; set => m_Delegates = value; }
+
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            foreach (var entry in m_Delegates.Where(e => e.eventID == EventTriggerType.PointerEnter))
+            {
+                entry.callback.Invoke(eventData);
+            }
         }
     }
 

@@ -1,0 +1,49 @@
+// DungeonScene's tutorial steps, under "Tutorial" on the canvas, each a TutorialStep that registers itself with the
+// scene's TutorialManager, with its presentation: a panel, authored hidden, with its text, which plays one of two
+// chimes at random as it shows. "welcome" starts with a run and ends with its Got it button; "place_tile" depends on
+// it and ends when the player lays a tile. The common dialog's Skip all shows a hint while the pointer is over it.
+using System.Collections.Generic;
+using Sound;
+using Tutorial;
+using Tutorial.Conditions;
+using UI;
+using UnityEngine;
+using static Example.SceneBuilder;
+
+namespace Example
+{
+    static class TutorialSteps
+    {
+        public static void Build(Transform canvas)
+        {
+            var tutorial = Node("Tutorial", canvas);
+            var welcome = Step("Welcome", tutorial.transform, "welcome", "ui_tutorial_welcome", out var panel);
+            var ok = new TutorialConditionButton();
+            Set(ok, "_button", Button("Ok", panel, "ui_tutorial_ok"));
+            Set(welcome, "_completionConditions", new List<TutorialCondition> { ok });
+
+            var placeTile = Step("PlaceTile", tutorial.transform, "place_tile", "ui_tutorial_place_tile", out _);
+            Set(placeTile, "_dependencies", new List<TutorialStep> { welcome });
+            Set(placeTile, "_completionConditions", new List<TutorialCondition> { new TutorialConditionDungeonTilePlaced() });
+
+            var skipAll = canvas.Find("TutorialDialog/SkipAll");
+            var hint = Localized(Text("Hint", skipAll), "ui_tutorial_skip_all_hint").gameObject;
+            hint.SetActive(false);
+            Set(skipAll.gameObject.AddComponent<UIHoverHandler>(), "_objectToEnable", hint);
+        }
+
+        static TutorialStep Step(string name, Transform parent, string id, string textKey, out Transform panel)
+        {
+            var step = Node(name, parent, typeof(TutorialStep));
+            var presentation = Node("Presentation", step.transform, typeof(CanvasGroup), typeof(RandomAudioPlayer));
+            Localized(Text("Text", presentation.transform), textKey);
+            Set(Get<RandomAudioPlayer>(presentation), "_cues", new[] { DungeonAudio.Cue("HintChime", "Ui"), DungeonAudio.Cue("HintBell", "Ui") });
+            Set(Get<RandomAudioPlayer>(presentation), "_playOnEnable", true);
+            presentation.SetActive(false);
+            Set(Get<TutorialStep>(step), "_id", id);
+            Set(Get<TutorialStep>(step), "_presentationObject", presentation);
+            panel = presentation.transform;
+            return Get<TutorialStep>(step);
+        }
+    }
+}
