@@ -1,5 +1,5 @@
 // The host program: stands where the Unity player would. It registers the game's scenes, starts on the opening
-// scene, runs the frame loop at 60 frames a second and takes the player's input from standard input, one
+// scene (or the scene named by the first argument), runs the frame loop at 60 frames a second and takes the player's input from standard input, one
 // action a line.
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace Example
         // The VersionCheckConfig's two addresses name the version server's default port.
         const int DefaultVersionPort = 47817;
 
-        public static int Main()
+        public static int Main(string[] args)
         {
             Console.OutputEncoding = Encoding.UTF8;
             using var collector = StartTelemetryCollector();
@@ -35,7 +35,8 @@ namespace Example
             PlayerLoop.Initialize(typeof(Boot.OpeningSceneLoader).Assembly);
             SceneRegistry.Register("OpeningScene", OpeningScene.Build);
             SceneRegistry.Register("DungeonScene", DungeonScene.Build);
-            SceneRegistry.LoadFirst("OpeningScene");
+            SceneRegistry.Register("TowerSample", TowerSample.Build);
+            SceneRegistry.LoadFirst(args.Length > 0 ? args[0] : "OpeningScene");
             PlayerLoop.Step(FrameTime);
             string line;
             while (!PlayerLoop.QuitRequested && (line = Console.ReadLine()) != null)

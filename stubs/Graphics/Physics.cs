@@ -1,4 +1,6 @@
 // Stand-in for UnityEngine.Collider and its shapes, PhysicsMaterial, RaycastHit and Physics (Unity engine): collider values kept; with no geometry, a ray hits the colliders of the object the host says is under the pointer.
+// Trigger contacts: after each fixed step, colliders whose box and sphere shapes begin to overlap, one of them a
+// trigger, send OnTriggerEnter (the stand-in has no rigidbodies, so no rigidbody is asked for).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -23,6 +25,8 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
         [SerializeField] bool m_IsTrigger;
         [SerializeField] PhysicsMaterial m_Material;
+
+        public Collider() => UnityStandIn.Triggers.Add(this);
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
@@ -115,6 +119,80 @@ namespace UnityEngine
                 }
             }
             return hits.OrderBy(h => h.m_Distance).ToList();
+        }
+    }
+}
+
+namespace UnityStandIn
+{
+    // The physics step's trigger contacts: each pair of enabled colliders on active objects, one of them a trigger,
+    // whose world bounds (axis-aligned, from the box or sphere shape) begin to overlap sends OnTriggerEnter to the
+    // MonoBehaviours of both objects, each with the other's collider.
+    public static class Triggers
+    {
+        static readonly List<Collider> s_Colliders = new List<Collider>();
+        static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+        internal static void Add(Collider collider) => s_Colliders.Add(collider);
+
+        internal static void Simulate()
+        {
+            s_Colliders.RemoveAll(c => c.m_Destroyed);
+            var live = s_Colliders.Where(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy).ToList();
+            var touching = new HashSet<(Collider, Collider)>();
+            var entered = new List<(Collider, Collider)>();
+            for (var i = 0; i < live.Count; i++)
+            {
+                for (var j = i + 1; j < live.Count; j++)
+                {
+                    var pair = (live[i], live[j]);
+                    if ((live[i].isTrigger || live[j].isTrigger) && Overlap(live[i], live[j]) && touching.Add(pair) && !s_Touching.Contains(pair))
+                    {
+                        entered.Add(pair);
+                    }
+                }
+            }
+            s_Touching = touching;
+            foreach (var (a, b) in entered)
+            {
+                Send(a, b);
+                Send(b, a);
+            }
+        }
+
+        static void Send(Collider to, Collider other)
+        {
+            if (to && other)
+            {
+                foreach (var behaviour in to.GetComponents<MonoBehaviour>())
+                {
+                    Messages.Call(behaviour, "OnTriggerEnter", other);
+                }
+            }
+        }
+
+        static bool Overlap(Collider a, Collider b)
+        {
+            var (centreA, halfA) = Shape(a);
+            var (centreB, halfB) = Shape(b);
+            return Mathf.Abs(centreA.x - centreB.x) <= halfA.x + halfB.x && Mathf.Abs(centreA.y - centreB.y) <= halfA.y + halfB.y &&
+                Mathf.Abs(centreA.z - centreB.z) <= halfA.z + halfB.z;
+        }
+
+        static (Vector3 centre, Vector3 half) Shape(Collider collider)
+        {
+            var t = collider.transform;
+            var scale = t.lossyScale;
+            scale = new Vector3(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
+            switch (collider)
+            {
+                case BoxCollider box:
+                    return (t.TransformPoint(box.center), Vector3.Scale(box.size * 0.5f, scale));
+                case SphereCollider sphere:
+                    return (t.TransformPoint(sphere.center), Vector3.one * (sphere.radius * Mathf.Max(scale.x, Mathf.Max(scale.y, scale.z))));
+                default:
+                    return (t.position, Vector3.zero);
+            }
         }
     }
 }

@@ -97,6 +97,7 @@ namespace UnityStandIn
             {
                 s_FixedAccumulator -= FixedDeltaTime;
                 CallAll("FixedUpdate");
+                Triggers.Simulate();
             }
             s_FixedAccumulator = Math.Min(s_FixedAccumulator, FixedDeltaTime);
             CallAll("Update");
@@ -315,15 +316,15 @@ namespace UnityStandIn
         public static int ExecutionOrder(Object target) =>
             target.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
-        // A message with one parameter gets its default value.
-        public static object Call(Object target, string name)
+        // A message with one parameter gets the argument given, else its default value.
+        public static object Call(Object target, string name, object argument = null)
         {
             var method = Find(target.GetType(), name);
             if (method == null)
             {
                 return null;
             }
-            var callArgs = method.GetParameters().Length == 0 ? null : new object[] { null };
+            var callArgs = method.GetParameters().Length == 0 ? null : new object[] { argument };
             object result = null;
             Guard(() => result = method.Invoke(target, callArgs));
             return result;
