@@ -21,9 +21,12 @@ namespace Tests
         // More settings for the program, e.g. PROGRAM_TELEMETRY_PORT.
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
 
+        // The scene the program starts on, given as its first argument; none for the opening scene.
+        public string Scene { get; set; } = "";
+
         public string Play(params string[] lines)
         {
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " " + Scene)
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
