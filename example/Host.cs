@@ -1,6 +1,6 @@
 // The host program: stands where the Unity player would. It registers the game's scenes, starts on the opening
-// scene (or the scene named by the first argument), runs the frame loop at 60 frames a second and takes the player's input from standard input, one
-// action a line.
+// scene (or the scene its first argument names), runs the frame loop at 60 frames a second and takes the player's
+// input from standard input, one action a line.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
