@@ -38,6 +38,7 @@ namespace Example
 
             var main = Menu("MainMenu", canvas.transform, "Hub", out var hub);
             BuildGuildInfo(hub.transform);
+            HubTabs.Build(canvas.transform, main, Get<Page>(hub));
 
             Set(menus, "_rootMenuController", root);
             Set(menus, "_mainMenuController", main);
