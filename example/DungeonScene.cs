@@ -46,6 +46,7 @@ namespace Example
             var events = Root("EventSystem", typeof(EventSystem));
             var game = BuildGame();
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
+            MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));

@@ -242,7 +242,7 @@ namespace Example
             {
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
                 {
-                    if (!string.IsNullOrWhiteSpace(text.text))
+                    if (text.enabled && !string.IsNullOrWhiteSpace(text.text))
                     {
                         texts.Add($"  {PathOf(text.transform)}: {text.text.Replace("\n", " / ")}");
                     }

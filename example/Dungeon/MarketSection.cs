@@ -1,0 +1,57 @@
+// The hub's market: its tab and page (MarketSectionController opens the section, so the stock is rolled from the
+// market's loot table when it is due), the guild's gold, the restock countdown, the stock panel whose slots buy
+// through the quantity dialog, and beside it the guild vault's panel whose slots sell. Both panels spawn their
+// slots from the inventory slot prefab. Also the MarketManager's loot table, currency icon and trade sound.
+using Inventory;
+using Market;
+using Player;
+using Sound;
+using UI;
+using UI.Inventory;
+using UnityEngine;
+using static Example.SceneBuilder;
+using Assets = UnityStandIn.Assets;
+
+namespace Example
+{
+    static class MarketSection
+    {
+        public static void Build(GameObject game, GameObject canvas)
+        {
+            var market = game.GetComponentInChildren<MarketManager>(true);
+            Set(market, "_stockLootTable", Assets.Load<Loot.LootTable>("Assets/Market/MarketStockTable.json"));
+            Set(market, "_currencyIcon", Assets.Load<Sprite>("Assets/UI/Icons/GoldCoin.png"));
+            Set(market, "_transactionCompletedCue", new SoundCue { Clip = Assets.Load<AudioClip>("Assets/Audio/Trade.wav") });
+
+            var page = HubTabs.Add(canvas.transform, "Market", "ui_hub_tab_market");
+            page.AddComponent<MarketSectionController>();
+
+            var gold = Node("Gold", page.transform, typeof(AccountDataWidget));
+            Localized(Text("Label", gold.transform), "ui_market_gold");
+            Set(Get<AccountDataWidget>(gold), "_text", Text("Value", gold.transform));
+            Set(Get<AccountDataWidget>(gold), "_field", AccountDataField.Gold);
+
+            var countdown = Node("Restock", page.transform, typeof(MarketRestockCountdownView));
+            Set(Get<MarketRestockCountdownView>(countdown), "_text", Text("Text", countdown.transform));
+
+            var stock = game.transform.Find("Market/Stock").GetComponent<ItemContainer>();
+            Panel<MarketBuyInteractionController>("Stock", page.transform, stock, "ui_market_stock");
+            var vault = game.transform.Find("Guild/Vault").GetComponent<ItemContainer>();
+            Panel<MarketSellInteractionController>("Vault", page.transform, vault, "ui_market_vault");
+        }
+
+        // An inventory panel over a container, with its title; a click on a slot goes to the market side T.
+        static void Panel<T>(string name, Transform page, ItemContainer container, string titleKey) where T : MarketInteractionControllerBase
+        {
+            var panel = Node(name, page, typeof(T), typeof(InventoryController));
+            Localized(Text("Title", panel.transform), titleKey);
+            var slots = Node("Slots", panel.transform);
+            var inventory = Get<InventoryController>(panel);
+            Set(inventory, "_itemContainer", container);
+            Set(inventory, "_slotClickHandlerObject", Get<T>(panel));
+            Set(inventory, "_slotPrefab", Assets.Load<GameObject>("Assets/UI/Inventory/InventorySlot.json"));
+            Set(inventory, "_slotArea", (RectTransform)slots.transform);
+            Set(inventory, "_slotAreaContainer", (RectTransform)panel.transform);
+        }
+    }
+}
