@@ -46,6 +46,7 @@ namespace Example
             var events = Root("EventSystem", typeof(EventSystem));
             var game = BuildGame();
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
+            Tooltips.Build(canvas);
             MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
 
