@@ -2,7 +2,7 @@
 // root with GlobalManager and the services it serializes (campaign bootstrap, context and account, localization,
 // guild, market, alchemy, experience, characters, settings, sound, tutorial, version check, telemetry, run
 // snapshots, menus), the canvas with the menu trees and the dialogs (Dungeon/DungeonCanvas.cs), and the board
-// with the run's objects (Dungeon/DungeonBoard.cs).
+// with the run's objects (Dungeon/DungeonBoard.cs) and the end of a run (Dungeon/RunEnd.cs).
 using System.Linq;
 using System.Reflection;
 using Campaigns;
@@ -47,6 +47,7 @@ namespace Example
             var game = BuildGame();
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
             var board = DungeonBoard.Build(game, canvas, camera);
+            RunEnd.Build(game, canvas, board);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

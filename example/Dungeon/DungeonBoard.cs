@@ -1,5 +1,5 @@
 // DungeonScene's run: the "Board" root with the run services, the player, the game states and the two dungeons the
-// hub offers (the Crypt, a single board, and the Abyss, an infinite one that shifts south), and under "Dungeon" (the
+// hub offers (the Crypt, a dungeon of floors, and the Abyss, an infinite one that shifts south), and under "Dungeon" (the
 // GameManager's dungeon scene, shown while a run is on) the board, the decks, the hand and the HUD. The hub's explore
 // entries and the in-game menu's save-and-leave entry are put on the canvas pages built by DungeonCanvas.
 using System;
@@ -94,7 +94,7 @@ namespace Example
             Set(gameManager, "_gameObjectiveSystem", Get<GameObjectiveSystem>(services));
 
             var restore = BuildStates(board.transform, winPanel, depthPanel, defeatPanel, out var cryptStates, out var abyssStates);
-            var crypt = BuildSetup("Crypt", board.transform, "crypt", GameModeEnum.SINGLE, "Assets/Dungeon/CryptBoard.json", cryptStates,
+            var crypt = BuildSetup("Crypt", board.transform, "crypt", GameModeEnum.FLOORS, "Assets/Dungeon/CryptBoard.json", cryptStates,
                 Get<DungeonTileset>(tileset), typeof(GameObjectiveExploreTile));
             var abyss = BuildSetup("Abyss", board.transform, "abyss", GameModeEnum.INFINITE, "Assets/Dungeon/AbyssBoard.json", abyssStates,
                 Get<DungeonTileset>(tileset), typeof(GameObjectiveOccupiedFirstRows));
@@ -204,7 +204,7 @@ namespace Example
             return restore;
         }
 
-        static T State<T>(string name, GameObject states, GamePhaseEnum phase) where T : GameState
+        internal static T State<T>(string name, GameObject states, GamePhaseEnum phase) where T : GameState
         {
             var state = Node(name, states.transform, typeof(T));
             Set(Get<T>(state), "_gamePhase", phase);
@@ -218,7 +218,7 @@ namespace Example
         }
 
         // A panel state shows its panel for two seconds, then goes on.
-        static void Panel(GameStateOpenPanel state, GameObject panel, GameState next)
+        internal static void Panel(GameStateOpenPanel state, GameObject panel, GameState next)
         {
             Set(state, "_statePanel", panel);
             Set(state, "_nextState", next);
