@@ -7,8 +7,8 @@ namespace Tests
 {
     // A run, from the hub of a campaign the program opens at its start: the Crypt, a 5 x 5 board whose start tile
     // stands at (1, 0) with its entrance open to the north, and whose dungeon deck deals corridor cards. A corridor's
-    // hall opens east, an alcove hangs on the hall, and a cell behind a wall opens west; turned a quarter once, the hall
-    // opens south. The run is read from what the game shows and from the run snapshot it saves at each turn and on quit.
+    // hall opens north and east, an alcove hangs on the hall, and a cell behind a wall opens west; turned a quarter once,
+    // the hall opens east and south. The run is read from what the game shows and from the run snapshot it saves at each turn and on quit.
     public class RunTests
     {
         [Fact]

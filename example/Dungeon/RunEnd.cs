@@ -33,7 +33,7 @@ namespace Example
 
             // A run earns experience for each tile it explores, and half as much again when it is won.
             var experience = game.GetComponentInChildren<ExperienceManager>(true);
-            experience._experiencePerExploredTile = 10;
+            experience._experiencePerExploredTile = 20;
             experience._experiencePerDungeonCompletionBonusPerc = 50;
         }
 

@@ -1,0 +1,148 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    // The end of a run (see RunTests for the Crypt and its corridor, whose hall opens north and east, and BoardTests for
+    // the Abyss). The Crypt has two floors; four corridors laid from the entrance reach its vault at (3, 3): at (1, 1)
+    // turned once, (2, 1) turned thrice, (2, 2) turned once and (3, 2) turned thrice. The Abyss asks to fill its first
+    // row and to keep a starting room; every second shift takes it a level deeper. A run earns 20 experience a tile
+    // explored, and half as much again when won.
+    public class RunEndTests
+    {
+        const string Summary = "Canvas/InGameMenu/Summary/";
+        const string Hub = "Canvas/MainMenu/Hub/";
+
+        static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3) }
+            .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "wait 3" }).ToArray();
+
+        static readonly string[] Leave = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1" };
+
+        static readonly string[] BackToTheGuild = { "screen", "click " + Summary + "ToGuild", "wait 1", "screen" };
+
+        static JsonElement Account(Player player)
+        {
+            var file = Directory.GetFiles(Path.Combine(player.DataPath, "campaigns"), "accountData.json", SearchOption.AllDirectories);
+            return JsonDocument.Parse(File.ReadAllText(Assert.Single(file))).RootElement;
+        }
+
+        static int Property(JsonElement account, string key) =>
+            account.GetProperty("Properties").EnumerateArray().Single(p => p.GetProperty("Key").GetString() == key).GetProperty("Value").GetInt32();
+
+        static string SummaryScreen(string output) => output.Substring(output.LastIndexOf("Screen texts:", output.LastIndexOf(Summary + "ToGuild/Label")));
+
+        [Fact]
+        public void CryptPlayedToTheVaultOnBothFloorsEndsInVictoryAndBanksIntoTheGuild()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "screen" }).Concat(ToTheVault).Concat(BackToTheGuild).ToArray());
+
+            // The first floor's victory leads down: the board is built anew at level 2 with its objective renewed.
+            var floor2 = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("GAME CONTEXT : Incrementing dungeon level to 2")));
+            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2/2", floor2);
+            Assert.Contains("Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)/Text: Reach the vault", floor2);
+            Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", floor2);
+            Assert.Equal(2, output.Split("DungeonBoardController : Found 1 starting rooms").Length - 1);
+
+            var summary = SummaryScreen(output);
+            Assert.Contains(Summary + "Outcome/Text: Victory", summary);
+            // 9 tiles explored over both floors: 180 experience, and 90 for the victory.
+            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 270", summary);
+            Assert.Contains(Summary + "TotalTilePlaced/Value: 8", summary);
+            Assert.Contains(Summary + "ExploredFloors/Value: 2", summary);
+
+            // The guild had 30 of the 250 experience its level 2 needs: it reaches level 3 with 50 over.
+            var hub = Run.LastScreen(output);
+            Assert.Contains(Hub + "GuildXp/Current: 50", hub);
+            Assert.Contains(Hub + "Crypt/Floors/Value: 2/2", hub);
+            Assert.Contains(Hub + "Crypt/New/Explore", hub);
+            var account = Account(player);
+            Assert.Equal(3, account.GetProperty("GuildLevel").GetInt32());
+            Assert.Equal(50, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(1, Property(account, "exploration_crypt_victory"));
+            Assert.Equal(2, Property(account, "exploration_crypt_maxLevel"));
+        }
+
+        [Fact]
+        public void AbyssRowFilledShiftsTheDungeonAndLeavingRetreatsWithTheDepthRecorded()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Abyss", Run.PlayCorridor(turns: 1).Concat(new[] { "wait 3", "screen" })
+                .Concat(Leave).Concat(BackToTheGuild).ToArray());
+
+            var run = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("INFINITE DUNGEON LEVEL CONTROLLER")));
+            Assert.Contains("Board/Dungeon/HUD/DepthMode/Depth/Value: 2", run);
+            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2", run);
+            Assert.Contains("Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)[2]/Text: Keep a way in", run);
+
+            Assert.Contains(Summary + "Outcome/Text: Retreat", SummaryScreen(output));
+            Assert.Contains(Hub + "Abyss/Depth/Value: 2", Run.LastScreen(output));
+            var account = Account(player);
+            Assert.Equal(1, account.GetProperty("TotalGamesRetreated").GetInt32());
+            // One tile explored, no bonus: 20 experience banked.
+            Assert.Equal(50, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(2, Property(account, "exploration_abyss_maxDeep"));
+        }
+
+        [Fact]
+        public void AbyssShiftThatLeavesNoStartingRoomEndsInDefeat()
+        {
+            using var player = new Player();
+            // Unturned, the corridor fills the first row but opens neither north nor south of it: after the shift no
+            // room leads in.
+            var output = Run.Start(player, "Abyss", Run.PlayCorridor(turns: 0).Concat(new[] { "wait 2.5", "screen", "wait 2" })
+                .Concat(BackToTheGuild).ToArray());
+
+            Assert.Contains("Board/Dungeon/HUD/DefeatPanel/Text: Defeat", output);
+            Assert.Contains(Summary + "Outcome/Text: Defeat", SummaryScreen(output));
+            var account = Account(player);
+            Assert.Equal(1, account.GetProperty("TotalGamesLost").GetInt32());
+            Assert.Equal(0, account.GetProperty("TotalGamesRetreated").GetInt32());
+            Assert.False(account.GetProperty("Properties").EnumerateArray().Any(p => p.GetProperty("Key").GetString() == "exploration_abyss_victory"));
+        }
+
+        [Fact]
+        public void SavedRunIsContinuedFromTheHubAtTheSameTurnBoardAndHand()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
+            {
+                "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1",
+                "click " + Hub + "Crypt/Saved/Continue", "wait 1", "screen",
+            }).ToArray());
+
+            Assert.Contains("RUN_SNAPSHOT_RESTORE : Restored run at dungeon level 1, turn 1, 3 tiles", output);
+            var before = output.Substring(output.IndexOf("Screen texts:"), output.LastIndexOf("Screen texts:") - output.IndexOf("Screen texts:"));
+            var after = Run.LastScreen(output);
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", after);
+            Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)[3]/Name: Firebolt", after);
+            Assert.DoesNotContain("CombatSpellCard(Clone)[4]", after);
+            Assert.Equal(Lines(before, "Board/Dungeon/"), Lines(after, "Board/Dungeon/"));
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,1", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
+        }
+
+        [Fact]
+        public void SavingWhileTheFloorPanelShowsIsRefusedAndTheRunGoesOn()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", ToTheVault.Take(ToTheVault.Length - 1).Concat(new[]
+            {
+                "click Canvas/InGameMenu/Run/Pause", "wait 0.2", "screen", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 3", "screen",
+            }).ToArray());
+
+            // Between floors the run cannot be saved: the entry is greyed and a click on it does nothing.
+            var paused = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("Floor cleared")));
+            Assert.Contains("Canvas/InGameMenu/Pause/SaveAndExit/Label: Save and exit", paused);
+            Assert.DoesNotContain("  Canvas/InGameMenu/Pause/SaveAndExit\n", paused.Substring(paused.IndexOf("Buttons:")));
+            Assert.Contains("  Canvas/InGameMenu/Pause/Leave\n", paused);
+            var screen = Run.LastScreen(output);
+            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2/2", screen);
+            Assert.DoesNotContain("Canvas/MainMenu", screen);
+        }
+
+        static string[] Lines(string screen, string prefix) => screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(prefix)).ToArray();
+    }
+}
