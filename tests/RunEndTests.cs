@@ -143,6 +143,21 @@ namespace Tests
             Assert.DoesNotContain("Canvas/MainMenu", screen);
         }
 
+        [Fact]
+        public void EndedRunIsReportedToTelemetryWhenConsentIsGiven()
+        {
+            using var player = new Player();
+            Run.StartAnswering("Agree", player, "Crypt", Leave.Concat(new[] { "wait 1" }).ToArray());
+
+            var run = Directory.GetFiles(player.ReceivedPath, "*.json").Select(f => JsonDocument.Parse(File.ReadAllText(f)).RootElement)
+                .Single(p => p.GetProperty("payload_type").GetString() == "run").GetProperty("run");
+            Assert.Equal("retreat", run.GetProperty("outcome").GetString());
+            Assert.Equal("FLOORS", run.GetProperty("mode").GetString());
+            Assert.Equal("crypt", run.GetProperty("dungeon_id").GetString());
+            Assert.Equal(1, run.GetProperty("dungeon_level").GetInt32());
+            Assert.Equal(new[] { "FIREBOLT" }, run.GetProperty("deck").EnumerateArray().Select(c => c.GetString()));
+        }
+
         static string[] Lines(string screen, string prefix) => screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(prefix)).ToArray();
     }
 }
