@@ -61,6 +61,7 @@ namespace Tests
             var account = Account(player);
             Assert.Equal(3, account.GetProperty("GuildLevel").GetInt32());
             Assert.Equal(50, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(400, account.GetProperty("SpendableXp").GetInt32());
             Assert.Equal(1, Property(account, "exploration_crypt_victory"));
             Assert.Equal(2, Property(account, "exploration_crypt_maxLevel"));
         }
