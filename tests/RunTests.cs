@@ -7,8 +7,8 @@ namespace Tests
 {
     // A run, from the hub of a campaign the program opens at its start: the Crypt, a 5 x 5 board whose start tile
     // stands at (1, 0) with its entrance open to the north, and whose dungeon deck deals corridor cards. A corridor's
-    // hall opens east, an alcove hangs on the hall, and a cell behind a wall opens west; turned a quarter once, the hall
-    // opens south. The run is read from what the game shows and from the run snapshot it saves at each turn and on quit.
+    // hall opens north and east, an alcove hangs on the hall, and a cell behind a wall opens west; turned a quarter once,
+    // the hall opens east and south. The run is read from what the game shows and from the run snapshot it saves at each turn and on quit.
     public class RunTests
     {
         [Fact]
@@ -85,13 +85,16 @@ namespace Tests
     // continued, and the dungeon's Explore on the hub.
     static class Run
     {
-        public static string Start(Player player, string dungeon, params string[] lines)
+        public static string Start(Player player, string dungeon, params string[] lines) => StartAnswering("Decline", player, dungeon, lines);
+
+        // The same, with the telemetry consent answered so (Agree or Decline).
+        public static string StartAnswering(string consent, Player player, string dungeon, params string[] lines)
         {
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}");
             return player.Play(new[]
             {
-                "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Continue", "wait 1",
+                "wait 3", "click Canvas/TelemetryConsentDialog/" + consent, "click Canvas/RootMenu/Entries/Continue", "wait 1",
                 $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1",
             }.Concat(lines).ToArray());
         }
