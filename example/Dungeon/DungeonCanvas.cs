@@ -23,6 +23,7 @@ namespace Example
         {
             var canvas = Root("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster));
             BuildBackground(canvas.transform);
+            SettingsPage.BuildCanvas(canvas);
 
             var root = Menu("RootMenu", canvas.transform, "Entries", out var entries);
             // The entries step aside while a page is pushed over them, and come back when it is popped.
@@ -35,10 +36,12 @@ namespace Example
             Set(rootMenu, "_newCampaignButton", Button("NewCampaign", entries.transform, "ui_new_campaign"));
             Set(rootMenu, "_loadCampaignButton", Button("LoadCampaign", entries.transform, "ui_load_campaign"));
             Set(rootMenu, "_campaignList", BuildCampaignList(root, rootMenu));
+            SettingsPage.BuildRootEntries(root, rootMenu, entries.transform);
 
             var main = Menu("MainMenu", canvas.transform, "Hub", out var hub);
             BuildGuildInfo(hub.transform);
             HubTabs.Build(canvas.transform, main, Get<Page>(hub));
+            SettingsPage.BuildHubEntry(main, hub.transform);
 
             Set(menus, "_rootMenuController", root);
             Set(menus, "_mainMenuController", main);

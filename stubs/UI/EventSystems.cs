@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents, EventTrigger (its pointer-enter entries) and the EventSystem with its host-fed raycast.
+// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents, EventTrigger (its pointer-enter entries) and the EventSystem with its host-fed raycast and the arrow keys' Move on the selected object.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +18,9 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+
+    public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
 
     public class BaseEventData
     {
@@ -32,6 +35,13 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
+    }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) { }
+
+        public MoveDirection moveDir { get; set; }
     }
 
     public struct RaycastResult
@@ -52,6 +62,7 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, e) => h.OnPointerExit((PointerEventData)e);
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
+        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, e) => h.OnMove((AxisEventData)e);
 
         // Calls the function on every active and enabled component of target implementing T; true when there was one.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -137,6 +148,17 @@ namespace UnityEngine.EventSystems
                 {
                     s.OnSelected();
                 }
+            }
+        }
+
+        // The arrow keys move the selected object, as the UI input module's Move action does.
+        void Update()
+        {
+            var keyboard = InputSystem.Keyboard.current;
+            var direction = new[] { "leftArrow", "upArrow", "rightArrow", "downArrow" }.ToList().FindIndex(k => keyboard.Key(k).wasPressedThisFrame);
+            if (m_CurrentSelected != null && direction >= 0)
+            {
+                ExecuteEvents.Execute(m_CurrentSelected, new AxisEventData(this) { moveDir = (MoveDirection)direction }, ExecuteEvents.moveHandler);
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable, Button, Toggle, Slider, Scrollbar and InputField (Unity UI package): interactable state and value logic; clicks arrive through ExecuteEvents.
+// Stand-in for UnityEngine.UI.Selectable, Button, Toggle, Slider, Scrollbar and InputField (Unity UI package): interactable state and value logic; clicks and moves arrive through ExecuteEvents.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -101,7 +101,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IMoveHandler
     {
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
@@ -117,6 +117,16 @@ namespace UnityEngine.UI
         public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        // Left and right step a tenth of the range (one for whole numbers), as a left-to-right slider does.
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            var step = m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f;
+            if (IsInteractable() && (eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Right))
+            {
+                Set(m_Value + (eventData.moveDir == MoveDirection.Left ? -step : step), true);
+            }
+        }
 
         void Set(float input, bool notify)
         {
