@@ -64,8 +64,9 @@ namespace Example
             }
 
             var navigation = Get<SettingsPageNavigation>(page);
-            Button("Credits", page.transform, "ui_credits").onClick.AddListener(navigation.OpenCredits);
-            Button("Back", page.transform, "ui_back").onClick.AddListener(navigation.Back);
+            var buttons = Node("Navigation", page.transform);
+            Button("Credits", buttons.transform, "ui_credits").onClick.AddListener(navigation.OpenCredits);
+            Button("Back", buttons.transform, "ui_back").onClick.AddListener(navigation.Back);
             Set(navigation, "_creditsPage", Credits(page.transform));
             return Get<Page>(page);
         }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Localization.Settings (Unity Localization package): locale selection, initialization and
 // the string database, reading its data from JSON files under Assets/Localization/:
-//   <TableCollectionName>_<localeCode>.json  one string table of one locale: {"entries": {"KEY": "text", ...}};
+//   <TableCollectionName>_<localeCode>.json  one string table of one locale: {"entries": {"KEY": "text", ...}}, and
+//                                            "plain": ["KEY", ...] for the entries that are not smart strings;
 //                                            the locale codes found among these files are the available locales
 //                                            ("en" when there are none), e.g. UI_Texts_en.json and UI_Texts_it.json.
 //   Variables.json                           the persistent variable groups of the smart formatter:
@@ -146,11 +147,12 @@ namespace UnityEngine.Localization.Settings
             table.m_LocaleIdentifier = locale.Identifier;
             using (var document = LocalizationSettings.ReadJson(path))
             {
+                var plain = document.RootElement.TryGetProperty("plain", out var keys) ? keys.EnumerateArray().Select(k => k.GetString()).ToList() : new List<string>();
                 if (document.RootElement.TryGetProperty("entries", out var entries))
                 {
                     foreach (var entry in entries.EnumerateObject())
                     {
-                        table.AddEntry(entry.Name, entry.Value.ValueKind == JsonValueKind.String ? entry.Value.GetString() : entry.Value.GetRawText());
+                        table.AddEntry(entry.Name, entry.Value.ValueKind == JsonValueKind.String ? entry.Value.GetString() : entry.Value.GetRawText(), !plain.Contains(entry.Name));
                     }
                 }
             }

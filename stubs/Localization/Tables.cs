@@ -26,29 +26,31 @@ namespace UnityEngine.Localization.Tables
         // Null when the table has no entry for the key.
         public TEntry GetEntry(string key) => key != null && m_Entries.TryGetValue(key, out var entry) ? entry : null;
 
-        internal void AddEntry(string key, string value) => m_Entries[key] = CreateEntry(key, value);
+        internal void AddEntry(string key, string value, bool smart) => m_Entries[key] = CreateEntry(key, value, smart);
 
-        internal abstract TEntry CreateEntry(string key, string value);
+        internal abstract TEntry CreateEntry(string key, string value, bool smart);
     }
 
     public class StringTable : DetailedLocalizationTable<StringTableEntry>
     {
-        internal override StringTableEntry CreateEntry(string key, string value) => new StringTableEntry(this, value);
+        internal override StringTableEntry CreateEntry(string key, string value, bool smart) => new StringTableEntry(this, value, smart);
     }
 
     public class StringTableEntry
     {
         readonly StringTable m_Table;
         readonly string m_Value;
+        readonly bool m_Smart;
 
-        internal StringTableEntry(StringTable table, string value)
+        internal StringTableEntry(StringTable table, string value, bool smart)
         {
             m_Table = table;
             m_Value = value ?? "";
+            m_Smart = smart;
         }
 
-        // The text smart-formatted with the string database's formatter, numbers in the table's culture.
-        public string GetLocalizedString() =>
+        // A smart string formatted with the string database's formatter, numbers in the table's culture; another as written.
+        public string GetLocalizedString() => !m_Smart ? m_Value :
             LocalizationSettings.StringDatabase.SmartFormatter.Format(m_Table.m_LocaleIdentifier.CultureInfo ?? CultureInfo.InvariantCulture, m_Value, null);
     }
 }
