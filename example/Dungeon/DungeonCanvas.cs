@@ -1,7 +1,8 @@
 // DungeonScene's canvas: the background, the root menu tree (its entries page with Continue, New campaign and
 // Load campaign, and the campaign list page of slot rows), the main menu tree (the guild hub's first page with
-// its guild card), the in-game menu tree, the debug overlay, and the shared dialogs, whose controllers sit on
-// "Dialogs" and whose roots are the modal screens they show and hide.
+// its guild card), their settings pages (Dungeon/SettingsPage.cs), the in-game menu tree, the debug overlay,
+// and the shared dialogs, whose controllers sit on "Dialogs" and whose roots are the modal screens they show
+// and hide.
 using Managers;
 using TMPro;
 using UI;

@@ -10,6 +10,8 @@ using UI.RootMenu;
 using UI.SettingsPage;
 using UI.Tabs;
 using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using UnityStandIn;
 using static Example.SceneBuilder;
@@ -20,9 +22,11 @@ namespace Example
     {
         const string ChoiceListPath = "Assets/UI/Settings/SettingChoiceList.json";
 
-        // The canvas's scaler, which the UI scale setting resizes, and the manager of the page's tab group.
+        // The canvas's scaler, which the UI scale setting resizes, the manager of the page's tab group, and the
+        // project's render pipeline (its Graphics settings), a copy of which the graphics options change.
         public static void BuildCanvas(GameObject canvas)
         {
+            GraphicsSettings.defaultRenderPipeline = Assets.Load<UniversalRenderPipelineAsset>("Assets/Settings/UniversalRenderPipeline.json");
             var scaler = Get<CanvasScaler>(canvas);
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(1920f, 1080f);
