@@ -22,8 +22,8 @@ namespace Example
     {
         const string ChoiceListPath = "Assets/UI/Settings/SettingChoiceList.json";
 
-        // The canvas's scaler, which the UI scale setting resizes, the manager of the page's tab group, and the
-        // project's render pipeline (its Graphics settings), a copy of which the graphics options change.
+        // The canvas's scaler, which the UI scale setting resizes, and the project's render pipeline (its Graphics
+        // settings), a copy of which the graphics options change. The tab group's manager is HubTabs' TabManager.
         public static void BuildCanvas(GameObject canvas)
         {
             GraphicsSettings.defaultRenderPipeline = Assets.Load<UniversalRenderPipelineAsset>("Assets/Settings/UniversalRenderPipeline.json");
@@ -31,7 +31,6 @@ namespace Example
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(1920f, 1080f);
             canvas.AddComponent<CanvasScaleTarget>();
-            Node("TabManager", canvas.transform, typeof(TabManager));
         }
 
         // The root menu's entries below Load campaign, its settings page and its credits page.
