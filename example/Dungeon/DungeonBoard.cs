@@ -80,9 +80,7 @@ namespace Example
             Set(Get<PlayerDeckManager>(hand), "_cardHandLayout", Get<CardHandLayout>(hand));
             Set(Get<DeckOfCards>(hand), "_loopCards", true);
             var hud = BuildHud(dungeon.transform, out var winPanel, out var depthPanel, out var defeatPanel);
-            var combatPanel = Node("CombatPanel", hud.transform, typeof(CombatPanelController));
-            combatPanel.SetActive(false);
-            Set(Get<CombatController>(services), "_combatPanelController", Get<CombatPanelController>(combatPanel));
+            DungeonEncounters.Build(services, hud.transform);
             dungeon.SetActive(false);
 
             var gameManager = Get<GameManager>(services);

@@ -1,0 +1,36 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The encounters a run meets on the board (see RunTests for the Crypt and the corridor). Each corridor's hall holds a
+    // goblin (3 HP, no armour); the player starts with 10 HP and no weapons. An encounter is clicked on the board by
+    // pointing at it, pressing and releasing.
+    public class EncounterTests
+    {
+        const string Tiles = "Board/Dungeon/Table/Tiles/";
+        const string PlacedHall = Tiles + "Corridor(Clone)/Hall/Spawner/";
+
+        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 0.5" };
+
+        [Fact]
+        public void EngagingACreatureTradesBlowsAndTakesItOffTheBoard()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1)
+                .Concat(Click(PlacedHall + "EncounterCombat(Clone)")).Concat(new[] { "screen" })
+                .Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" }).ToArray());
+
+            var panel = Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:")));
+            Assert.Contains(PlacedHall + "EncounterCombat(Clone)/Goblin(Clone)/GoblinModel(Clone)/Label: Enemy 3", panel);
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Name/Text: Goblin", panel);
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 3", panel);
+            // The player strikes with no weapons for 0, the goblin strikes back for its 3 HP left, and the player ends it.
+            var after = Run.LastScreen(output);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", after);
+            Assert.DoesNotContain(PlacedHall + "EncounterCombat(Clone)/Goblin", after);
+            Assert.DoesNotContain("Board/Dungeon/HUD/CombatPanel", after);
+            Assert.Contains("COMBAT LOGIC : Goblin(Clone) (GameEntities.GameEntityCreature) has been defeated after counter-attack!", output);
+        }
+    }
+}
