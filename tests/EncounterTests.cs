@@ -4,12 +4,14 @@ using Xunit;
 namespace Tests
 {
     // The encounters a run meets on the board (see RunTests for the Crypt and the corridor). Each corridor's hall holds a
-    // goblin (3 HP, no armour); the player starts with 10 HP and no weapons. An encounter is clicked on the board by
-    // pointing at it, pressing and releasing.
+    // goblin (3 HP, no armour), its alcove a chest of two red crystals, and its cell spikes of level 2; the player starts
+    // with 10 HP and no weapons. An encounter is clicked on the board by pointing at it, pressing and releasing.
     public class EncounterTests
     {
         const string Tiles = "Board/Dungeon/Table/Tiles/";
         const string PlacedHall = Tiles + "Corridor(Clone)/Hall/Spawner/";
+        const string PlacedAlcove = Tiles + "Corridor(Clone)/Alcove/Spawner/";
+        static readonly string[] SaveAndExit = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" };
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 0.5" };
 
@@ -31,6 +33,30 @@ namespace Tests
             Assert.DoesNotContain(PlacedHall + "EncounterCombat(Clone)/Goblin", after);
             Assert.DoesNotContain("Board/Dungeon/HUD/CombatPanel", after);
             Assert.Contains("COMBAT LOGIC : Goblin(Clone) (GameEntities.GameEntityCreature) has been defeated after counter-attack!", output);
+        }
+    
+        [Fact]
+        public void PickingAChestPutsItsLootInTheRunBackpack()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1)
+                .Concat(Click(PlacedAlcove + "EncounterPickable(Clone)")).Concat(new[] { "screen" }).Concat(SaveAndExit).ToArray());
+
+            Assert.DoesNotContain(PlacedAlcove + "EncounterPickable(Clone)", Run.LastScreen(output));
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var slot = Assert.Single(snapshot.RootElement.GetProperty("Player").GetProperty("Inventory").EnumerateArray());
+            Assert.Equal(2000, slot.GetProperty("ItemId").GetInt32()); // ITEM_RED_CRYSTALS
+            Assert.Equal(2, slot.GetProperty("Quantity").GetInt32());
+        }
+
+        [Fact]
+        public void ExploringATrapsRoomSpringsItOnThePlayer()
+        {
+            using var player = new Player();
+            // Turned three quarters, the corridor's cell opens south onto the entrance, and the hall north.
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(new[] { "screen" }).ToArray());
+
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", Run.LastScreen(output));
         }
     }
 }
