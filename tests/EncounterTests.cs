@@ -4,8 +4,9 @@ using Xunit;
 namespace Tests
 {
     // The encounters a run meets on the board (see RunTests for the Crypt and the corridor). Each corridor's hall holds a
-    // goblin (3 HP, no armour), its alcove a chest of two red crystals, and its cell spikes of level 2; the player starts
-    // with 10 HP and no weapons. An encounter is clicked on the board by pointing at it, pressing and releasing.
+    // goblin (3 HP, no armour), its alcove a chest of two red crystals, and its cell spikes of level 2 behind a door on
+    // the cell's west side; the player starts with 10 HP and no weapons. An encounter is clicked on the board by pointing
+    // at it, pressing and releasing.
     public class EncounterTests
     {
         const string Tiles = "Board/Dungeon/Table/Tiles/";
@@ -50,13 +51,17 @@ namespace Tests
         }
 
         [Fact]
-        public void ExploringATrapsRoomSpringsItOnThePlayer()
+        public void OpeningADoorLetsExplorationOnIntoARoomWhoseTrapSpringsOnThePlayer()
         {
             using var player = new Player();
-            // Turned three quarters, the corridor's cell opens south onto the entrance, and the hall north.
-            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(new[] { "screen" }).ToArray());
+            // Turned three quarters, the corridor's cell opens south onto the entrance, through the door on that side.
+            var door = Tiles + "Corridor(Clone)/EncounterDoor(Clone)";
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(new[] { "screen" })
+                .Concat(Click(door)).Concat(new[] { "screen" }).ToArray());
 
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 10/10", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", Run.LastScreen(output));
+            Assert.Contains("ENCOUNTER CONTROLLER : Terminate - disable encounter EncounterDoor(Clone)", output);
         }
     }
 }
