@@ -17,6 +17,18 @@ namespace Tests
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 0.5" };
 
         [Fact]
+        public void TheBoardsTilesSpawnTheirEncountersAndTheDealtCardShowsThem()
+        {
+            using var player = new Player();
+            var screen = Run.LastScreen(Run.Start(player, "Crypt", "screen"));
+
+            // The vault's random spawner elects the goblin or, failing its roll, the golem (6 HP) as its guard.
+            Assert.Matches(@"Tiles/Goal\(Clone\)/Vault/Guard/EncounterGuard\(Clone\)/"
+                + @"(Goblin\(Clone\)/GoblinModel\(Clone\)/Label: Enemy 3|Golem\(Clone\)/GolemModel\(Clone\)/Label: Enemy 6)", screen);
+            Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Illustration/CreatureIcon(Clone)/Label: 3", screen);
+        }
+
+        [Fact]
         public void EngagingACreatureTradesBlowsAndTakesItOffTheBoard()
         {
             using var player = new Player();

@@ -189,7 +189,7 @@ namespace Example
             Next(cardTurn, placement, false);
             Set(cardTurn, "_turnSkippedState", objectives);
             Next(placement, exploration, false);
-            Set(blocked, "_clickOnVoidAction", blocked.gameObject.AddComponent<ActionNone>());
+            Set(blocked, "_clickOnVoidAction", blocked.gameObject.AddComponent<ActionShakeExplorationBlockingEncounters>());
             Set(end, "_final", true);
             Panel(defeat, defeatPanel, end);
             Panel(victory, winPanel, end);
