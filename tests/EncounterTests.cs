@@ -23,7 +23,7 @@ namespace Tests
             var screen = Run.LastScreen(Run.Start(player, "Crypt", "screen"));
 
             // The vault's random spawner elects the goblin or, failing its roll, the golem (6 HP) as its guard.
-            Assert.Matches(@"Tiles/Goal\(Clone\)/Vault/Guard/EncounterGuard\(Clone\)/"
+            Assert.Matches(@"Tiles/Goal\(Clone\)/Vault/Guard/EncounterCombat\(Clone\)/"
                 + @"(Goblin\(Clone\)/GoblinModel\(Clone\)/Label: Enemy 3|Golem\(Clone\)/GolemModel\(Clone\)/Label: Enemy 6)", screen);
             Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Illustration/CreatureIcon(Clone)/Label: 3", screen);
         }

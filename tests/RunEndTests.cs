@@ -120,7 +120,8 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", after);
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)[3]/Name: Firebolt", after);
             Assert.DoesNotContain("CombatSpellCard(Clone)[4]", after);
-            Assert.Equal(Lines(before, "Board/Dungeon/"), Lines(after, "Board/Dungeon/"));
+            // A restore builds the tiles in the snapshot's order, so their encounters stand in another order among the tiles.
+            Assert.Equal(Lines(before, "Board/Dungeon/").OrderBy(l => l), Lines(after, "Board/Dungeon/").OrderBy(l => l));
             using var snapshot = Run.Snapshot(player, "crypt");
             Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,1", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
         }
