@@ -35,7 +35,7 @@ namespace Example
     static class DungeonScene
     {
         // The string table collections LocalizationManager registers by key prefix.
-        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts" };
+        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts", "tooltip_Texts" };
 
         const string ItemRegistryPath = "Assets/Items/ItemRegistry.json";
 
@@ -50,6 +50,8 @@ namespace Example
             MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
+            AlchemySection.Build(game, canvas);
+            VaultSection.Build(game, canvas, board);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));
@@ -116,7 +118,7 @@ namespace Example
         }
 
         // An inventory: its controller over the container beside it, resolving items through the registry.
-        static T Inventory<T>(GameObject node, ItemRegistry items) where T : InventoryControllerLogic
+        internal static T Inventory<T>(GameObject node, ItemRegistry items) where T : InventoryControllerLogic
         {
             Set(Get<T>(node), "_itemContainer", Get<ItemContainer>(node));
             Set(Get<T>(node), "_itemRegistry", items);

@@ -2,6 +2,7 @@
 // market's loot table when it is due), the guild's gold, the restock countdown, the stock panel whose slots buy
 // through the quantity dialog, and beside it the guild vault's panel whose slots sell. Both panels spawn their
 // slots from the inventory slot prefab. Also the MarketManager's loot table, currency icon and trade sound.
+using System.Linq;
 using Inventory;
 using Market;
 using Player;
@@ -35,23 +36,25 @@ namespace Example
             Set(Get<MarketRestockCountdownView>(countdown), "_text", Text("Text", countdown.transform));
 
             var stock = game.transform.Find("Market/Stock").GetComponent<ItemContainer>();
-            Panel<MarketBuyInteractionController>("Stock", page.transform, stock, "ui_market_stock");
+            Panel("Stock", page.transform, stock, "ui_market_stock", typeof(MarketBuyInteractionController));
             var vault = game.transform.Find("Guild/Vault").GetComponent<ItemContainer>();
-            Panel<MarketSellInteractionController>("Vault", page.transform, vault, "ui_market_vault");
+            Panel("Vault", page.transform, vault, "ui_market_vault", typeof(MarketSellInteractionController));
         }
 
-        // An inventory panel over a container, with its title; a click on a slot goes to the market side T.
-        static void Panel<T>(string name, Transform page, ItemContainer container, string titleKey) where T : MarketInteractionControllerBase
+        // An inventory panel over a container, with its title and the handlers beside it; a click on a slot goes to the
+        // first handler (here the market side), none for a panel that only shows.
+        internal static GameObject Panel(string name, Transform page, ItemContainer container, string titleKey, params System.Type[] handlers)
         {
-            var panel = Node(name, page, typeof(T), typeof(InventoryController));
+            var panel = Node(name, page, handlers.Append(typeof(InventoryController)).ToArray());
             Localized(Text("Title", panel.transform), titleKey);
             var slots = Node("Slots", panel.transform);
             var inventory = Get<InventoryController>(panel);
             Set(inventory, "_itemContainer", container);
-            Set(inventory, "_slotClickHandlerObject", Get<T>(panel));
+            Set(inventory, "_slotClickHandlerObject", handlers.Length > 0 ? panel.GetComponent(handlers[0]) : null);
             Set(inventory, "_slotPrefab", Assets.Load<GameObject>("Assets/UI/Inventory/InventorySlot.json"));
             Set(inventory, "_slotArea", (RectTransform)slots.transform);
             Set(inventory, "_slotAreaContainer", (RectTransform)panel.transform);
+            return panel;
         }
     }
 }
