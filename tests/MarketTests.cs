@@ -39,7 +39,7 @@ namespace Tests
         static string Open(Player player, params string[] lines) => Open(player, "Decline", new[] { (Gold, 100), (TomePagesId, 2) }, lines);
 
         // The texts the screen printed last, by path.
-        static Dictionary<string, string> Screen(string output) => Run.LastScreen(output).Split('\n')
+        internal static Dictionary<string, string> Screen(string output) => Run.LastScreen(output).Split('\n')
             .Where(l => l.StartsWith("  ") && l.Contains(": ")).Select(l => l.Trim().Split(": ", 2)).ToDictionary(p => p[0], p => p[1]);
 
         // What a panel's slot shows: "quantity @ price" (a single item shows no quantity).
@@ -50,7 +50,7 @@ namespace Tests
         static string[] Slots(Dictionary<string, string> screen, string panel) => screen.Keys
             .Where(k => k.StartsWith(panel) && k.EndsWith("/Price")).Select(k => Slot(screen, k.Substring(0, k.Length - "/Price".Length))).ToArray();
 
-        static JsonElement Events(Player player, string action) => Directory.GetFiles(player.ReceivedPath, "*.json")
+        internal static JsonElement Events(Player player, string action) => Directory.GetFiles(player.ReceivedPath, "*.json")
             .SelectMany(f => JsonDocument.Parse(File.ReadAllText(f)).RootElement.GetProperty("events").EnumerateArray())
             .Single(e => e.GetProperty("action").GetString() == action);
 
@@ -60,7 +60,8 @@ namespace Tests
             using var player = new Player();
             var output = Open(player, "screen", "point " + Stock + Gems, "wait 1", "screen");
 
-            Assert.Contains("MARKET : Stock generated at guild level 2, 3 priced item(s), restock in 300s.", output);
+            // Prices are rolled for every priced item of the registry: the stock's three and four the alchemy and the vault use.
+            Assert.Contains("MARKET : Stock generated at guild level 2, 7 priced item(s), restock in 300s.", output);
             var screen = Screen(output.Substring(0, output.LastIndexOf("Screen texts:")));
             Assert.Equal(new[] { "5 @ 25", "3 @ 40", "10 @ 10" }, Slots(screen, Stock));
             Assert.Matches(@"^Restock in 0(5:00|4:5\d)$", screen[Market + "Restock/Text"]);

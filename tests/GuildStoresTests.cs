@@ -1,0 +1,106 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The guild's alchemy, vault, gear and mission backpack from the program's start: a campaign migrated from an old
+    // save whose vault holds what the test puts in it, the campaign continued and the hub's Alchemy or Vault tab opened.
+    // The recipes (Assets/Resources/Alchemy): red crystal dust, known from the start, 5 red crystals for 1 dust; gem
+    // powder, known once unlocked, 3 gems and 1 tome page for 2 powders. The artifacts: the action pendant (+1 action
+    // point) and the lifestone (+5 hit points); the gear holds one of each. The mission items: waygate stones, two at most
+    // in the backpack, which come back after a run; the iron passe-partout, one at most, which a run turns into 3 iron
+    // keys, used up with it. A right click on a vault slot equips or loads; on a gear or backpack slot, it takes back.
+    public class GuildStoresTests
+    {
+        const string Alchemy = "Canvas/MainMenu/Alchemy/";
+        const string Recipes = Alchemy + "Recipes/Slots/RecipeListSlot(Clone)";
+        const string Detail = Alchemy + "Detail/";
+        const string Tabs = "Canvas/MainMenu/Tabs/";
+        const string Vault = "Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)";
+        const string Gear = "Canvas/MainMenu/Vault/Gear/Slots/InventorySlot(Clone)";
+        const string Backpack = "Canvas/MainMenu/Vault/Backpack/Slots/InventorySlot(Clone)";
+        const string Tooltip = "Canvas/Tooltips/ItemTooltip/";
+        const int RedCrystals = 2000, Gems = 2002, TomePages = 2008, Waygate = 3000, PassePartout = 3001, Lifestone = 5000, Pendant = 5001;
+        const int GemPowderRecipe = 1001, LifestoneRecipe = 3000;
+
+        static readonly string[] Explore = { "click " + Tabs + "Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen" };
+        static readonly string[] Leave =
+        {
+            "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1",
+            "click Canvas/InGameMenu/Summary/ToGuild", "wait 1",
+        };
+
+        // The first session: the old save with that vault (slot by slot) and recipes, telemetry answered, the tab opened.
+        static string Open(Player player, string tab, int[] recipes, (int item, int quantity)[] vault, params string[] lines) =>
+            OpenAnswering("Decline", player, tab, recipes, vault, lines);
+
+        static string OpenAnswering(string consent, Player player, string tab, int[] recipes, (int item, int quantity)[] vault, string[] lines)
+        {
+            Directory.CreateDirectory(player.DataPath);
+            var slots = string.Join(", ", vault.Select((s, i) => $"{{\"SlotIndex\": {i}, \"ItemId\": {s.item}, \"Quantity\": {s.quantity}}}"));
+            File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), $"{{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30, " +
+                $"\"UnlockedRecipeIds\": [{string.Join(", ", recipes)}], \"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": [{slots}]}}]}}");
+            return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(Reopen(tab, lines)).ToArray());
+        }
+
+        static string[] Reopen(string tab, params string[] lines) =>
+            new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1", "click " + Tabs + tab, "wait 0.5" }.Concat(lines).ToArray();
+
+        // The lines that point at a slot and print the screen with its tooltip.
+        static string[] Look(string slot) => new[] { "point " + slot, "wait 1", "screen" };
+
+        // Each screen the output printed, as MarketTests.Screen reads one.
+        static System.Collections.Generic.Dictionary<string, string>[] Screens(string output) =>
+            output.Split("Screen texts:").Skip(1).Select(s => MarketTests.Screen("Screen texts:" + s)).ToArray();
+
+        [Fact]
+        public void CraftingARecipeWithItsIngredientsInTheVaultReplacesThemByTheOutcome()
+        {
+            using var player = new Player();
+            var output = OpenAnswering("Agree", player, "Alchemy", new[] { GemPowderRecipe }, new[] { (RedCrystals, 7) }, new[]
+            {
+                "screen", "click " + Recipes + "[2]", "wait 0.2", "screen", "click " + Detail + "Craft", "wait 0.2", "screen", "wait 1",
+            });
+
+            var screens = Screens(output);
+            // The unlocked recipe first, as saved, then the one known from the start.
+            Assert.Equal("<color=#FFFFFFFF>Gem powder</color>", screens[0][Recipes + "/Name"]);
+            Assert.Equal("<color=#FFFFFFFF>Red crystal dust</color>", screens[0][Recipes + "[2]/Name"]);
+            Assert.False(screens[0].ContainsKey(Detail + "Name"));
+            Assert.Equal("<color=#FFFFFFFF>Red crystals</color>", screens[1][Detail + "Costs/CostWidget(Clone)/Name"]);
+            Assert.Equal("7/5", screens[1][Detail + "Costs/CostWidget(Clone)/Quantity"]);
+            Assert.Equal("2/5", screens[2][Detail + "Costs/CostWidget(Clone)/Quantity"]);
+            var crafted = output.Substring(output.LastIndexOf("Screen texts:"));
+            Assert.DoesNotContain("  " + Detail + "Craft\n", crafted);
+            Assert.Contains("SoundPlayer: Craft (Ui", crafted);
+            var craft = MarketTests.Events(player, "craft");
+            Assert.Equal("RECIPE_RED_CRYSTAL_DUST", craft.GetProperty("recipe_id").GetString());
+
+            // After a restart the vault holds 2 red crystals and the dust, and the recipes are still known.
+            output = player.Play(new[] { "wait 3" }.Concat(Reopen("Vault", Look(Vault + "[2]"))).Concat(Reopen("Alchemy", "screen")).ToArray());
+            screens = Screens(output);
+            Assert.Equal("2", screens[0][Vault + "/Quantity"]);
+            Assert.Equal("<color=#FFFFFFFF>Red crystal dust</color>", screens[0][Tooltip + "Name"]);
+            Assert.Equal(2, screens[1].Keys.Count(k => k.StartsWith(Recipes)));
+        }
+
+        [Fact]
+        public void ARecipeShortOfAnIngredientIsRefusedAndASavedUnknownRecipeIsDropped()
+        {
+            using var player = new Player();
+            var output = Open(player, "Alchemy", new[] { GemPowderRecipe, LifestoneRecipe, GemPowderRecipe }, new[] { (Gems, 5) },
+                "click " + Recipes, "wait 0.2", "click " + Detail + "Craft", "wait 0.2", "screen");
+
+            Assert.Contains("ALCHEMY : Saved recipe 'RECIPE_LIFESTONE' has no asset in Resources/Alchemy and was dropped.", output);
+            var screen = Screens(output).Last();
+            Assert.Equal(2, screen.Keys.Count(k => k.StartsWith(Recipes)));
+            // 5 gems of 3, but no tome page: Craft cannot be clicked, and the click leaves the vault as it was.
+            Assert.Equal("5/3", screen[Detail + "Costs/CostWidget(Clone)/Quantity"]);
+            Assert.Equal("<color=#FFFFFFFF>Tome pages</color>", screen[Detail + "Costs/CostWidget(Clone)[2]/Name"]);
+            Assert.Equal("0/1", screen[Detail + "Costs/CostWidget(Clone)[2]/Quantity"]);
+            Assert.DoesNotContain("  " + Detail + "Craft\n", output.Substring(output.LastIndexOf("Buttons:")));
+            Assert.DoesNotContain("SoundPlayer: Craft", output);
+        }
+    }
+}
