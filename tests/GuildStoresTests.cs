@@ -50,9 +50,9 @@ namespace Tests
         // The lines that point at a slot and print the screen with its tooltip.
         static string[] Look(string slot) => new[] { "point " + slot, "wait 1", "screen" };
 
-        // Each screen the output printed, as MarketTests.Screen reads one.
-        static System.Collections.Generic.Dictionary<string, string>[] Screens(string output) =>
-            output.Split("Screen texts:").Skip(1).Select(s => MarketTests.Screen("Screen texts:" + s)).ToArray();
+        // The texts of each screen the output printed, as MarketTests.Screen reads them.
+        static System.Collections.Generic.Dictionary<string, string>[] Screens(string output) => output.Split("Screen texts:").Skip(1)
+            .Select(s => MarketTests.Screen("Screen texts:" + s.Substring(0, s.IndexOf("Buttons:")))).ToArray();
 
         [Fact]
         public void CraftingARecipeWithItsIngredientsInTheVaultReplacesThemByTheOutcome()
@@ -101,6 +101,50 @@ namespace Tests
             Assert.Equal("0/1", screen[Detail + "Costs/CostWidget(Clone)[2]/Quantity"]);
             Assert.DoesNotContain("  " + Detail + "Craft\n", output.Substring(output.LastIndexOf("Buttons:")));
             Assert.DoesNotContain("SoundPlayer: Craft", output);
+        }
+        [Fact]
+        public void AnArtifactEquippedFromTheVaultShowsInTheGearAndRaisesTheHerosActionPointsInTheNextRun()
+        {
+            using var player = new Player();
+            var output = Open(player, "Vault", new int[0], new[] { (Lifestone, 1), (Pendant, 1) },
+                new[] { "rightclick " + Vault + "[2]" }.Concat(Look(Gear)).Concat(Explore).Concat(Leave)
+                    .Concat(new[] { "click " + Tabs + "Vault", "wait 0.5" }).Concat(Look(Gear)).ToArray());
+
+            var screens = Screens(output);
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[0][Tooltip + "Name"]);
+            Assert.EndsWith("Right click to unequip</color>", screens[0][Tooltip + "Text"]);
+            // The hero's one action point, and the pendant's.
+            Assert.Equal("0/2", screens[1]["Board/Dungeon/HUD/ActionPoints/Value"]);
+            // Banked at the run's end, the pendant is back in the gear, free to move.
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[2][Tooltip + "Name"]);
+            Assert.EndsWith("Right click to unequip</color>", screens[2][Tooltip + "Text"]);
+
+            output = player.Play(new[] { "wait 3" }.Concat(Reopen("Vault", Look(Gear))).Concat(Look(Vault)).Concat(Look(Vault + "[2]")).ToArray());
+            screens = Screens(output);
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[0][Tooltip + "Name"]);
+            Assert.Equal("<color=#FFFFFFFF>Lifestone</color>", screens[1][Tooltip + "Name"]);
+            Assert.False(screens[2].ContainsKey(Tooltip + "Name"));
+        }
+
+        [Fact]
+        public void GearCheckedOutByASavedRunStaysLockedUntilTheRunEnds()
+        {
+            using var player = new Player();
+            var output = Open(player, "Vault", new int[0], new[] { (Pendant, 1) }, new[] { "rightclick " + Vault }.Concat(Explore).Concat(new[]
+            {
+                "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1",
+                "click " + Tabs + "Vault", "wait 0.5", "rightclick " + Gear,
+            }).Concat(Look(Gear)).Concat(new[] { "click " + Tabs + "Dungeons", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen" })
+                .Concat(Leave).Concat(new[] { "click " + Tabs + "Vault", "wait 0.5", "rightclick " + Gear }).Concat(Look(Vault)).ToArray());
+
+            var screens = Screens(output);
+            Assert.Contains("PLAYER_GEAR : ActionPendant is in use by the run in 'crypt' and cannot be moved until it ends.", output);
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[1][Tooltip + "Name"]);
+            Assert.EndsWith("Carried by a run until it ends</color>", screens[1][Tooltip + "Text"]);
+            Assert.Equal("0/2", screens[2]["Board/Dungeon/HUD/ActionPoints/Value"]);
+            // The run over, the pendant goes back to the vault.
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[3][Tooltip + "Name"]);
+            Assert.EndsWith("Right click to equip</color>", screens[3][Tooltip + "Text"]);
         }
     }
 }
