@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -51,7 +52,7 @@ namespace Tests
         static string[] Look(string slot) => new[] { "point " + slot, "wait 1", "screen" };
 
         // The texts of each screen the output printed, as MarketTests.Screen reads them.
-        static System.Collections.Generic.Dictionary<string, string>[] Screens(string output) => output.Split("Screen texts:").Skip(1)
+        static Dictionary<string, string>[] Screens(string output) => output.Split("Screen texts:").Skip(1)
             .Select(s => MarketTests.Screen("Screen texts:" + s.Substring(0, s.IndexOf("Buttons:")))).ToArray();
 
         [Fact]
@@ -145,6 +146,37 @@ namespace Tests
             // The run over, the pendant goes back to the vault.
             Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[3][Tooltip + "Name"]);
             Assert.EndsWith("Right click to equip</color>", screens[3][Tooltip + "Text"]);
+        }
+        [Fact]
+        public void MissionItemsLoadedIntoTheBackpackGoIntoTheRunAndWhatIsLeftComesBack()
+        {
+            using var player = new Player();
+            const string Hud = "Board/Dungeon/HUD/Backpack/Slots/InventorySlot(Clone)";
+            // Three waygate stones: two load, the third stays (two at most); then the passe-partout.
+            var output = Open(player, "Vault", new int[0], new[] { (Waygate, 3), (PassePartout, 1) },
+                Enumerable.Repeat("rightclick " + Vault, 3).Concat(new[] { "rightclick " + Vault + "[2]", "screen" }).Concat(Look(Backpack + "[2]"))
+                    .Concat(Explore).Concat(Look(Hud + "[2]")).Concat(Leave).Concat(new[] { "click " + Tabs + "Vault", "wait 0.5", "screen" }).ToArray());
+
+            var screens = Screens(output);
+            Assert.Contains("MISSION_BACKPACK : WaygateStone is already at its mission limit of 2.", output);
+            Assert.Equal("2", screens[0][Backpack + "/Quantity"]);
+            Assert.Equal("<color=#FFFFFFFF>Iron passe-partout</color>", screens[1][Tooltip + "Name"]);
+            Assert.Contains("Used up on the mission", screens[1][Tooltip + "Text"]);
+            // In the run's backpack: the two stones, and the three keys the passe-partout turned into.
+            Assert.Equal("2", screens[2][Hud + "/Quantity"]);
+            Assert.Equal("3", screens[3][Hud + "[2]/Quantity"]);
+            Assert.Equal("<color=#FFFFFFFF>Iron key</color>", screens[3][Tooltip + "Name"]);
+            // After the run the stones are back in the backpack; the keys are used up.
+            Assert.Contains("GAME_END : 3 x IronKey sent from the Guild are used up with the run.", output);
+            Assert.Equal("2", screens[4][Backpack + "/Quantity"]);
+            Assert.False(screens[4].ContainsKey(Backpack + "[2]/Quantity"));
+
+            // Kept after a restart; a right click on a backpack slot takes one stone back to the vault.
+            output = player.Play(new[] { "wait 3" }.Concat(Reopen("Vault", "screen", "rightclick " + Backpack, "screen")).ToArray());
+            screens = Screens(output);
+            Assert.Equal("2", screens[0][Backpack + "/Quantity"]);
+            Assert.False(screens[1].ContainsKey(Backpack + "/Quantity"));
+            Assert.Equal("2", screens[1][Vault + "/Quantity"]);
         }
     }
 }
