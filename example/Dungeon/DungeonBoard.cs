@@ -48,10 +48,10 @@ namespace Example
                 typeof(DungeonExploration), typeof(ActionPointsManager), typeof(DragController), typeof(AbortActionManager),
                 typeof(GameEventManager), typeof(DungeonTileInteractionManager), typeof(CombatController), typeof(HeroManager), typeof(Visual.ColorsBoard), typeof(GameMetricsCollector),
                 typeof(Buffs.BuffGlobalManager));
-            Set(Get<HeroManager>(services), "_heroDefinitionList", new List<HeroDefinition> { Assets.Load<HeroDefinition>("Assets/Heroes/Adventurer.json") });
+            Set(Get<HeroManager>(services), "_heroDefinitionList", new List<HeroDefinition> { Assets.Load<HeroDefinition>("Assets/Heroes/Adventurer.json"), Assets.Load<HeroDefinition>("Assets/Heroes/Druid.json") });
             Set(Get<ActionPointsManager>(services), "_damageNumberPrefab", Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/ActionPointNumber.json"));
 
-            var player = Node("Player", board.transform, typeof(PlayerInstance), typeof(UnitStats), typeof(TraitManager),
+            var player = Node("Player", board.transform, typeof(PlayerInstance), typeof(UnitStats), typeof(PlayerTraitTargetAdapter), typeof(TraitManager),
                 typeof(ItemContainer), typeof(PlayerInventoryController), typeof(CardIdSet));
             Set(Get<PlayerInstance>(player), "_unitStats", Get<UnitStats>(player));
             Set(Get<PlayerInstance>(player), "_traitManager", Get<TraitManager>(player));
