@@ -118,7 +118,10 @@ namespace Example
                     Frames(Math.Max(1, (int)Math.Round(float.Parse(argument, CultureInfo.InvariantCulture) / FrameTime)));
                     return;
                 case "click":
-                    Click(argument);
+                    Click(argument, PointerEventData.InputButton.Left);
+                    break;
+                case "rightclick":
+                    Click(argument, PointerEventData.InputButton.Right);
                     break;
                 case "point":
                     Point(argument);
@@ -184,10 +187,10 @@ namespace Example
             return parent.Cast<Transform>().Where(c => c.name == part).Skip(index - 1).FirstOrDefault();
         }
 
-        static PointerEventData Pointer() =>
-            new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        static PointerEventData Pointer(PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
+            new PointerEventData(EventSystem.current) { button = button };
 
-        static void Click(string path)
+        static void Click(string path, PointerEventData.InputButton button)
         {
             var target = Find(path);
             if (target == null)
@@ -195,8 +198,8 @@ namespace Example
                 return;
             }
             Point(path);
-            ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(target, Pointer(), ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.Execute(target, Pointer(button), ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target, Pointer(button), ExecuteEvents.pointerClickHandler);
         }
 
         static void Point(string path)

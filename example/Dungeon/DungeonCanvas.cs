@@ -126,7 +126,7 @@ namespace Example
         }
 
         // A value with its translated label beside it.
-        static TMP_Text Labelled(string name, Transform parent, string key)
+        public static TMP_Text Labelled(string name, Transform parent, string key)
         {
             var row = Node(name, parent);
             Localized(Text("Label", row.transform), key);

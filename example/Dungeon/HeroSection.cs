@@ -1,0 +1,75 @@
+// The hub's heroes: the hero card on the hub's first page gets the buttons that page to the hero who goes, and the
+// Heroes tab's page shows a hero (the selected one first; Previous and Next page through all of them): its name,
+// description, hit points, action points and hand size, its traits, the roster of its owned cards (a click puts a
+// card into the deck, a right click takes one out) and its deck, whose slots a right click empties, with the
+// deck's count, the button that completes a short deck and the one that confirms it. The roster and the deck show
+// only for a hero that is not locked.
+using UI.Hero;
+using UnityEngine;
+using static Example.SceneBuilder;
+using Assets = UnityStandIn.Assets;
+
+namespace Example
+{
+    static class HeroSection
+    {
+        public static void Build(GameObject canvas)
+        {
+            var card = Get<HeroDetailPageController>(canvas.transform.Find("MainMenu/Hub/Hero").gameObject);
+            Paging(card, card.transform);
+
+            var page = HubTabs.Add(canvas.transform, "Heroes", "ui_hub_tab_heroes");
+            var hero = Node("Hero", page.transform, typeof(HeroDetailController), typeof(HeroDetailPageController));
+            var details = Get<HeroDetailController>(hero);
+            Set(details, "_nameText", Text("Name", hero.transform));
+            Set(details, "_descriptionText", Text("Description", hero.transform));
+            Set(details, "_hpValueText", DungeonCanvas.Labelled("Hp", hero.transform, "ui_hero_hp"));
+            Set(details, "_apValueText", DungeonCanvas.Labelled("Ap", hero.transform, "ui_hero_ap"));
+            Set(details, "_handSizeValueText", DungeonCanvas.Labelled("HandSize", hero.transform, "ui_hero_hand_size"));
+            var traits = Node("Traits", hero.transform, typeof(TraitPanelController));
+            Set(Get<TraitPanelController>(traits), "_traitWidgetPrefab", Assets.Load<TraitWidget>("Assets/UI/Hero/TraitWidget.json"));
+            Set(Get<TraitPanelController>(traits), "_firstPosition", (RectTransform)Node("First", traits.transform).transform);
+            Set(details, "_traitPanelController", Get<TraitPanelController>(traits));
+
+            var pages = Get<HeroDetailPageController>(hero);
+            Set(pages, "_heroDetailController", details);
+            Set(pages, "_cardRosterController", BuildRoster(hero.transform));
+            Set(pages, "_cardDeckSlotsController", BuildDeck(hero.transform));
+            Paging(pages, hero.transform);
+        }
+
+        // Previous and Next, which page through the heroes.
+        static void Paging(HeroDetailPageController pages, Transform parent)
+        {
+            Button("Previous", parent, "ui_previous").onClick.AddListener(pages.PreviousHero);
+            Button("Next", parent, "ui_next").onClick.AddListener(pages.NextHero);
+        }
+
+        static CardRosterController BuildRoster(Transform hero)
+        {
+            var roster = Node("Roster", hero, typeof(CardRosterController), typeof(EnabledOnlyOnAvailableHeroMarker));
+            Set(Get<CardRosterController>(roster), "_cardUIPrefab", Assets.Load<GameObject>("Assets/UI/Hero/CardUI.json"));
+            Set(Get<CardRosterController>(roster), "_cardUIArea", (RectTransform)Node("Cards", roster.transform).transform);
+            return Get<CardRosterController>(roster);
+        }
+
+        // The deck's slots, with the complete button among them (the controller keeps it below the last slot).
+        static CardDeckSlotsController BuildDeck(Transform hero)
+        {
+            var deck = Node("Deck", hero, typeof(CardDeckSlotsController), typeof(EnabledOnlyOnAvailableHeroMarker));
+            var slots = Get<CardDeckSlotsController>(deck);
+            Localized(Text("Title", deck.transform), "ui_hero_deck");
+            Set(slots, "_cardCountText", Text("Count", deck.transform));
+            var area = Node("Slots", deck.transform);
+            Set(slots, "_cardSlotArea", (RectTransform)area.transform);
+            Set(slots, "_cardSlotUiPrefab", Assets.Load<GameObject>("Assets/UI/Hero/CardSlotUI.json"));
+            var complete = Button("Complete", area.transform, "ui_hero_deck_complete");
+            complete.onClick.AddListener(slots.AutoCompleteCurrentDeckToMinimum);
+            Set(slots, "_completeDeckButton", complete.gameObject);
+            var confirm = Button("Confirm", deck.transform, "ui_confirm");
+            confirm.onClick.AddListener(slots.SaveCurrentPlayerDeckInAccountData);
+            Set(slots, "_confirmDeckButton", confirm);
+            return slots;
+        }
+    }
+}
