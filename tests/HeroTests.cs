@@ -52,7 +52,7 @@ namespace Tests
                 $"rightclick {Slot}/Click", // Firebolt out
                 "wait 0.2", $"click {Hero}Deck/Confirm", "screen");
 
-            var screen = output.Substring(output.LastIndexOf("Screen texts:"));
+            var screen = Run.LastScreen(output);
             Assert.Contains(Slot + "/Name: Wall hammer", screen);
             Assert.DoesNotContain(Slot + "[2]", screen);
             Assert.Contains(Hero + "Deck/Count: 1/2", screen);
@@ -73,7 +73,7 @@ namespace Tests
             var output = Open(player, null, "click Canvas/MainMenu/Hub/Hero/Next", "click Canvas/MainMenu/Hub/Crypt/New/Explore",
                 "wait 1", "screen");
 
-            var screen = output.Substring(output.LastIndexOf("Screen texts:"));
+            var screen = Run.LastScreen(output);
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)/Name: Staff swipe", screen);
             // Early riser: at least 2 action points at the start, and 1 more (the Adventurer starts at 0/1).
             Assert.Contains("Board/Dungeon/HUD/ActionPoints/Value: 1/2", screen);
@@ -108,7 +108,7 @@ namespace Tests
             var decks = "\"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1004, 1008]}]";
             var output = Open(player, decks, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen");
 
-            var screen = output.Substring(output.LastIndexOf("Screen texts:"));
+            var screen = Run.LastScreen(output);
             Assert.Contains("PLAYER_DECK_SANITIZER : deck 'ADVENTURER_default' brought back within the rules (2 -> 1 cards).", output);
             Assert.Contains(Slot + "/Name: Wall hammer", screen);
             Assert.DoesNotContain("Lightning", screen);
