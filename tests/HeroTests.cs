@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The hub's heroes, from a campaign the program opens at its start: the Adventurer (Thick skin; owns Early strike,
+    // The hub's heroes, from a campaign the program opens at its start: the Adventurer (Jack of all trades; owns Early strike,
     // Firebolt and Wall hammer, in the roster's order of cost; Lightning is his but not owned) and the Druid (Early
     // riser; Staff swipe, Thorn lash, Clingy vines). A deck holds one or two cards; a new deck starts with the first
     // owned card. The game is read from what it shows, saves and logs.
@@ -26,7 +26,7 @@ namespace Tests
             var adventurer = screens[^2];
             Assert.Contains(Hero + "Name: Adventurer", adventurer);
             Assert.Contains(Hero + "Hp/Value: 10", adventurer);
-            Assert.Contains(Hero + "Traits/TraitWidget(Clone)/Name: Thick skin", adventurer);
+            Assert.Contains(Hero + "Traits/TraitWidget(Clone)/Name: Jack of all trades", adventurer);
             Assert.Contains(Roster + "/Name: Early strike", adventurer);
             Assert.Contains(Roster + "[3]/Name: Wall hammer", adventurer);
             Assert.DoesNotContain("Lightning", adventurer);
