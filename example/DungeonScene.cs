@@ -52,6 +52,7 @@ namespace Example
             RunEnd.Build(game, canvas, board);
             AlchemySection.Build(game, canvas);
             VaultSection.Build(game, canvas, board);
+            HeroSection.Build(canvas);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));
