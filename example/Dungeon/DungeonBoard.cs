@@ -80,7 +80,7 @@ namespace Example
             Set(Get<PlayerDeckManager>(hand), "_cardHandLayout", Get<CardHandLayout>(hand));
             Set(Get<DeckOfCards>(hand), "_loopCards", true);
             var hud = BuildHud(dungeon.transform, out var winPanel, out var depthPanel, out var defeatPanel);
-            DungeonEncounters.Build(services, hud.transform);
+            DungeonEncounters.Build(services, hud.transform, camera);
             dungeon.SetActive(false);
 
             var gameManager = Get<GameManager>(services);

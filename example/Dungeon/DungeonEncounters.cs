@@ -1,18 +1,25 @@
 // The views a run's encounters use, as DungeonScene holds them on the run's HUD: the player's HP, the combat panel
 // (the engaged creature's EntityInfoView with its name, description and stats, and the Engage and Retreat
-// buttons), the tile-interaction panel, and the game-event and damage-number services on the run's services.
+// buttons), and the damage numbers on the run's services: the board's spawners (a refusal, a card's rejection...),
+// the numbers of the damage dealt (over the HP widget for the player's), and the defeat popup over the combat; and
+// the camera's shake and particles when damage is dealt.
+using CameraShake;
 using Combat;
+using DamageNumbersPro;
+using Events;
 using Managers;
 using Stats;
 using UI;
 using UnityEngine;
+using Visual.DamageNumbers;
 using static Example.SceneBuilder;
+using Assets = UnityStandIn.Assets;
 
 namespace Example
 {
     static class DungeonEncounters
     {
-        public static void Build(GameObject services, Transform hud)
+        public static void Build(GameObject services, Transform hud, GameObject camera)
         {
             var hp = Node("Hp", hud, typeof(HpWidget));
             Localized(Text("Label", hp.transform), "ui_hud_hp");
@@ -35,6 +42,27 @@ namespace Example
             Set(Get<CombatPanelController>(panel), "_buttonsContainer", buttons.transform);
             panel.SetActive(false);
             Set(combat, "_combatPanelController", Get<CombatPanelController>(panel));
+
+            var number = Assets.Load<DamageNumber>("Assets/Game/DamageNumber.json");
+            var spawners = services.AddComponent<DamageNumberSpawnerBoard>();
+            foreach (var field in new[] { "_healing_3D", "_damage_3D", "_actionPoints_3D", "_cardRejection_3D", "_encounterRefusal_3D" })
+            {
+                Set(spawners, field, number);
+            }
+            services.AddComponent<DamageNumberSpawner>().SetDamageNumberPreafb(number);
+            var numbers = services.AddComponent<DamageNumbersController>();
+            numbers._damageNumberPrefab_3D = number;
+            numbers._damageNumberPrefab_UI = number;
+            Set(numbers, "_playerHpWidget", hp.transform);
+
+            var effects = Node("Effects", hud.parent, typeof(ParticleSystem), typeof(GameEventActionShake), typeof(GameEventActionParticles), typeof(OnGameEventAction));
+            Set(Get<GameEventActionShake>(effects), "_cameraShaker", camera.AddComponent<CameraShaker>());
+            Set(Get<GameEventActionShake>(effects), "_shakeParams", new PerlinShake.Params());
+            Set(Get<GameEventActionParticles>(effects), "_particleSystem", Get<ParticleSystem>(effects));
+            Set(Get<OnGameEventAction>(effects), "_gameEvent", GameEventType.DamageDealt);
+            // The dungeon wakes as a run starts, before the game is initialized.
+            Set(Get<OnGameEventAction>(effects), "_disableIfSpawnedDuringInitialization", false);
+            Set(Get<OnGameEventAction>(effects), "_actions", new GameEventAction[] { Get<GameEventActionShake>(effects), Get<GameEventActionParticles>(effects) });
         }
 
         static StatWidget Stat(string name, Transform parent, StatID stat)

@@ -39,9 +39,6 @@ namespace Encounters
 
         protected override bool TriggerLogic(bool onExploration)
         {
-            // Terminated is set before the damage so the trap is spent even if the hit ends the
-            // run.
-            _terminated = true;
             CombatLogic.InflictsDamageToPlayer(new Damage(DamageTypeEnum.PHYSICAL, TrapDamage, DamageEventSourceEnum.CARDS, _gameEntity.gameObject));
             return true;
         }
