@@ -43,13 +43,14 @@ namespace Example
         {
             var camera = Root("Main Camera", typeof(Camera));
             camera.tag = "MainCamera";
-            var events = Root("EventSystem", typeof(EventSystem));
+            var events = Root("EventSystem", typeof(EventSystem), typeof(UnityEngine.InputSystem.UI.InputSystemUIInputModule));
             var game = BuildGame();
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
             Tooltips.Build(canvas);
             MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
+            DungeonInterface.Build(game, canvas, board);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

@@ -234,13 +234,25 @@ namespace Example
 
         // Prints the texts active on screen with their paths, then the buttons that can be clicked, then the audio sources
         // that are playing, each clip with its mixer group and level.
+        // Prints the texts active on screen with their paths, the buttons that can be clicked, then the pictures shown
+        // (the images showing a sprite of the assets, and a full-screen overlay such as the fade while it covers the screen).
         static void Screen()
         {
             var texts = new List<string>();
             var buttons = new List<string>();
             var audio = new List<string>();
+            var images = new List<string>();
             foreach (var root in SceneRegistry.Roots().Where(r => r.activeInHierarchy))
             {
+                var cover = root.GetComponent<CanvasGroup>();
+                if (cover != null && cover.alpha > 0 && root.GetComponent<Canvas>()?.enabled == true)
+                {
+                    images.Add($"  {root.name} covers the screen (alpha {cover.alpha.ToString("0.00", CultureInfo.InvariantCulture)})");
+                }
+                foreach (var image in root.GetComponentsInChildren<Image>().Where(i => i.sprite != null && i.sprite.name != "" && i.color.a > 0))
+                {
+                    images.Add($"  {PathOf(image.transform)}: {image.sprite.name} (alpha {image.color.a.ToString("0.00", CultureInfo.InvariantCulture)})");
+                }
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
                 {
                     if (text.enabled && !string.IsNullOrWhiteSpace(text.text))
@@ -268,6 +280,8 @@ namespace Example
             buttons.ForEach(Console.WriteLine);
             Console.WriteLine("Audio:");
             audio.ForEach(Console.WriteLine);
+            Console.WriteLine("Images:");
+            images.ForEach(Console.WriteLine);
         }
 
         static string PathOf(Transform transform)

@@ -85,17 +85,23 @@ namespace Tests
     // continued, and the dungeon's Explore on the hub.
     static class Run
     {
+        public const string Account = "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}";
+
         public static string Start(Player player, string dungeon, params string[] lines) => StartAnswering("Decline", player, dungeon, lines);
 
         // The same, with the telemetry consent answered so (Agree or Decline).
-        public static string StartAnswering(string consent, Player player, string dungeon, params string[] lines)
+        public static string StartAnswering(string consent, Player player, string dungeon, params string[] lines) =>
+            OpenHub(consent, player, Account, new[] { "wait 1", $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1" }.Concat(lines).ToArray());
+
+        // The campaign migrated from that old account file, continued from the start with the consent answered so: the
+        // lines follow the click on Continue, whose fade opens the hub.
+        public static string OpenHub(string consent, Player player, string account, params string[] lines)
         {
             Directory.CreateDirectory(player.DataPath);
-            File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}");
+            File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), account);
             return player.Play(new[]
             {
-                "wait 3", "click Canvas/TelemetryConsentDialog/" + consent, "click Canvas/RootMenu/Entries/Continue", "wait 1",
-                $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1",
+                "wait 3", "click Canvas/TelemetryConsentDialog/" + consent, "click Canvas/RootMenu/Entries/Continue",
             }.Concat(lines).ToArray());
         }
 

@@ -1,0 +1,150 @@
+// DungeonScene's interface beyond the menus and dialogs: the labels the widgets translate through, the tooltip layer
+// (its manager and shared panels) with the tooltips on the hub's dungeon entries, the hero's background and card roster
+// (paged) on the hub, and the run HUD's turn, phase, experience, gold and depth widgets, the board's entity hover, and the pause page's metrics.
+using Enums;
+using Stats;
+using TMPro;
+using UI;
+using UI.Hero;
+using UI.Positioning;
+using UI.Tooltip;
+using UnityEngine;
+using UnityEngine.UI;
+using static Example.SceneBuilder;
+
+namespace Example
+{
+    static class DungeonInterface
+    {
+        public static void Build(GameObject game, GameObject canvas, GameObject board)
+        {
+            BuildLabels(game.transform);
+            BuildTooltips(canvas.transform);
+            var hub = canvas.transform.Find("MainMenu/Hub");
+            foreach (var dungeon in new[] { "crypt", "abyss" })
+            {
+                var entry = hub.Find(char.ToUpper(dungeon[0]) + dungeon.Substring(1));
+                Tooltip(entry.Find("New/Explore").gameObject, "ui_dungeon_" + dungeon, "ui_objective_" + dungeon);
+            }
+            // The way back to the root menu, behind the fade.
+            Button("LeaveCampaign", hub, "ui_leave_campaign").onClick.AddListener(hub.gameObject.AddComponent<CommandLeaveCampaign>().LeaveCampaign);
+            var hero = hub.Find("Hero");
+            Set(hero.GetComponent<HeroDetailController>(), "_backgroundManager", canvas.GetComponentInChildren<BackgroundManager>(true));
+            Set(hero.GetComponent<HeroDetailPageController>(), "_cardRosterController", BuildRoster(hero));
+            BuildHud(board.transform.Find("Dungeon/HUD"));
+            BuildEntityHover(board.transform);
+            // The pause page tells how far the run has gone.
+            var pause = canvas.transform.Find("InGameMenu/Pause");
+            foreach (var (name, field) in new[] { ("TilesPlaced", GameMetricsField.TotalTilePlaced), ("TilesExplored", GameMetricsField.TotalExploredTiles) })
+            {
+                var metric = Widget<GameMetricsWidget>(name, pause, "ui_metrics_" + name.ToLowerInvariant(), out var value);
+                Set(metric, "_text", value);
+                Set(metric, "_field", field);
+            }
+        }
+
+        // The labels of the game phases and of the cards' types and tags, each by the localization key of its name.
+        static void BuildLabels(Transform game)
+        {
+            var labels = Get<GlobalLabels>(Node("Labels", game, typeof(GlobalLabels)));
+            foreach (var label in new[] { "PHASE_DUNGEON_CARD_TURN", "PHASE_COMBAT_TURN", "PHASE_DUNGEON_TILE_PLACEMENT", "PHASE_BLOCKED_EXPLORATION",
+                "PHASE_DUNGEON_TILE_INTERACTION", "CARD_TAG_COMBO", "CARD_TAG_AFFLICTION", "CARD_TAG_SNAP", "CARD_TAG_SACRIFICE", "CARD_TAG_SPROUT",
+                "CARD_TYPE_DUNGEON_TILE", "CARD_TYPE_DUNGEON_SPELL", "CARD_TYPE_COMBAT_SPELL", "CARD_TYPE_PLAYER_SPELL" })
+            {
+                Set(labels, "_" + label, "ui_" + label.ToLowerInvariant());
+            }
+        }
+
+        // The manager and its shared panels, hidden until a trigger shows one: the generic tooltip and the game entity's.
+        static void BuildTooltips(Transform canvas)
+        {
+            var layer = Node("Tooltips", canvas, typeof(TooltipManager));
+            var manager = Get<TooltipManager>(layer);
+            Set(manager, "_genericTooltipController", Panel<TooltipController>("GenericTooltip", layer.transform));
+            Set(manager, "_gameEntityTooltipController", Panel<TooltipControllerGameEntity>("EntityTooltip", layer.transform));
+        }
+
+        static T Panel<T>(string name, Transform parent) where T : TooltipController
+        {
+            var panel = Node(name, parent, typeof(Image), typeof(T));
+            Set(Get<T>(panel), "_tooltipName", Text("Name", panel.transform));
+            Set(Get<T>(panel), "_tooltipText", Text("Text", panel.transform));
+            panel.SetActive(false);
+            return Get<T>(panel);
+        }
+
+        // A generic tooltip on a UI element, its name and text given by localization keys, placed above the element.
+        static void Tooltip(GameObject target, string nameKey, string textKey)
+        {
+            var adapter = target.AddComponent<TooltipDataAdapterGeneric>();
+            Set(adapter, "_tooltipName", nameKey);
+            Set(adapter, "_tooltipText", textKey);
+            Set(adapter, "_useLocalization", true);
+            var positioning = target.AddComponent<UIAdaptivePositioning>();
+            Set(positioning, "_side", UIPositioningSide.Top);
+            Set(positioning, "_distance", 10);
+            var trigger = target.AddComponent<TooltipTrigger>();
+            Set(trigger, "_tooltipType", TooltipType.Generic);
+            Set(trigger, "_tooltipDataAdapter", adapter);
+            Set(trigger, "_tooltipPositioning", positioning);
+        }
+
+        // The board's hover: the pointer's ray picks a game entity (or a buff bubble), whose tooltip shows in the entity panel.
+        static void BuildEntityHover(Transform board)
+        {
+            var hover = Node("EntityHover", board, typeof(TooltipDataAdapterGameEntity), typeof(UIAdaptivePositioning), typeof(TooltipTrigger),
+                typeof(GameEntityHoverController));
+            Set(Get<UIAdaptivePositioning>(hover), "_side", UIPositioningSide.Right);
+            Set(Get<UIAdaptivePositioning>(hover), "_distance", 10);
+            Set(Get<TooltipTrigger>(hover), "_tooltipType", TooltipType.GameEntity);
+        }
+
+        // The hero's cards, one a page, with the page number and the buttons that turn the pages.
+        static CardRosterController BuildRoster(Transform hero)
+        {
+            var rosterNode = Node("Roster", hero);
+            var roster = rosterNode.AddComponent<CardRosterController>();
+            Set(roster, "_cardsPerPage", 1);
+            Set(roster, "_cardUIPrefab", UnityStandIn.Assets.Load<GameObject>("Assets/UI/Hero/CardUI.json"));
+            Set(roster, "_cardUIArea", (RectTransform)Node("Cards", rosterNode.transform).transform);
+
+            var pagination = Node("Pagination", rosterNode.transform, typeof(PaginationWidgetController), typeof(PaginationButtonController));
+            Set(Get<PaginationWidgetController>(pagination), "_paginationControllerComponent", rosterNode);
+            Set(Get<PaginationWidgetController>(pagination), "_pageText", Text("Page", pagination.transform));
+            var previous = Button("Previous", pagination.transform, "ui_previous");
+            var next = Button("Next", pagination.transform, "ui_next");
+            previous.onClick.AddListener(roster.PreviousPage);
+            next.onClick.AddListener(roster.NextPage);
+            var buttons = Get<PaginationButtonController>(pagination);
+            Set(buttons, "_paginationSource", roster);
+            Set(buttons, "_previousPageButtons", new System.Collections.Generic.List<Button> { previous });
+            Set(buttons, "_nextPageButtons", new System.Collections.Generic.List<Button> { next });
+            return roster;
+        }
+
+        // The run's counters beside the action points and level: each a translated label and the widget's value.
+        static void BuildHud(Transform hud)
+        {
+            Set(Widget<TurnNumberWidget>("Turn", hud, "ui_hud_turn", out var turn), "_turnNumberText", turn);
+            Set(Widget<GamePhaseWidget>("Phase", hud, "ui_hud_phase", out var phase), "_valueText", phase);
+            Set(Widget<MaxApCounterWidget>("Experience", hud, "ui_hud_experience", out var xp), "_statValueText", xp);
+            var gold = Widget<ResourceWidget>("Gold", hud, "ui_hud_gold", out var goldValue);
+            Set(gold, "_resourceValueText", goldValue);
+            Set(gold, "_resourceType", ResourceTypeEnum.GOLD);
+            // The depth counts the shifts of an infinite dungeon, so it shows only there.
+            var depth = Widget<DungeonDeepWidget>("Depth", hud, "ui_hud_depth", out var depthValue);
+            Set(depth, "_valueText", depthValue);
+            var mode = Node("DepthMode", hud, typeof(EnabledOnGameMode));
+            Set(Get<EnabledOnGameMode>(mode), "_gameMode", GameModeMask.INFINITE);
+            Set(Get<EnabledOnGameMode>(mode), "_objectToEnable", depth.gameObject);
+        }
+
+        static T Widget<T>(string name, Transform hud, string key, out TMP_Text value) where T : Component
+        {
+            var widget = Node(name, hud, typeof(T));
+            Localized(Text("Label", widget.transform), key);
+            value = Text("Value", widget.transform);
+            return Get<T>(widget);
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The interface around the menus and the run: the tooltips on the hub, the fade and background of the campaign's
+    // opening, the hero's paged card roster, the run HUD's counters and the pause page's metrics. Each is read from
+    // the screens the game prints.
+    public class InterfaceTests
+    {
+        const string Hub = "Canvas/MainMenu/Hub/";
+        const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
+        const string Roster = Hub + "Hero/Roster/";
+        const string Hud = "Board/Dungeon/HUD/";
+
+        // Each screen the game printed, in order.
+        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
+
+        [Fact]
+        public void PointingAtAHubEntryShowsItsTooltipAfterTheDelayAndPointingAwayHidesIt()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.OpenHub("Decline", player, Run.Account, "wait 1",
+                "point " + Hub + "Crypt/New/Explore", "wait 1", "screen",
+                "point " + Hub + "Abyss/New/Explore", "wait 0.3", "screen", "wait 0.5", "screen",
+                "point " + Hub + "GuildInfo", "wait 1", "screen"));
+
+            Assert.Contains(Tooltip + "Name: The Crypt", screens[0]);
+            Assert.Contains(Tooltip + "Text: Reach the vault", screens[0]);
+            // Another entry's tooltip waits for the hover delay; the one left behind is gone at once.
+            Assert.DoesNotContain(Tooltip, screens[1]);
+            Assert.Contains(Tooltip + "Name: The Abyss", screens[2]);
+            Assert.Contains(Tooltip + "Text: Fill the first row", screens[2]);
+            Assert.DoesNotContain(Tooltip, screens[3]);
+        }
+
+        [Fact]
+        public void OpeningAndLeavingTheCampaignFadeTheScreenAndTheHubShowsTheHerosBackground()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.OpenHub("Decline", player, Run.Account, "wait 0.1", "screen", "wait 1", "screen",
+                "click " + Hub + "LeaveCampaign", "wait 0.1", "screen", "wait 1", "screen"));
+
+            Assert.Contains("ScreenFade covers the screen", screens[0]);
+            Assert.DoesNotContain(Hub, screens[0]);
+            Assert.DoesNotContain("ScreenFade", screens[1]);
+            Assert.Contains(Hub + "Hero/Name: Adventurer", screens[1]);
+            Assert.Contains("Canvas/Background/ImageB: AdventurerAvatar (alpha 0.30)", screens[1]);
+            // Leaving switches the menus once the fade covers the screen.
+            Assert.Contains("ScreenFade covers the screen", screens[2]);
+            Assert.Contains(Hub + "LeaveCampaign", screens[2]);
+            Assert.DoesNotContain("ScreenFade", screens[3]);
+            Assert.DoesNotContain(Hub, screens[3]);
+            Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[3]);
+        }
+
+        // Lightning, a second card of the hero's, is unlocked on this account, so the roster of one card a page has two.
+        [Fact]
+        public void TheHerosRosterPagesItsCardsAndStopsAtTheLastPage()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.OpenHub("Decline", player, Run.Account.Replace("}", ", \"UnlockedCardIds\": [1004]}"), "wait 1", "screen",
+                "click " + Roster + "Pagination/Next", "screen", "click " + Roster + "Pagination/Next", "screen",
+                "click " + Roster + "Pagination/Previous", "screen"));
+
+            Assert.Contains(Roster + "Pagination/Page: Page 1/2", screens[0]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Firebolt", screens[0]);
+            Assert.DoesNotContain("Pagination/Previous\n", screens[0].Substring(screens[0].IndexOf("Buttons:")).Replace("\r", ""));
+            Assert.Contains(Roster + "Pagination/Page: Page 2/2", screens[1]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Lightning", screens[1]);
+            Assert.DoesNotContain("Firebolt", screens[1]);
+            // Next on the last page is greyed, and a click on it leaves the page as it is.
+            Assert.DoesNotContain("Pagination/Next\n", screens[1].Substring(screens[1].IndexOf("Buttons:")).Replace("\r", ""));
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Lightning", screens[2]);
+            Assert.Contains(Roster + "Pagination/Page: Page 2/2", screens[2]);
+            Assert.Contains(Roster + "Pagination/Page: Page 1/2", screens[3]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Firebolt", screens[3]);
+        }
+
+        [Fact]
+        public void TheRunHudCountsTheTurnsAndThePausePageTheTilesPlaced()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1))
+                .Concat(new[] { "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "screen" }).ToArray()));
+
+            Assert.Contains(Hud + "Turn/Value: 1", screens[0]);
+            Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[0]);
+            Assert.Contains(Hud + "Experience/Value: (0/100)", screens[0]);
+            Assert.Contains(Hud + "Gold/Value: 0", screens[0]);
+            // The depth counts an infinite dungeon's shifts: the Crypt has none.
+            Assert.DoesNotContain(Hud + "Depth", screens[0]);
+            Assert.Contains(Hud + "Turn/Value: 2", screens[1]);
+            Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[1]);
+            Assert.Contains("Canvas/InGameMenu/Pause/TilesPlaced/Value: 1", screens[2]);
+            Assert.Contains("Canvas/InGameMenu/Pause/TilesExplored/Value: 1", screens[2]);
+        }
+
+        [Fact]
+        public void AnInfiniteDungeonsHudShowsItsDepth()
+        {
+            using var player = new Player();
+            var screen = Run.LastScreen(Run.Start(player, "Abyss", "screen"));
+
+            Assert.Contains(Hud + "Depth/Label: Depth", screen);
+            Assert.Contains(Hud + "Depth/Value: 1", screen);
+        }
+    }
+}
