@@ -232,10 +232,9 @@ namespace Example
             }
         }
 
-        // Prints the texts active on screen with their paths, then the buttons that can be clicked, then the audio sources
-        // that are playing, each clip with its mixer group and level.
-        // Prints the texts active on screen with their paths, the buttons that can be clicked, then the pictures shown
-        // (the images showing a sprite of the assets, and a full-screen overlay such as the fade while it covers the screen).
+        // Prints the texts active on screen with their paths, then the buttons that can be clicked, the audio sources that
+        // are playing (each clip with its mixer group and level), and the pictures shown (the images showing a sprite of the
+        // assets, and a full-screen overlay such as the fade while it covers the screen).
         static void Screen()
         {
             var texts = new List<string>();

@@ -1,12 +1,10 @@
-using System;
 using System.Linq;
 using Xunit;
 
 namespace Tests
 {
     // The interface around the menus and the run: the tooltips on the hub, the fade and background of the campaign's
-    // opening, the hero's paged card roster, the run HUD's counters and the pause page's metrics. Each is read from
-    // the screens the game prints.
+    // opening, the hero's paged card roster and the run HUD's counters. Each is read from the screens the game prints.
     public class InterfaceTests
     {
         const string Hub = "Canvas/MainMenu/Hub/";
@@ -79,32 +77,17 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRunHudCountsTheTurnsAndThePausePageTheTilesPlaced()
+        public void TheRunHudShowsThePhaseExperienceAndGoldAsTurnsPass()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1))
-                .Concat(new[] { "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "screen" }).ToArray()));
+            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[] { "screen" }).ToArray()));
 
-            Assert.Contains(Hud + "Turn/Value: 1", screens[0]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[0]);
             Assert.Contains(Hud + "Experience/Value: (0/100)", screens[0]);
             Assert.Contains(Hud + "Gold/Value: 0", screens[0]);
-            // The depth counts an infinite dungeon's shifts: the Crypt has none.
-            Assert.DoesNotContain(Hud + "Depth", screens[0]);
+            // The tile's placement counts as the system's, so the card turn stays shown through it.
             Assert.Contains(Hud + "Turn/Value: 2", screens[1]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[1]);
-            Assert.Contains("Canvas/InGameMenu/Pause/TilesPlaced/Value: 1", screens[2]);
-            Assert.Contains("Canvas/InGameMenu/Pause/TilesExplored/Value: 1", screens[2]);
-        }
-
-        [Fact]
-        public void AnInfiniteDungeonsHudShowsItsDepth()
-        {
-            using var player = new Player();
-            var screen = Run.LastScreen(Run.Start(player, "Abyss", "screen"));
-
-            Assert.Contains(Hud + "Depth/Label: Depth", screen);
-            Assert.Contains(Hud + "Depth/Value: 1", screen);
         }
     }
 }

@@ -1,6 +1,6 @@
-// DungeonScene's interface beyond the menus and dialogs: the labels the widgets translate through, the tooltip layer
-// (its manager and shared panels) with the tooltips on the hub's dungeon entries, the hero's background and card roster
-// (paged) on the hub, and the run HUD's turn, phase, experience, gold and depth widgets, the board's entity hover, and the pause page's metrics.
+// DungeonScene's interface beyond the menus and dialogs: the labels the widgets translate through, the tooltips on the
+// hub's dungeon entries, the way out of the campaign, the hero's background and paged card roster on the hub, the run
+// HUD's phase, experience and gold, and the board's entity hover.
 using Enums;
 using Stats;
 using TMPro;
@@ -19,7 +19,6 @@ namespace Example
         public static void Build(GameObject game, GameObject canvas, GameObject board)
         {
             BuildLabels(game.transform);
-            BuildTooltips(canvas.transform);
             var hub = canvas.transform.Find("MainMenu/Hub");
             foreach (var dungeon in new[] { "crypt", "abyss" })
             {
@@ -33,14 +32,6 @@ namespace Example
             Set(hero.GetComponent<HeroDetailPageController>(), "_cardRosterController", BuildRoster(hero));
             BuildHud(board.transform.Find("Dungeon/HUD"));
             BuildEntityHover(board.transform);
-            // The pause page tells how far the run has gone.
-            var pause = canvas.transform.Find("InGameMenu/Pause");
-            foreach (var (name, field) in new[] { ("TilesPlaced", GameMetricsField.TotalTilePlaced), ("TilesExplored", GameMetricsField.TotalExploredTiles) })
-            {
-                var metric = Widget<GameMetricsWidget>(name, pause, "ui_metrics_" + name.ToLowerInvariant(), out var value);
-                Set(metric, "_text", value);
-                Set(metric, "_field", field);
-            }
         }
 
         // The labels of the game phases and of the cards' types and tags, each by the localization key of its name.
@@ -53,24 +44,6 @@ namespace Example
             {
                 Set(labels, "_" + label, "ui_" + label.ToLowerInvariant());
             }
-        }
-
-        // The manager and its shared panels, hidden until a trigger shows one: the generic tooltip and the game entity's.
-        static void BuildTooltips(Transform canvas)
-        {
-            var layer = Node("Tooltips", canvas, typeof(TooltipManager));
-            var manager = Get<TooltipManager>(layer);
-            Set(manager, "_genericTooltipController", Panel<TooltipController>("GenericTooltip", layer.transform));
-            Set(manager, "_gameEntityTooltipController", Panel<TooltipControllerGameEntity>("EntityTooltip", layer.transform));
-        }
-
-        static T Panel<T>(string name, Transform parent) where T : TooltipController
-        {
-            var panel = Node(name, parent, typeof(Image), typeof(T));
-            Set(Get<T>(panel), "_tooltipName", Text("Name", panel.transform));
-            Set(Get<T>(panel), "_tooltipText", Text("Text", panel.transform));
-            panel.SetActive(false);
-            return Get<T>(panel);
         }
 
         // A generic tooltip on a UI element, its name and text given by localization keys, placed above the element.
@@ -122,21 +95,14 @@ namespace Example
             return roster;
         }
 
-        // The run's counters beside the action points and level: each a translated label and the widget's value.
+        // The run's counters beside the action points, level and turn: each a translated label and the widget's value.
         static void BuildHud(Transform hud)
         {
-            Set(Widget<TurnNumberWidget>("Turn", hud, "ui_hud_turn", out var turn), "_turnNumberText", turn);
             Set(Widget<GamePhaseWidget>("Phase", hud, "ui_hud_phase", out var phase), "_valueText", phase);
             Set(Widget<MaxApCounterWidget>("Experience", hud, "ui_hud_experience", out var xp), "_statValueText", xp);
             var gold = Widget<ResourceWidget>("Gold", hud, "ui_hud_gold", out var goldValue);
             Set(gold, "_resourceValueText", goldValue);
             Set(gold, "_resourceType", ResourceTypeEnum.GOLD);
-            // The depth counts the shifts of an infinite dungeon, so it shows only there.
-            var depth = Widget<DungeonDeepWidget>("Depth", hud, "ui_hud_depth", out var depthValue);
-            Set(depth, "_valueText", depthValue);
-            var mode = Node("DepthMode", hud, typeof(EnabledOnGameMode));
-            Set(Get<EnabledOnGameMode>(mode), "_gameMode", GameModeMask.INFINITE);
-            Set(Get<EnabledOnGameMode>(mode), "_objectToEnable", depth.gameObject);
         }
 
         static T Widget<T>(string name, Transform hud, string key, out TMP_Text value) where T : Component
