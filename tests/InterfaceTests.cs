@@ -89,5 +89,17 @@ namespace Tests
             Assert.Contains(Hud + "Turn/Value: 2", screens[1]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[1]);
         }
+
+        // The Crypt's vault reached on its first floor: the second is the last, and the tiles explored gain a level.
+        [Fact]
+        public void ReachingTheCryptsLastFloorAnnouncesItAndTheLevelGainedForAWhile()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(new[] { "screen", "wait 3", "screen" }).ToArray()));
+
+            Assert.Contains(Hud + "Announcements/Announcement(Clone)/Text: The last floor", screens[^2]);
+            Assert.Contains(Hud + "Announcements/Announcement(Clone)[2]/Text: Level 2 reached", screens[^2]);
+            Assert.DoesNotContain(Hud + "Announcements/", screens[^1]);
+        }
     }
 }

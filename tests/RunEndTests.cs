@@ -15,7 +15,7 @@ namespace Tests
         const string Summary = "Canvas/InGameMenu/Summary/";
         const string Hub = "Canvas/MainMenu/Hub/";
 
-        static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3) }
+        internal static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3) }
             .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "wait 3" }).ToArray();
 
         static readonly string[] Leave = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1" };

@@ -1,6 +1,6 @@
 // DungeonScene's interface beyond the menus and dialogs: the labels the widgets translate through, the tooltips on the
 // hub's dungeon entries, the way out of the campaign, the hero's background and paged card roster on the hub, the run
-// HUD's phase, experience and gold, and the board's entity hover.
+// HUD's phase, experience, gold and announcements, and the board's entity hover.
 using Enums;
 using Stats;
 using TMPro;
@@ -10,6 +10,7 @@ using UI.Positioning;
 using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
+using Visual;
 using static Example.SceneBuilder;
 
 namespace Example
@@ -103,6 +104,18 @@ namespace Example
             var gold = Widget<ResourceWidget>("Gold", hud, "ui_hud_gold", out var goldValue);
             Set(gold, "_resourceValueText", goldValue);
             Set(gold, "_resourceType", ResourceTypeEnum.GOLD);
+
+            // What the run announces over the board: the last floor reached, the run's success secured, a level gained.
+            var announcements = Node("Announcements", hud, typeof(LastFloorVisualManager), typeof(SuccessSecuredVisualManager), typeof(LevelUpVisualManager));
+            var prefab = UnityStandIn.Assets.Load<DamageNumbersPro.DamageNumber>("Assets/UI/Announcement.json");
+            var spawn = (RectTransform)announcements.transform;
+            Set(Get<LastFloorVisualManager>(announcements), "_spawnPosition", spawn);
+            Set(Get<LastFloorVisualManager>(announcements), "_damageNumberPrefab_UI", prefab);
+            Set(Get<SuccessSecuredVisualManager>(announcements), "_spawnPosition", spawn);
+            Set(Get<SuccessSecuredVisualManager>(announcements), "_damageNumberPrefab_UI", prefab);
+            Set(Get<LevelUpVisualManager>(announcements), "_levelUpSpawnPosition", spawn);
+            Set(Get<LevelUpVisualManager>(announcements), "_damageNumberPrefab_UI", prefab);
+            Set(Get<LevelUpVisualManager>(announcements), "_messageLabel", "ui_level_up");
         }
 
         static T Widget<T>(string name, Transform hud, string key, out TMP_Text value) where T : Component

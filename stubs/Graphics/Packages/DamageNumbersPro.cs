@@ -1,4 +1,5 @@
-// Stand-in for the DamageNumbersPro package (closed source; follows what the project calls): Spawn clones the prefab with its text, FadeOut destroys it shortly after, ClearActive destroys the live ones.
+// Stand-in for the DamageNumbersPro package (closed source; follows what the project calls): Spawn clones the prefab with its text
+// (drawn by the prefab's TextMeshPro, when it has one), FadeOut destroys it shortly after, ClearActive destroys the live ones.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -30,6 +31,8 @@ namespace DamageNumbersPro
         static DamageNumber Spawned(DamageNumber number, string text)
         {
             number.m_text = text;
+            var label = number.GetComponentInChildren<TMPro.TMP_Text>(true);
+            if (label != null) label.text = text;
             s_Active.Add(number);
             if (number.m_lifetime > 0f) Destroy(number.gameObject, number.m_lifetime + FadeSeconds);
             return number;
