@@ -11,6 +11,8 @@ namespace Tests
         const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
         const string Roster = Hub + "Hero/Roster/";
         const string Hud = "Board/Dungeon/HUD/";
+        // The goblin in the hall of a corridor laid at (1, 1) and turned once.
+        const string Goblin = "Board/Dungeon/Table/Tiles/Corridor(Clone)/Hall/Spawner/EncounterCombat(Clone)";
 
         // Each screen the game printed, in order.
         static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
@@ -31,6 +33,22 @@ namespace Tests
             Assert.Contains(Tooltip + "Name: The Abyss", screens[2]);
             Assert.Contains(Tooltip + "Text: Fill the first row", screens[2]);
             Assert.DoesNotContain(Tooltip, screens[3]);
+        }
+
+        [Fact]
+        public void PointingAtAnEncounterOnTheBoardShowsItsTooltipUntilThePointerLeaves()
+        {
+            using var player = new Player();
+            var screens = Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
+            {
+                "point " + Goblin, "wait 1", "screen",
+                "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)[7]", "wait 1", "screen",
+            }).ToArray()));
+
+            // The name is coloured by the entity's quality.
+            Assert.Contains("Canvas/Tooltips/EntityTooltip/Name: <color=#FFFFFFFF>Goblin</color>", screens[0]);
+            Assert.Contains("Canvas/Tooltips/EntityTooltip/Text: A sneaky goblin guarding its corner.", screens[0]);
+            Assert.DoesNotContain("Canvas/Tooltips/EntityTooltip", screens[1]);
         }
 
         [Fact]
@@ -77,17 +95,24 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRunHudShowsThePhaseExperienceAndGoldAsTurnsPass()
+        public void TheRunHudShowsTheTurnAndPhaseChangingAndTheExperienceAndGold()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[] { "screen" }).ToArray()));
+            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
+            {
+                "screen", "point " + Goblin, "press", "release", "wait 0.5", "screen",
+            }).ToArray()));
 
+            Assert.Contains(Hud + "Turn/Value: 1", screens[0]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[0]);
             Assert.Contains(Hud + "Experience/Value: (0/100)", screens[0]);
             Assert.Contains(Hud + "Gold/Value: 0", screens[0]);
             // The tile's placement counts as the system's, so the card turn stays shown through it.
             Assert.Contains(Hud + "Turn/Value: 2", screens[1]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[1]);
+            // A click on the goblin the corridor's hall holds starts a combat.
+            Assert.Contains(Hud + "Phase/Value: Combat", screens[2]);
+            Assert.Contains(Hud + "Experience/Value: (20/100)", screens[2]);
         }
 
         // The Crypt's vault reached on its first floor: the second is the last, and the tiles explored gain a level.
