@@ -1,11 +1,14 @@
 // The hub's heroes: the hero card on the hub's first page gets the buttons that page to the hero who goes, and the
 // Heroes tab's page shows a hero (the selected one first; Previous and Next page through all of them): its name,
-// description, hit points, action points and hand size, its traits, the roster of its owned cards (a click puts a
-// card into the deck, a right click takes one out) and its deck, whose slots a right click empties, with the
-// deck's count, the button that completes a short deck and the one that confirms it. The roster and the deck show
-// only for a hero that is not locked.
+// description, hit points, action points and hand size, its traits, the roster of its owned cards (three a page, with
+// the page number and the buttons that turn the pages; a click puts a card into the deck, a right click takes one
+// out) and its deck, whose slots a right click empties, with the deck's count, the button that completes a short
+// deck and the one that confirms it. The roster and the deck show only for a hero that is not locked.
+using System.Collections.Generic;
+using UI;
 using UI.Hero;
 using UnityEngine;
+using UnityEngine.UI;
 using static Example.SceneBuilder;
 using Assets = UnityStandIn.Assets;
 
@@ -45,12 +48,27 @@ namespace Example
             Button("Next", parent, "ui_next").onClick.AddListener(pages.NextHero);
         }
 
+        // The hero's cards, three a page, with the page number and the buttons that turn the pages.
         static CardRosterController BuildRoster(Transform hero)
         {
-            var roster = Node("Roster", hero, typeof(CardRosterController), typeof(EnabledOnlyOnAvailableHeroMarker));
-            Set(Get<CardRosterController>(roster), "_cardUIPrefab", Assets.Load<GameObject>("Assets/UI/Hero/CardUI.json"));
-            Set(Get<CardRosterController>(roster), "_cardUIArea", (RectTransform)Node("Cards", roster.transform).transform);
-            return Get<CardRosterController>(roster);
+            var rosterNode = Node("Roster", hero, typeof(CardRosterController), typeof(EnabledOnlyOnAvailableHeroMarker));
+            var roster = Get<CardRosterController>(rosterNode);
+            Set(roster, "_cardsPerPage", 3);
+            Set(roster, "_cardUIPrefab", Assets.Load<GameObject>("Assets/UI/Hero/CardUI.json"));
+            Set(roster, "_cardUIArea", (RectTransform)Node("Cards", rosterNode.transform).transform);
+
+            var pagination = Node("Pagination", rosterNode.transform, typeof(PaginationWidgetController), typeof(PaginationButtonController));
+            Set(Get<PaginationWidgetController>(pagination), "_paginationControllerComponent", rosterNode);
+            Set(Get<PaginationWidgetController>(pagination), "_pageText", Text("Page", pagination.transform));
+            var previous = Button("Previous", pagination.transform, "ui_previous");
+            var next = Button("Next", pagination.transform, "ui_next");
+            previous.onClick.AddListener(roster.PreviousPage);
+            next.onClick.AddListener(roster.NextPage);
+            var buttons = Get<PaginationButtonController>(pagination);
+            Set(buttons, "_paginationSource", roster);
+            Set(buttons, "_previousPageButtons", new List<Button> { previous });
+            Set(buttons, "_nextPageButtons", new List<Button> { next });
+            return roster;
         }
 
         // The deck's slots, with the complete button among them (the controller keeps it below the last slot).
