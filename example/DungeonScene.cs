@@ -1,8 +1,8 @@
 // "DungeonScene", the game's main scene, as the build would hold it: the camera and event system, the "Game"
 // root with GlobalManager and the services it serializes (campaign bootstrap, context and account, localization,
 // guild, market, alchemy, experience, characters, settings, sound, tutorial, version check, telemetry, run
-// snapshots, menus), the canvas with the menu trees and the dialogs (Dungeon/DungeonCanvas.cs), and the board
-// with the run's objects (Dungeon/DungeonBoard.cs) and the end of a run (Dungeon/RunEnd.cs).
+// snapshots, menus, quests), the canvas with the menu trees and the dialogs (Dungeon/DungeonCanvas.cs), and the board
+// with the run's objects (Dungeon/DungeonBoard.cs), the end of a run (Dungeon/RunEnd.cs) and the quests (Dungeon/QuestSection.cs).
 using System.Linq;
 using System.Reflection;
 using Campaigns;
@@ -35,7 +35,7 @@ namespace Example
     static class DungeonScene
     {
         // The string table collections LocalizationManager registers by key prefix.
-        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts", "tooltip_Texts" };
+        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts", "tooltip_Texts", "quest_Texts" };
 
         const string ItemRegistryPath = "Assets/Items/ItemRegistry.json";
 
@@ -53,6 +53,7 @@ namespace Example
             AlchemySection.Build(game, canvas);
             VaultSection.Build(game, canvas, board);
             HeroSection.Build(canvas);
+            QuestSection.Build(game, canvas, board);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

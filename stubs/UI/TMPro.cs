@@ -1,4 +1,4 @@
-// Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus, and the host's typing hook.
+// Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus (its text shown in its text component, an edit ended by Enter or the focus leaving), and the host's typing hook.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -55,12 +55,17 @@ namespace TMPro
         [SerializeField] int m_CharacterLimit;
         [SerializeField] UnityEvent<string> m_OnValueChanged = new UnityEvent<string>();
         [SerializeField] UnityEvent<string> m_OnSubmit = new UnityEvent<string>();
+        [SerializeField] UnityEvent<string> m_OnEndEdit = new UnityEvent<string>();
+        [SerializeField] TMP_Text m_TextComponent;
         bool m_Focused;
 
         internal static TMP_InputField Focused => s_Focused != null && s_Focused.m_Focused && s_Focused.isActiveAndEnabled ? s_Focused : null;
 
         public UnityEvent<string> onValueChanged => m_OnValueChanged ??= new UnityEvent<string>();
         public UnityEvent<string> onSubmit => m_OnSubmit ??= new UnityEvent<string>();
+        public UnityEvent<string> onEndEdit => m_OnEndEdit ??= new UnityEvent<string>();
+        // The text the field shows what is typed in.
+        public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
         public bool isFocused => m_Focused;
 
@@ -79,6 +84,10 @@ namespace TMPro
                 return;
             }
             m_Text = value;
+            if (m_TextComponent != null)
+            {
+                m_TextComponent.text = value;
+            }
             onValueChanged.Invoke(value);
         }
 
@@ -96,8 +105,10 @@ namespace TMPro
             m_Focused = true;
         }
 
+        // Editing ends when the field loses its focus: onEndEdit gets the text.
         public void DeactivateInputField(bool clearSelection = false)
         {
+            var wasFocused = m_Focused;
             m_Focused = false;
             if (ReferenceEquals(s_Focused, this))
             {
@@ -107,6 +118,20 @@ namespace TMPro
             if (clearSelection && eventSystem != null && eventSystem.currentSelectedGameObject == gameObject)
             {
                 eventSystem.SetSelected(null);
+            }
+            if (wasFocused)
+            {
+                onEndEdit.Invoke(m_Text);
+            }
+        }
+
+        // Enter on the focused field submits its text and ends the edit.
+        void Update()
+        {
+            if (m_Focused && UnityEngine.InputSystem.Keyboard.current.Key("enter").wasPressedThisFrame)
+            {
+                onSubmit.Invoke(m_Text);
+                DeactivateInputField();
             }
         }
 
