@@ -16,8 +16,8 @@ namespace Tests
 
         // The first session: the consent answered, then New campaign confirmed. Returns its output.
         static string CreateCampaign(Player player) =>
-            player.Play("wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click " + Entries + "NewCampaign", "screen",
-                "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "screen");
+            player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[] {
+                "click " + Entries + "NewCampaign", "screen", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "screen" }).ToArray());
 
         static string CreatedId(string output) => Regex.Match(output, @"CAMPAIGN : created ([0-9a-f]{32}) in slot 1\.").Groups[1].Value;
 
@@ -32,7 +32,7 @@ namespace Tests
         public void BootShowsTheRootMenuWithNoCampaign()
         {
             using var player = new Player();
-            var output = player.Play("wait 3", "screen");
+            var output = player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Append("screen").ToArray());
 
             Assert.Contains("Tables finished loading.", output);
             Assert.Contains(Entries + "NewCampaign/Label: New campaign", output);

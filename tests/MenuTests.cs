@@ -21,8 +21,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(player.DataPath, "campaigns", "index.json"),
                 "{\"Version\": 1, \"LastUsedCampaignId\": \"" + Id + "\", \"Campaigns\": [{\"CampaignId\": \"" + Id + "\", \"Slot\": 1, \"GuildName\": \"Ironhold\", \"PrestigeLevel\": 1}]}");
 
-            var screens = player.Play("wait 3", "screen", "click Canvas/RootMenu/Entries/LoadCampaign", "screen",
-                "click Canvas/RootMenu/CampaignList/Back", "screen").Split("Screen texts:").Skip(1).ToArray();
+            var screens = player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "screen", "click Canvas/RootMenu/Entries/LoadCampaign",
+                "screen", "click Canvas/RootMenu/CampaignList/Back", "screen" }).ToArray()).Split("Screen texts:").Skip(1).ToArray();
 
             Assert.Equal(3, screens.Length);
             Assert.Contains("Canvas/RootMenu/Entries/Continue/Summary: Ironhold · Prestige 1", screens[0]);

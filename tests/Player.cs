@@ -18,6 +18,12 @@ namespace Tests
 
         public string ReceivedPath => DataPath + "-received";
 
+        // The welcome quest the root menu shows before its entries on a first start: its two pages, then its first
+        // ending.
+        public static readonly string[] Welcome = { "click " + WelcomeButton, "click " + WelcomeButton, "click " + WelcomeButton };
+
+        const string WelcomeButton = "Canvas/RootMenu/QuestOverlay/Box/Complete";
+
         // More settings for the program, e.g. PROGRAM_TELEMETRY_PORT.
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
 

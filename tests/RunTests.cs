@@ -92,11 +92,10 @@ namespace Tests
         {
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}");
-            return player.Play(new[]
+            return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(Player.Welcome).Concat(new[]
             {
-                "wait 3", "click Canvas/TelemetryConsentDialog/" + consent, "click Canvas/RootMenu/Entries/Continue", "wait 1",
-                $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1",
-            }.Concat(lines).ToArray());
+                "click Canvas/RootMenu/Entries/Continue", "wait 1", $"click Canvas/MainMenu/Hub/{dungeon}/New/Explore", "wait 1",
+            }).Concat(lines).ToArray());
         }
 
         // Drags the dealt corridor card onto a cell of the board (the first, (1, 1), by default), taps the placed tile the given

@@ -17,7 +17,7 @@ namespace Tests
         {
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30}");
-            return player.Play(new[] { "wait 3", "screen" }.Concat(lines).Concat(new[] { "wait 2" }).ToArray());
+            return player.Play(new[] { "wait 3", "screen" }.Concat(Player.Welcome).Concat(lines).Concat(new[] { "wait 2" }).ToArray());
         }
 
         static string Telemetry(Player player, string path) => Path.Combine(player.DataPath, "telemetry", path);

@@ -14,11 +14,12 @@ namespace Tests
         const string Dialog = "Canvas/TutorialDialog/";
 
         // A new campaign from the program's start, with a run of the Crypt started from its hub.
-        public static string NewCampaignRun(Player player, params string[] lines) => player.Play(new[]
-        {
-            "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/NewCampaign",
-            "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1",
-        }.Concat(lines).ToArray());
+        public static string NewCampaignRun(Player player, params string[] lines) => player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }
+            .Concat(Player.Welcome).Concat(new[]
+            {
+                "click Canvas/RootMenu/Entries/NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2",
+                "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1",
+            }).Concat(lines).ToArray());
 
         // Started again on the same data: the campaign continued, and its saved run of the Crypt.
         static string ContinueRun(Player player) => player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1",

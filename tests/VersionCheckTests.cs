@@ -19,7 +19,7 @@ namespace Tests
             {
                 player.Settings["UNITY_DEBUG_BUILD"] = "1";
             }
-            var start = new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "wait 0.5", "screen" };
+            var start = new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[] { "wait 0.5", "screen" });
             return player.Play(start.Concat(lines).ToArray());
         }
 
