@@ -15,7 +15,7 @@ namespace Tests
         const string Page = "Canvas/RootMenu/Settings/";
 
         // Opens the settings page from the root menu; the tab group settles on its first tab a moment after.
-        static readonly string[] OpenSettings = { "wait 3", "click " + Entries + "Settings", "wait 0.2" };
+        static readonly string[] OpenSettings = new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "click " + Entries + "Settings", "wait 0.2" }).ToArray();
 
         static string[] Lines(params string[] more) => OpenSettings.Concat(more).ToArray();
 
@@ -121,10 +121,12 @@ namespace Tests
             Seed(player, "0.35", "en");
             player.Settings["PROGRAM_VERSION"] = "2.3.4";
             const string Hub = "Canvas/MainMenu/Settings/";
-            var output = player.Play("wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click " + Entries + "NewCampaign",
-                "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "click Canvas/MainMenu/Hub/Settings", "wait 0.2",
-                "click " + Hub + "Game/ResetTutorials", "screen", "click Canvas/ConfirmationDialog/Panel/Confirm",
-                "click " + Hub + "Tabs/Account", "screen", "click " + Hub + "Account/Faq", "click " + Hub + "Account/BugReport");
+            var output = player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[]
+            {
+                "click " + Entries + "NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "click Canvas/MainMenu/Hub/Settings",
+                "wait 0.2", "click " + Hub + "Game/ResetTutorials", "screen", "click Canvas/ConfirmationDialog/Panel/Confirm",
+                "click " + Hub + "Tabs/Account", "screen", "click " + Hub + "Account/Faq", "click " + Hub + "Account/BugReport",
+            }).ToArray());
 
             Assert.Contains("Canvas/ConfirmationDialog/Panel/Text: Show every tutorial again?", output);
             Assert.Contains(Hub + "Account/Version/Text: 2.3.4", output);
@@ -158,8 +160,8 @@ namespace Tests
         public void ExitAsksAndEndsTheProgramOnceConfirmed()
         {
             using var player = new Player();
-            var output = player.Play("wait 3", "click " + Entries + "Exit", "screen", "click Canvas/ConfirmationDialog/Panel/Cancel",
-                "click " + Entries + "Exit", "click Canvas/ConfirmationDialog/Panel/Confirm", "screen");
+            var output = player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "click " + Entries + "Exit", "screen",
+                "click Canvas/ConfirmationDialog/Panel/Cancel", "click " + Entries + "Exit", "click Canvas/ConfirmationDialog/Panel/Confirm", "screen" }).ToArray());
 
             Assert.Contains("Canvas/ConfirmationDialog/Panel/Text: Quit the game?", output);
             Assert.Contains("Canvas/ConfirmationDialog/Panel/Confirm/Label: Quit", output);
