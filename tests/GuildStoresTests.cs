@@ -42,7 +42,7 @@ namespace Tests
             var slots = string.Join(", ", vault.Select((s, i) => $"{{\"SlotIndex\": {i}, \"ItemId\": {s.item}, \"Quantity\": {s.quantity}}}"));
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), $"{{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30, " +
                 $"\"UnlockedRecipeIds\": [{string.Join(", ", recipes)}], \"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": [{slots}]}}]}}");
-            return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(Reopen(tab, lines)).ToArray());
+            return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(Player.Welcome).Concat(Reopen(tab, lines)).ToArray());
         }
 
         static string[] Reopen(string tab, params string[] lines) =>
