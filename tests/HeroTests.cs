@@ -124,10 +124,8 @@ namespace Tests
             return player.Play(Continue(lines));
         }
 
-        static string[] Continue(params string[] lines) => new[]
-        {
-            "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Continue", "wait 1",
-        }.Concat(lines).ToArray();
+        static string[] Continue(params string[] lines) => new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome)
+            .Concat(new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1" }).Concat(lines).ToArray();
 
         // The cards of a saved deck.
         static int[] Deck(Player player, string name)
