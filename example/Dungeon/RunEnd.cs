@@ -125,9 +125,12 @@ namespace Example
                 Set(Get<GameMetricsWidget>(row), "_field", metric.Value);
             }
 
-            var loot = Node("Loot", page.transform, typeof(ItemContainer), typeof(RunLootSummaryController));
+            // The loot's container and its controller sit on the in-game menu, live through the run so they hear the loot
+            // banked before the page shows; the page's loot area shows the container's slots.
+            var loot = Node("RunLoot", canvas.Find("InGameMenu"), typeof(ItemContainer), typeof(RunLootSummaryController));
+            var area = MarketSection.Panel("Loot", page.transform, Get<ItemContainer>(loot), "ui_summary_loot");
             Set(Get<RunLootSummaryController>(loot), "_itemContainer", Get<ItemContainer>(loot));
-            Set(Get<RunLootSummaryController>(loot), "_lootAreaObject", Localized(Text("Label", loot.transform), "ui_summary_loot").gameObject);
+            Set(Get<RunLootSummaryController>(loot), "_lootAreaObject", area);
 
             Button("ToGuild", page.transform, "ui_summary_to_guild").onClick.AddListener(menus.SwitchToMainMenu);
         }
