@@ -105,6 +105,57 @@ namespace Tests
         }
 
         [Fact]
+        public void PlayerKilledInCombatEndsInDefeatAndStillBanksTheRunsExperienceAndLoot()
+        {
+            using var player = new Player();
+            // Turned thrice, the corridor's door opens onto the entrance: its spikes (2) and guard (3), then the chest and the
+            // hall's goblin (3), leave 2 HP; a second corridor laid north of it holds the goblin that deals the last blow.
+            const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)";
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(Click(Corridor + "/EncounterDoor(Clone)")).Concat(new[] { "wait 1" })
+                .Concat(Fight(Corridor + "/Cell/Guard/EncounterGuard(Clone)")).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
+                .Concat(Fight(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(Run.PlayCorridor(turns: 2, cell: "Cell(Clone)[2]"))
+                .Concat(Fight(Corridor + "[4]/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "screen", "wait 3" }).Concat(BackToTheGuild).ToArray());
+
+            Assert.Contains("COMBAT LOGIC : Player (Player.PlayerInstance) has been defeated!", output);
+            var defeat = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("has been defeated!")));
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 0/10", defeat);
+            Assert.Contains("Board/Dungeon/HUD/DefeatPanel/Text: Defeat", defeat);
+
+            var summary = SummaryScreen(output);
+            Assert.Contains(Summary + "Outcome/Text: Defeat", summary);
+            // The one tile explored earns its 20 experience, with no bonus; the chest's crystals go to the vault.
+            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 20", summary);
+            var account = Account(player);
+            Assert.Equal(1, account.GetProperty("TotalGamesLost").GetInt32());
+            Assert.Equal(50, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(new[] { (2000, 2) }, Vault(account)); // ITEM_RED_CRYSTALS
+            Assert.Contains(Hub + "GuildXp/Current: 50", Run.LastScreen(output));
+        }
+
+        [Fact]
+        public void LootBroughtBackShowsOnTheSummaryAndLandsInTheGuildVault()
+        {
+            using var player = new Player();
+            const string Slot = Summary + "Loot/Slots/InventorySlot(Clone)";
+            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(Click("Board/Dungeon/Table/Tiles/Corridor(Clone)/Alcove/Spawner/EncounterPickable(Clone)"))
+                .Concat(Leave).Concat(new[] { "point " + Slot, "wait 1" }).Concat(BackToTheGuild)
+                .Concat(new[] { "click Canvas/MainMenu/Tabs/Vault", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5",
+                    "click " + Hub + "Crypt/New/Explore", "wait 1" }).Concat(Leave).Concat(new[] { "screen" }).ToArray());
+
+            var screens = output.Split("Screen texts:");
+            Assert.Contains(Slot + "/Quantity: 2", screens[1]);
+            Assert.Contains("Canvas/Tooltips/ItemTooltip/Name: <color=#FFFFFFFF>Red crystals</color>", screens[1]);
+            Assert.Contains(Summary + "Experience/Percent: Experience kept: 100%", screens[1]);
+            Assert.Contains("Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)/Quantity: 2", screens[3]);
+            Assert.Equal(new[] { (2000, 2) }, Vault(Account(player)));
+            // The next run brings nothing back: its summary hides the loot area.
+            Assert.Contains(Summary + "Outcome/Text: Retreat", screens[4]);
+            Assert.DoesNotContain(Summary + "Loot", screens[4]);
+            // The summary's texts take their numbers by a plain replace, not as smart strings.
+            Assert.DoesNotContain("SmartFormatter", output);
+        }
+
+        [Fact]
         public void SavedRunIsContinuedFromTheHubAtTheSameTurnBoardAndHand()
         {
             using var player = new Player();
@@ -159,6 +210,13 @@ namespace Tests
             Assert.Equal(1, run.GetProperty("dungeon_level").GetInt32());
             Assert.Equal(new[] { "FIREBOLT" }, run.GetProperty("deck").EnumerateArray().Select(c => c.GetString()));
         }
+
+        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
+
+        static string[] Fight(string creature) => Click(creature).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1" }).ToArray();
+
+        static (int, int)[] Vault(JsonElement account) => account.GetProperty("Inventories").EnumerateArray().Single(i => i.GetProperty("Key").GetString() == "GuildVault")
+            .GetProperty("Slots").EnumerateArray().Select(s => (s.GetProperty("ItemId").GetInt32(), s.GetProperty("Quantity").GetInt32())).ToArray();
 
         static string[] Lines(string screen, string prefix) => screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith(prefix)).ToArray();
     }
