@@ -50,6 +50,7 @@ namespace Example
             MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
+            EncounterDirection.Build(board.transform);
             AlchemySection.Build(game, canvas);
             VaultSection.Build(game, canvas, board);
             HeroSection.Build(canvas);
