@@ -135,6 +135,7 @@ namespace Campaigns
 
         private static void LogReport(Scene scene, int removed, List<string> report)
         {
+            Debug.LogWarning($"STATIC_EVENT_SWEEPER : unloading {scene.name} left {removed} handler(s) on destroyed objects: {string.Join(", ", report)}");
         }
     }
 }

@@ -178,6 +178,8 @@ namespace Dungeon
 
         private void InitializePosition()
         {
+            _targetPosition = new Vector3(transform.position.x, transform.position.y, _targetPosition.z);
+            _currentVelocity = Vector3.zero;
         }
 
         public void CenterOnEncounter(EncounterController encounterCountroller)

@@ -127,8 +127,9 @@ namespace UnityStandIn
                     }
                 }
                 var unloaded = new Scene(handle);
-                s_Loaded.Remove(handle);
+                // Raised while the scene is still known, so the handlers read its name.
                 SceneManager.RaiseUnloaded(unloaded);
+                s_Loaded.Remove(handle);
             }
             var entry = s_Registered.First(s => s.name == name);
             var scene = new SceneData { Name = name, BuildIndex = s_Registered.IndexOf(entry) };
