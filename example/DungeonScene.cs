@@ -48,6 +48,7 @@ namespace Example
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
             Tooltips.Build(canvas);
             MarketSection.Build(game, canvas);
+            LibrarySection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
             EncounterDirection.Build(board.transform);

@@ -22,7 +22,7 @@ namespace Example
             Node("Tabs", main.transform);
             // The hub steps aside while a section's page is in front.
             Set(hub, "_exitOnNewPagePush", true);
-            var dungeons = Tab(main, "Dungeons", "ui_hub_tab_dungeons", hub.gameObject);
+            var dungeons = Tab(main.transform.Find("Tabs"), "Dungeons", "ui_hub_tab_dungeons", hub.gameObject);
             Set(dungeons, "_selectOnStart", true);
             // Back to the hub's first page, unless it is already the one in front.
             Get<Button>(dungeons.gameObject).onClick.AddListener(() =>
@@ -38,17 +38,18 @@ namespace Example
             var hub = canvas.Find("MainMenu/Hub").GetComponent<Page>();
             var page = Node(name, main.transform, typeof(Page));
             page.SetActive(false);
-            var tab = Tab(main, name, labelKey, page);
+            var tab = Tab(main.transform.Find("Tabs"), name, labelKey, page);
             Get<Button>(tab.gameObject).onClick.AddListener(() => main.PopToPageAndPush(hub, Get<Page>(page), true));
             return page;
         }
 
-        // The tab's button on the bar: a click selects it (the inspector's first listener), showing its content.
-        static TabElement Tab(MenuController main, string name, string labelKey, GameObject content)
+        // A tab's button on a bar, of the hub's group or another: a click selects it (the inspector's first listener),
+        // showing its content.
+        public static TabElement Tab(Transform bar, string name, string labelKey, GameObject content, string groupPath = GroupPath)
         {
-            var button = Button(name, main.transform.Find("Tabs"), labelKey);
+            var button = Button(name, bar, labelKey);
             var tab = button.gameObject.AddComponent<TabElement>();
-            Set(tab, "_tabGroup", Assets.Load<TabGroupDefinition>(GroupPath));
+            Set(tab, "_tabGroup", Assets.Load<TabGroupDefinition>(groupPath));
             Set(tab, "_button", button);
             Set(tab, "_image", Get<Image>(button.gameObject));
             Set(tab, "_tabContent", content);

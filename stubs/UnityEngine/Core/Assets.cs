@@ -1,7 +1,7 @@
 // Stand-in for Unity's asset loading and UnityEngine.Resources (Unity engine): each asset is one JSON file under
 // Assets/, a ScriptableObject ({"$type": ..., fields}) or a prefab (a GameObject tree with its components).
-// References to other assets are their paths; "#Child/Path" points inside the same prefab. Missing art is a
-// blank placeholder.
+// References to other assets are their paths; "#Child/Path" points inside the same prefab ("#Child/Path:Type" at
+// its component of that type, for a field typed Component). Missing art is a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -173,6 +173,12 @@ namespace UnityStandIn
             if (!(asset is GameObject go))
             {
                 return type.IsInstanceOfType(asset) ? asset : null;
+            }
+            var colon = inside?.IndexOf(':') ?? -1;
+            if (colon >= 0)
+            {
+                type = SerializedFields.ResolveType(inside.Substring(colon + 1));
+                inside = inside.Substring(0, colon);
             }
             var target = string.IsNullOrEmpty(inside) ? go.transform : go.transform.Find(inside);
             if (target == null)
