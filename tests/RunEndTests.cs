@@ -22,7 +22,7 @@ namespace Tests
 
         static readonly string[] BackToTheGuild = { "screen", "click " + Summary + "ToGuild", "wait 1", "screen" };
 
-        static JsonElement Account(Player player)
+        internal static JsonElement Account(Player player)
         {
             var file = Directory.GetFiles(Path.Combine(player.DataPath, "campaigns"), "accountData.json", SearchOption.AllDirectories);
             return JsonDocument.Parse(File.ReadAllText(Assert.Single(file))).RootElement;

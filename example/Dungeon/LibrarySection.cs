@@ -28,7 +28,8 @@ namespace Example
 
         public static void Build(GameObject game, GameObject canvas)
         {
-            Node("LibraryShelfUnlockListener", game.transform, typeof(LibraryShelfUnlockListener));
+            // First, so it hears of the account's load before the guild brings its level up to date.
+            Node("LibraryShelfUnlockListener", game.transform, typeof(LibraryShelfUnlockListener)).transform.SetAsFirstSibling();
             var confirmation = canvas.GetComponentInChildren<ConfirmationDialogController>(true);
             Set(confirmation, "_costArea", (RectTransform)Node("Cost", canvas.transform.Find("ConfirmationDialog/Panel")).transform);
             Set(confirmation, "_costWidgetPrefab", CostWidget);
