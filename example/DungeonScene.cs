@@ -48,7 +48,6 @@ namespace Example
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));
             Tooltips.Build(canvas);
             MarketSection.Build(game, canvas);
-            LibrarySection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
             EncounterDirection.Build(board.transform);
@@ -57,6 +56,7 @@ namespace Example
             HeroSection.Build(canvas);
             DungeonInterface.Build(game, canvas, board);
             QuestSection.Build(game, canvas, board);
+            LibrarySection.Build(game, canvas);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

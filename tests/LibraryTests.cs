@@ -8,10 +8,10 @@ namespace Tests
 {
     // The hub's guild library from the program's start: a campaign migrated from an old save at guild level 1, whose
     // vault holds 100 gold and 5 tome pages, with 50 experience to spend. The Basics shelf is open from the start and
-    // holds the Adventurer's Firebolt (owned), Shadow bolt and Soul tap, and the Guild's Endless whacks; the Arcane shelf
-    // (Soul burst) opens at guild level 2. On Basics a random research costs 2 tome pages and a targeted one 40
-    // experience. Firebolt's first upgrade adds 1 to its damage of 3 for 20 gold, its second 2 more for 40 gold once the
-    // guild is at level 3.
+    // holds the Adventurer's Firebolt, Wall hammer and Early strike (owned), Shadow bolt and Soul tap, the Druid's cards
+    // and the Guild's Endless whacks; the Arcane shelf (Soul burst) opens at guild level 2. On Basics a random research
+    // costs 2 tome pages and a targeted one 40 experience. Firebolt's first upgrade adds 1 to its damage of 3 for 20
+    // gold, its second 2 more for 40 gold once the guild is at level 3.
     public class LibraryTests
     {
         const string Library = "Canvas/MainMenu/Library/";
@@ -74,11 +74,11 @@ namespace Tests
 
             var screens = Screens(output);
             var library = Texts(screens[0]);
-            Assert.Equal(("Basics", "1/3 (2 to discover)"), (library[Shelves + "LibraryShelfSlot(Clone)/Name"], library[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
+            Assert.Equal(("Basics", "3/5 (2 to discover)"), (library[Shelves + "LibraryShelfSlot(Clone)/Name"], library[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
             Assert.Equal(("Arcane", "Guild level 2"), (library[Shelves + "LibraryShelfSlot(Clone)[2]/Name"], library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]));
             Assert.DoesNotContain(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screens[0]));
             Assert.Equal(("Adventurer", "Cards of Adventurer"), (library[Library + "Heroes/Name"], library[Shelf + "CardsOf"]));
-            Assert.Equal(new[] { "Soul tap", "Shadow bolt", "Firebolt" }, library.Where(t => t.Key.StartsWith(Cards) && t.Key.EndsWith("/Name")).Select(t => t.Value));
+            Assert.Equal(new[] { "Soul tap", "Early strike", "Shadow bolt", "Firebolt", "Wall hammer" }, library.Where(t => t.Key.StartsWith(Cards) && t.Key.EndsWith("/Name")).Select(t => t.Value));
 
             // The locked shelf's click changed nothing: the question is about the open shelf's research.
             var question = Texts(screens[1]);
@@ -88,10 +88,11 @@ namespace Tests
             var found = Texts(screens[2]);
             var card = found[Discovered + "Card/CardUI(Clone)/Name"];
             Assert.Contains(card, Findable.Keys);
-            Assert.Equal(("Found on the shelf Basics:", "2/3 found on Basics"), (found[Discovered + "Header"], found[Discovered + "Progress"]));
-            Assert.Equal("2/3 (1 to discover)", found[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal(("Found on the shelf Basics:", "4/5 found on Basics"), (found[Discovered + "Header"], found[Discovered + "Progress"]));
+            Assert.Equal("4/5 (1 to discover)", found[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
             var account = RunEndTests.Account(player);
-            Assert.Equal(new[] { Firebolt, Findable[card].id }, Ids(account, "UnlockedCardIds"));
+            Assert.Contains(Findable[card].id, Ids(account, "UnlockedCardIds"));
+            Assert.DoesNotContain(Findable.Values.Single(c => c.name != Findable[card].name).id, Ids(account, "UnlockedCardIds"));
             Assert.Equal(3, VaultQuantity(account, 2008));
             var research = MarketTests.Events(player, "card_research");
             Assert.Equal(("RANDOM", "BASE", "ADVENTURER", Findable[card].name), (research.GetProperty("research_type").GetString(),
@@ -99,16 +100,16 @@ namespace Tests
 
             // After a restart the card found is still there.
             var again = Texts(Run.LastScreen(player.Play(Continue().Concat(OpenLibrary).Concat(new[] { "screen" }).ToArray())));
-            Assert.Equal("2/3 (1 to discover)", again[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal("4/5 (1 to discover)", again[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
         }
 
         [Fact]
         public void ATargetedResearchUnlocksTheChosenCardAndOneThatCannotBePaidIsRefused()
         {
             using var player = new Player();
-            var output = PlayWithExperience(player, "click " + Cards + "LibraryCardSlot(Clone)[2]/Study", "screen", "click " + Confirmation + "Confirm", "wait 0.5",
+            var output = PlayWithExperience(player, "click " + Cards + "LibraryCardSlot(Clone)[3]/Study", "screen", "click " + Confirmation + "Confirm", "wait 0.5",
                 "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Confirmation + "Confirm", "screen", "click " + Confirmation + "Cancel",
-                "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[2]", "screen");
+                "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[3]", "screen");
 
             var screens = Screens(output);
             var question = Texts(screens[0]);
@@ -119,14 +120,15 @@ namespace Tests
             var refused = Texts(screens[1]);
             Assert.Equal(("Pay this cost to discover Soul tap?", "10/40"), (refused[Confirmation + "Text"], refused[Confirmation + "Cost/CostWidget(Clone)/Quantity"]));
             Assert.DoesNotContain(Confirmation + "Confirm", Buttons(screens[1]));
-            Assert.Equal("2/3 (1 to discover)", refused[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal("4/5 (1 to discover)", refused[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
 
             // The Guild, the selector's last, has its own card on the shelf.
             var guild = Texts(screens[2]);
             Assert.Equal(("the Guild", "Cards of the Guild", "0/1 (1 to discover)"), (guild[Library + "Heroes/Name"], guild[Shelf + "CardsOf"], guild[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
             Assert.Equal("Endless whacks", guild[Cards + "LibraryCardSlot(Clone)/Card/CardUI(Clone)/Name"]);
             var account = RunEndTests.Account(player);
-            Assert.Equal(new[] { Firebolt, ShadowBolt }, Ids(account, "UnlockedCardIds"));
+            Assert.Contains(ShadowBolt, Ids(account, "UnlockedCardIds"));
+            Assert.DoesNotContain(SoulTap, Ids(account, "UnlockedCardIds"));
             Assert.Equal(10, account.GetProperty("SpendableXp").GetInt32());
         }
 
@@ -163,6 +165,17 @@ namespace Tests
             Assert.Equal(80, VaultQuantity(account, 1100));
             var upgrade = MarketTests.Events(player, "card_upgrade");
             Assert.Equal(("FIREBOLT", 1), (upgrade.GetProperty("card_id").GetString(), upgrade.GetProperty("level").GetInt32()));
+        }
+
+        [Fact]
+        public void TheHerosDeckOpensTheLibrary()
+        {
+            using var player = new Player();
+            var screen = Run.LastScreen(PlayWithExperience(player, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
+                "click Canvas/MainMenu/Heroes/Hero/Deck/GoToLibrary", "wait 0.5", "screen"));
+
+            Assert.Equal("Basics", Texts(screen)[Shelf + "Title"]);
+            Assert.DoesNotContain("Canvas/MainMenu/Heroes/", screen);
         }
 
         [Fact]
