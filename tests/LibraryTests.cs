@@ -30,8 +30,10 @@ namespace Tests
             ["Shadow bolt"] = (ShadowBolt, "SHADOW_BOLT"), ["Soul tap"] = (SoulTap, "SOUL_TAP"),
         };
 
-        static string[] Continue(string consent = "Decline") =>
-            new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent, "click Canvas/RootMenu/Entries/Continue", "wait 1" };
+        // The campaign continued; the first start answers the telemetry question and goes through the welcome quest.
+        static string[] Continue(string consent = "Decline", bool first = false) =>
+            new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(first ? Player.Welcome : new string[0])
+                .Concat(new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1" }).ToArray();
 
         static readonly string[] OpenLibrary = { "click Canvas/MainMenu/Tabs/Library", "wait 0.5" };
 
@@ -40,7 +42,7 @@ namespace Tests
         {
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), account);
-            return player.Play(Continue(consent).Concat(lines).ToArray());
+            return player.Play(Continue(consent, first: true).Concat(lines).ToArray());
         }
 
         // The same with 50 experience to spend, the telemetry declined and the library opened.
