@@ -56,6 +56,7 @@ namespace Example
             HeroSection.Build(canvas);
             DungeonInterface.Build(game, canvas, board);
             QuestSection.Build(game, canvas, board);
+            LibrarySection.Build(game, canvas);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));
