@@ -2,7 +2,7 @@
 // root with GlobalManager and the services it serializes (campaign bootstrap, context and account, localization,
 // guild, market, alchemy, experience, characters, settings, sound, tutorial, version check, telemetry, run
 // snapshots, menus, quests), the canvas with the menu trees and the dialogs (Dungeon/DungeonCanvas.cs), and the board
-// with the run's objects (Dungeon/DungeonBoard.cs), the end of a run (Dungeon/RunEnd.cs) and the quests (Dungeon/QuestSection.cs).
+// with the run's objects (Dungeon/DungeonBoard.cs), the end of a run (Dungeon/RunEnd.cs), the test snapshots (Dungeon/TestSnapshots.cs) and the quests (Dungeon/QuestSection.cs).
 using System.Linq;
 using System.Reflection;
 using Campaigns;
@@ -51,6 +51,7 @@ namespace Example
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
             EncounterDirection.Build(board.transform);
+            TestSnapshots.Build(canvas);
             AlchemySection.Build(game, canvas);
             VaultSection.Build(game, canvas, board);
             HeroSection.Build(canvas);

@@ -1,9 +1,11 @@
 using Events;
+using Game.Save;
 using Managers;
 using TMPro;
 using UI.Dialogs;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils;
 
 namespace UI
 {
@@ -141,10 +143,50 @@ namespace UI
 
         public void RequestSave()
         {
+            TextInputDialogController input = GlobalManager.TextInputDialogController;
+            if (!CanActNow() || input == null)
+            {
+                return;
+            }
+
+            input.Open(new TextInputDialogRequest { TitleKey = SAVE_TITLE_LABEL, MaxLength = MAX_NAME_LENGTH, OnConfirm = SaveNamed });
         }
 
         public void RequestLoad()
         {
+            TestSnapshotListDialogController listDialog = _listDialog != null ? _listDialog : GlobalManager.TestSnapshotListDialogController;
+            if (CanActNow() && listDialog != null)
+            {
+                listDialog.Open();
+            }
+        }
+
+        // A name already saved for this dungeon is only overwritten once the player confirms it.
+        private static void SaveNamed(string snapshotName)
+        {
+            string fileName = RunSnapshotService.TestSnapshotFileName(GlobalManager.GameManager.CurrentGameSetupData.DungeonSetupTag, snapshotName);
+            if (FileManager.Exists(fileName))
+            {
+                GlobalManager.ConfirmationDialogController.Open(OVERWRITE_CONFIRM_LABEL, () => WriteSnapshot(fileName, snapshotName));
+                return;
+            }
+
+            WriteSnapshot(fileName, snapshotName);
+        }
+
+        private static void WriteSnapshot(string fileName, string snapshotName)
+        {
+            RunSnapshot snapshot = RunSnapshotCapture.Capture(true);
+            if (snapshot == null)
+            {
+                return;
+            }
+
+            snapshot.VersionMajor = GlobalManager.RunSnapshotService.CurrentMajorVersion;
+            snapshot.TestSnapshotName = snapshotName;
+            snapshot.CapturedAtUnixSeconds = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            FileManager.WriteToFile(fileName, JsonUtility.ToJson(snapshot, true));
+            Debug.Log($"TEST SNAPSHOT PANEL : Saved '{snapshotName}' as {fileName}");
         }
 
         private void Resolve()

@@ -255,7 +255,7 @@ namespace Game.Save
             return true;
         }
 
-        private bool TryLoadValidFile(string fileName, string dungeonSetupTag, GameSetupData liveSetupData, System.Action<string> discard, out RunSnapshot snapshot)
+        public bool TryLoadValidFile(string fileName, string dungeonSetupTag, GameSetupData liveSetupData, System.Action<string> discard, out RunSnapshot snapshot)
         {
             snapshot = null;
             // A missing or empty file is not discarded, just reported. Nothing is deleted and gear

@@ -1,3 +1,6 @@
+using Campaigns;
+using Game;
+using Game.Save;
 using Managers;
 
 using System;
@@ -7,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using Utils;
 
 namespace UI.Dialogs
 {
@@ -93,6 +97,21 @@ namespace UI.Dialogs
         {
             // Old rows are cleared first so that repeated populating never shows duplicates.
             ClearRows();
+
+            // The current dungeon's snapshots, found in the open campaign's folder by their prefix.
+            string folder = FileManager.FullPath(CampaignSession.CurrentFolder);
+            string prefix = RunSnapshotService.TestSnapshotFilePrefixFor(GlobalManager.GameManager.CurrentGameSetupData.DungeonSetupTag);
+            string[] files = System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder, prefix + "*.json") : Array.Empty<string>();
+            Array.Sort(files, StringComparer.Ordinal);
+            foreach (string path in files)
+            {
+                string fileName = $"{CampaignSession.CurrentFolder}/{System.IO.Path.GetFileName(path)}";
+                if (FileManager.LoadFromFile(fileName, out string json))
+                {
+                    RunSnapshot snapshot = JsonUtility.FromJson<RunSnapshot>(json);
+                    AddRow(fileName, snapshot.TestSnapshotName, DateTimeOffset.FromUnixTimeSeconds(snapshot.CapturedAtUnixSeconds).LocalDateTime);
+                }
+            }
         }
 
         private void AddRow(string fileName, string displayName, DateTime capturedAt)
@@ -106,9 +125,19 @@ namespace UI.Dialogs
             _spawnedRows.Add(row);
         }
 
+        // The run on the board is parked as Save and exit parks it, and the snapshot continued as a saved run is.
         private void Load(string fileName)
         {
             Close();
+
+            GameSetupData setupData = GlobalManager.GameManager.CurrentGameSetupData;
+            if (!GlobalManager.RunSnapshotService.TryLoadValidFile(fileName, setupData.DungeonSetupTag, setupData,
+                    reason => Debug.LogWarning($"TEST SNAPSHOT LIST : Cannot load '{fileName}' - {reason}", this), out RunSnapshot snapshot))
+                return;
+
+            GlobalManager.GameManager.PauseAndExitRun();
+            GlobalManager.GameStarter.SetGameSetupData(setupData);
+            GlobalManager.GameStarter.ContinueRunFrom(snapshot);
         }
 
         private void RequestDelete(string fileName, string displayName)
@@ -128,6 +157,8 @@ namespace UI.Dialogs
 
         private void Delete(string fileName)
         {
+            FileManager.Delete(fileName);
+
             // The confirmation can be answered after the list has closed. The list is refreshed
             // only while it is showing.
             if (_isOpen)
