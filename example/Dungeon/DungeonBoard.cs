@@ -81,6 +81,7 @@ namespace Example
             Set(Get<DeckOfCards>(hand), "_loopCards", true);
             var hud = BuildHud(dungeon.transform, out var winPanel, out var depthPanel, out var defeatPanel);
             DungeonEncounters.Build(services, hud.transform, camera);
+            CardPlay.Build(game, services, dungeon.transform, hud.transform);
             dungeon.SetActive(false);
 
             var gameManager = Get<GameManager>(services);
