@@ -1,0 +1,145 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The hand's spell cards in a run (see RunTests for the Crypt and the corridor, EncounterTests for its goblin, chest, door
+    // and spikes). The hero's saved deck holds one card, so the hand deals only that card. A card is dragged from the hand
+    // by pointing at it, pressing, pointing where it goes and releasing: a combat or player spell onto the play area over
+    // the table, a dungeon spell onto a cell of the board. The first corridor turned a quarter gives the turn 1 action point.
+    public class CardPlayTests
+    {
+        const string Hand = "Board/Dungeon/Hand/Cards/";
+        const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
+        const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
+        const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
+        static readonly string[] SaveAndExit = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" };
+
+        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+
+        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
+
+        static string Play(Player player, int card, params string[][] steps) =>
+            Start(player, card, Run.PlayCorridor(turns: 1).Concat(steps.SelectMany(s => s)).ToArray());
+
+        // A Crypt run from a campaign whose hero has researched that card and holds it alone in the deck.
+        static string Start(Player player, int card, string[] lines) => Run.OpenHub("Decline", player,
+            Run.Account.TrimEnd('}') + $", \"UnlockedCardIds\": [{card}], \"PlayerDecks\": [{{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [{card}]}}]}}",
+            new[] { "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }.Concat(lines).ToArray());
+
+        static int Count(string screen, string text) => screen.Split('\n').Count(l => l.Contains(text));
+
+        [Fact]
+        public void ACombatSpellTakesItsDamageOffTheEngagedCreatureAndACardShortOfPointsGoesBackToTheHand()
+        {
+            using var player = new Player();
+            var output = Play(player, 1021, Click(Goblin), Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"), new[] { "screen" },
+                Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"), new[] { "screen" });
+
+            var first = Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:")));
+            var second = Run.LastScreen(output);
+            // Shadow slash (cost 1) deals its 2 magic damage to the goblin's 3 HP, with the turn's only point.
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Description: Deal 2 magic damage.", first);
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 1", first);
+            Assert.Contains(Points + "0/1", first);
+            // The next one is refused for want of a point, says so, and stays in the hand; the goblin keeps its HP.
+            Assert.Contains("PopUpNumber(Clone)/Text: Not enough action points", second);
+            Assert.Equal(Count(first, "/Name: Shadow slash"), Count(second, "/Name: Shadow slash"));
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 1", second);
+            Assert.Single(output.Split('\n'), l => l.StartsWith("CombatSpellCard played"));
+        }
+
+        [Fact]
+        public void ADungeonDamageSpellHitsEveryEncounterOfTheTile()
+        {
+            using var player = new Player();
+            var output = Play(player, 1023, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" });
+
+            // Soul burst's 3 soul damage goes to the corridor's goblin, chest and spikes; the goblin falls.
+            Assert.Contains("DungeonSpellDamage.Cast: Inflicting 3 SOUL damage to all encounters on tile (1, 1, E) Count: 3", output);
+            var screen = Run.LastScreen(output);
+            Assert.DoesNotContain(Goblin + "/Goblin", screen);
+            Assert.Contains(Points + "0/1", screen);
+        }
+
+        [Fact]
+        public void ADungeonSpellOnACellWithoutATileIsRefused()
+        {
+            using var player = new Player();
+            var output = Play(player, 1023, new[] { "screen" }, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)[2]"), new[] { "screen" });
+
+            var screen = Run.LastScreen(output);
+            Assert.Contains("PopUpNumber(Clone)/Text: No tile here", screen);
+            Assert.Equal(Count(Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))), "/Name: Soul burst"), Count(screen, "/Name: Soul burst"));
+            Assert.Contains(Points + "1/1", screen);
+        }
+
+        [Fact]
+        public void AWallHammerKnocksDownTheWallToTheCellWhichIsExploredAndItsTrapSprings()
+        {
+            using var player = new Player();
+            var output = Play(player, 1008, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" },
+                Click(Corridor + "CellWall"), new[] { "screen" }, SaveAndExit);
+
+            Assert.Contains("Board/Dungeon/HUD/TileInteractionPanel/Text: Choose the target", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            var screen = Run.LastScreen(output);
+            Assert.DoesNotContain("TileInteractionPanel", screen);
+            Assert.Contains(Points + "0/1", screen);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screen);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var corridor = Run.Tile(snapshot.RootElement, "corridor");
+            Assert.Equal("CellWall", Assert.Single(corridor.GetProperty("BrokenInternalWalls").EnumerateArray()).GetString());
+            Assert.True(corridor.GetProperty("Rooms")[2].GetProperty("Explored").GetBoolean());
+        }
+
+        [Fact]
+        public void AJammedTrapDoesNotSpringWhenItsRoomIsExplored()
+        {
+            using var player = new Player();
+            // Turned three quarters, the corridor's cell opens through its door onto the entrance (see EncounterTests).
+            var output = Start(player, 1029, Run.PlayCorridor(turns: 3)
+                .Concat(Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"))
+                .Concat(Click(Corridor + "Cell/Spawner/EncounterTrap(Clone)")).Concat(Click(Corridor + "EncounterDoor(Clone)"))
+                .Concat(new[] { "screen" }).Concat(SaveAndExit).ToArray());
+
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 10/10", Run.LastScreen(output));
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var cell = Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms")[2];
+            Assert.True(cell.GetProperty("Explored").GetBoolean());
+            var spikes = Assert.Single(cell.GetProperty("Encounters").EnumerateArray());
+            Assert.False(spikes.GetProperty("Terminated").GetBoolean());
+            var jam = Assert.Single(spikes.GetProperty("Buffs").EnumerateArray());
+            Assert.Equal("jam", jam.GetProperty("BuffPrefabKey").GetString());
+            Assert.Equal(3, jam.GetProperty("Duration").GetInt32());
+        }
+
+        [Fact]
+        public void ABuffSpellPutsItsBuffOnTheClickedCreature()
+        {
+            using var player = new Player();
+            var output = Play(player, 1013, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), Click(Goblin), SaveAndExit);
+
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var goblin = Assert.Single(Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms")[0].GetProperty("Encounters").EnumerateArray());
+            var buff = Assert.Single(goblin.GetProperty("Buffs").EnumerateArray());
+            Assert.Equal("entangle", buff.GetProperty("BuffPrefabKey").GetString());
+            Assert.Equal(2, buff.GetProperty("Duration").GetInt32());
+        }
+
+        [Fact]
+        public void APlayerSpellSkipsTheTurnAndTheNextTurnStarts()
+        {
+            using var player = new Player();
+            var output = Start(player, 1030, new[] { "screen" }
+                .Concat(Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea")).Concat(new[] { "screen" }).ToArray());
+
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            var screen = Run.LastScreen(output);
+            // Meditation (cost 0) gives its action point and the turn goes by without a tile laid.
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", screen);
+            Assert.Contains(Points + "1/1", screen);
+            Assert.Contains("PlayerSpellCard played", output);
+            Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", screen);
+        }
+    }
+}
