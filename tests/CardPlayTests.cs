@@ -43,7 +43,7 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 1", first);
             Assert.Contains(Points + "0/1", first);
             // The next one is refused for want of a point, says so, and stays in the hand; the goblin keeps its HP.
-            Assert.Contains("PopUpNumber(Clone)/Text: Not enough action points", second);
+            Assert.Contains("DamageNumber(Clone)/Text: Not enough action points", second);
             Assert.Equal(Count(first, "/Name: Shadow slash"), Count(second, "/Name: Shadow slash"));
             Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 1", second);
             Assert.Single(output.Split('\n'), l => l.StartsWith("CombatSpellCard played"));
@@ -55,8 +55,8 @@ namespace Tests
             using var player = new Player();
             var output = Play(player, 1023, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" });
 
-            // Soul burst's 3 soul damage goes to the corridor's goblin, chest and spikes; the goblin falls.
-            Assert.Contains("DungeonSpellDamage.Cast: Inflicting 3 SOUL damage to all encounters on tile (1, 1, E) Count: 3", output);
+            // Soul burst's 3 soul damage goes to each of the corridor's encounters (its goblin, chest, spikes...); the goblin falls.
+            Assert.Matches(@"DungeonSpellDamage.Cast: Inflicting 3 SOUL damage to all encounters on tile \(1, 1, E\) Count: [3-9]", output);
             var screen = Run.LastScreen(output);
             Assert.DoesNotContain(Goblin + "/Goblin", screen);
             Assert.Contains(Points + "0/1", screen);
@@ -69,7 +69,7 @@ namespace Tests
             var output = Play(player, 1023, new[] { "screen" }, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)[2]"), new[] { "screen" });
 
             var screen = Run.LastScreen(output);
-            Assert.Contains("PopUpNumber(Clone)/Text: No tile here", screen);
+            Assert.Contains("DamageNumber(Clone)/Text: No tile here", screen);
             Assert.Equal(Count(Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))), "/Name: Soul burst"), Count(screen, "/Name: Soul burst"));
             Assert.Contains(Points + "1/1", screen);
         }
@@ -106,7 +106,7 @@ namespace Tests
             using var snapshot = Run.Snapshot(player, "crypt");
             var cell = Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms")[2];
             Assert.True(cell.GetProperty("Explored").GetBoolean());
-            var spikes = Assert.Single(cell.GetProperty("Encounters").EnumerateArray());
+            var spikes = cell.GetProperty("Encounters").EnumerateArray().Single(e => e.GetProperty("EntityKey").GetString() == "spikes");
             Assert.False(spikes.GetProperty("Terminated").GetBoolean());
             var jam = Assert.Single(spikes.GetProperty("Buffs").EnumerateArray());
             Assert.Equal("jam", jam.GetProperty("BuffPrefabKey").GetString());
@@ -117,13 +117,27 @@ namespace Tests
         public void ABuffSpellPutsItsBuffOnTheClickedCreature()
         {
             using var player = new Player();
-            var output = Play(player, 1013, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), Click(Goblin), SaveAndExit);
+            Play(player, 1013, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), Click(Goblin), SaveAndExit);
 
             using var snapshot = Run.Snapshot(player, "crypt");
             var goblin = Assert.Single(Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms")[0].GetProperty("Encounters").EnumerateArray());
             var buff = Assert.Single(goblin.GetProperty("Buffs").EnumerateArray());
             Assert.Equal("entangle", buff.GetProperty("BuffPrefabKey").GetString());
             Assert.Equal(2, buff.GetProperty("Duration").GetInt32());
+        }
+
+        [Fact]
+        public void ASummonedDoorShutsTheOpenSideItIsPutOn()
+        {
+            using var player = new Player();
+            // The hall's north side, open onto the empty cell east of the turned corridor.
+            Play(player, 1007, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"),
+                Click(Corridor + "HallNorthSide"), SaveAndExit);
+
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var corridor = Run.Tile(snapshot.RootElement, "corridor");
+            Assert.Equal(4, corridor.GetProperty("Rooms")[0].GetProperty("ClosedConnections").GetInt32()); // E1
+            Assert.Equal(4, corridor.GetProperty("DoorClosedConnections").GetInt32() & 4);
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // The parts of DungeonScene's run that play the hand's spell cards: the play area over the table (a combat spell
-// dropped there goes to the engaged creature, a player spell to the player; a card that cannot go back to the hand, and
-// a press pans the board), the board's pop-up numbers (a refused card's reason among them) and the table of those reasons, the camera rig the tile
-// interactions zoom, and the tile-interaction panel (its Cancel ends the interaction).
+// dropped there goes to the engaged creature, a player spell to the player; a card that cannot goes back to the hand,
+// and a press pans the board), the board's pop-up numbers (a refused card's reason among them) and the table of those
+// reasons, the door manager that checks where a door may stand, the camera rig the tile interactions zoom, and the
+// tile-interaction panel (its Cancel ends the interaction).
 using Enums;
 using Interaction;
 using Interaction.Actions;
@@ -34,16 +35,16 @@ namespace Example
             });
 
             var numbers = Node("DamageNumbers", dungeon, typeof(DamageNumberSpawnerBoard));
-            var popUp = Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/PopUpNumber.json");
-            foreach (var field in new[] { "_healing_3D", "_damage_3D", "_cardRejection_3D", "_encounterRefusal_3D" })
+            var number = Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/DamageNumber.json");
+            foreach (var field in new[] { "_healing_3D", "_damage_3D", "_actionPoints_3D", "_cardRejection_3D", "_encounterRefusal_3D" })
             {
-                Set(Get<DamageNumberSpawnerBoard>(numbers), field, popUp);
+                Set(Get<DamageNumberSpawnerBoard>(numbers), field, number);
             }
-            Set(Get<DamageNumberSpawnerBoard>(numbers), "_actionPoints_3D", Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/ActionPointNumber.json"));
             Set(game.GetComponentInChildren<GlobalManager>(true), "_cardPlayRejectionFeedbackTable",
                 Assets.Load<CardPlayRejectionFeedbackTable>("Assets/Game/CardPlayRejectionFeedback.json"));
 
             var rig = Node("CameraRig", dungeon, typeof(CinemachineThirdPersonFollow));
+            services.AddComponent<EncounterDoorManager>();
             var camera = services.AddComponent<CameraManager>();
             Set(camera, "_cinemachineThirdPersonFollow", Get<CinemachineThirdPersonFollow>(rig));
             Set(camera, "_cameraTargetTransform", Node("Target", rig.transform).transform);
