@@ -62,7 +62,7 @@ namespace Tests
                 "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen"));
             var screens = output.Split("Screen texts:");
             Assert.Contains(Slot + "/Name: Wall hammer", screens[^2]);
-            Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)/Name: Wall hammer", screens[^1]);
+            Assert.Contains("Board/Dungeon/Hand/Cards/DungeonSpellCard(Clone)/Name: Wall hammer", screens[^1]);
             Assert.DoesNotContain("Firebolt", screens[^1]);
         }
 
