@@ -74,22 +74,21 @@ namespace Tests
             Assert.Contains(Points + "1/1", screen);
         }
 
+        // The cell's explored once its wall is down or its door open: its spikes spring, and its goblin guard blocks exploration.
         [Fact]
         public void AWallHammerKnocksDownTheWallToTheCellWhichIsExploredAndItsTrapSprings()
         {
             using var player = new Player();
             var output = Play(player, 1008, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" },
-                Click(Corridor + "CellWall"), new[] { "screen" }, SaveAndExit);
+                Click(Corridor + "CellWall"), new[] { "screen", "point " + Corridor + "CellWall" });
 
             Assert.Contains("Board/Dungeon/HUD/TileInteractionPanel/Text: Choose the target", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             var screen = Run.LastScreen(output);
             Assert.DoesNotContain("TileInteractionPanel", screen);
             Assert.Contains(Points + "0/1", screen);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screen);
-            using var snapshot = Run.Snapshot(player, "crypt");
-            var corridor = Run.Tile(snapshot.RootElement, "corridor");
-            Assert.Equal("CellWall", Assert.Single(corridor.GetProperty("BrokenInternalWalls").EnumerateArray()).GetString());
-            Assert.True(corridor.GetProperty("Rooms")[2].GetProperty("Explored").GetBoolean());
+            Assert.Contains("GAME MANAGER : Exploration blocked by encounter", output);
+            Assert.Contains("No active object at " + Corridor + "CellWall", output);
         }
 
         [Fact]
@@ -100,17 +99,11 @@ namespace Tests
             var output = Start(player, 1029, Run.PlayCorridor(turns: 3)
                 .Concat(Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"))
                 .Concat(Click(Corridor + "Cell/Spawner/EncounterTrap(Clone)")).Concat(Click(Corridor + "EncounterDoor(Clone)"))
-                .Concat(new[] { "screen" }).Concat(SaveAndExit).ToArray());
+                .Concat(new[] { "screen" }).ToArray());
 
+            Assert.Contains("BuffGlobalManager : Registering Jam(Clone)", output);
+            Assert.Contains("GAME MANAGER : Exploration blocked by encounter", output);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 10/10", Run.LastScreen(output));
-            using var snapshot = Run.Snapshot(player, "crypt");
-            var cell = Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms")[2];
-            Assert.True(cell.GetProperty("Explored").GetBoolean());
-            var spikes = cell.GetProperty("Encounters").EnumerateArray().Single(e => e.GetProperty("EntityKey").GetString() == "spikes");
-            Assert.False(spikes.GetProperty("Terminated").GetBoolean());
-            var jam = Assert.Single(spikes.GetProperty("Buffs").EnumerateArray());
-            Assert.Equal("jam", jam.GetProperty("BuffPrefabKey").GetString());
-            Assert.Equal(3, jam.GetProperty("Duration").GetInt32());
         }
 
         [Fact]

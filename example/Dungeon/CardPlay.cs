@@ -1,8 +1,8 @@
 // The parts of DungeonScene's run that play the hand's spell cards: the play area over the table (a combat spell
 // dropped there goes to the engaged creature, a player spell to the player; a card that cannot goes back to the hand,
-// and a press pans the board), the board's pop-up numbers (a refused card's reason among them) and the table of those
-// reasons, the door manager that checks where a door may stand, the camera rig the tile interactions zoom, and the
-// tile-interaction panel (its Cancel ends the interaction).
+// and a press pans the board), the table of the reasons a refused card shows (as the board's damage numbers, built
+// with the encounters' views), the door manager that checks where a door may stand, the camera rig the tile
+// interactions zoom, and the tile-interaction panel (its Cancel ends the interaction).
 using Enums;
 using Interaction;
 using Interaction.Actions;
@@ -11,7 +11,6 @@ using Managers;
 using UI;
 using Unity.Cinemachine;
 using UnityEngine;
-using Visual.DamageNumbers;
 using static Example.SceneBuilder;
 using Action = Interaction.Actions.Action;
 using Assets = UnityStandIn.Assets;
@@ -34,12 +33,6 @@ namespace Example
                 Play<ActionDragDungeon>(area, DraggingStateEnum.NO, GamePhaseEnum.DUNGEON_CARD_TURN),
             });
 
-            var numbers = Node("DamageNumbers", dungeon, typeof(DamageNumberSpawnerBoard));
-            var number = Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/DamageNumber.json");
-            foreach (var field in new[] { "_healing_3D", "_damage_3D", "_actionPoints_3D", "_cardRejection_3D", "_encounterRefusal_3D" })
-            {
-                Set(Get<DamageNumberSpawnerBoard>(numbers), field, number);
-            }
             Set(game.GetComponentInChildren<GlobalManager>(true), "_cardPlayRejectionFeedbackTable",
                 Assets.Load<CardPlayRejectionFeedbackTable>("Assets/Game/CardPlayRejectionFeedback.json"));
 
