@@ -71,7 +71,8 @@ namespace Tests
             Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[3]);
         }
 
-        // Lightning, a fourth card of the hero's, is unlocked on this account, so the roster of three cards a page has two.
+        // Lightning, a fourth card of the hero's (and the costliest), is unlocked on this account, so the roster of three cards a
+        // page has two.
         [Fact]
         public void TheHerosRosterPagesItsCardsAndStopsAtTheLastPage()
         {
@@ -82,15 +83,15 @@ namespace Tests
 
             Assert.Contains(Roster + "Pagination/Page: Page 1/2", screens[0]);
             Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Early strike", screens[0]);
-            Assert.Contains(Roster + "Cards/CardUI(Clone)[3]/Name: Lightning", screens[0]);
-            Assert.DoesNotContain("Wall hammer", screens[0]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)[3]/Name: Wall hammer", screens[0]);
+            Assert.DoesNotContain(screens[0].Split('\n'), l => l.Contains(Roster + "Cards/") && l.Contains("Lightning"));
             Assert.DoesNotContain("Pagination/Previous\n", screens[0].Substring(screens[0].IndexOf("Buttons:")).Replace("\r", ""));
             Assert.Contains(Roster + "Pagination/Page: Page 2/2", screens[1]);
-            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Wall hammer", screens[1]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Lightning", screens[1]);
             Assert.DoesNotContain(Roster + "Cards/CardUI(Clone)[2]", screens[1]);
             // Next on the last page is greyed, and a click on it leaves the page as it is.
             Assert.DoesNotContain("Pagination/Next\n", screens[1].Substring(screens[1].IndexOf("Buttons:")).Replace("\r", ""));
-            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Wall hammer", screens[2]);
+            Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Lightning", screens[2]);
             Assert.Contains(Roster + "Pagination/Page: Page 2/2", screens[2]);
             Assert.Contains(Roster + "Pagination/Page: Page 1/2", screens[3]);
             Assert.Contains(Roster + "Cards/CardUI(Clone)/Name: Early strike", screens[3]);
