@@ -53,10 +53,10 @@ namespace Tests
         public void ADungeonDamageSpellHitsEveryEncounterOfTheTile()
         {
             using var player = new Player();
-            var output = Play(player, 1023, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" });
+            var output = Play(player, 1017, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" });
 
-            // Soul burst's 3 soul damage goes to each of the corridor's encounters (its goblin, chest, spikes...); the goblin falls.
-            Assert.Matches(@"DungeonSpellDamage.Cast: Inflicting 3 SOUL damage to all encounters on tile \(1, 1, E\) Count: [3-9]", output);
+            // Death promise's 3 magic damage goes to each of the corridor's encounters (its goblin, chest, spikes...); the goblin falls.
+            Assert.Matches(@"DungeonSpellDamage.Cast: Inflicting 3 MAGIC damage to all encounters on tile \(1, 1, E\) Count: [3-9]", output);
             var screen = Run.LastScreen(output);
             Assert.DoesNotContain(Goblin + "/Goblin", screen);
             Assert.Contains(Points + "0/1", screen);
@@ -66,11 +66,11 @@ namespace Tests
         public void ADungeonSpellOnACellWithoutATileIsRefused()
         {
             using var player = new Player();
-            var output = Play(player, 1023, new[] { "screen" }, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)[2]"), new[] { "screen" });
+            var output = Play(player, 1017, new[] { "screen" }, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)[2]"), new[] { "screen" });
 
             var screen = Run.LastScreen(output);
             Assert.Contains("DamageNumber(Clone)/Text: No tile here", screen);
-            Assert.Equal(Count(Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))), "/Name: Soul burst"), Count(screen, "/Name: Soul burst"));
+            Assert.Equal(Count(Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))), "/Name: Death promise"), Count(screen, "/Name: Death promise"));
             Assert.Contains(Points + "1/1", screen);
         }
 
