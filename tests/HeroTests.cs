@@ -12,31 +12,35 @@ namespace Tests
     public class HeroTests
     {
         const string Hero = "Canvas/MainMenu/Heroes/Hero/";
-        const string Roster = Hero + "Roster/Cards/CardUI(Clone)";
-        const string Slot = Hero + "Deck/Slots/CardSlotUI(Clone)";
+        const string Details = Hero + "Details/";
+        const string DeckPage = Hero + "Deck/";
+        const string Roster = DeckPage + "Roster/Cards/CardUI(Clone)";
+        const string Slot = DeckPage + "Deck/Slots/CardSlotUI(Clone)";
+        const string DeckTab = "click " + Hero + "Tabs/Deck";
 
         [Fact]
         public void TheHeroesTabShowsTheHeroItsTraitsRosterAndDeckAndPagesToTheOtherHero()
         {
             using var player = new Player();
-            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen",
-                $"click {Hero}Next", "screen");
+            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen", DeckTab, "screen",
+                $"click {Hero}Next", "screen", $"click {Hero}Tabs/Details", "screen");
 
+            // Each hero on its two tabs, Details and Deck.
             var screens = output.Split("Screen texts:");
-            var adventurer = screens[^2];
-            Assert.Contains(Hero + "Name: Adventurer", adventurer);
-            Assert.Contains(Hero + "Hp/Value: 10", adventurer);
-            Assert.Contains(Hero + "Traits/TraitWidget(Clone)/Name: Jack of all trades", adventurer);
+            var adventurer = screens[^4] + screens[^3];
+            Assert.Contains(Details + "Name: Adventurer", adventurer);
+            Assert.Contains(Details + "Hp/Value: 10", adventurer);
+            Assert.Contains(Details + "Traits/TraitWidget(Clone)/Name: Jack of all trades", adventurer);
             Assert.Contains(Roster + "/Name: Early strike", adventurer);
             Assert.Contains(Roster + "[3]/Name: Wall hammer", adventurer);
             Assert.DoesNotContain("Lightning", adventurer);
             Assert.Contains(Roster + "[2]/Counter/Limit: 1/2", adventurer); // Firebolt, once in the deck
             Assert.Contains(Slot + "/Name: Firebolt", adventurer);
-            Assert.Contains(Hero + "Deck/Count: 1/2", adventurer);
+            Assert.Contains(DeckPage + "Deck/Count: 1/2", adventurer);
 
-            var druid = screens[^1];
-            Assert.Contains(Hero + "Name: Druid", druid);
-            Assert.Contains(Hero + "Traits/TraitWidget(Clone)/Name: Early riser", druid);
+            var druid = screens[^2] + screens[^1];
+            Assert.Contains(Details + "Name: Druid", druid);
+            Assert.Contains(Details + "Traits/TraitWidget(Clone)/Name: Early riser", druid);
             Assert.Contains(Roster + "[3]/Name: Clingy vines", druid);
             Assert.Contains(Slot + "/Name: Staff swipe", druid);
             Assert.DoesNotContain("Firebolt", druid);
@@ -46,19 +50,19 @@ namespace Tests
         public void CardsMovedIntoAndOutOfTheDeckAreKeptAfterARestartAndTheNextRunDrawsFromThatDeck()
         {
             using var player = new Player();
-            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
+            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", DeckTab,
                 $"click {Roster}[3]/Click", // Wall hammer in
                 $"click {Roster}/Click", // Early strike: the deck is full, so it stays out
                 $"rightclick {Slot}/Click", // Firebolt out
-                "wait 0.2", $"click {Hero}Deck/Confirm", "screen");
+                "wait 0.2", $"click {DeckPage}Deck/Confirm", "screen");
 
             var screen = Run.LastScreen(output);
             Assert.Contains(Slot + "/Name: Wall hammer", screen);
             Assert.DoesNotContain(Slot + "[2]", screen);
-            Assert.Contains(Hero + "Deck/Count: 1/2", screen);
+            Assert.Contains(DeckPage + "Deck/Count: 1/2", screen);
             Assert.Equal(new[] { 1008 }, Deck(player, "ADVENTURER_default")); // WALL_HAMMER
 
-            output = player.Play(Continue("click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen",
+            output = player.Play(Continue("click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", DeckTab, "screen",
                 "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen"));
             var screens = output.Split("Screen texts:");
             Assert.Contains(Slot + "/Name: Wall hammer", screens[^2]);
@@ -89,12 +93,12 @@ namespace Tests
         public void ADeckLeftShortIsCompletedAtTheRunsStart()
         {
             using var player = new Player();
-            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", $"rightclick {Slot}/Click", "wait 0.2",
+            var output = Open(player, null, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", DeckTab, $"rightclick {Slot}/Click", "wait 0.2",
                 "screen", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen");
 
             var screens = output.Split("Screen texts:");
             Assert.Matches(@"Deck/Count: <color=#\w+>0</color>/1", screens[^2]); // short: the count in the warning colour, over the minimum
-            Assert.Contains(Hero + "Deck/Slots/Complete/Label: Complete the deck", screens[^2]);
+            Assert.Contains(DeckPage + "Deck/Slots/Complete/Label: Complete the deck", screens[^2]);
             Assert.Contains("PLAYER_DECK_SANITIZER : deck 'ADVENTURER_default' brought back within the rules (0 -> 1 cards).", output);
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)/Name: Firebolt", screens[^1]);
             Assert.Equal(new[] { 1006 }, Deck(player, "ADVENTURER_default"));
@@ -106,7 +110,7 @@ namespace Tests
             using var player = new Player();
             // Lightning (1004) in the deck, but not among the cards the campaign owns.
             var decks = "\"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1004, 1008]}]";
-            var output = Open(player, decks, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen");
+            var output = Open(player, decks, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", DeckTab, "screen");
 
             var screen = Run.LastScreen(output);
             Assert.Contains("PLAYER_DECK_SANITIZER : deck 'ADVENTURER_default' brought back within the rules (2 -> 1 cards).", output);

@@ -9,7 +9,7 @@ namespace Tests
     {
         const string Hub = "Canvas/MainMenu/Hub/";
         const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
-        const string Roster = "Canvas/MainMenu/Heroes/Hero/Roster/";
+        const string Roster = "Canvas/MainMenu/Heroes/Hero/Deck/Roster/";
         const string Hud = "Board/Dungeon/HUD/";
         // The goblin in the hall of a corridor laid at (1, 1) and turned once.
         const string Goblin = "Board/Dungeon/Table/Tiles/Corridor(Clone)/Hall/Spawner/EncounterCombat(Clone)";
@@ -78,7 +78,7 @@ namespace Tests
         {
             using var player = new Player();
             var screens = Screens(Run.OpenHub("Decline", player, Run.Account.Replace("}", ", \"UnlockedCardIds\": [1004]}"), "wait 1",
-                "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "screen", "click " + Roster + "Pagination/Next", "screen",
+                "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "click Canvas/MainMenu/Heroes/Hero/Tabs/Deck", "screen", "click " + Roster + "Pagination/Next", "screen",
                 "click " + Roster + "Pagination/Next", "screen", "click " + Roster + "Pagination/Previous", "screen"));
 
             Assert.Contains(Roster + "Pagination/Page: Page 1/2", screens[0]);

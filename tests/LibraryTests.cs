@@ -174,10 +174,31 @@ namespace Tests
         {
             using var player = new Player();
             var screen = Run.LastScreen(PlayWithExperience(player, "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
-                "click Canvas/MainMenu/Heroes/Hero/Deck/GoToLibrary", "wait 0.5", "screen"));
+                "click Canvas/MainMenu/Heroes/Hero/Tabs/Deck", "click Canvas/MainMenu/Heroes/Hero/Deck/Deck/GoToLibrary", "wait 0.5", "screen"));
 
             Assert.Equal("Basics", Texts(screen)[Shelf + "Title"]);
             Assert.DoesNotContain("Canvas/MainMenu/Heroes/", screen);
+        }
+
+        // The library's hero opens the Heroes tab on that hero's deck, the page opened for the first time and again.
+        [Fact]
+        public void TheLibrarysHeroOpensItsDeckButTheGuildHasNone()
+        {
+            using var player = new Player();
+            const string Heroes = Library + "Heroes/", Deck = "Canvas/MainMenu/Heroes/Hero/Deck/";
+            var output = PlayWithExperience(player, "click " + Heroes + "Buttons/LibraryHeroButton(Clone)[3]", "screen",
+                "click " + Heroes + "Buttons/LibraryHeroButton(Clone)[2]", "click " + Heroes + "GoToDeck", "wait 0.5", "screen",
+                "click " + Deck + "Deck/GoToLibrary", "wait 0.5", "click " + Heroes + "Buttons/LibraryHeroButton(Clone)", "click " + Heroes + "GoToDeck",
+                "wait 0.5", "screen");
+
+            var screens = Screens(output);
+            Assert.DoesNotContain(Heroes + "GoToDeck", Buttons(screens[0]));
+            foreach (var (screen, card) in new[] { (screens[1], "Staff swipe"), (screens[2], "Firebolt") })
+            {
+                Assert.Equal(card, Texts(screen)[Deck + "Deck/Slots/CardSlotUI(Clone)/Name"]);
+                Assert.DoesNotContain("Canvas/MainMenu/Heroes/Hero/Details/", screen);
+                Assert.DoesNotContain(Library, screen);
+            }
         }
 
         [Fact]

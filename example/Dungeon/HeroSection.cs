@@ -1,12 +1,14 @@
 // The hub's heroes: the hero card on the hub's first page gets the buttons that page to the hero who goes, and the
-// Heroes tab's page shows a hero (the selected one first; Previous and Next page through all of them): its name,
-// description, hit points, action points and hand size, its traits, the roster of its owned cards (three a page, with
-// the page number and the buttons that turn the pages; a click puts a card into the deck, a right click takes one
-// out) and its deck, whose slots a right click empties, with the deck's count, the button that completes a short
-// deck and the one that confirms it. The roster and the deck show only for a hero that is not locked.
+// Heroes tab's page shows a hero (the selected one first; Previous and Next page through all of them) on two tabs:
+// Details, its name, description, hit points, action points and hand size, and its traits; Deck, the roster of its
+// owned cards (three a page, with the page number and the buttons that turn the pages; a click puts a card into the
+// deck, a right click takes one out) and its deck, whose slots a right click empties, with the deck's count, the
+// button that completes a short deck and the one that confirms it. The roster and the deck show only for a hero that
+// is not locked. The page's HeroDeckShortcut opens it on a hero's deck (from the library).
 using System.Collections.Generic;
 using UI;
 using UI.Hero;
+using UI.Tabs;
 using UnityEngine;
 using UnityEngine.UI;
 using static Example.SceneBuilder;
@@ -16,6 +18,8 @@ namespace Example
 {
     static class HeroSection
     {
+        const string TabGroupPath = "Assets/UI/Tabs/HeroTabs.json";
+
         public static void Build(GameObject canvas)
         {
             var card = Get<HeroDetailPageController>(canvas.transform.Find("MainMenu/Hub/Hero").gameObject);
@@ -23,22 +27,48 @@ namespace Example
 
             var page = HubTabs.Add(canvas.transform, "Heroes", "ui_hub_tab_heroes");
             var hero = Node("Hero", page.transform, typeof(HeroDetailController), typeof(HeroDetailPageController));
+            var about = Node("Details", hero.transform, typeof(Page));
+            var cards = Node("Deck", hero.transform);
+            cards.SetActive(false);
             var details = Get<HeroDetailController>(hero);
-            Set(details, "_nameText", Text("Name", hero.transform));
-            Set(details, "_descriptionText", Text("Description", hero.transform));
-            Set(details, "_hpValueText", DungeonCanvas.Labelled("Hp", hero.transform, "ui_hero_hp"));
-            Set(details, "_apValueText", DungeonCanvas.Labelled("Ap", hero.transform, "ui_hero_ap"));
-            Set(details, "_handSizeValueText", DungeonCanvas.Labelled("HandSize", hero.transform, "ui_hero_hand_size"));
-            var traits = Node("Traits", hero.transform, typeof(TraitPanelController));
+            Set(details, "_nameText", Text("Name", about.transform));
+            Set(details, "_descriptionText", Text("Description", about.transform));
+            Set(details, "_hpValueText", DungeonCanvas.Labelled("Hp", about.transform, "ui_hero_hp"));
+            Set(details, "_apValueText", DungeonCanvas.Labelled("Ap", about.transform, "ui_hero_ap"));
+            Set(details, "_handSizeValueText", DungeonCanvas.Labelled("HandSize", about.transform, "ui_hero_hand_size"));
+            var traits = Node("Traits", about.transform, typeof(TraitPanelController));
             Set(Get<TraitPanelController>(traits), "_traitWidgetPrefab", Assets.Load<TraitWidget>("Assets/UI/Hero/TraitWidget.json"));
             Set(Get<TraitPanelController>(traits), "_firstPosition", (RectTransform)Node("First", traits.transform).transform);
             Set(details, "_traitPanelController", Get<TraitPanelController>(traits));
 
             var pages = Get<HeroDetailPageController>(hero);
             Set(pages, "_heroDetailController", details);
-            Set(pages, "_cardRosterController", BuildRoster(hero.transform));
-            Set(pages, "_cardDeckSlotsController", BuildDeck(hero.transform));
+            Set(pages, "_cardRosterController", BuildRoster(cards.transform));
+            Set(pages, "_cardDeckSlotsController", BuildDeck(cards.transform));
             Paging(pages, hero.transform);
+            Tabs(canvas.transform, page, about, cards);
+        }
+
+        // The Details and Deck tabs over the hero (Details clicked again whenever the page opens), and the shortcut
+        // that opens a hero's deck through them.
+        static void Tabs(Transform canvas, GameObject page, GameObject about, GameObject cards)
+        {
+            var bar = Node("Tabs", about.transform.parent).transform;
+            var detailsTab = HubTabs.Tab(bar, "Details", "ui_hero_details", about, TabGroupPath);
+            Set(detailsTab, "_selectOnStart", true);
+            detailsTab.gameObject.AddComponent<ClickButtonOnEnable>();
+            var deckTab = HubTabs.Tab(bar, "Deck", "ui_hero_deck", cards, TabGroupPath);
+            // Clicked before the tabs have started (the page's first opening), the tab is asked of the manager.
+            Get<Button>(deckTab.gameObject).onClick.AddListener(() => { if (!cards.activeSelf) TabManager.Instance.RequestTab(deckTab); });
+
+            var shortcut = page.AddComponent<HeroDeckShortcut>();
+            var main = canvas.Find("MainMenu");
+            Set(shortcut, "_menu", main.GetComponent<MenuController>());
+            Set(shortcut, "_mainPage", main.Find("Hub").GetComponent<Page>());
+            Set(shortcut, "_heroesPage", Get<Page>(page));
+            Set(shortcut, "_detailsPage", Get<Page>(about));
+            Set(shortcut, "_detailsButton", Get<Button>(detailsTab.gameObject));
+            Set(shortcut, "_deckButton", Get<Button>(deckTab.gameObject));
         }
 
         // Previous and Next, which page through the heroes.

@@ -2,7 +2,7 @@
 // library's own tabs, Research (the shelf list and the selected shelf: random research on it, targeted research on
 // one of its cards, both asked through the confirmation dialog) and Upgrade (the hero's owned cards below their last
 // level, and the selected one at its level and the next, with the differences, cost, requirements and the button),
-// the card zoom shown over a hovered card, and the shortcut that opens the library, on the hero's deck. Also the
+// the card zoom shown over a hovered card, and the shortcuts between the library and the hero's deck. Also the
 // listener that opens shelves on a guild level or a quest, the card prefab of the card-discovered dialog and the
 // cost widgets of the confirmation dialog.
 using Cards.Shelves;
@@ -69,10 +69,16 @@ namespace Example
             Set(shortcut, "_libraryTab", main.Find("Tabs/Library").GetComponent<TabElement>());
             Set(shortcut, "_libraryPage", Get<Page>(page));
             // The hero's deck leads to the library through it.
-            var toLibrary = Button("GoToLibrary", main.Find("Heroes/Hero/Deck"), "ui_library_go_to_library");
+            var toLibrary = Button("GoToLibrary", main.Find("Heroes/Hero/Deck/Deck"), "ui_library_go_to_library");
             var deckButton = toLibrary.gameObject.AddComponent<DeckGoToLibraryButton>();
             Set(deckButton, "_button", toLibrary);
             Set(deckButton, "_shortcut", shortcut);
+            // And the library to the selected hero's deck, beside the hero selector.
+            var toDeck = Button("GoToDeck", page.transform.Find("Heroes"), "ui_library_go_to_deck");
+            var libraryButton = toDeck.gameObject.AddComponent<LibraryGoToDeckButton>();
+            Set(libraryButton, "_button", toDeck);
+            Set(libraryButton, "_library", library);
+            Set(libraryButton, "_shortcut", main.Find("Heroes").GetComponent<HeroDeckShortcut>());
         }
 
         // The heroes the library is seen for, as avatar buttons, and the selected one's name.
