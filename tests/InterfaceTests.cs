@@ -106,12 +106,12 @@ namespace Tests
                 "screen", "point " + Goblin, "press", "release", "wait 0.5", "screen",
             }).ToArray()));
 
-            Assert.Contains(Hud + "Turn/Value: 1", screens[0]);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 1", screens[0]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[0]);
             Assert.Contains(Hud + "Experience/Value: (0/100)", screens[0]);
             Assert.Contains(Hud + "Gold/Value: 0", screens[0]);
             // The tile's placement counts as the system's, so the card turn stays shown through it.
-            Assert.Contains(Hud + "Turn/Value: 2", screens[1]);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", screens[1]);
             Assert.Contains(Hud + "Phase/Value: Draw a tile", screens[1]);
             // A click on the goblin the corridor's hall holds starts a combat.
             Assert.Contains(Hud + "Phase/Value: Combat", screens[2]);

@@ -168,7 +168,7 @@ namespace Tests
             Assert.Contains("RUN_SNAPSHOT_RESTORE : Restored run at dungeon level 1, turn 1, 3 tiles", output);
             var before = output.Substring(output.IndexOf("Screen texts:"), output.LastIndexOf("Screen texts:") - output.IndexOf("Screen texts:"));
             var after = Run.LastScreen(output);
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", after);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", after);
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)[3]/Name: Firebolt", after);
             Assert.DoesNotContain("CombatSpellCard(Clone)[4]", after);
             // A restore builds the tiles in the snapshot's order, so their encounters stand in another order among the tiles.

@@ -57,6 +57,7 @@ namespace Tests
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)[2]/Name: Firebolt", screens[2]);
             Assert.DoesNotContain("CombatSpellCard(Clone)[3]", screens[2]);
             Assert.DoesNotContain("Canvas/MainMenu", screens[2]);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 1", screens[2]);
             using (var start = TestSnapshot(player, "start"))
             using (var live = Run.Snapshot(player, "crypt"))
             {

@@ -26,7 +26,7 @@ namespace Example
             var hud = board.transform.Find("Dungeon/HUD");
             BuildFloors(board.transform, hud);
             BuildAbyss(board.transform);
-            BuildHud(hud);
+            BuildHud(hud, canvas.transform.Find("InGameMenu/Run"));
             BuildLeave(canvas.transform);
             BuildSummary(canvas.transform, game.GetComponentInChildren<MenuManager>(true));
             BuildHubRecords(canvas.transform);
@@ -67,14 +67,15 @@ namespace Example
             board.Find("Services").gameObject.AddComponent<InfiniteDungeonLevelController>();
         }
 
-        // The objectives' rows, the turn, and the depth an infinite dungeon has sunk to.
-        static void BuildHud(Transform hud)
+        // The objectives' rows, the depth an infinite dungeon has sunk to, and the turn: on the in-game menu's first page,
+        // which MenuManager turns on at each game start, a restored one's too, after the turn is set.
+        static void BuildHud(Transform hud, Transform run)
         {
             var objectives = Get<GameObjectiveWidgetManager>(Node("Objectives", hud, typeof(GameObjectiveWidgetManager)));
             objectives._objectiveWidgetPrefab = Assets.Load<GameObject>("Assets/UI/ObjectiveWidget.json");
             objectives._positionReference = (RectTransform)Node("Top", objectives.transform).transform;
 
-            var turn = Node("Turn", hud, typeof(TurnNumberWidget));
+            var turn = Node("Turn", run, typeof(TurnNumberWidget));
             Localized(Text("Label", turn.transform), "ui_hud_turn");
             Set(Get<TurnNumberWidget>(turn), "_turnNumberText", Text("Value", turn.transform));
 
