@@ -140,10 +140,10 @@ namespace Tests
             var output = Start(player, 1030, new[] { "screen" }
                 .Concat(Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea")).Concat(new[] { "screen" }).ToArray());
 
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             var screen = Run.LastScreen(output);
             // Meditation (cost 0) gives its action point and the turn goes by without a tile laid.
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", screen);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", screen);
             Assert.Contains(Points + "1/1", screen);
             Assert.Contains("PlayerSpellCard played", output);
             Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", screen);
