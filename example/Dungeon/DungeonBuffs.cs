@@ -1,0 +1,47 @@
+// The buffs, traits and stats of a run, as DungeonScene holds them: the player's buff manager with its target adapter,
+// the HUD's buff panel (one widget per buff, its duration bar, and its tooltip), the player's armour stat on the
+// HUD, the generic tooltip the buff widgets show, and the trait lines of the combat panel's EntityInfoView.
+using Buffs;
+using Stats;
+using UI;
+using UI.Buffs;
+using UI.Tooltip;
+using UnityEngine;
+using UnityEngine.UI;
+using static Example.SceneBuilder;
+using Assets = UnityStandIn.Assets;
+
+namespace Example
+{
+    static class DungeonBuffs
+    {
+        public static void Build(GameObject player, Transform hud, GameObject canvas)
+        {
+            // The adapter first: BuffManager's Awake looks for it.
+            player.AddComponent<PlayerBuffTargetAdapter>();
+            player.AddComponent<BuffManager>();
+
+            var panel = Node("Buffs", hud, typeof(BuffPanelController));
+            Set(Get<BuffPanelController>(panel), "_buffWidgetArea", Node("Area", panel.transform).GetComponent<RectTransform>());
+
+            var armor = Node("Armor", hud, typeof(PlayerStatWidget));
+            Localized(Text("Label", armor.transform), "ui_stat_armor");
+            Set(Get<PlayerStatWidget>(armor), "_statValueText", Text("Value", armor.transform));
+            Set(Get<PlayerStatWidget>(armor), "_statID", StatID.ARMOR_CURRENT);
+
+            var tooltips = canvas.GetComponentInChildren<TooltipManager>(true);
+            var generic = Node("GenericTooltip", tooltips.transform, typeof(TooltipController));
+            Set(Get<TooltipController>(generic), "_tooltipName", Text("Name", generic.transform));
+            Set(Get<TooltipController>(generic), "_tooltipText", Text("Text", generic.transform));
+            Set(Get<TooltipController>(generic), "_illustrationImage", Get<Image>(Node("Illustration", generic.transform, typeof(Image))));
+            generic.SetActive(false);
+            Set(tooltips, "_genericTooltipController", Get<TooltipController>(generic));
+
+            var info = hud.GetComponentInChildren<EntityInfoView>(true);
+            var traits = Node("Traits", info.transform);
+            Set(info, "_traitLinePrefab", Assets.Load<TraitLineView>("Assets/UI/TraitLine.json"));
+            Set(info, "_traitLineContainer", traits.transform);
+            Set(info, "_traitAreaObject", traits);
+        }
+    }
+}
