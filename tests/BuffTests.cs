@@ -86,5 +86,27 @@ namespace Tests
             Assert.Contains("Canvas/MainMenu/Hub/Crypt/New/Explore", Run.LastScreen(output));
             Assert.DoesNotContain("Canvas/MainMenu/Hub/Crypt/Saved/Continue", Run.LastScreen(output));
         }
+
+        // The Lifestone (see GuildStoresTests), equipped from the vault, adds 5 to the hero's maximum HP: the HUD shows it, and the
+        // goblin's blow leaves the player with more.
+        [Fact]
+        public void AStatModifierFromGearRaisesTheStatShownAndWhatIsLeftAfterCombat()
+        {
+            using var player = new Player();
+            Directory.CreateDirectory(player.DataPath);
+            File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30, "
+                + "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 5000, \"Quantity\": 1}]}]}");
+            var output = player.Play(new[]
+            {
+                "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Continue", "wait 1",
+                "click Canvas/MainMenu/Tabs/Vault", "wait 0.5", "rightclick Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)",
+                "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen",
+            }.Concat(Poisoned()).Concat(new[] { "screen" }).ToArray());
+
+            var screens = Screens(output);
+            Assert.Contains("Board/Dungeon/HUD/MaxHp/Value: 15", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 15/15", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 12/15", screens[2]);
+        }
     }
 }

@@ -1,5 +1,5 @@
 // The buffs, traits and stats of a run, as DungeonScene holds them: the player's buff manager with its target adapter,
-// the HUD's buff panel (one widget per buff, its duration bar, and its tooltip), the player's armour stat on the
+// the HUD's buff panel (one widget per buff, its duration bar, and its tooltip), the player's maximum HP on the
 // HUD, the generic tooltip the buff widgets show, and the trait lines of the combat panel's EntityInfoView.
 using Buffs;
 using Stats;
@@ -24,10 +24,10 @@ namespace Example
             var panel = Node("Buffs", hud, typeof(BuffPanelController));
             Set(Get<BuffPanelController>(panel), "_buffWidgetArea", Node("Area", panel.transform).GetComponent<RectTransform>());
 
-            var armor = Node("Armor", hud, typeof(PlayerStatWidget));
-            Localized(Text("Label", armor.transform), "ui_stat_armor");
-            Set(Get<PlayerStatWidget>(armor), "_statValueText", Text("Value", armor.transform));
-            Set(Get<PlayerStatWidget>(armor), "_statID", StatID.ARMOR_CURRENT);
+            var maxHp = Node("MaxHp", hud, typeof(PlayerStatWidget));
+            Localized(Text("Label", maxHp.transform), "ui_stat_hp_max");
+            Set(Get<PlayerStatWidget>(maxHp), "_statValueText", Text("Value", maxHp.transform));
+            Set(Get<PlayerStatWidget>(maxHp), "_statID", StatID.HP_MAX);
 
             var tooltips = canvas.GetComponentInChildren<TooltipManager>(true);
             var generic = Node("GenericTooltip", tooltips.transform, typeof(TooltipController));
