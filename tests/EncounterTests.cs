@@ -116,10 +116,11 @@ namespace Tests
             Assert.Contains(PlacedCell + "Guard/EncounterGuard(Clone)/Goblin(Clone)/GoblinModel(Clone)/Label: Enemy 3", blocked);
             Assert.DoesNotContain("Spawned Game Event 'OpenChest'", output);
 
-            // Once it falls, exploration goes on into the next turn, and the loot bag it leaves is picked up.
+            // Once it falls, exploration goes on into the next turn, whose start takes 1 HP for the poison of its blow (see
+            // BuffTests), and the loot bag it leaves is picked up.
             var after = Run.LastScreen(output);
             Assert.Contains("Game phase changed from BLOCKED_EXPLORATION to SYSTEM", output);
-            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 5/10", after);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 4/10", after);
             Assert.DoesNotContain(PlacedCell + "Guard/EncounterGuard(Clone)/Goblin", after);
             using var snapshot = Run.Snapshot(player, "crypt");
             Assert.Equal(2, snapshot.RootElement.GetProperty("Context").GetProperty("GamePhase").GetInt32()); // DUNGEON_CARD_TURN
