@@ -96,12 +96,12 @@ namespace Tests
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30, "
                 + "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 5000, \"Quantity\": 1}]}]}");
-            var output = player.Play(new[]
+            var output = player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[]
             {
-                "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Continue", "wait 1",
+                "click Canvas/RootMenu/Entries/Continue", "wait 1",
                 "click Canvas/MainMenu/Tabs/Vault", "wait 0.5", "rightclick Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)",
                 "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen",
-            }.Concat(Poisoned()).Concat(new[] { "screen" }).ToArray());
+            }).Concat(Poisoned()).Concat(new[] { "screen" }).ToArray());
 
             var screens = Screens(output);
             Assert.Contains("Board/Dungeon/HUD/MaxHp/Value: 15", screens[0]);

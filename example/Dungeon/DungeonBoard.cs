@@ -82,7 +82,7 @@ namespace Example
             var hud = BuildHud(dungeon.transform, out var winPanel, out var depthPanel, out var defeatPanel);
             DungeonEncounters.Build(services, hud.transform, camera);
             CardPlay.Build(game, services, dungeon.transform, hud.transform);
-            DungeonBuffs.Build(player, hud.transform, canvas);
+            DungeonBuffs.Build(player, hud.transform);
             dungeon.SetActive(false);
 
             var gameManager = Get<GameManager>(services);

@@ -1,13 +1,11 @@
 // The buffs, traits and stats of a run, as DungeonScene holds them: the player's buff manager with its target adapter,
 // the HUD's buff panel (one widget per buff, its duration bar, and its tooltip), the player's maximum HP on the
-// HUD, the generic tooltip the buff widgets show, and the trait lines of the combat panel's EntityInfoView.
+// HUD, and the trait lines of the combat panel's EntityInfoView.
 using Buffs;
 using Stats;
 using UI;
 using UI.Buffs;
-using UI.Tooltip;
 using UnityEngine;
-using UnityEngine.UI;
 using static Example.SceneBuilder;
 using Assets = UnityStandIn.Assets;
 
@@ -15,7 +13,7 @@ namespace Example
 {
     static class DungeonBuffs
     {
-        public static void Build(GameObject player, Transform hud, GameObject canvas)
+        public static void Build(GameObject player, Transform hud)
         {
             // The adapter first: BuffManager's Awake looks for it.
             player.AddComponent<PlayerBuffTargetAdapter>();
@@ -28,14 +26,6 @@ namespace Example
             Localized(Text("Label", maxHp.transform), "ui_stat_hp_max");
             Set(Get<PlayerStatWidget>(maxHp), "_statValueText", Text("Value", maxHp.transform));
             Set(Get<PlayerStatWidget>(maxHp), "_statID", StatID.HP_MAX);
-
-            var tooltips = canvas.GetComponentInChildren<TooltipManager>(true);
-            var generic = Node("GenericTooltip", tooltips.transform, typeof(TooltipController));
-            Set(Get<TooltipController>(generic), "_tooltipName", Text("Name", generic.transform));
-            Set(Get<TooltipController>(generic), "_tooltipText", Text("Text", generic.transform));
-            Set(Get<TooltipController>(generic), "_illustrationImage", Get<Image>(Node("Illustration", generic.transform, typeof(Image))));
-            generic.SetActive(false);
-            Set(tooltips, "_genericTooltipController", Get<TooltipController>(generic));
 
             var info = hud.GetComponentInChildren<EntityInfoView>(true);
             var traits = Node("Traits", info.transform);
