@@ -108,13 +108,14 @@ namespace Tests
         public void PlayerKilledInCombatEndsInDefeatAndStillBanksTheRunsExperienceAndLoot()
         {
             using var player = new Player();
-            // Turned thrice, the corridor's door opens onto the entrance: its spikes (2) and guard (3), then the chest and the
-            // hall's goblin (3), leave 2 HP; a second corridor laid north of it holds the goblin that deals the last blow.
+            // Turned thrice, the corridor's door opens onto the entrance: its spikes (2) and guard (3, and its poison 1 at the next
+            // turn), then the chest, leave 4 HP; a second corridor laid north of it holds a goblin (3), and the first's hall goblin
+            // deals the last blow.
             const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)";
             var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(Click(Corridor + "/EncounterDoor(Clone)")).Concat(new[] { "wait 1" })
                 .Concat(Fight(Corridor + "/Cell/Guard/EncounterGuard(Clone)")).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
-                .Concat(Fight(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(Run.PlayCorridor(turns: 2, cell: "Cell(Clone)[2]"))
-                .Concat(Fight(Corridor + "[4]/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "screen", "wait 3" }).Concat(BackToTheGuild).ToArray());
+                .Concat(Run.PlayCorridor(turns: 2, cell: "Cell(Clone)[2]")).Concat(Fight(Corridor + "[4]/Hall/Spawner/EncounterCombat(Clone)"))
+                .Concat(Fight(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "screen", "wait 3" }).Concat(BackToTheGuild).ToArray());
 
             Assert.Contains("COMBAT LOGIC : Player (Player.PlayerInstance) has been defeated!", output);
             var defeat = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("has been defeated!")));
