@@ -237,7 +237,7 @@ namespace Example
 
         // Prints the texts active on screen with their paths, then the buttons that can be clicked, the audio sources that
         // are playing (each clip with its mixer group and level), and the pictures shown (the images showing a sprite of the
-        // assets, and a full-screen overlay such as the fade while it covers the screen).
+        // assets, a full-screen overlay such as the fade while it covers the screen, and the renderers the game lit or coloured).
         static void Screen()
         {
             var texts = new List<string>();
@@ -255,6 +255,7 @@ namespace Example
                 {
                     images.Add($"  {PathOf(image.transform)}: {image.sprite.name} (alpha {image.color.a.ToString("0.00", CultureInfo.InvariantCulture)})");
                 }
+                images.AddRange(root.GetComponentsInChildren<Renderer>().Select(r => (r, UnityStandIn.RendererOutput.Describe(r))).Where(p => p.Item2 != null).Select(p => $"  {PathOf(p.r.transform)}: {p.Item2}"));
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
                 {
                     if (text.enabled && !string.IsNullOrWhiteSpace(text.text))

@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.Renderer, MeshRenderer, SpriteRenderer, SpriteMask, MeshFilter, Light and Animator (Unity engine): the values a renderer keeps (materials, property block, layers, bounds from the transform); nothing is drawn.
+// UnityStandIn.RendererOutput lets the host read what the game set on a renderer.
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -65,6 +68,8 @@ namespace UnityEngine
             if (properties == null) return;
             foreach (var pair in properties.Values) m_Block[pair.Key] = pair.Value;
         }
+
+        internal IEnumerable<Color> BlockColors => m_Block.Values.OfType<Color>();
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
 
@@ -142,5 +147,21 @@ namespace UnityEngine
     {
         // No animation runs; the state name is only accepted.
         public void Play(string stateName) { }
+    }
+}
+
+namespace UnityStandIn
+{
+    using UnityEngine;
+
+    // Host hook: what the game set on a shown renderer (rendering layers beyond the default one, property block colours), or null.
+    public static class RendererOutput
+    {
+        public static string Describe(Renderer renderer)
+        {
+            var colors = renderer.BlockColors.Select(c => string.Format(CultureInfo.InvariantCulture, "colour {0:0.00} {1:0.00} {2:0.00} {3:0.00}", c.r, c.g, c.b, c.a)).ToList();
+            if (!renderer.enabled || (renderer.renderingLayerMask == 1 && colors.Count == 0)) return null;
+            return string.Join(", ", new[] { "layers " + renderer.renderingLayerMask }.Concat(colors));
+        }
     }
 }
