@@ -58,6 +58,7 @@ namespace Example
             DungeonInterface.Build(game, canvas, board);
             QuestSection.Build(game, canvas, board);
             LibrarySection.Build(game, canvas);
+            SceneHelpers.Build(canvas);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

@@ -1,6 +1,6 @@
 // The scene's tooltips: TooltipManager on the canvas with its panels, each hidden until a trigger shows it: the
 // tooltip an inventory slot shows for its item (its name, description and icon), the generic one a UI element shows
-// (a name and a text), and the one a game entity on the board shows.
+// (a name and a text), the one a tile card's encounter icon shows, and the one a game entity on the board shows.
 using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,6 +18,7 @@ namespace Example
             Set(controller, "_familyText", Text("Family", controller.transform));
             Set(Get<TooltipManager>(manager), "_itemIconTooltipController", controller);
             Set(Get<TooltipManager>(manager), "_genericTooltipController", Panel<TooltipController>("GenericTooltip", manager.transform));
+            Set(Get<TooltipManager>(manager), "_cardIconTooltipController", Panel<TooltipController>("EncounterTooltip", manager.transform));
             Set(Get<TooltipManager>(manager), "_gameEntityTooltipController", Panel<TooltipControllerGameEntity>("EntityTooltip", manager.transform));
         }
 

@@ -14,6 +14,21 @@ namespace UI
 
         public void UpdateDebugInfo(string label, string value)
         {
+            // A label keeps the line it was first given; an empty value clears the line and frees it.
+            if (!_labelToIndex.TryGetValue(label, out int index))
+            {
+                index = string.IsNullOrEmpty(value) ? -1 : FindFreeIndex();
+                if (index < 0) return;
+                _labelToIndex[label] = index;
+                _usedIndices.Add(index);
+            }
+
+            if (string.IsNullOrEmpty(value))
+            {
+                _labelToIndex.Remove(label);
+                _usedIndices.Remove(index);
+            }
+            _debugTextArray[index].text = string.IsNullOrEmpty(value) ? string.Empty : label + ": " + value;
         }
 
         /// <summary>

@@ -1,0 +1,42 @@
+// DungeonScene's helper components, on the objects the scene puts them on: the debug overlay (shown in a debug build
+// while a game runs, one line a label the game reports) and the raycast debugger beside it, the settings page's way
+// out of the campaign (shown while a campaign is open, so not on the root menu's page), and the credits pages' links.
+using UI;
+using UI.SettingsPage;
+using UnityEngine;
+using static Example.SceneBuilder;
+
+namespace Example
+{
+    static class SceneHelpers
+    {
+        public static void Build(GameObject canvas)
+        {
+            var overlay = canvas.transform.Find("DebugOverlay").gameObject;
+            var lines = new TMPro.TMP_Text[6];
+            for (var i = 0; i < lines.Length; i++)
+            {
+                lines[i] = overlay.transform.Find("Line" + (i + 1)) is Transform line ? line.GetComponent<TMPro.TMP_Text>() : Text("Line" + (i + 1), overlay.transform);
+            }
+            Set(Get<DebugOverlayController>(overlay), "_debugTextArray", lines);
+            overlay.AddComponent<EnabledOnGameStart>();
+            overlay.SetActive(Debug.isDebugBuild);
+            Node("RaycastDebugger", canvas.transform, typeof(RaycastDebugger)).SetActive(Debug.isDebugBuild);
+
+            foreach (var settings in canvas.GetComponentsInChildren<SettingsPageNavigation>(true))
+            {
+                var leave = Button("LeaveCampaign", settings.transform.Find("Navigation"), "ui_leave_campaign");
+                leave.onClick.AddListener(leave.gameObject.AddComponent<CommandLeaveCampaign>().LeaveCampaign);
+                Set(settings.gameObject.AddComponent<ShownWhileCampaignOpen>(), "_targets", new System.Collections.Generic.List<GameObject> { leave.gameObject });
+            }
+
+            foreach (Transform credits in canvas.GetComponentsInChildren<Transform>(true))
+            {
+                if (credits.name != "Credits" || credits.GetComponent<Page>() == null) continue;
+                var links = credits.gameObject.AddComponent<LinkOpener>();
+                Button("Facebook", credits, "ui_credits_facebook").onClick.AddListener(links.OpenFacebook);
+                Button("Youtube", credits, "ui_credits_youtube").onClick.AddListener(links.OpenYoutube);
+            }
+        }
+    }
+}
