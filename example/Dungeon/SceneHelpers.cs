@@ -1,6 +1,7 @@
 // DungeonScene's helper components, on the objects the scene puts them on: the debug overlay (shown in a debug build
-// while a game runs, one line a label the game reports) and the raycast debugger beside it, the settings page's way
-// out of the campaign (shown while a campaign is open, so not on the root menu's page), and the credits pages' links.
+// while a game runs, one line a label the game reports, and a debug tool's button) and the raycast debugger beside it,
+// the pause page's hold on the board's input and tooltips, the settings page's way out of the campaign (shown while a
+// campaign is open, so not on the root menu's page), and the credits pages' links.
 using UI;
 using UI.SettingsPage;
 using UnityEngine;
@@ -20,8 +21,13 @@ namespace Example
             }
             Set(Get<DebugOverlayController>(overlay), "_debugTextArray", lines);
             overlay.AddComponent<EnabledOnGameStart>();
+            var tools = overlay.AddComponent<Utils.DebugTools>();
+            Button("AddActionPoints", overlay.transform, "ui_debug_add_action_points").onClick.AddListener(() => tools.AddActionPoints(1));
             overlay.SetActive(Debug.isDebugBuild);
             Node("RaycastDebugger", canvas.transform, typeof(RaycastDebugger)).SetActive(Debug.isDebugBuild);
+
+            // The pause page holds the run still: while it is open the board takes no input and shows no tooltip.
+            Set(canvas.transform.Find("InGameMenu/Pause").gameObject.AddComponent<Utils.ToggleInteractionIfEnabled>(), "_alsoTooltips", true);
 
             foreach (var settings in canvas.GetComponentsInChildren<SettingsPageNavigation>(true))
             {
