@@ -26,8 +26,11 @@ namespace Example
             overlay.SetActive(Debug.isDebugBuild);
             Node("RaycastDebugger", canvas.transform, typeof(RaycastDebugger)).SetActive(Debug.isDebugBuild);
 
-            // The pause page holds the run still: while it is open the board takes no input and shows no tooltip.
-            Set(canvas.transform.Find("InGameMenu/Pause").gameObject.AddComponent<Utils.ToggleInteractionIfEnabled>(), "_alsoTooltips", true);
+            // The pause page holds the run still: while it is open the board takes no input and shows no tooltip. It
+            // leaves when the run's summary comes over it, so the summary's tooltips show.
+            var pause = canvas.transform.Find("InGameMenu/Pause").gameObject;
+            Set(pause.AddComponent<Utils.ToggleInteractionIfEnabled>(), "_alsoTooltips", true);
+            Set(Get<Page>(pause), "_exitOnNewPagePush", true);
 
             foreach (var settings in canvas.GetComponentsInChildren<SettingsPageNavigation>(true))
             {
