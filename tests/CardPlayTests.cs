@@ -133,6 +133,35 @@ namespace Tests
             Assert.Equal(4, corridor.GetProperty("DoorClosedConnections").GetInt32() & 4);
         }
 
+        // Touchy cactus, planted on the start room's spot, grows a stage each turn and at each turn's start stings the
+        // creatures a tile's step away (the corridor hall's goblin, not its cell's guard behind the wall); its tooltip tells the turns left.
+        [Fact]
+        public void APlantedSproutGrowsEachTurnAndStingsTheCreaturesNearby()
+        {
+            using var player = new Player();
+            const string Spot = "Board/Dungeon/Table/Tiles/StartTile(Clone)/Entrance/SproutSpot/";
+            var hover = new[] { "point " + Spot + "EncounterSprout(Clone)", "wait 1", "screen" };
+            var output = Play(player, 1032, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"),
+                Click(Spot + "Selector"), hover, Run.PlayCorridor(0, "Cell(Clone)[7]"), Run.PlayCorridor(0, "Cell(Clone)[8]"), hover, SaveAndExit);
+
+            const string Tooltip = "Canvas/Tooltips/EntityTooltip/";
+            var planted = Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:")));
+            Assert.Contains(Tooltip + "Name: <color=#FFFFFFFF>Touchy cactus</color>", planted);
+            Assert.Contains("Withers in 3 turns / Stings the creatures nearby for 1", planted);
+            Assert.Contains(Points + "0/1", planted);
+            Assert.Contains(Tooltip + "Text: A sprout whose thorns sting the creatures nearby. / Withers next turn", Run.LastScreen(output));
+            Assert.Equal(new[] { "Hp left 2", "Hp left 1" }, output.Split('\n').Where(l => l.StartsWith("InflictsDamage to Goblin"))
+                .Select(l => l.Substring(l.IndexOf("Hp left")).Trim()));
+
+            using var snapshot = Run.Snapshot(player, "crypt");
+            var sprout = Assert.Single(Run.Tile(snapshot.RootElement, "crypt_start").GetProperty("Rooms")[0].GetProperty("Encounters").EnumerateArray());
+            Assert.Equal("touchy_cactus", sprout.GetProperty("EntityKey").GetString());
+            Assert.Equal(1, sprout.GetProperty("SproutPlantedTurn").GetInt32());
+            var rooms = Run.Tile(snapshot.RootElement, "corridor").GetProperty("Rooms");
+            Assert.Equal(1, rooms[0].GetProperty("Encounters")[0].GetProperty("HpCurrent").GetInt32());
+            Assert.Equal(3, rooms[2].GetProperty("Encounters")[1].GetProperty("HpCurrent").GetInt32());
+        }
+
         [Fact]
         public void APlayerSpellSkipsTheTurnAndTheNextTurnStarts()
         {
