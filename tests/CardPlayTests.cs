@@ -162,6 +162,25 @@ namespace Tests
             Assert.Equal(3, rooms[2].GetProperty("Encounters")[1].GetProperty("HpCurrent").GetInt32());
         }
 
+        // A campaign at its start, with 50 experience to spend, studies Meditation on the library's Basics shelf (the first
+        // page's sixth card), puts it into the hero's deck beside Firebolt and plays it in a run.
+        [Fact]
+        public void ACardStudiedInTheLibraryGoesIntoTheDeckAndIsPlayedInARun()
+        {
+            using var player = new Player();
+            const string Hero = "Canvas/MainMenu/Heroes/Hero/";
+            var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"SpendableXp\": 50, \"SpendableXpSeeded\": true}",
+                new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Research/Shelf/Targeted/Cards/LibraryCardSlot(Clone)[6]/Study",
+                    "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 0.5", "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
+                    "click " + Hero + "Roster/Cards/CardUI(Clone)[2]/Click", "wait 0.2",
+                    "click " + Hero + "Deck/Confirm", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }
+                    .Concat(Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea")).Concat(new[] { "screen" }).ToArray());
+
+            Assert.Contains("CARD_LIBRARY : TARGETED research of shelf BASE for ADVENTURER obtained MEDITATION", output);
+            Assert.Contains("PlayerSpellCard played", output);
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", Run.LastScreen(output));
+        }
+
         [Fact]
         public void APlayerSpellSkipsTheTurnAndTheNextTurnStarts()
         {

@@ -8,8 +8,9 @@ namespace Tests
 {
     // The hub's guild library from the program's start: a campaign migrated from an old save at guild level 1, whose
     // vault holds 100 gold and 5 tome pages, with 50 experience to spend. The Basics shelf is open from the start and
-    // holds the Adventurer's Firebolt, Wall hammer and Early strike (owned), Shadow bolt and Soul tap, the Druid's cards
-    // and the Guild's Endless whacks; the Arcane shelf (Soul burst) opens at guild level 2. On Basics a random research
+    // holds the Adventurer's Firebolt, Wall hammer and Early strike (owned), Shadow bolt, Soul tap, Summon door, Entangle,
+    // Meddling tangle and Meditation (six cards a page), the Druid's cards and the Guild's Endless whacks; the Arcane shelf
+    // (Soul burst, Shadow slash, Death promise, Blood pact and the sprouts) opens at guild level 2. On Basics a random research
     // costs 2 tome pages and a targeted one 40 experience. Firebolt's first upgrade adds 1 to its damage of 3 for 20
     // gold, its second 2 more for 40 gold once the guild is at level 3.
     public class LibraryTests
@@ -18,6 +19,7 @@ namespace Tests
         const string Shelves = Library + "Research/Shelves/Slots/";
         const string Shelf = Library + "Research/Shelf/";
         const string Cards = Shelf + "Targeted/Cards/";
+        const string Pages = Shelf + "Targeted/Pagination/";
         const string Detail = Library + "Upgrade/Detail/";
         const string Confirmation = "Canvas/ConfirmationDialog/Panel/";
         const string Discovered = "Canvas/LibraryCardDiscoveredDialog/";
@@ -27,7 +29,8 @@ namespace Tests
         // The cards a random research on Basics may find, by name: their id and telemetry name.
         static readonly Dictionary<string, (int id, string name)> Findable = new Dictionary<string, (int, string)>
         {
-            ["Shadow bolt"] = (ShadowBolt, "SHADOW_BOLT"), ["Soul tap"] = (SoulTap, "SOUL_TAP"),
+            ["Shadow bolt"] = (ShadowBolt, "SHADOW_BOLT"), ["Soul tap"] = (SoulTap, "SOUL_TAP"), ["Summon door"] = (1007, "SUMMON_DOOR"),
+            ["Entangle"] = (1013, "ENTANGLE"), ["Meddling tangle"] = (1029, "MEDDLING_TANGLE"), ["Meditation"] = (1030, "MEDITATION"),
         };
 
         // The campaign continued; the first start answers the telemetry question and goes through the welcome quest.
@@ -72,15 +75,17 @@ namespace Tests
             using var player = new Player();
             var output = Play(player, "Agree", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}",
                 OpenLibrary.Concat(new[] { "screen", "click " + Shelves + "LibraryShelfSlot(Clone)[2]", "click " + Shelf + "Random/Research", "screen",
-                    "click " + Confirmation + "Confirm", "wait 0.5", "screen" }).ToArray());
+                    "click " + Confirmation + "Confirm", "wait 0.5", "screen", "click " + Pages + "Next", "screen" }).ToArray());
 
             var screens = Screens(output);
             var library = Texts(screens[0]);
-            Assert.Equal(("Basics", "3/5 (2 to discover)"), (library[Shelves + "LibraryShelfSlot(Clone)/Name"], library[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
+            Assert.Equal(("Basics", "3/9 (6 to discover)"), (library[Shelves + "LibraryShelfSlot(Clone)/Name"], library[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
             Assert.Equal(("Arcane", "Guild level 2"), (library[Shelves + "LibraryShelfSlot(Clone)[2]/Name"], library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]));
             Assert.DoesNotContain(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screens[0]));
             Assert.Equal(("Adventurer", "Cards of Adventurer"), (library[Library + "Heroes/Name"], library[Shelf + "CardsOf"]));
-            Assert.Equal(new[] { "Soul tap", "Early strike", "Shadow bolt", "Firebolt", "Wall hammer" }, library.Where(t => t.Key.StartsWith(Cards) && t.Key.EndsWith("/Name")).Select(t => t.Value));
+            Assert.Equal(new[] { "Soul tap", "Summon door", "Entangle", "Early strike", "Meddling tangle", "Meditation" }, library.Where(t => t.Key.StartsWith(Cards) && t.Key.EndsWith("/Name")).Select(t => t.Value));
+            Assert.Equal("Page 1/2", library[Pages + "Page"]);
+            Assert.Equal(new[] { "Shadow bolt", "Firebolt", "Wall hammer" }, Texts(screens[3]).Where(t => t.Key.StartsWith(Cards) && t.Key.EndsWith("/Name")).Select(t => t.Value));
 
             // The locked shelf's click changed nothing: the question is about the open shelf's research.
             var question = Texts(screens[1]);
@@ -90,11 +95,11 @@ namespace Tests
             var found = Texts(screens[2]);
             var card = found[Discovered + "Card/CardUI(Clone)/Name"];
             Assert.Contains(card, Findable.Keys);
-            Assert.Equal(("Found on the shelf Basics:", "4/5 found on Basics"), (found[Discovered + "Header"], found[Discovered + "Progress"]));
-            Assert.Equal("4/5 (1 to discover)", found[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal(("Found on the shelf Basics:", "4/9 found on Basics"), (found[Discovered + "Header"], found[Discovered + "Progress"]));
+            Assert.Equal("4/9 (5 to discover)", found[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
             var account = RunEndTests.Account(player);
             Assert.Contains(Findable[card].id, Ids(account, "UnlockedCardIds"));
-            Assert.DoesNotContain(Findable.Values.Single(c => c.name != Findable[card].name).id, Ids(account, "UnlockedCardIds"));
+            Assert.All(Findable.Values.Where(c => c.name != Findable[card].name), c => Assert.DoesNotContain(c.id, Ids(account, "UnlockedCardIds")));
             Assert.Equal(3, VaultQuantity(account, 2008));
             var research = MarketTests.Events(player, "card_research");
             Assert.Equal(("RANDOM", "BASE", "ADVENTURER", Findable[card].name), (research.GetProperty("research_type").GetString(),
@@ -102,15 +107,15 @@ namespace Tests
 
             // After a restart the card found is still there.
             var again = Texts(Run.LastScreen(player.Play(Continue().Concat(OpenLibrary).Concat(new[] { "screen" }).ToArray())));
-            Assert.Equal("4/5 (1 to discover)", again[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal("4/9 (5 to discover)", again[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
         }
 
         [Fact]
         public void ATargetedResearchUnlocksTheChosenCardAndOneThatCannotBePaidIsRefused()
         {
             using var player = new Player();
-            var output = PlayWithExperience(player, "click " + Cards + "LibraryCardSlot(Clone)[3]/Study", "screen", "click " + Confirmation + "Confirm", "wait 0.5",
-                "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Confirmation + "Confirm", "screen", "click " + Confirmation + "Cancel",
+            var output = PlayWithExperience(player, "click " + Pages + "Next", "click " + Cards + "LibraryCardSlot(Clone)/Study", "screen", "click " + Confirmation + "Confirm", "wait 0.5",
+                "click " + Pages + "Previous", "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Confirmation + "Confirm", "screen", "click " + Confirmation + "Cancel",
                 "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[3]", "screen");
 
             var screens = Screens(output);
@@ -122,7 +127,7 @@ namespace Tests
             var refused = Texts(screens[1]);
             Assert.Equal(("Pay this cost to discover Soul tap?", "10/40"), (refused[Confirmation + "Text"], refused[Confirmation + "Cost/CostWidget(Clone)/Quantity"]));
             Assert.DoesNotContain(Confirmation + "Confirm", Buttons(screens[1]));
-            Assert.Equal("4/5 (1 to discover)", refused[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
+            Assert.Equal("4/9 (5 to discover)", refused[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
 
             // The Guild, the selector's last, has its own card on the shelf.
             var guild = Texts(screens[2]);
@@ -215,9 +220,9 @@ namespace Tests
             var output = player.Play(Continue().Concat(OpenLibrary).Concat(new[] { "click " + Shelves + "LibraryShelfSlot(Clone)[2]", "screen" }).ToArray());
             var screen = Run.LastScreen(output);
             var library = Texts(screen);
-            Assert.Equal("0/1 (1 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
+            Assert.Equal("0/6 (6 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
             Assert.Contains(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screen));
-            Assert.Equal(("Arcane", "Soul burst"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)/Card/CardUI(Clone)/Name"]));
+            Assert.Equal(("Arcane", "Soul burst"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
         }
     }
 }

@@ -87,18 +87,26 @@ namespace Example
             Set(roster, "_cardUIPrefab", Assets.Load<GameObject>("Assets/UI/Hero/CardUI.json"));
             Set(roster, "_cardUIArea", (RectTransform)Node("Cards", rosterNode.transform).transform);
 
-            var pagination = Node("Pagination", rosterNode.transform, typeof(PaginationWidgetController), typeof(PaginationButtonController));
-            Set(Get<PaginationWidgetController>(pagination), "_paginationControllerComponent", rosterNode);
+            Pagination(rosterNode.transform, roster, roster.PreviousPage, roster.NextPage);
+            return roster;
+        }
+
+        // The page number and the buttons that turn the pages of a paged view (the roster, a library shelf's cards).
+        public static GameObject Pagination(Transform parent, MonoBehaviour paged, UnityEngine.Events.UnityAction previousPage,
+            UnityEngine.Events.UnityAction nextPage)
+        {
+            var pagination = Node("Pagination", parent, typeof(PaginationWidgetController), typeof(PaginationButtonController));
+            Set(Get<PaginationWidgetController>(pagination), "_paginationControllerComponent", paged.gameObject);
             Set(Get<PaginationWidgetController>(pagination), "_pageText", Text("Page", pagination.transform));
             var previous = Button("Previous", pagination.transform, "ui_previous");
             var next = Button("Next", pagination.transform, "ui_next");
-            previous.onClick.AddListener(roster.PreviousPage);
-            next.onClick.AddListener(roster.NextPage);
+            previous.onClick.AddListener(previousPage);
+            next.onClick.AddListener(nextPage);
             var buttons = Get<PaginationButtonController>(pagination);
-            Set(buttons, "_paginationSource", roster);
+            Set(buttons, "_paginationSource", paged);
             Set(buttons, "_previousPageButtons", new List<Button> { previous });
             Set(buttons, "_nextPageButtons", new List<Button> { next });
-            return roster;
+            return pagination;
         }
 
         // The deck's slots, with the complete button among them (the controller keeps it below the last slot).

@@ -126,6 +126,7 @@ namespace Example
             Set(detail, "_cardArea", (RectTransform)Node("Cards", targeted.transform).transform);
             Set(detail, "_cardSlotPrefab", Assets.Load<LibraryCardSlotController>(Prefabs + "LibraryCardSlot.json"));
             Set(detail, "_cardZoom", zoom);
+            Set(detail, "_paginationRoot", HeroSection.Pagination(targeted.transform, detail, detail.PreviousPage, detail.NextPage));
             return detail;
         }
 
