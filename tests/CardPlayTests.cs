@@ -162,6 +162,22 @@ namespace Tests
             Assert.Equal(3, rooms[2].GetProperty("Encounters")[1].GetProperty("HpCurrent").GetInt32());
         }
 
+        // A press on the play area pans the board while the button is held; a card dropped within the moment after the pan is
+        // refused (silently, by no rule of the table), and the same drop a second later plays it.
+        [Fact]
+        public void ACardDroppedRightAfterTheBoardIsPannedIsRefused()
+        {
+            using var player = new Player();
+            var meditation = Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea");
+            var output = Start(player, 1030, new[] { "point Board/Dungeon/PlayArea", "press", "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)[7]", "wait 0.1", "release" }
+                .Concat(meditation.Take(4)).Concat(new[] { "wait 1", "screen" }).Concat(meditation).Concat(new[] { "screen" }).ToArray());
+
+            Assert.Contains("Reasons flags     : [RECENT_BOARD_DRAG]", output);
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            Assert.Single(output.Split('\n'), l => l.StartsWith("PlayerSpellCard played"));
+            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", Run.LastScreen(output));
+        }
+
         // A campaign at its start, with 50 experience to spend, studies Meditation on the library's Basics shelf (the first
         // page's sixth card), puts it into the hero's deck beside Firebolt and plays it in a run.
         [Fact]
