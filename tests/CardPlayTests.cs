@@ -173,9 +173,9 @@ namespace Tests
                 .Concat(meditation.Take(4)).Concat(new[] { "wait 1", "screen" }).Concat(meditation).Concat(new[] { "screen" }).ToArray());
 
             Assert.Contains("Reasons flags     : [RECENT_BOARD_DRAG]", output);
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 1", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             Assert.Single(output.Split('\n'), l => l.StartsWith("PlayerSpellCard played"));
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", Run.LastScreen(output));
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", Run.LastScreen(output));
         }
 
         // A campaign at its start, with 50 experience to spend, studies Meditation on the library's Basics shelf (the first
@@ -188,13 +188,13 @@ namespace Tests
             var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"SpendableXp\": 50, \"SpendableXpSeeded\": true}",
                 new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Research/Shelf/Targeted/Cards/LibraryCardSlot(Clone)[6]/Study",
                     "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 0.5", "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
-                    "click " + Hero + "Roster/Cards/CardUI(Clone)[2]/Click", "wait 0.2",
-                    "click " + Hero + "Deck/Confirm", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }
+                    "click " + Hero + "Tabs/Deck", "click " + Hero + "Deck/Roster/Cards/CardUI(Clone)[2]/Click", "wait 0.2",
+                    "click " + Hero + "Deck/Deck/Confirm", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }
                     .Concat(Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea")).Concat(new[] { "screen" }).ToArray());
 
             Assert.Contains("CARD_LIBRARY : TARGETED research of shelf BASE for ADVENTURER obtained MEDITATION", output);
             Assert.Contains("PlayerSpellCard played", output);
-            Assert.Contains("Board/Dungeon/HUD/Turn/Value: 2", Run.LastScreen(output));
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", Run.LastScreen(output));
         }
 
         [Fact]
