@@ -1,0 +1,50 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // The buffs' behaviours in a run, each reached by a card of the hero's saved deck (see CardPlayTests for dragging a card
+    // and BuffTests for the goblin's poison and the HUD's buff panel).
+    public class BuffBehaviourTests
+    {
+        const string Hand = "Board/Dungeon/Hand/Cards/";
+        const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
+        const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
+        const string Widget = "Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)";
+        const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
+
+        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+
+        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
+
+        // A Crypt run from a campaign whose hero (1 the Adventurer, 3 the Druid, chosen on the hub) has researched the card
+        // and holds it alone in the deck.
+        static string Start(Player player, int hero, int card, params string[][] steps) => Run.OpenHub("Decline", player, Run.Account.TrimEnd('}')
+            + $", \"UnlockedCardIds\": [{card}], \"PlayerDecks\": [{{\"Name\": \"{(hero == 3 ? "DRUID" : "ADVENTURER")}_default\", \"HeroId\": {hero}, \"CardIdSet\": [{card}]}}]}}",
+            new[] { "wait 1" }.Concat(hero == 3 ? new[] { "click Canvas/MainMenu/Hub/Hero/Next" } : new string[0])
+                .Concat(new[] { "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }).Concat(steps.SelectMany(s => s)).ToArray());
+
+        static string[] Screens(string output) => Regex.Split(output, "Screen texts:").Skip(1).ToArray();
+
+        // The Druid's Nature shield (cost 1, three turns) shields him until the goblin's blow of 3, which it halves to 1.
+        [Fact]
+        public void NatureShieldHalvesTheNextBlowAndIsGoneAfterIt()
+        {
+            using var player = new Player();
+            var output = Start(player, 3, 1016, Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea"),
+                new[] { "point " + Widget, "wait 1", "screen" }, Run.PlayCorridor(turns: 1), Click(Goblin),
+                new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.3", "screen", "wait 1", "screen" });
+
+            var screens = Screens(output);
+            Assert.Contains(Tooltip + "Name: Nature shield", screens[0]);
+            Assert.Contains(Tooltip + "Text: Halves the next blow taken. /  / 3 turns left", screens[0]);
+            // The blow of 3 comes down to 1 (the goblin's poison beside it); the shield shows what it took and is gone a moment later.
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/8", screens[1]);
+            Assert.Contains("BuffWidgetController: Emitting message: [2]", output);
+            Assert.Contains(Widget + "/Illustration: NatureShield", screens[1]);
+            Assert.DoesNotContain("NatureShield", screens[2]);
+            Assert.Contains(Widget + "/Illustration: Poison", screens[2]);
+        }
+    }
+}
