@@ -18,10 +18,10 @@ namespace Tests
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
-        // A Crypt run from a campaign whose hero (1 the Adventurer, 3 the Druid, chosen on the hub) has researched the card
-        // and holds it alone in the deck.
-        static string Start(Player player, int hero, int card, params string[][] steps) => Run.OpenHub("Decline", player, Run.Account.TrimEnd('}')
-            + $", \"UnlockedCardIds\": [{card}], \"PlayerDecks\": [{{\"Name\": \"{(hero == 3 ? "DRUID" : "ADVENTURER")}_default\", \"HeroId\": {hero}, \"CardIdSet\": [{card}]}}]}}",
+        // A Crypt run from a campaign whose hero (1 the Adventurer, 3 the Druid, chosen on the hub) has researched the cards
+        // and holds them alone in the deck.
+        static string Start(Player player, int hero, string cards, params string[][] steps) => Run.OpenHub("Decline", player, Run.Account.TrimEnd('}')
+            + $", \"UnlockedCardIds\": [{cards}], \"PlayerDecks\": [{{\"Name\": \"{(hero == 3 ? "DRUID" : "ADVENTURER")}_default\", \"HeroId\": {hero}, \"CardIdSet\": [{cards}]}}]}}",
             new[] { "wait 1" }.Concat(hero == 3 ? new[] { "click Canvas/MainMenu/Hub/Hero/Next" } : new string[0])
                 .Concat(new[] { "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }).Concat(steps.SelectMany(s => s)).ToArray());
 
@@ -32,7 +32,7 @@ namespace Tests
         public void NatureShieldHalvesTheNextBlowAndIsGoneAfterIt()
         {
             using var player = new Player();
-            var output = Start(player, 3, 1016, Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea"),
+            var output = Start(player, 3, "1016", Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea"),
                 new[] { "point " + Widget, "wait 1", "screen" }, Run.PlayCorridor(turns: 1), Click(Goblin),
                 new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.3", "screen", "wait 1", "screen" });
 
@@ -45,6 +45,39 @@ namespace Tests
             Assert.Contains(Widget + "/Illustration: NatureShield", screens[1]);
             Assert.DoesNotContain("NatureShield", screens[2]);
             Assert.Contains(Widget + "/Illustration: Poison", screens[2]);
+        }
+    
+        // Entangle (see CardPlayTests) on the hall's goblin: the goblin no longer blocks the way, so exploration goes on and the
+        // turn ends; its bubble over the goblin counts the turn left; Shadow slash's 2 then takes 1 more, and the goblin falls.
+        [Fact]
+        public void AnEntangledCreatureLetsExplorationGoOnShowsItsBubbleAndTakesOneMoreFromTheFirstBlow()
+        {
+            using var player = new Player();
+            var output = Start(player, 1, "1013, 1021", Run.PlayCorridor(turns: 1),
+                Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), Click(Goblin), new[] { "screen" },
+                Click(Goblin), Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"), new[] { "screen" });
+
+            var screens = Screens(output);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 3", screens[0]); // the corridor laid on the turn before
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Entangle(Clone))/Counter: 1", screens[0]);
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 0", output);
+            Assert.Contains("DamageNumber(Clone)/Text: Defeated!", screens[1]);
+            Assert.DoesNotContain(Goblin + "/Goblin", screens[1]);
+        }
+
+        // Mirror affliction (cost 1, two turns) on the engaged goblin: the goblin's counter-attack of 3 on the player comes back
+        // on the goblin, which falls.
+        [Fact]
+        public void AMirroredCreatureTakesTheBlowItDealsThePlayer()
+        {
+            using var player = new Player();
+            var output = Start(player, 1, "1005", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"),
+                new[] { "screen", "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" });
+
+            var screens = Screens(output);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (MirrorAffliction(Clone))/Counter: 2", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", screens[1]);
+            Assert.Contains("COMBAT LOGIC : Goblin(Clone) (GameEntities.GameEntityCreature) has been defeated after counter-attack!", output);
         }
     }
 }
