@@ -79,5 +79,19 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", screens[1]);
             Assert.Contains("COMBAT LOGIC : Goblin(Clone) (GameEntities.GameEntityCreature) has been defeated after counter-attack!", output);
         }
+    
+        // The Druid's Wild form (cost 1, three turns): his strike on engaging, none without it, takes 1 off the goblin, whose
+        // blow then weighs its 2 HP left.
+        [Fact]
+        public void WildFormMakesThePlayersCombatStrikeOneHarder()
+        {
+            using var player = new Player();
+            var output = Start(player, 3, "1014", Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea"), Run.PlayCorridor(turns: 1), Click(Goblin),
+                new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" });
+
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 2", output);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 6/8", Run.LastScreen(output));
+            Assert.Contains(Widget + "/Illustration: WildForm", Run.LastScreen(output));
+        }
     }
 }
