@@ -33,7 +33,7 @@ namespace Example
             BuildEntityHover(board.transform);
         }
 
-        // The labels of the game phases and of the cards' types and tags, each by the localization key of its name.
+        // The labels of the game phases, the cards' types and tags, the stats and the resources, each by the localization key of its name.
         static void BuildLabels(Transform game)
         {
             var labels = Get<GlobalLabels>(Node("Labels", game, typeof(GlobalLabels)));
@@ -42,6 +42,19 @@ namespace Example
                 "CARD_TYPE_DUNGEON_TILE", "CARD_TYPE_DUNGEON_SPELL", "CARD_TYPE_COMBAT_SPELL", "CARD_TYPE_PLAYER_SPELL" })
             {
                 Set(labels, "_" + label, "ui_" + label.ToLowerInvariant());
+            }
+            // The stats' and resources' names, which the damage and gain numbers and the stat widgets show.
+            foreach (var stat in new[] { "HP_BASE", "HP_PER_LEVEL", "HP_MAX", "ARMOR_BASE", "ARMOR_PER_LEVEL", "ARMOR_MAX", "ACTION_POINT_MAX",
+                "CURRENT_ACTION_POINT", "WEAPONS_MAX", "KEYS_MAX" })
+            {
+                Set(labels, "_" + stat, "ui_stat_" + stat.ToLowerInvariant());
+            }
+            Set(labels, "_HP_CURRENT", "ui_stat_hp");
+            Set(labels, "_ARMOR_CURRENT", "ui_stat_armor");
+            foreach (var resource in new[] { "GOLD", "UNREGISTERED_COINS", "GOLDEN_KEYS", "SILVER_KEYS", "IRON_KEYS", "DUNGEON_KEYS", "WEAPONS",
+                "RED_CRYSTALS", "AZURE_CRYSTALS", "GEMS" })
+            {
+                Set(labels, "_" + resource, "ui_resource_" + resource.ToLowerInvariant());
             }
         }
 
