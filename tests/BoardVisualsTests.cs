@@ -14,13 +14,11 @@ namespace Tests
         const string Green = "colour 0.05 1.20 0.15 1.00";
         const string Red = "colour 1.40 0.05 0.05 1.00";
 
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         [Fact]
         public void TheCellUnderADraggedTileCardIsHighlightedAndThePlayedCardFadesThenGoes()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", "point " + Card.TrimEnd('/'), "press", "point " + Grid + "Cell(Clone)[4]",
+            var screens = Run.Screens(Run.Start(player, "Crypt", "point " + Card.TrimEnd('/'), "press", "point " + Grid + "Cell(Clone)[4]",
                 "wait 0.1", "screen", "point " + Grid + "Cell(Clone)", "release", "screen", "wait 0.6", "screen"));
 
             Assert.Contains(Grid + "Cell(Clone)[4]/Highlight: layers 129", screens[0]);
@@ -37,7 +35,7 @@ namespace Tests
         public void APlacingTileShowsItsConnectionsAndThoseOfItsNeighboursUntilItIsConfirmed()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
+            var screens = Run.Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
             {
                 "screen", "point " + Card.TrimEnd('/'), "press", "point " + Grid + "Cell(Clone)[4]", "release", "wait 0.5", "screen",
                 "key Enter", "wait 1", "screen",

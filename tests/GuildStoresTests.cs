@@ -52,7 +52,7 @@ namespace Tests
         static string[] Look(string slot) => new[] { "point " + slot, "wait 1", "screen" };
 
         // The texts of each screen the output printed, as MarketTests.Screen reads them.
-        static Dictionary<string, string>[] Screens(string output) => output.Split("Screen texts:").Skip(1)
+        static Dictionary<string, string>[] Screens(string output) => Run.Screens(output)
             .Select(s => MarketTests.Screen("Screen texts:" + s.Substring(0, s.IndexOf("Buttons:")))).ToArray();
 
         [Fact]

@@ -14,14 +14,11 @@ namespace Tests
         // The goblin in the hall of a corridor laid at (1, 1) and turned once.
         const string Goblin = "Board/Dungeon/Table/Tiles/Corridor(Clone)/Hall/Spawner/EncounterCombat(Clone)";
 
-        // Each screen the game printed, in order.
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         [Fact]
         public void PointingAtAHubEntryShowsItsTooltipAfterTheDelayAndPointingAwayHidesIt()
         {
             using var player = new Player();
-            var screens = Screens(Run.OpenHub("Decline", player, Run.Account, "wait 1",
+            var screens = Run.Screens(Run.OpenHub("Decline", player, Run.Account, "wait 1",
                 "point " + Hub + "Crypt/New/Explore", "wait 1", "screen",
                 "point " + Hub + "Abyss/New/Explore", "wait 0.3", "screen", "wait 0.5", "screen",
                 "point " + Hub + "GuildInfo", "wait 1", "screen"));
@@ -39,7 +36,7 @@ namespace Tests
         public void PointingAtAnEncounterOnTheBoardShowsItsTooltipUntilThePointerLeaves()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
+            var screens = Run.Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
             {
                 "point " + Goblin, "wait 1", "screen",
                 "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)[7]", "wait 1", "screen",
@@ -55,7 +52,7 @@ namespace Tests
         public void OpeningAndLeavingTheCampaignFadeTheScreenAndTheHubShowsTheHerosBackground()
         {
             using var player = new Player();
-            var screens = Screens(Run.OpenHub("Decline", player, Run.Account, "wait 0.1", "screen", "wait 1", "screen",
+            var screens = Run.Screens(Run.OpenHub("Decline", player, Run.Account, "wait 0.1", "screen", "wait 1", "screen",
                 "click " + Hub + "LeaveCampaign", "wait 0.1", "screen", "wait 1", "screen"));
 
             Assert.Contains("ScreenFade covers the screen", screens[0]);
@@ -77,7 +74,7 @@ namespace Tests
         public void TheHerosRosterPagesItsCardsAndStopsAtTheLastPage()
         {
             using var player = new Player();
-            var screens = Screens(Run.OpenHub("Decline", player, Run.Account.Replace("}", ", \"UnlockedCardIds\": [1004]}"), "wait 1",
+            var screens = Run.Screens(Run.OpenHub("Decline", player, Run.Account.Replace("}", ", \"UnlockedCardIds\": [1004]}"), "wait 1",
                 "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5", "click Canvas/MainMenu/Heroes/Hero/Tabs/Deck", "screen", "click " + Roster + "Pagination/Next", "screen",
                 "click " + Roster + "Pagination/Next", "screen", "click " + Roster + "Pagination/Previous", "screen"));
 
@@ -101,7 +98,7 @@ namespace Tests
         public void TheRunHudShowsTheTurnAndPhaseChangingAndTheExperienceAndGold()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
+            var screens = Run.Screens(Run.Start(player, "Crypt", new[] { "screen" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
             {
                 "screen", "point " + Goblin, "press", "release", "wait 0.5", "screen",
             }).ToArray()));
@@ -123,7 +120,7 @@ namespace Tests
         public void ReachingTheCryptsLastFloorAnnouncesItAndTheLevelGainedForAWhile()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(new[] { "screen", "wait 3", "screen" }).ToArray()));
+            var screens = Run.Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(new[] { "screen", "wait 3", "screen" }).ToArray()));
 
             Assert.Contains(Hud + "Announcements/Announcement(Clone)/Text: The last floor", screens[^2]);
             Assert.Contains(Hud + "Announcements/Announcement(Clone)[2]/Text: Level 2 reached", screens[^2]);

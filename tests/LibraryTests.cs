@@ -59,9 +59,6 @@ namespace Tests
 
         static string[] Buttons(string screen) => screen.Split("Buttons:")[1].Split("Audio:")[0].Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
 
-        // The screens printed, in order.
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         static int[] Ids(JsonElement account, string list) => account.GetProperty(list).EnumerateArray().Select(e => e.GetInt32()).ToArray();
 
         static int VaultQuantity(JsonElement account, int item) => account.GetProperty("Inventories").EnumerateArray()
@@ -77,7 +74,7 @@ namespace Tests
                 OpenLibrary.Concat(new[] { "screen", "click " + Shelves + "LibraryShelfSlot(Clone)[2]", "click " + Shelf + "Random/Research", "screen",
                     "click " + Confirmation + "Confirm", "wait 0.5", "screen", "click " + Pages + "Next", "screen" }).ToArray());
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             var library = Texts(screens[0]);
             Assert.Equal(("Basics", "3/9 (6 to discover)"), (library[Shelves + "LibraryShelfSlot(Clone)/Name"], library[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
             Assert.Equal(("Arcane", "Guild level 2"), (library[Shelves + "LibraryShelfSlot(Clone)[2]/Name"], library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]));
@@ -118,7 +115,7 @@ namespace Tests
                 "click " + Pages + "Previous", "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Confirmation + "Confirm", "screen", "click " + Confirmation + "Cancel",
                 "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[3]", "screen");
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             var question = Texts(screens[0]);
             Assert.Equal(("Pay this cost to discover Shadow bolt?", "50/40"), (question[Confirmation + "Text"], question[Confirmation + "Cost/CostWidget(Clone)/Quantity"]));
             Assert.Contains("CARD_LIBRARY : TARGETED research of shelf BASE for ADVENTURER obtained SHADOW_BOLT", output);
@@ -147,7 +144,7 @@ namespace Tests
                 OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen", "click " + Detail + "NextLevel/Upgrade", "wait 0.5", "screen",
                     "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen" }).ToArray());
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             var before = Texts(screens[0]);
             Assert.Equal(("Firebolt", "Can be upgraded", "Level 1/3"), (before[Library + "Upgrade/Slots/LibraryUpgradeSlot(Clone)/Name"],
                 before[Library + "Upgrade/Slots/LibraryUpgradeSlot(Clone)/State"], before[Detail + "Level"]));
@@ -196,7 +193,7 @@ namespace Tests
                 "click " + Deck + "Deck/GoToLibrary", "wait 0.5", "click " + Heroes + "Buttons/LibraryHeroButton(Clone)", "click " + Heroes + "GoToDeck",
                 "wait 0.5", "screen");
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.DoesNotContain(Heroes + "GoToDeck", Buttons(screens[0]));
             foreach (var (screen, card) in new[] { (screens[1], "Staff swipe"), (screens[2], "Firebolt") })
             {

@@ -32,8 +32,6 @@ namespace Tests
             return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(Continue).Concat(lines).ToArray());
         }
 
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         static JsonElement Json(Player player, string pattern) => JsonDocument.Parse(File.ReadAllText(
             Directory.GetFiles(player.DataPath, pattern, SearchOption.AllDirectories).Single())).RootElement;
 
@@ -48,7 +46,7 @@ namespace Tests
         {
             using var player = new Player();
             const string Welcome = "Canvas/RootMenu/QuestOverlay/Box/";
-            var screens = Screens(player.Play("wait 3", "click Canvas/TelemetryConsentDialog/Decline", "screen", "click " + Welcome + "Complete",
+            var screens = Run.Screens(player.Play("wait 3", "click Canvas/TelemetryConsentDialog/Decline", "screen", "click " + Welcome + "Complete",
                 "click " + Welcome + "Complete", "wait 0.5", "screen", "click " + Welcome + "Ongoing", "wait 0.5", "screen"));
             var again = player.Play("wait 3", "screen");
 
@@ -72,7 +70,7 @@ namespace Tests
         public void SigningTheOpeningQuestRegistersTheGuildUnderTheNameTypedAndPaysItsRewards()
         {
             using var player = new Player();
-            var screens = Screens(player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
+            var screens = Run.Screens(player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
             {
                 "screen", Next, Next, "wait 0.5", "screen", Next, "click " + Card + "Name/Input", "type Ironhold", "key Enter", "wait 0.5", "screen",
             }).ToArray()));
@@ -107,7 +105,7 @@ namespace Tests
                 Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", "screen",
                 "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "type ab", "key Enter", "wait 0.5", "screen",
             }).ToArray());
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
 
             Assert.Contains(Card + "GuildName: Unnamed guild", screens[0]);
             Assert.DoesNotContain(Card + "Name/Input", screens[0]);
@@ -127,7 +125,7 @@ namespace Tests
                 "wait 3", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1",
                 "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen", Next, "wait 0.5", "screen",
             }).ToArray());
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             var again = player.Play(Continue.Concat(new[] { ToQuests, "wait 0.5", "screen" }).ToArray());
 
             Assert.Contains(Objective + "Description: Let the Abyss sink a level", screens[0]);
@@ -151,7 +149,7 @@ namespace Tests
             using var player = new Player();
             const string Objective = Board + "GemHoard/QuestObjectiveWidget(Clone)/";
             var vault = $"{{\"SlotIndex\": 0, \"ItemId\": {Gold}, \"Quantity\": 100}}, {{\"SlotIndex\": 1, \"ItemId\": {Gems}, \"Quantity\": 2}}";
-            var screens = Screens(Migrated(player, 2, vault, ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Market", "wait 0.5",
+            var screens = Run.Screens(Migrated(player, 2, vault, ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Market", "wait 0.5",
                 "click Canvas/MainMenu/Market/Stock/Slots/InventorySlot(Clone)", "click Canvas/QuantityDialog/Panel/Confirm", "wait 0.5",
                 ToQuests, "wait 0.5", "screen", Next, "wait 0.5", "screen"));
 

@@ -114,6 +114,9 @@ namespace Tests
 
         public static string LastScreen(string output) => output.Substring(output.LastIndexOf("Screen texts:"));
 
+        // Each screen the game printed, in order.
+        public static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
+
         public static JsonDocument Snapshot(Player player, string tag)
         {
             var file = Directory.GetFiles(Path.Combine(player.DataPath, "campaigns"), $"runSnapshot_{tag}_*.json", SearchOption.AllDirectories);

@@ -12,8 +12,6 @@ namespace Tests
         const string Tooltip = "Canvas/Tooltips/EncounterTooltip/";
         const string Goblin = "Board/Dungeon/Table/Tiles/Corridor(Clone)/Hall/Spawner/EncounterCombat(Clone)";
 
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         // The overlay's lines take the labels in the order the game first reports them.
         [Fact]
         public void ADebugBuildShowsTheGamesStateWhileAGameRunsAndLogsWhatLiesUnderThePointer()
@@ -23,7 +21,7 @@ namespace Tests
             var output = Run.OpenHub("Decline", player, Run.Account, "wait 1", "screen", "point Canvas/MainMenu/Hub/Crypt/New/Explore", "key Space",
                 "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen", "click Canvas/DebugOverlay/AddActionPoints", "screen",
                 "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1", "screen");
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
 
             Assert.DoesNotContain("DebugOverlay", screens[0]);
             Assert.Contains("[0] Explore | depth: 5", output);
@@ -40,7 +38,7 @@ namespace Tests
         public void PointingAtATileCardsEncounterIconsShowsEachEncountersTooltip()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", "point " + Icons + "CreatureIcon(Clone)", "wait 1", "screen",
+            var screens = Run.Screens(Run.Start(player, "Crypt", "point " + Icons + "CreatureIcon(Clone)", "wait 1", "screen",
                 "point " + Icons + "EncounterIcon(Clone)", "wait 1", "screen", "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)", "wait 1", "screen"));
 
             Assert.Contains(Tooltip + "Name: Goblin", screens[0]);
@@ -55,7 +53,7 @@ namespace Tests
         public void WhileTheRunIsPausedTheBoardTakesNoClickAndShowsNoTooltip()
         {
             using var player = new Player();
-            var screens = Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
+            var screens = Run.Screens(Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[]
             {
                 "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "point " + Goblin, "wait 1", "press", "release", "wait 0.5", "screen",
                 "click Canvas/InGameMenu/Pause/Back", "wait 0.5", "point " + Goblin, "wait 1", "screen",
@@ -73,7 +71,7 @@ namespace Tests
             var output = Run.OpenHub("Decline", player, Run.Account, "wait 1", "click Canvas/MainMenu/Hub/Settings", "wait 0.5", "screen",
                 "click Canvas/MainMenu/Settings/Navigation/LeaveCampaign", "wait 1", "click Canvas/RootMenu/Entries/Settings", "wait 0.5", "screen",
                 "click Canvas/RootMenu/Settings/Navigation/Credits", "wait 0.5", "click Canvas/RootMenu/Settings/Credits/Facebook");
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
 
             Assert.Contains("Canvas/MainMenu/Settings/Navigation/LeaveCampaign/Label: Leave the campaign", screens[0]);
             Assert.Contains("Canvas/RootMenu/Settings/Navigation/Back", screens[1]);

@@ -19,8 +19,6 @@ namespace Tests
 
         static string[] Lines(params string[] more) => OpenSettings.Concat(more).ToArray();
 
-        static string LastScreen(string output) => output.Substring(output.LastIndexOf("Screen texts:"));
-
         static string Data(Player player, string file) => File.ReadAllText(Path.Combine(player.DataPath, file));
 
         // The stored value of a setting, in deviceSettings.json or in the profile's Settings.
@@ -48,7 +46,7 @@ namespace Tests
 
             Assert.Contains(Page + "Audio/audio.music/Label: Volume musica", output);
             Assert.Contains(Page + "Audio/audio.music/Value: 25%", output);
-            var menu = LastScreen(output);
+            var menu = Run.LastScreen(output);
             Assert.Contains(Entries + "NewCampaign/Label: Nuova campagna", menu);
             Assert.Contains(Entries + "Settings/Label: Impostazioni", menu);
             Assert.Contains(Entries + "Exit/Label: Esci", menu);
@@ -70,7 +68,7 @@ namespace Tests
                 "click " + Page + "Tabs/Game", "click " + Page + "Game/RestoreDefaults", "wait 0.1", "click " + Page + "Tabs/Audio", "screen"));
 
             Assert.Contains(Page + "Audio/audio.music/Value: 60%", output);
-            var screen = LastScreen(output);
+            var screen = Run.LastScreen(output);
             Assert.Contains(Page + "Audio/audio.music/Value: 35%", screen);
             Assert.Contains(Page + "Audio/audio.music/Label: Music volume", screen);
             Assert.Equal("0.35", Stored(player, "deviceSettings.json", "audio.music"));
@@ -87,7 +85,7 @@ namespace Tests
                 "click " + Page + "Video/Apply", "click " + Page + "Video/video.window_mode/Next", "wait 1.2", "click " + Page + "Video/Apply",
                 "wait 1", "screen", "click Canvas/ConfirmationDialog/Panel/Cancel", "screen"));
 
-            var screens = output.Split("Screen texts:").Skip(1).ToArray();
+            var screens = Run.Screens(output);
             Assert.Contains(Page + "Video/video.ui_scale/Value: 110%", screens[0]);
             Assert.Contains("  " + Page + "Video/Apply\n", screens[0]);
             Assert.Contains(Page + "Video/video.window_mode/Value: Windowed", screens[1]);
@@ -141,9 +139,9 @@ namespace Tests
         public void CreditsOpenFromTheRootMenuAndTheSettingsPageAndBackReturns()
         {
             using var player = new Player();
-            var screens = player.Play(Lines("click " + Page + "Navigation/Credits", "screen", "click " + Page + "Credits/Back",
+            var screens = Run.Screens(player.Play(Lines("click " + Page + "Navigation/Credits", "screen", "click " + Page + "Credits/Back",
                 "click " + Page + "Navigation/Back", "click " + Entries + "Credits", "screen", "click Canvas/RootMenu/Credits/Back", "screen",
-                "click " + Entries + "Discord", "click " + Entries + "GuildRoll")).Split("Screen texts:").Skip(1).ToArray();
+                "click " + Entries + "Discord", "click " + Entries + "GuildRoll")));
 
             Assert.Contains(Page + "Credits/Text: Made by the Program team. Thank you for playing!", screens[0]);
             Assert.Contains(Page + "Title: Settings", screens[0]);

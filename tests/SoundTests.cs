@@ -16,7 +16,7 @@ namespace Tests
             var output = TutorialTests.NewCampaignRun(player, new[] { "screen", "point Canvas/InGameMenu/Run/Pause", "screen" }
                 .Concat(Run.PlayCorridor(turns: 0).SkipLast(1)).Concat(new[] { "screen", "wait 1", "click Canvas/InGameMenu/Run/Pause", "wait 0.5",
                     "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 2", "screen" }).ToArray());
-            var screens = output.Split("Screen texts:").Skip(1).Select(Audio).ToArray();
+            var screens = Run.Screens(output).Select(Audio).ToArray();
 
             Assert.Contains("MusicPlayer: RunTheme (Music", screens[0]);
             Assert.Matches(@"SoundPlayer: Hint(Chime|Bell) \(Ui", screens[0]);
@@ -35,7 +35,7 @@ namespace Tests
             var output = player.Play("wait 3", "screen", "click Canvas/TelemetryConsentDialog/Decline",
                 "point Canvas/RootMenu/Entries/Continue", "point Canvas/RootMenu/Entries/NewCampaign", "screen",
                 "wait 0.1", "point Canvas/RootMenu/Entries/LoadCampaign", "screen");
-            var screens = output.Split("Screen texts:").Skip(1).Select(Audio).ToArray();
+            var screens = Run.Screens(output).Select(Audio).ToArray();
 
             Assert.Contains("MusicPlayer: MenuTheme (Music", screens[0]);
             Assert.Single(screens[1].Split('\n'), l => l.Contains("SoundPlayer: ButtonOver (Ui"));

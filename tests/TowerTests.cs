@@ -40,7 +40,7 @@ namespace Tests
             var frames = Enumerable.Repeat(new[] { "wait 0.0167", "screen" }, 40).SelectMany(l => l);
             var output = player.Play(frames.ToArray());
 
-            var screens = output.Split("Screen texts:").Skip(1).ToList();
+            var screens = Run.Screens(output).ToList();
             var gone = screens.FindIndex(s => !s.Contains("Tower/Label"));
             Assert.True(gone > 0, output);
             Assert.Contains("Tower/Label: HP 8, Untagged", screens[gone - 1]);

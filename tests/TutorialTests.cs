@@ -25,8 +25,6 @@ namespace Tests
         static string ContinueRun(Player player) => player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1",
             "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen");
 
-        static string[] Screens(string output) => output.Split("Screen texts:").Skip(1).ToArray();
-
         static JsonElement Profile(Player player) => JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "profile.json"))).RootElement;
 
         static string[] Completed(Player player) =>
@@ -36,7 +34,7 @@ namespace Tests
         public void AFirstRunShowsTheStepsInTurnAndANextStartShowsNone()
         {
             using var player = new Player();
-            var screens = Screens(NewCampaignRun(player, new[] { "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.5", "screen" }
+            var screens = Run.Screens(NewCampaignRun(player, new[] { "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.5", "screen" }
                 .Concat(Run.PlayCorridor(turns: 0)).Append("screen").ToArray()));
 
             Assert.Contains(Welcome, screens[0]);
@@ -57,7 +55,7 @@ namespace Tests
         public void SkipAllEndsTheTutorialAndKeepsItOffOnTheNextStart()
         {
             using var player = new Player();
-            var screens = Screens(NewCampaignRun(player, "point " + Dialog + "SkipAll", "screen", "click " + Dialog + "SkipAll", "wait 1", "screen"));
+            var screens = Run.Screens(NewCampaignRun(player, "point " + Dialog + "SkipAll", "screen", "click " + Dialog + "SkipAll", "wait 1", "screen"));
 
             Assert.Contains(Dialog + "SkipAll/Hint: No more tutorial steps", screens[0]);
             Assert.DoesNotContain("Canvas/Tutorial", screens[1]);
