@@ -3,6 +3,7 @@
 // its guild card), their settings pages (Dungeon/SettingsPage.cs), the in-game menu tree, the debug overlay,
 // and the shared dialogs, whose controllers sit on "Dialogs" and whose roots are the modal screens they show
 // and hide.
+using System.Linq;
 using Managers;
 using TMPro;
 using UI;
@@ -49,7 +50,7 @@ namespace Example
             Set(menus, "_inGameMenuController", Menu("InGameMenu", canvas.transform, "Run", out _));
 
             var overlay = Node("DebugOverlay", canvas.transform, typeof(DebugOverlayController));
-            Set(Get<DebugOverlayController>(overlay), "_debugTextArray", new TMP_Text[] { Text("Line1", overlay.transform), Text("Line2", overlay.transform) });
+            Set(Get<DebugOverlayController>(overlay), "_debugTextArray", Enumerable.Range(1, 6).Select(i => Text("Line" + i, overlay.transform)).ToArray());
 
             var dialogs = Node("Dialogs", canvas.transform,
                 typeof(ConfirmationDialogController), typeof(TelemetryConsentDialogController), typeof(TextInputDialogController),

@@ -14,12 +14,6 @@ namespace Example
         public static void Build(GameObject canvas)
         {
             var overlay = canvas.transform.Find("DebugOverlay").gameObject;
-            var lines = new TMPro.TMP_Text[6];
-            for (var i = 0; i < lines.Length; i++)
-            {
-                lines[i] = overlay.transform.Find("Line" + (i + 1)) is Transform line ? line.GetComponent<TMPro.TMP_Text>() : Text("Line" + (i + 1), overlay.transform);
-            }
-            Set(Get<DebugOverlayController>(overlay), "_debugTextArray", lines);
             overlay.AddComponent<EnabledOnGameStart>();
             var tools = overlay.AddComponent<Utils.DebugTools>();
             Button("AddActionPoints", overlay.transform, "ui_debug_add_action_points").onClick.AddListener(() => tools.AddActionPoints(1));
