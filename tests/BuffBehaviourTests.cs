@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -25,7 +24,6 @@ namespace Tests
             new[] { "wait 1" }.Concat(hero == 3 ? new[] { "click Canvas/MainMenu/Hub/Hero/Next" } : new string[0])
                 .Concat(new[] { "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }).Concat(steps.SelectMany(s => s)).ToArray());
 
-        static string[] Screens(string output) => Regex.Split(output, "Screen texts:").Skip(1).ToArray();
 
         // The Druid's Nature shield (cost 1, three turns) shields him until the goblin's blow of 3, which it halves to 1.
         [Fact]
@@ -36,7 +34,7 @@ namespace Tests
                 new[] { "point " + Widget, "wait 1", "screen" }, Run.PlayCorridor(turns: 1), Click(Goblin),
                 new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.3", "screen", "wait 1", "screen" });
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.Contains(Tooltip + "Name: Nature shield", screens[0]);
             Assert.Contains(Tooltip + "Text: Halves the next blow taken. /  / 3 turns left", screens[0]);
             // The blow of 3 comes down to 1 (the goblin's poison beside it); the shield shows what it took and is gone a moment later.
@@ -57,7 +55,7 @@ namespace Tests
                 Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), Click(Goblin), new[] { "screen" },
                 Click(Goblin), Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"), new[] { "screen" });
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 3", screens[0]); // the corridor laid on the turn before
             Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Entangle(Clone))/Counter: 1", screens[0]);
             Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 0", output);
@@ -74,7 +72,7 @@ namespace Tests
             var output = Start(player, 1, "1005", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", "Board/Dungeon/PlayArea"),
                 new[] { "screen", "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" });
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (MirrorAffliction(Clone))/Counter: 2", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", screens[1]);
             Assert.Contains("COMBAT LOGIC : Goblin(Clone) (GameEntities.GameEntityCreature) has been defeated after counter-attack!", output);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -22,8 +21,6 @@ namespace Tests
 
         static readonly string[] ShowBuff = { "point " + Widget, "wait 1", "screen" };
 
-        static string[] Screens(string output) => Regex.Split(output, "Screen texts:").Skip(1).ToArray();
-
         [Fact]
         public void TheGoblinsVenomousBlowPoisonsThePlayerWhoLosesHealthEachTurnUntilItWearsOff()
         {
@@ -32,7 +29,7 @@ namespace Tests
                 .Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(ShowBuff)
                 .Concat(Run.PlayCorridor(1, "Cell(Clone)[5]")).Concat(ShowBuff).ToArray());
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             // The combat panel shows the goblin's trait.
             Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Traits/TraitLine(Clone)/Name: Venomous", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Traits/TraitLine(Clone)/Description: Its blows poison the hero.", screens[0]);
@@ -66,7 +63,7 @@ namespace Tests
             var output = player.Play(new[] { "wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1" }
                 .Concat(ShowBuff).Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(new[] { "screen" }).ToArray());
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.Contains(Tooltip + "Text: Loses health at the start of each turn. /  / 2 turns left", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 6/10", screens[1]);
@@ -103,7 +100,7 @@ namespace Tests
                 "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen",
             }).Concat(Poisoned()).Concat(new[] { "screen" }).ToArray());
 
-            var screens = Screens(output);
+            var screens = Run.Screens(output);
             Assert.Contains("Board/Dungeon/HUD/MaxHp/Value: 15", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 15/15", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 12/15", screens[2]);
