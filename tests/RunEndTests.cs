@@ -41,7 +41,7 @@ namespace Tests
 
             // The first floor's victory leads down: the board is built anew at level 2 with its objective renewed.
             var floor2 = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("GAME CONTEXT : Incrementing dungeon level to 2")));
-            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2/2", floor2);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", floor2);
             Assert.Contains("Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)/Text: Reach the vault", floor2);
             Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", floor2);
             Assert.Equal(2, output.Split("DungeonBoardController : Found 1 starting rooms").Length - 1);
@@ -74,8 +74,8 @@ namespace Tests
                 .Concat(Leave).Concat(BackToTheGuild).ToArray());
 
             var run = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("INFINITE DUNGEON LEVEL CONTROLLER")));
-            Assert.Contains("Board/Dungeon/HUD/DepthMode/Depth/Value: 2", run);
-            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2", run);
+            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 2", run);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2", run);
             Assert.Contains("Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)[2]/Text: Keep a way in", run);
 
             Assert.Contains(Summary + "Outcome/Text: Retreat", SummaryScreen(output));
@@ -179,6 +179,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ARunSavedOnTheSecondFloorIsContinuedInANewSessionAtThatFloor()
+        {
+            using var player = new Player();
+            Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" }).ToArray());
+            var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1", "click " + Hub + "Crypt/Saved/Continue", "wait 1", "screen");
+
+            Assert.Contains("RUN_SNAPSHOT_RESTORE : Restored run at dungeon level 2", output);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", Run.LastScreen(output));
+        }
+
+        [Fact]
         public void SavingWhileTheFloorPanelShowsIsRefusedAndTheRunGoesOn()
         {
             using var player = new Player();
@@ -193,7 +204,7 @@ namespace Tests
             Assert.DoesNotContain("  Canvas/InGameMenu/Pause/SaveAndExit\n", paused.Substring(paused.IndexOf("Buttons:")));
             Assert.Contains("  Canvas/InGameMenu/Pause/Leave\n", paused);
             var screen = Run.LastScreen(output);
-            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 2/2", screen);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screen);
             Assert.DoesNotContain("Canvas/MainMenu", screen);
         }
 

@@ -21,7 +21,7 @@ namespace Tests
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)/Name: Firebolt", screen);
             Assert.Contains("Board/Dungeon/DungeonDeck/Cards/DungeonTileCard(Clone)/Name: Corridor", screen);
             Assert.Contains("Board/Dungeon/HUD/ActionPoints/Value: 0/1", screen);
-            Assert.Contains("Board/Dungeon/HUD/DungeonLevel/Value: 1", screen);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 1", screen);
             Assert.DoesNotContain("Canvas/MainMenu", screen);
             Assert.Contains("DungeonBoardController : Found 1 starting rooms in the dungeon", output);
 

@@ -140,16 +140,13 @@ namespace Example
             return deck;
         }
 
-        // The in-run HUD: action points, dungeon level, and the panels of the victory and defeat states.
+        // The in-run HUD: action points, and the panels of the victory and defeat states.
         static GameObject BuildHud(Transform dungeon, out GameObject winPanel, out GameObject depthPanel, out GameObject defeatPanel)
         {
             var hud = Node("HUD", dungeon, typeof(Canvas));
             var actionPoints = Node("ActionPoints", hud.transform, typeof(ActionPointWidget));
             Localized(Text("Label", actionPoints.transform), "ui_hud_action_points");
             Set(Get<ActionPointWidget>(actionPoints), "_valueText", Text("Value", actionPoints.transform));
-            var level = Node("DungeonLevel", hud.transform, typeof(DungeonLevelWidget));
-            Localized(Text("Label", level.transform), "ui_hud_dungeon_level");
-            Set(Get<DungeonLevelWidget>(level), "_valueText", Text("Value", level.transform));
             winPanel = Panel("VictoryPanel", hud.transform, "ui_hud_victory");
             depthPanel = Panel("DepthPanel", hud.transform, "ui_hud_depth_reached");
             defeatPanel = Panel("DefeatPanel", hud.transform, "ui_hud_defeat");

@@ -67,8 +67,8 @@ namespace Example
             board.Find("Services").gameObject.AddComponent<InfiniteDungeonLevelController>();
         }
 
-        // The objectives' rows, the depth an infinite dungeon has sunk to, and the turn: on the in-game menu's first page,
-        // which MenuManager turns on at each game start, a restored one's too, after the turn is set.
+        // The objectives' rows; the turn, the dungeon level and the depth an infinite dungeon has sunk to: on the in-game
+        // menu's first page, which MenuManager turns on at each game start, a restored one's too, after the run is set.
         static void BuildHud(Transform hud, Transform run)
         {
             var objectives = Get<GameObjectiveWidgetManager>(Node("Objectives", hud, typeof(GameObjectiveWidgetManager)));
@@ -79,7 +79,11 @@ namespace Example
             Localized(Text("Label", turn.transform), "ui_hud_turn");
             Set(Get<TurnNumberWidget>(turn), "_turnNumberText", Text("Value", turn.transform));
 
-            var depthMode = Node("DepthMode", hud, typeof(EnabledOnGameMode));
+            var level = Node("DungeonLevel", run, typeof(DungeonLevelWidget));
+            Localized(Text("Label", level.transform), "ui_hud_dungeon_level");
+            Set(Get<DungeonLevelWidget>(level), "_valueText", Text("Value", level.transform));
+
+            var depthMode = Node("DepthMode", run, typeof(EnabledOnGameMode));
             var depth = Node("Depth", depthMode.transform, typeof(DungeonDeepWidget));
             Localized(Text("Label", depth.transform), "ui_hud_depth");
             Set(Get<DungeonDeepWidget>(depth), "_valueText", Text("Value", depth.transform));
