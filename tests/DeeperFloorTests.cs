@@ -1,0 +1,54 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The Crypt's second floor (see RunEndTests for the way to the vault): its corridors roll other encounters than the
+    // first's, a stone golem (6 HP, 2 armour, Retaliate: it strikes back 1 harder) in the hall and an iron door, which
+    // takes an iron key to open, on the cell. The Iron passe-partout carried in the mission backpack gives three keys.
+    public class DeeperFloorTests
+    {
+        const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
+
+        // To the second floor, where a corridor at (1, 1) turned thrice has its iron door on the south side, onto the
+        // entrance; a click on that door.
+        static readonly string[] ToTheIronDoor = RunEndTests.ToTheVault.Concat(Run.PlayCorridor(turns: 3))
+            .Concat(new[] { "screen", "point " + Corridor + "EncounterDoor(Clone)", "press", "release", "wait 0.5", "screen" }).ToArray();
+
+        [Fact]
+        public void TheSecondFloorsIronDoorIsRefusedWithoutAKeyAndItsGolemRetaliates()
+        {
+            using var player = new Player();
+            var screens = Run.Screens(Run.Start(player, "Crypt", ToTheIronDoor.Concat(new[]
+            {
+                "point " + Corridor + "Hall/Spawner/EncounterCombat(Clone)", "press", "release", "wait 0.5", "screen",
+                "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.5", "screen",
+            }).ToArray()));
+
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[^4]);
+            Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^4]);
+            Assert.Contains("DamageNumber(Clone)/Text: Iron keys needed: 1", screens[^3]);
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Traits/TraitLine(Clone)/Description: It strikes back 1 harder.", screens[^2]);
+            // The golem strikes back for its 6 HP and 1 more, and names its trait.
+            Assert.Contains("DamageNumber(Clone)/Text: Retaliate", screens[^1]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 3/10", screens[^1]);
+        }
+
+        [Fact]
+        public void AnIronKeyFromThePassePartoutOpensTheIronDoor()
+        {
+            using var player = new Player();
+            var output = Run.OpenHub("Decline", player, Run.Account.TrimEnd('}')
+                + ", \"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 3001, \"Quantity\": 1}]}]}",
+                new[] { "wait 1", "click Canvas/MainMenu/Tabs/Vault", "wait 0.5", "rightclick Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)",
+                    "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }.Concat(ToTheIronDoor).ToArray());
+
+            var screens = Run.Screens(output);
+            const string Keys = "Board/Dungeon/HUD/Backpack/Slots/InventorySlot(Clone)/Quantity: ";
+            Assert.Contains(Keys + "3", screens[^2]);
+            Assert.Contains("GAME EVENT MANAGER : Spawned Game Event 'OpenDoor'", output);
+            Assert.Contains(Keys + "2", screens[^1]);
+        }
+    }
+}
