@@ -79,7 +79,7 @@ namespace Tests
         }
     
         // The Druid's Wild form (cost 1, three turns): his strike on engaging, none without it, takes 1 off the goblin, whose
-        // blow then weighs its 2 HP left.
+        // blow then weighs its 2 HP left, 1 lighter for his Bark skin (see TraitTests).
         [Fact]
         public void WildFormMakesThePlayersCombatStrikeOneHarder()
         {
@@ -88,7 +88,7 @@ namespace Tests
                 new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" });
 
             Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 2", output);
-            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 6/8", Run.LastScreen(output));
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/8", Run.LastScreen(output));
             Assert.Contains(Widget + "/Illustration: WildForm", Run.LastScreen(output));
         }
     }

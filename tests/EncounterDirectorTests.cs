@@ -8,18 +8,18 @@ namespace Tests
     // is dealt: the first at the run's start, the next one each time a corridor is laid. A corridor's hall has an empty
     // corner beside its goblin, and its alcove a nook of red crystals beside its chest. The scene's rule makes a chest
     // rolled while another lies unopened on the board a loot bag; the Crypt's make red crystals rolled while the player
-    // carries some gold coins, and put gold coins into a corner once two turns have gone by without any.
+    // carries some gold coins, and put gold coins into a corner once two turns have gone by without any. Gold coins are
+    // picked up as their room is explored (EncounterPropertyOverride).
     public class EncounterDirectorTests
     {
         // Three corridors laid towards the vault, with the given lines played once the first is laid.
         static string[] ThreeCorridors(params string[] afterFirst) => Run.PlayCorridor(1).Concat(afterFirst)
             .Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(Run.PlayCorridor(1, "Cell(Clone)[5]")).ToArray();
 
-        // What a laid tile's spawners hold, as "spawner entity amount".
+        // What a laid tile's spawners rolled, as "spawner entity amount".
         static string[] Encounters(JsonElement root, int x, int y) => root.GetProperty("Board").GetProperty("Tiles").EnumerateArray()
             .Single(t => t.GetProperty("X").GetInt32() == x && t.GetProperty("Y").GetInt32() == y)
             .GetProperty("Rooms").EnumerateArray().SelectMany(r => r.GetProperty("Encounters").EnumerateArray())
-            .Where(e => !e.GetProperty("Terminated").GetBoolean())
             .Select(e => $"{e.GetProperty("SpawnerPath").GetString()} {e.GetProperty("EntityKey").GetString()} {e.GetProperty("Amount").GetInt32()}").ToArray();
 
         [Fact]
@@ -37,6 +37,9 @@ namespace Tests
             // The third was built on turn 2, with no coins since the run's start.
             Assert.Equal(new[] { "Hall/Spawner goblin 1", "Hall/Corner coins 5", "Alcove/Spawner loot_bag 1", "Alcove/Nook crystals 2", "Cell/Spawner spikes 1", "Cell/Guard goblin 1" },
                 Encounters(root, 2, 2));
+            var coins = Assert.Single(root.GetProperty("Player").GetProperty("Inventory").EnumerateArray());
+            Assert.Equal(1100, coins.GetProperty("ItemId").GetInt32()); // ITEM_GOLD_COIN
+            Assert.Equal(5, coins.GetProperty("Quantity").GetInt32());
         }
 
         [Fact]
