@@ -2,7 +2,7 @@
 // root with GlobalManager and the services it serializes (campaign bootstrap, context and account, localization,
 // guild, market, alchemy, experience, characters, settings, sound, tutorial, version check, telemetry, run
 // snapshots, menus, quests), the canvas with the menu trees and the dialogs (Dungeon/DungeonCanvas.cs), and the board
-// with the run's objects (Dungeon/DungeonBoard.cs), the end of a run (Dungeon/RunEnd.cs), the test snapshots (Dungeon/TestSnapshots.cs) and the quests (Dungeon/QuestSection.cs).
+// with the run's objects (Dungeon/DungeonBoard.cs), the end of a run (Dungeon/RunEnd.cs), the success conditions (Dungeon/RunObjectives.cs), the test snapshots (Dungeon/TestSnapshots.cs) and the quests (Dungeon/QuestSection.cs).
 using System.Linq;
 using System.Reflection;
 using Campaigns;
@@ -50,6 +50,7 @@ namespace Example
             MarketSection.Build(game, canvas);
             var board = DungeonBoard.Build(game, canvas, camera);
             RunEnd.Build(game, canvas, board);
+            RunObjectives.Build(board.transform);
             EncounterDirection.Build(board.transform);
             TestSnapshots.Build(canvas);
             AlchemySection.Build(game, canvas);
