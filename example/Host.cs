@@ -251,7 +251,7 @@ namespace Example
                 {
                     images.Add($"  {root.name} covers the screen (alpha {cover.alpha.ToString("0.00", CultureInfo.InvariantCulture)})");
                 }
-                foreach (var image in root.GetComponentsInChildren<Image>().Where(i => i.sprite != null && i.sprite.name != "" && i.color.a > 0))
+                foreach (var image in root.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null && i.sprite.name != "" && i.color.a > 0))
                 {
                     images.Add($"  {PathOf(image.transform)}: {image.sprite.name} (alpha {image.color.a.ToString("0.00", CultureInfo.InvariantCulture)})");
                 }

@@ -104,6 +104,22 @@ namespace Tests
             Assert.DoesNotContain("SoundPlayer: Craft", output);
         }
         [Fact]
+        public void TheRecipeDetailFollowsTheVaultWhileTheMarketIsOpen()
+        {
+            using var player = new Player();
+            const string Stock = "Canvas/MainMenu/Market/Stock/Slots/InventorySlot(Clone)[3]", Dialog = "Canvas/QuantityDialog/Panel/";
+            // Three red crystals bought (10 gold each) while the detail shows the dust's recipe with two.
+            var output = Open(player, "Alchemy", new int[0], new[] { (1100, 100), (RedCrystals, 2) }, "click " + Recipes, "wait 0.2",
+                "click " + Tabs + "Market", "wait 0.5", "click " + Stock, "click " + Dialog + "Plus", "click " + Dialog + "Plus",
+                "click " + Dialog + "Confirm", "wait 0.5", "click " + Tabs + "Alchemy", "wait 0.5", "screen");
+
+            Assert.Equal("5/5", Screens(output).Last()[Detail + "Costs/CostWidget(Clone)/Quantity"]);
+            Assert.Contains("  " + Detail + "Craft\n", output.Substring(output.LastIndexOf("Buttons:")));
+            // The item names are coloured from the palette asset.
+            Assert.DoesNotContain("No palette asset", output);
+        }
+
+        [Fact]
         public void AnArtifactEquippedFromTheVaultShowsInTheGearAndRaisesTheHerosActionPointsInTheNextRun()
         {
             using var player = new Player();
@@ -114,6 +130,10 @@ namespace Tests
             var screens = Screens(output);
             Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[0][Tooltip + "Name"]);
             Assert.EndsWith("Right click to unequip</color>", screens[0][Tooltip + "Text"]);
+            // The emptied vault slot shows no icon any more.
+            var images = Run.Screens(output)[0];
+            Assert.Contains(Gear + "/Icon: ActionPendant", images);
+            Assert.DoesNotContain(Vault + "[2]/Icon", images);
             // The hero's one action point, and the pendant's.
             Assert.Equal("0/2", screens[1]["Board/Dungeon/HUD/ActionPoints/Value"]);
             // Banked at the run's end, the pendant is back in the gear, free to move.

@@ -58,6 +58,7 @@ namespace UI.Guild
         {
             GlobalManager.GuildLogic.VaultItemContainer.OnSlotChanged += OnVaultSlotChanged;
             AccountData.OnSpendableXpChanged += RefreshCosts;
+            RefreshCosts();
         }
 
         private void OnDisable()
