@@ -59,6 +59,7 @@ namespace Example
             QuestSection.Build(game, canvas, board);
             LibrarySection.Build(game, canvas);
             SceneHelpers.Build(canvas);
+            UiControls.Build(canvas, board);
 
             Set(game.GetComponentInChildren<VersionCheckManager>(true), "_dialog", canvas.GetComponentInChildren<UpdateAvailableDialogController>(true));
             Set(game.GetComponentInChildren<TutorialManager>(true), "_commonDialog", canvas.GetComponentInChildren<TutorialDialogController>(true));

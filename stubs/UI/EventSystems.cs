@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents, EventTrigger (its pointer-enter entries) and the EventSystem with its host-fed raycast and the arrow keys' Move on the selected object.
+// Stand-in for UnityEngine.EventSystems (Unity UI package): UIBehaviour, event data, handler interfaces, ExecuteEvents, EventTrigger (its pointer-enter and pointer-exit entries) and the EventSystem with its host-fed raycast and the arrow keys' Move on the selected object.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,10 +81,10 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public enum EventTriggerType { PointerEnter = 0 }
+    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1 }
 
     // The inspector's event entries on an object: each entry's callback runs when its event reaches the object.
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         [Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
 
@@ -99,9 +99,13 @@ namespace UnityEngine.EventSystems
 
         public List<Entry> triggers { get => m_Delegates; set => m_Delegates = value; }
 
-        public void OnPointerEnter(PointerEventData eventData)
+        public void OnPointerEnter(PointerEventData eventData) => Invoke(EventTriggerType.PointerEnter, eventData);
+
+        public void OnPointerExit(PointerEventData eventData) => Invoke(EventTriggerType.PointerExit, eventData);
+
+        void Invoke(EventTriggerType type, PointerEventData eventData)
         {
-            foreach (var entry in m_Delegates.Where(e => e.eventID == EventTriggerType.PointerEnter))
+            foreach (var entry in m_Delegates.Where(e => e.eventID == type))
             {
                 entry.callback.Invoke(eventData);
             }

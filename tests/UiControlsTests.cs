@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    // The menus' and the HUD's controls from the program's start: the root menu's version label and telemetry entry, the
+    // debug overlay's drawn card and the discard zone beside the play area.
+    public class UiControlsTests
+    {
+        const string Hand = "Board/Dungeon/Hand/Cards/";
+        const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
+
+        static string[] Drag(string card, string target, params string[] held) =>
+            new[] { "point " + Hand + card, "press", "point " + target, "wait 0.2" }.Concat(held).Concat(new[] { "release", "wait 0.3" }).ToArray();
+
+        [Fact]
+        public void TheRootMenuNamesTheVersionAndItsTelemetryEntryReopensTheConsentChoice()
+        {
+            using var player = new Player();
+            player.Settings["PROGRAM_VERSION"] = "1.4.2";
+            var screens = Run.Screens(player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome)
+                .Concat(new[] { "screen", "click Canvas/RootMenu/Entries/Telemetry/Entry", "screen", "click Canvas/TelemetryConsentDialog/Agree", "wait 1" }).ToArray()));
+
+            Assert.Contains("Canvas/RootMenu/Entries/Version/Text: Version 1.4.2", screens[0]);
+            Assert.Contains("Canvas/RootMenu/Entries/Telemetry/Entry/Label: Gameplay statistics", screens[0]);
+            Assert.DoesNotContain("Canvas/TelemetryConsentDialog", screens[0]);
+            // The question again, with the answer given at the start.
+            Assert.Contains("Canvas/TelemetryConsentDialog/Status: Currently: not sending statistics", screens[1]);
+            using var state = JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "telemetry", "state.json")));
+            Assert.Equal(1, state.RootElement.GetProperty("Consent").GetInt32()); // Granted
+        }
+
+        // Debug build: two points added and Shadow slash drawn from the overlay; a Firebolt (cost 1) dropped on the discard zone
+        // goes for its point, with its sound; a second discard in the turn is refused while held (the zone's mark lights up)
+        // and the card goes back to the hand.
+        [Fact]
+        public void ADrawnCardJoinsTheHandAndTheDiscardZoneTakesOneCardATurnForItsPoints()
+        {
+            using var player = new Player();
+            player.Settings["UNITY_DEBUG_BUILD"] = "1";
+            var screens = Run.Screens(Run.Start(player, "Crypt", new[] { "click Canvas/DebugOverlay/AddActionPoints", "click Canvas/DebugOverlay/AddActionPoints",
+                "click Canvas/DebugOverlay/DrawCard/SHADOW_SLASH", "wait 1", "screen" }
+                .Concat(Drag("CombatSpellCard(Clone)[2]", "Board/Dungeon/HUD/Discard")).Concat(new[] { "screen" })
+                .Concat(Drag("CombatSpellCard(Clone)", "Board/Dungeon/HUD/Discard", "screen")).Concat(new[] { "wait 1", "screen" }).ToArray()));
+
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[3]/Name: Shadow slash", screens[0]);
+            Assert.Contains(Points + "2/2", screens[0]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[1]);
+            Assert.DoesNotContain(Hand + "CombatSpellCard(Clone)[3]", screens[1]);
+            Assert.Contains(Points + "1/2", screens[1]);
+            Assert.Contains("SoundPlayer: CardDiscard (Tile, volume 1.00)", screens[1]);
+            Assert.Contains("Board/Dungeon/HUD/Discard/Mark: layers 65", screens[2]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Firebolt", screens[3]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[3]);
+            Assert.Contains(Points + "1/2", screens[3]);
+            Assert.DoesNotContain("Discard/Mark", screens[3]);
+        }
+    }
+}
