@@ -89,6 +89,7 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screen);
             Assert.Contains("GAME MANAGER : Exploration blocked by encounter", output);
             Assert.Contains("No active object at " + Corridor + "CellWall", output);
+            Assert.DoesNotContain("Error", output);
         }
 
         [Fact]
@@ -150,6 +151,7 @@ namespace Tests
             Assert.Contains("Withers in 3 turns / Stings the creatures nearby for 1", planted);
             Assert.Contains(Points + "0/1", planted);
             Assert.Contains(Tooltip + "Text: A sprout whose thorns sting the creatures nearby. / Withers next turn", Run.LastScreen(output));
+            Assert.DoesNotContain("Error", output); // the game fills the texts' placeholders itself: no smart formatting
             Assert.Equal(new[] { "Hp left 2", "Hp left 1" }, output.Split('\n').Where(l => l.StartsWith("InflictsDamage to Goblin"))
                 .Select(l => l.Substring(l.IndexOf("Hp left")).Trim()));
 

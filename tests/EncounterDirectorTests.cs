@@ -12,7 +12,7 @@ namespace Tests
     public class EncounterDirectorTests
     {
         // Three corridors laid towards the vault, with the given lines played once the first is laid.
-        static string[] ThreeCorridors(params string[] afterFirst) => Run.PlayCorridor(1).Concat(afterFirst)
+        internal static string[] ThreeCorridors(params string[] afterFirst) => Run.PlayCorridor(1).Concat(afterFirst)
             .Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(Run.PlayCorridor(1, "Cell(Clone)[5]")).ToArray();
 
         // What a laid tile's spawners hold, as "spawner entity amount".

@@ -156,6 +156,22 @@ namespace Tests
             Assert.DoesNotContain("SmartFormatter", output);
         }
 
+        // The chest opened on the first corridor makes the third's nook gold coins (see EncounterDirectorTests): picked up, they
+        // are the run's gold, carried in the backpack, banked in the vault and counted as the account's gold looted.
+        [Fact]
+        public void GoldCoinsPickedUpAreTheRunsGoldAndAreBankedInTheGuildVault()
+        {
+            using var player = new Player();
+            var output = Run.Start(player, "Crypt", EncounterDirectorTests.ThreeCorridors(Click("Board/Dungeon/Table/Tiles/Corridor(Clone)/Alcove/Spawner/EncounterPickable(Clone)"))
+                .Concat(Click("Board/Dungeon/Table/Tiles/Corridor(Clone)[3]/Alcove/Nook/EncounterPickable(Clone)"))
+                .Concat(new[] { "screen" }).Concat(Leave).ToArray());
+
+            Assert.Contains("Board/Dungeon/HUD/Gold/Value: 5", Run.LastScreen(output));
+            var account = Account(player);
+            Assert.Equal(new[] { (2000, 2), (1100, 5) }, Vault(account)); // ITEM_RED_CRYSTALS, ITEM_GOLD_COIN
+            Assert.Equal(5, account.GetProperty("TotalGoldLooted").GetInt32());
+        }
+
         [Fact]
         public void SavedRunIsContinuedFromTheHubAtTheSameTurnBoardAndHand()
         {
