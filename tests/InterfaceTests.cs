@@ -49,23 +49,26 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningAndLeavingTheCampaignFadeTheScreenAndTheHubShowsTheHerosBackground()
+        public void OpeningAndLeavingTheCampaignFadeTheScreenAndTheHubShowsTheHerosBackgroundUntilLeft()
         {
             using var player = new Player();
             var screens = Run.Screens(Run.OpenHub("Decline", player, Run.Account, "wait 0.1", "screen", "wait 1", "screen",
-                "click " + Hub + "LeaveCampaign", "wait 0.1", "screen", "wait 1", "screen"));
+                "click " + Hub + "Hero/Next", "wait 1", "screen", "click " + Hub + "LeaveCampaign", "wait 0.1", "screen", "wait 1", "screen"));
 
             Assert.Contains("ScreenFade covers the screen", screens[0]);
             Assert.DoesNotContain(Hub, screens[0]);
             Assert.DoesNotContain("ScreenFade", screens[1]);
             Assert.Contains(Hub + "Hero/Name: Adventurer", screens[1]);
             Assert.Contains("Canvas/Background/ImageB: AdventurerAvatar (alpha 0.30)", screens[1]);
-            // Leaving switches the menus once the fade covers the screen.
-            Assert.Contains("ScreenFade covers the screen", screens[2]);
-            Assert.Contains(Hub + "LeaveCampaign", screens[2]);
-            Assert.DoesNotContain("ScreenFade", screens[3]);
-            Assert.DoesNotContain(Hub, screens[3]);
-            Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[3]);
+            // The Druid's placeholder picture.
+            Assert.Contains("Canvas/Background/ImageA: DruidAvatar (alpha 0.30)", screens[2]);
+            // Leaving switches the menus once the fade covers the screen, and the root menu stands on black.
+            Assert.Contains("ScreenFade covers the screen", screens[3]);
+            Assert.Contains(Hub + "LeaveCampaign", screens[3]);
+            Assert.DoesNotContain("ScreenFade", screens[4]);
+            Assert.DoesNotContain(Hub, screens[4]);
+            Assert.DoesNotContain("Avatar", screens[4]);
+            Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[4]);
         }
 
         // Lightning, a fourth card of the hero's (and the costliest), is unlocked on this account, so the roster of three cards a

@@ -14,6 +14,7 @@ namespace UI
             ScreenFade.Play(() =>
             {
                 CampaignSession.ShowRootMenu();
+                Managers.GlobalManager.BackgroundManager.SetBlackBackground();
                 return true;
             }, true, 0.2f, 0.2f);
         }
