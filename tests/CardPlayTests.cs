@@ -75,6 +75,7 @@ namespace Tests
         }
 
         // The cell's explored once its wall is down or its door open: its spikes spring, and its goblin guard blocks exploration.
+        // While the hammer chooses, the walls it can knock down are highlighted; the blocking guard's body is filled.
         [Fact]
         public void AWallHammerKnocksDownTheWallToTheCellWhichIsExploredAndItsTrapSprings()
         {
@@ -82,8 +83,12 @@ namespace Tests
             var output = Play(player, 1008, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" },
                 Click(Corridor + "CellWall"), new[] { "screen", "point " + Corridor + "CellWall" });
 
-            Assert.Contains("Board/Dungeon/HUD/TileInteractionPanel/Text: Choose the target", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
+            var choosing = Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:")));
+            Assert.Contains("Board/Dungeon/HUD/TileInteractionPanel/Text: Choose the target", choosing);
+            Assert.Contains(Corridor + "CellWall/Render: layers 65", choosing);
             var screen = Run.LastScreen(output);
+            Assert.Contains(Corridor + "Cell/Guard/EncounterGuard(Clone)/Goblin(Clone)/GoblinModel(Clone)/Body: layers 17", screen);
+            Assert.DoesNotContain("No visual controller found", output);
             Assert.DoesNotContain("TileInteractionPanel", screen);
             Assert.Contains(Points + "0/1", screen);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screen);
