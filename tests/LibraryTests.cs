@@ -19,6 +19,7 @@ namespace Tests
         const string Shelves = Library + "Research/Shelves/Slots/";
         const string Shelf = Library + "Research/Shelf/";
         const string Cards = Shelf + "Targeted/Cards/";
+        const string Study = Library + "Research/Study/";
         const string Pages = Shelf + "Targeted/Pagination/";
         const string Detail = Library + "Upgrade/Detail/";
         const string Confirmation = "Canvas/ConfirmationDialog/Panel/";
@@ -107,27 +108,34 @@ namespace Tests
             Assert.Equal("4/9 (5 to discover)", again[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
         }
 
+        // A card's Study opens its study screen in the shelf's place; its Study asks through the confirmation dialog.
         [Fact]
         public void ATargetedResearchUnlocksTheChosenCardAndOneThatCannotBePaidIsRefused()
         {
             using var player = new Player();
-            var output = PlayWithExperience(player, "click " + Pages + "Next", "click " + Cards + "LibraryCardSlot(Clone)/Study", "screen", "click " + Confirmation + "Confirm", "wait 0.5",
-                "click " + Pages + "Previous", "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Confirmation + "Confirm", "screen", "click " + Confirmation + "Cancel",
-                "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[3]", "screen");
+            var output = PlayWithExperience(player, "click " + Pages + "Next", "click " + Cards + "LibraryCardSlot(Clone)/Study", "screen", "click " + Study + "Study", "screen",
+                "click " + Confirmation + "Confirm", "wait 0.5", "click " + Pages + "Previous", "click " + Cards + "LibraryCardSlot(Clone)/Study", "click " + Study + "Study", "screen",
+                "click " + Study + "Back", "click " + Library + "Heroes/Buttons/LibraryHeroButton(Clone)[3]", "screen");
 
             var screens = Run.Screens(output);
-            var question = Texts(screens[0]);
+            var study = Texts(screens[0]);
+            Assert.Equal(("‹ Basics", "Shadow bolt", "On the shelf Basics", "Deck limit: 2", "Action points to play: 1", "To study it", "50/40"),
+                (study[Study + "Back/Label"], study[Study + "Name"], study[Study + "Subtitle"], study[Study + "DeckLimit"], study[Study + "ApCost"],
+                study[Study + "RequirementsTitle"], study[Study + "Cost/CostWidget(Clone)/Quantity"]));
+            Assert.DoesNotContain(Shelf + "Title", study.Keys);
+            var question = Texts(screens[1]);
             Assert.Equal(("Pay this cost to discover Shadow bolt?", "50/40"), (question[Confirmation + "Text"], question[Confirmation + "Cost/CostWidget(Clone)/Quantity"]));
             Assert.Contains("CARD_LIBRARY : TARGETED research of shelf BASE for ADVENTURER obtained SHADOW_BOLT", output);
 
-            // Soul tap asks 40 of the 10 left: the question shows it and cannot be confirmed.
-            var refused = Texts(screens[1]);
-            Assert.Equal(("Pay this cost to discover Soul tap?", "10/40"), (refused[Confirmation + "Text"], refused[Confirmation + "Cost/CostWidget(Clone)/Quantity"]));
-            Assert.DoesNotContain(Confirmation + "Confirm", Buttons(screens[1]));
+            // Soul tap asks 40 of the 10 left: its study screen shows it, and its Study cannot be clicked.
+            var refused = Texts(screens[2]);
+            Assert.Equal(("Soul tap", "10/40"), (refused[Study + "Name"], refused[Study + "Cost/CostWidget(Clone)/Quantity"]));
+            Assert.DoesNotContain(Study + "Study", Buttons(screens[2]));
+            Assert.DoesNotContain(Confirmation + "Text", refused.Keys);
             Assert.Equal("4/9 (5 to discover)", refused[Shelves + "LibraryShelfSlot(Clone)/Detail"]);
 
-            // The Guild, the selector's last, has its own card on the shelf.
-            var guild = Texts(screens[2]);
+            // Back on the shelf, the Guild, the selector's last, has its own card on it.
+            var guild = Texts(screens[3]);
             Assert.Equal(("the Guild", "Cards of the Guild", "0/1 (1 to discover)"), (guild[Library + "Heroes/Name"], guild[Shelf + "CardsOf"], guild[Shelves + "LibraryShelfSlot(Clone)/Detail"]));
             Assert.Equal("Endless whacks", guild[Cards + "LibraryCardSlot(Clone)/Card/CardUI(Clone)/Name"]);
             var account = RunEndTests.Account(player);

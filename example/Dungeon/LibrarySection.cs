@@ -1,6 +1,6 @@
 // The hub's guild library: its tab and page (GuildLibraryController with the hero selector, the Guild last), the
-// library's own tabs, Research (the shelf list and the selected shelf: random research on it, targeted research on
-// one of its cards, both asked through the confirmation dialog) and Upgrade (the hero's owned cards below their last
+// library's own tabs, Research (the shelf list and the selected shelf: random research on it, and one of its cards'
+// study screen for targeted research, both asked through the confirmation dialog) and Upgrade (the hero's owned cards below their last
 // level, and the selected one at its level and the next, with the differences, cost, requirements and the button),
 // the card zoom shown over a hovered card, and the shortcuts between the library and the hero's deck. Also the
 // listener that opens shelves on a guild level or a quest, the card prefab of the card-discovered dialog and the
@@ -46,6 +46,7 @@ namespace Example
             Set(view, "_library", library);
             Set(view, "_shelfList", ShelfList(research.transform));
             Set(view, "_shelfDetail", ShelfDetail(research.transform, zoom));
+            Set(view, "_cardDetail", StudyDetail(research.transform));
 
             var upgrade = Node("Upgrade", page.transform, typeof(LibraryUpgradeViewController));
             upgrade.SetActive(false);
@@ -127,6 +128,30 @@ namespace Example
             Set(detail, "_cardSlotPrefab", Assets.Load<LibraryCardSlotController>(Prefabs + "LibraryCardSlot.json"));
             Set(detail, "_cardZoom", zoom);
             Set(detail, "_paginationRoot", HeroSection.Pagination(targeted.transform, detail, detail.PreviousPage, detail.NextPage));
+            return detail;
+        }
+
+        // A card's study screen, shown in the shelf's place: the card and its text, deck limit and cost to play, what the study
+        // asks, Study and the way back to the shelf.
+        static LibraryCardResearchDetailController StudyDetail(Transform research)
+        {
+            var pane = Node("Study", research, typeof(LibraryCardResearchDetailController));
+            pane.SetActive(false);
+            var detail = Get<LibraryCardResearchDetailController>(pane);
+            var back = Button("Back", pane.transform, null);
+            Set(detail, "_backButton", back);
+            Set(detail, "_backLabel", back.transform.Find("Label").GetComponent<TMPro.TMP_Text>());
+            Set(detail, "_display", Display("Card", pane.transform));
+            Set(detail, "_nameText", Text("Name", pane.transform));
+            Set(detail, "_subtitleText", Text("Subtitle", pane.transform));
+            Set(detail, "_descriptionText", Text("Description", pane.transform));
+            Set(detail, "_deckLimitText", Text("DeckLimit", pane.transform));
+            Set(detail, "_apCostText", Text("ApCost", pane.transform));
+            Set(detail, "_requirementsTitleText", Text("RequirementsTitle", pane.transform));
+            Set(detail, "_cost", Cost(pane.transform));
+            var study = Button("Study", pane.transform, null);
+            Set(detail, "_studyButton", study);
+            Set(detail, "_studyButtonLabel", study.transform.Find("Label").GetComponent<TMPro.TMP_Text>());
             return detail;
         }
 

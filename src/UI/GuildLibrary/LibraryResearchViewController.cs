@@ -21,26 +21,30 @@ namespace UI.GuildLibrary
 
         [SerializeField] private LibraryShelfListController _shelfList;
         [SerializeField] private LibraryShelfDetailController _shelfDetail;
+        [SerializeField] private LibraryCardResearchDetailController _cardDetail;
 
         /// <summary>
         /// WITCH is the fallback hero when no library is assigned.
         /// </summary>
         private Enums.HeroId Hero => _library != null ? _library.SelectedHero : Enums.HeroId.WITCH;
         private LibraryShelfDefinition _selectedShelf;
+        private CardDefinition _studiedCard;
         private bool _subscribed;
 
         private void Awake()
         {
             _shelfList.OnShelfClicked += SelectShelf;
             _shelfDetail.OnResearchClicked += ResearchRandom;
-            _shelfDetail.OnCardClicked += ResearchTargeted;
+            _shelfDetail.OnCardClicked += ShowCardDetail;
+            _cardDetail.OnStudyClicked += () => ResearchTargeted(_studiedCard);
+            _cardDetail.OnBackClicked += Redraw;
         }
 
         private void OnDestroy()
         {
             _shelfList.OnShelfClicked -= SelectShelf;
             _shelfDetail.OnResearchClicked -= ResearchRandom;
-            _shelfDetail.OnCardClicked -= ResearchTargeted;
+            _shelfDetail.OnCardClicked -= ShowCardDetail;
         }
 
         // Subscribed only while the screen is active, so redraws only run while it is shown.
@@ -185,6 +189,20 @@ namespace UI.GuildLibrary
             }
         }
 
+        // A card to discover opens its study screen in place of the shelf; its Study asks as below, and a redraw closes it.
+        private void ShowCardDetail(CardDefinition card)
+        {
+            if (card == null || CardCollection.IsUnlocked(card.CardId))
+            {
+                return;
+            }
+
+            _studiedCard = card;
+            _shelfDetail.gameObject.SetActive(false);
+            _cardDetail.gameObject.SetActive(true);
+            _cardDetail.Show(card, _selectedShelf);
+        }
+
         private void ResearchTargeted(CardDefinition card)
         {
             if (card == null || CardCollection.IsUnlocked(card.CardId))
@@ -257,6 +275,7 @@ namespace UI.GuildLibrary
             Enums.HeroId hero = Hero;
 
             _shelfList.Show(GlobalManager.CardDatabase.GetShelves(), hero, _selectedShelf);
+            _cardDetail.gameObject.SetActive(false);
             // The detail panel is hidden when no shelf could be selected.
             _shelfDetail.gameObject.SetActive(_selectedShelf != null);
             if (_selectedShelf != null)
