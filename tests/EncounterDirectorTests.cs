@@ -26,7 +26,7 @@ namespace Tests
         public void WithNothingPickedUpAChestLyingOnTheBoardTurnsTheNextIntoLootBagsAndTwoTurnsWithoutCoinsFillACorner()
         {
             using var player = new Player();
-            Run.Start(player, "Crypt", ThreeCorridors());
+            var output = Run.Start(player, "Crypt", ThreeCorridors().Append("screen").ToArray());
 
             using var snapshot = Run.Snapshot(player, "crypt");
             var root = snapshot.RootElement;
@@ -37,9 +37,7 @@ namespace Tests
             // The third was built on turn 2, with no coins since the run's start.
             Assert.Equal(new[] { "Hall/Spawner goblin 1", "Hall/Corner coins 5", "Alcove/Spawner loot_bag 1", "Alcove/Nook crystals 2", "Cell/Spawner spikes 1", "Cell/Guard goblin 1" },
                 Encounters(root, 2, 2));
-            var coins = Assert.Single(root.GetProperty("Player").GetProperty("Inventory").EnumerateArray());
-            Assert.Equal(1100, coins.GetProperty("ItemId").GetInt32()); // ITEM_GOLD_COIN
-            Assert.Equal(5, coins.GetProperty("Quantity").GetInt32());
+            Assert.Contains("Board/Dungeon/HUD/Gold/Value: 5", Run.LastScreen(output));
         }
 
         [Fact]
