@@ -59,6 +59,7 @@ namespace Example
             DungeonInterface.Build(game, canvas, board);
             QuestSection.Build(game, canvas, board);
             LibrarySection.Build(game, canvas);
+            QuestSection.Link(game, canvas);
             SceneHelpers.Build(canvas);
             UiControls.Build(canvas, board);
 

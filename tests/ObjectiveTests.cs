@@ -5,23 +5,31 @@ namespace Tests
 {
     // The dungeons' success conditions (see RunEndTests for the floors and shifts): run-long objectives on the HUD's top
     // rows which, once all achieved, make the run a victory however it ends. The Crypt asks for its first floor cleared,
-    // a goblin slain and a chest opened; the Abyss for depth 3 and its four cells filled.
+    // a goblin slain and a chest opened; the Abyss for depth 3 and its four cells filled. On the Quests tab the witch's
+    // quest asks for the Crypt's first floor cleared, a victory there and a goblin defeated; its report, and her next
+    // quest once that is claimed, are hers.
     public class ObjectiveTests
     {
         const string Rows = "Board/Dungeon/HUD/Objectives/SuccessConditionWidget(Clone)";
         const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)";
         const string Pause = "click Canvas/InGameMenu/Run/Pause";
+        const string ToQuests = "click Canvas/MainMenu/Tabs/Quests";
+        const string Overlay = "Canvas/MainMenu/QuestOverlay/";
+        const string Quest = "click " + Overlay + "Box/Complete";
+        const string Objective = "Canvas/MainMenu/Quests/Board/CryptDelve/QuestObjectiveWidget(Clone)";
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         [Fact]
-        public void TheCryptsConditionsCountOnTheHudAndOnceAllMetLeavingTheRunIsAVictory()
+        public void TheCryptsConditionsCountOnTheHudAndLeavingOnceAllAreMetWinsTheRunAndTheWitchsQuest()
         {
             using var player = new Player();
             var output = Run.Start(player, "Crypt", new[] { "screen", Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" }
                 .Concat(Run.PlayCorridor(turns: 1)).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
                 .Concat(Click(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })
-                .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Leave", "wait 1", "screen" })
+                .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Leave", "wait 1", "screen",
+                    "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen", Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", "screen",
+                    Quest, "wait 1", "screen" })
                 .ToArray());
             var screens = Run.Screens(output);
 
@@ -38,7 +46,26 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Announcements/Announcement(Clone)[2]/Text: Success secured: the run is won", screens[3]);
             Assert.Contains("Canvas/InGameMenu/Pause/Leave/Label: Leave in victory", screens[3]);
             Assert.Contains("Canvas/InGameMenu/Summary/Outcome/Text: Victory", screens[4]);
-            Assert.Equal(0, RunEndTests.Account(player).GetProperty("TotalGamesRetreated").GetInt32());
+
+            // The run did what the witch's quest asks: its report shows her portrait and pays, and its button opens the
+            // library on its Upgrade tab; her next quest's button starts a run in the Abyss.
+            foreach (var objective in new[] { "", "[2]", "[3]" })
+            {
+                Assert.Contains(Objective + objective + "/Done: Done", screens[5]);
+            }
+            Assert.Contains(Objective + "[3]/Description: Defeat a Goblin in the Crypt", screens[5]);
+            Assert.Contains(Overlay + "Box/Title: ~ The Crypt charted", screens[5]);
+            Assert.Contains(Overlay + "Avatar: Streghetta (alpha 1.00)", screens[5]);
+            Assert.Contains(Overlay + "Box/Complete/Label: To the library", screens[5]);
+            Assert.Contains("Canvas/MainMenu/Library/Upgrade/Title: Your cards", screens[6]);
+            Assert.Contains(Overlay + "Box/Title: ~ The Abyss calls", screens[7]);
+            Assert.Contains(Overlay + "Avatar: StreghettaPointing (alpha 1.00)", screens[7]);
+            Assert.Contains(Rows + "/Text: Sink to depth 3: 1/3", screens[8]);
+            Assert.DoesNotContain("Canvas/MainMenu", screens[8]);
+            var account = RunEndTests.Account(player);
+            Assert.Equal(0, account.GetProperty("TotalGamesRetreated").GetInt32());
+            Assert.Contains(account.GetProperty("Inventories").EnumerateArray().Single(i => i.GetProperty("Key").GetString() == "GuildVault")
+                .GetProperty("Slots").EnumerateArray(), s => s.GetProperty("ItemId").GetInt32() == 2008 && s.GetProperty("Quantity").GetInt32() == 3); // ITEM_TOME_PAGES
         }
 
         [Fact]

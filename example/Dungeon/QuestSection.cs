@@ -4,7 +4,10 @@
 // the account-wide welcome quest before its entries; the hub offers the guild's opening quest, whose turn-in registers
 // the guild and asks its name on the guild card (GuildNameController), and the Dungeons tab carries its alert. The
 // Quests tab shows the quests' objectives and offers each report quest once its quest is done, and the guild hall
-// once the guild's prestige allows.
+// once the guild's prestige allows. The witch's quest (the Crypt's) shows her portrait (the story's character) on its
+// report, which opens the library, and on her next quest, which starts a run in the Abyss.
+using System.Collections.Generic;
+using Characters;
 using Game;
 using Inventory;
 using Quests;
@@ -14,6 +17,7 @@ using Tutorial;
 using UI;
 using UI.Inventory;
 using UI.RootMenu;
+using UI.Tabs;
 using UnityEngine;
 using UnityEngine.UI;
 using static Example.SceneBuilder;
@@ -28,6 +32,7 @@ namespace Example
         public static void Build(GameObject game, GameObject canvas, GameObject board)
         {
             var manager = Get<QuestManager>(Node("Quests", game.transform, typeof(QuestManager)));
+            Characters(game);
             var rewards = Get<ItemContainer>(Node("Rewards", manager.transform, typeof(ItemContainer)));
             Set(rewards, "_slotCount", 4);
             var root = canvas.transform.Find("RootMenu");
@@ -54,14 +59,43 @@ namespace Example
             Set(Get<InteractableWhileQuestCompleted>(quests), "_questId", opening.Id);
             Set(Get<InteractableWhileQuestCompleted>(quests), "_canvasGroup", Get<CanvasGroup>(quests));
             var abyss = Load<Quest>("AbyssDepths", manager.transform);
-            Set(abyss.GetComponentInChildren<QuestObjectiveExploreDeep>(true), "_gameSetupDataReference", Get<GameSetupData>(board.transform.Find("Abyss").gameObject));
-            foreach (var quest in new[] { abyss, Load<Quest>("GemHoard", manager.transform) })
+            var abyssSetup = Get<GameSetupData>(board.transform.Find("Abyss").gameObject);
+            Set(abyss.GetComponentInChildren<QuestObjectiveExploreDeep>(true), "_gameSetupDataReference", abyssSetup);
+            var crypt = Load<Quest>("CryptDelve", manager.transform);
+            var cryptSetup = Get<GameSetupData>(board.transform.Find("Crypt").gameObject);
+            Set(crypt.GetComponentInChildren<QuestObjectiveExploreLevel>(true), "_gameSetupDataReference", cryptSetup);
+            Set(crypt.GetComponentInChildren<QuestObjectiveDungeonCompletion>(true), "_gameSetupDataToBeExplored", cryptSetup);
+            Set(crypt.GetComponentInChildren<QuestObjectiveEncounterInteraction>(true), "_gameSetupDataReference", cryptSetup);
+            foreach (var quest in new[] { abyss, Load<Quest>("GemHoard", manager.transform), crypt })
             {
                 Widget(quests.transform, quest);
                 Section(quest.name + "Report", page, quest.transform.Find("Report").GetComponent<StoryQuest>(), quest.transform.Find("Gate").GetComponent<RequirementPack>());
             }
+            // Once the Crypt's report is claimed, the witch sends the guild down the Abyss: the run starts from her button.
+            var descend = crypt.transform.Find("Descend");
+            Set(Get<StoryActionsExploreDungeon>(descend.gameObject), "_gameSetupData", abyssSetup);
+            Set(Get<StoryActionsExploreDungeon>(descend.gameObject), "_gameStarter", board.GetComponentInChildren<GameStarter>(true));
+            Section("CryptDelveDescend", page, Get<StoryQuest>(descend.gameObject), crypt.transform.Find("DescendGate").GetComponent<RequirementPack>());
             var hall = Load<StoryQuest>("GuildHall", manager.transform);
             Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
+        }
+
+        // The story's character, whose portrait the overlay shows beside her quests (Assets/Characters/).
+        static void Characters(GameObject game)
+        {
+            var entry = new CharacterEntry { Id = CharacterId.STREGHETTA, Character = Assets.Load<Character>("Assets/Characters/Streghetta.json") };
+            Set(game.GetComponentInChildren<CharacterManager>(true), "_characters", new List<CharacterEntry> { entry });
+        }
+
+        // Once the library is built: the Crypt's report sends the guild to the library's Upgrade tab, in place of the
+        // Quests page.
+        public static void Link(GameObject game, GameObject canvas)
+        {
+            var main = canvas.transform.Find("MainMenu");
+            var action = game.transform.Find("Quests/CryptDelve/Report").GetComponent<StoryActionsOpenMenuPage>();
+            Set(action, "_menuController", main.GetComponent<MenuController>());
+            Set(action, "_pageToOpen", main.Find("Library").GetComponent<Page>());
+            Set(action, "_tabToSelect", main.Find("Library/Tabs/Upgrade").GetComponent<TabElement>());
         }
 
         // A quest asset of Assets/Quests/, instanced under the manager: the story quest T on its root, or its Quest.
