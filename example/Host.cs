@@ -237,7 +237,8 @@ namespace Example
 
         // Prints the texts active on screen with their paths, then the buttons that can be clicked, the audio sources that
         // are playing (each clip with its mixer group and level), and the pictures shown (the images showing a sprite of the
-        // assets, a full-screen overlay such as the fade while it covers the screen, and the renderers the game lit or coloured).
+        // assets, a full-screen overlay such as the fade while it covers the screen, the renderers the game lit or coloured, and
+        // the UI objects moved from their place).
         static void Screen()
         {
             var texts = new List<string>();
@@ -256,6 +257,8 @@ namespace Example
                     images.Add($"  {PathOf(image.transform)}: {image.sprite.name} (alpha {image.color.a.ToString("0.00", CultureInfo.InvariantCulture)})");
                 }
                 images.AddRange(root.GetComponentsInChildren<Renderer>().Select(r => (r, UnityStandIn.RendererOutput.Describe(r))).Where(p => p.Item2 != null).Select(p => $"  {PathOf(p.r.transform)}: {p.Item2}"));
+                images.AddRange(root.GetComponentsInChildren<RectTransform>().Where(r => r.anchoredPosition != Vector2.zero)
+                    .Select(r => string.Format(CultureInfo.InvariantCulture, "  {0}: moved {1:0.#} {2:0.#}", PathOf(r), r.anchoredPosition.x, r.anchoredPosition.y)));
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
                 {
                     if (text.enabled && !string.IsNullOrWhiteSpace(text.text))

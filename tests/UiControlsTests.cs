@@ -57,5 +57,25 @@ namespace Tests
             Assert.Contains(Points + "1/2", screens[3]);
             Assert.DoesNotContain("Discard/Mark", screens[3]);
         }
+
+        // A first run: while the welcome step shows, the backpack does not slide out; once a tile is laid it does, which
+        // starts the backpack's tutorial step, kept as done in profile.json once its Got it is clicked.
+        [Fact]
+        public void TheBackpackSlidesOutOnHoverOnceTheWelcomeStepLetsItAndItsTutorialStepFollows()
+        {
+            using var player = new Player();
+            const string Backpack = "point Board/Dungeon/HUD/Backpack";
+            var screens = Run.Screens(TutorialTests.NewCampaignRun(player, new[] { Backpack, "wait 0.5", "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.5" }
+                .Concat(Run.PlayCorridor(turns: 0)).Concat(new[] { Backpack, "wait 0.5", "screen", "click Canvas/Tutorial/Backpack/Presentation/Ok", "wait 1", "screen" }).ToArray()));
+
+            Assert.Contains("Canvas/Tutorial/Welcome/Presentation/Text", screens[0]);
+            Assert.DoesNotContain("Board/Dungeon/HUD/Backpack: moved", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Backpack: moved 0 20", screens[1]);
+            Assert.Contains("Canvas/Tutorial/Backpack/Presentation/Text: Your backpack carries", screens[1]);
+            Assert.DoesNotContain("Canvas/Tutorial", screens[2]);
+            Assert.DoesNotContain("Board/Dungeon/HUD/Backpack: moved", screens[2]);
+            using var profile = JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "profile.json")));
+            Assert.Equal(new[] { "welcome", "place_tile", "backpack" }, profile.RootElement.GetProperty("CompletedTutorialStepIds").EnumerateArray().Select(s => s.GetString()));
+        }
     }
 }

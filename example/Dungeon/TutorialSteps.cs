@@ -1,8 +1,10 @@
 // DungeonScene's tutorial steps, under "Tutorial" on the canvas, each a TutorialStep that registers itself with the
 // scene's TutorialManager, with its presentation: a panel, authored hidden, with its text, which plays one of two
 // chimes at random as it shows. "welcome" starts with a run and ends with its Got it button; "place_tile" depends on
-// it and ends when the player lays a tile. The common dialog's Skip all shows a hint while the pointer is over it.
+// it and ends when the player lays a tile; "backpack" starts when the HUD's backpack first slides out (which "welcome"
+// holds back) and ends with its Got it. The common dialog's Skip all shows a hint while the pointer is over it.
 using System.Collections.Generic;
+using Enums;
 using Sound;
 using Tutorial;
 using Tutorial.Conditions;
@@ -21,10 +23,17 @@ namespace Example
             var ok = new TutorialConditionButton();
             Set(ok, "_button", Button("Ok", panel, "ui_tutorial_ok"));
             Set(welcome, "_completionConditions", new List<TutorialCondition> { ok });
+            Set(welcome, "_allowedInteractions", InteractionCategoryEnum.ALL & ~InteractionCategoryEnum.BACKPACK);
 
             var placeTile = Step("PlaceTile", tutorial.transform, "place_tile", "ui_tutorial_place_tile", out _);
             Set(placeTile, "_dependencies", new List<TutorialStep> { welcome });
             Set(placeTile, "_completionConditions", new List<TutorialCondition> { new TutorialConditionDungeonTilePlaced() });
+
+            var backpack = Step("Backpack", tutorial.transform, "backpack", "ui_tutorial_backpack", out panel);
+            Set(backpack, "_triggerConditions", new List<TutorialCondition> { new TutorialConditionUiPanelOpened() });
+            var seen = new TutorialConditionButton();
+            Set(seen, "_button", Button("Ok", panel, "ui_tutorial_ok"));
+            Set(backpack, "_completionConditions", new List<TutorialCondition> { seen });
 
             var skipAll = canvas.Find("TutorialDialog/SkipAll");
             var hint = Localized(Text("Hint", skipAll), "ui_tutorial_skip_all_hint").gameObject;

@@ -2,7 +2,8 @@
 // telemetry choice (shown while the telemetry manager offers it), the debug overlay's buttons that draw a chosen card
 // into the hand, and the pause page's hold on the board's pan; on the run's HUD, the discard zone beside the play area
 // (a spell card dropped there is discarded for its action points, once a turn; while it would be refused, the zone's
-// mark lights up, and a refused card goes back to the hand).
+// mark lights up, and a refused card goes back to the hand), and the backpack's slide on hover, refused while the
+// tutorial holds the backpack back.
 using Enums;
 using Interaction;
 using Interaction.Actions;
@@ -42,6 +43,14 @@ namespace Example
 
             canvas.transform.Find("InGameMenu/Pause").gameObject.AddComponent<Utils.DisableDungeonMovementOnEnable>();
             BuildDiscard(board.transform.Find("Dungeon/HUD"));
+
+            var backpack = board.transform.Find("Dungeon/HUD/Backpack").gameObject;
+            var slider = backpack.AddComponent<UIOffsetSlider>();
+            Set(slider, "_targetTransform", backpack.transform);
+            var gate = backpack.AddComponent<UIInteractionGate>();
+            gate.SetCategory(InteractionCategoryEnum.BACKPACK);
+            gate.SetSlider(slider);
+            Hover(backpack, gate.Activate, gate.Deactivate);
         }
 
         static void BuildDiscard(Transform hud)
