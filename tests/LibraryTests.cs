@@ -179,6 +179,21 @@ namespace Tests
             Assert.Equal(("FIREBOLT", 1), (upgrade.GetProperty("card_id").GetString(), upgrade.GetProperty("level").GetInt32()));
         }
 
+        // Entangle, owned from a research: its upgrade adds a turn, for 20 gold.
+        [Fact]
+        public void AnUpgradeOfAStudiedCardNamesWhatItChangesAndAsksItsGold()
+        {
+            using var player = new Player();
+            var screen = Run.LastScreen(Play(player, "Decline", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"UnlockedCardIds\": [1013], " +
+                $"\"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}", OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen" }).ToArray()));
+
+            var texts = Texts(screen);
+            Assert.Equal(("Entangle", "Can be upgraded"), (texts[Detail + "Title"], texts[Library + "Upgrade/Slots/LibraryUpgradeSlot(Clone)/State"]));
+            Assert.Equal("Turns: 2 > <color=#AAFFAA>3</color>", texts[Detail + "NextLevel/Differences"]);
+            Assert.Equal("99+/20", texts[Detail + "NextLevel/Cost/CostWidget(Clone)/Quantity"]);
+            Assert.Contains(Detail + "NextLevel/Upgrade", Buttons(screen));
+        }
+
         [Fact]
         public void TheHerosDeckOpensTheLibrary()
         {
