@@ -67,6 +67,9 @@ namespace Tests
             .Where(s => s.GetProperty("ItemId").GetInt32() == item).Sum(s => s.GetProperty("Quantity").GetInt32());
 
 
+        // The witch's quest done, which opens the Upgrade tab.
+        const string WitchsQuestDone = "\"Properties\": [{\"Key\": \"quest_completed_quest_crypt_delve\", \"Value\": 1}], ";
+
         [Fact]
         public void TheLibraryShowsTheOpenAndLockedShelvesAndARandomResearchPaysAndShowsTheCardFound()
         {
@@ -148,7 +151,7 @@ namespace Tests
         public void UpgradingACardTakesItsCostAndShowsItsNewLevelAlsoInTheHandOfARun()
         {
             using var player = new Player();
-            var output = Play(player, "Agree", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}",
+            var output = Play(player, "Agree", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, {WitchsQuestDone}\"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}",
                 OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen", "click " + Detail + "NextLevel/Upgrade", "wait 0.5", "screen",
                     "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen" }).ToArray());
 
@@ -184,7 +187,7 @@ namespace Tests
         public void AnUpgradeOfAStudiedCardNamesWhatItChangesAndAsksItsGold()
         {
             using var player = new Player();
-            var screen = Run.LastScreen(Play(player, "Decline", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"UnlockedCardIds\": [1013], " +
+            var screen = Run.LastScreen(Play(player, "Decline", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, {WitchsQuestDone}\"UnlockedCardIds\": [1013], " +
                 $"\"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}", OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen" }).ToArray()));
 
             var texts = Texts(screen);

@@ -58,6 +58,8 @@ namespace Tests
             Assert.Contains(Overlay + "Avatar: Streghetta (alpha 1.00)", screens[5]);
             Assert.Contains(Overlay + "Box/Complete/Label: To the library", screens[5]);
             Assert.Contains("Canvas/MainMenu/Library/Upgrade/Title: Your cards", screens[6]);
+            Assert.Contains("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[6]);
+            Assert.DoesNotContain("Canvas/MainMenu/Library/Tabs/Locked", screens[6]);
             Assert.Contains(Overlay + "Box/Title: ~ The Abyss calls", screens[7]);
             Assert.Contains(Overlay + "Avatar: StreghettaPointing (alpha 1.00)", screens[7]);
             Assert.Contains(Rows + "/Text: Sink to depth 3: 1/3", screens[8]);

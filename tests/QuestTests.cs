@@ -8,7 +8,8 @@ namespace Tests
     // The quests from the program's start (Assets/Quests/): the welcome over the root menu, the guild's opening quest on
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
-    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button.
+    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button. The hub's
+    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -178,6 +179,32 @@ namespace Tests
             Assert.Contains(Overlay + "Title: ~ A hall for the guild", screen);
             Assert.Contains(Overlay + "Complete/Label: Pay 200 gold", screen);
             Assert.DoesNotContain("  " + Overlay + "Complete\n", screen.Substring(screen.IndexOf("Buttons:")));
+        }
+
+        [Fact]
+        public void TheAbyssStaysLockedBelowPrestigeTwoWithItsNeedsAndTheUpgradeTabUntilTheWitchsQuestIsDone()
+        {
+            using var player = new Player();
+            const string Abyss = "Canvas/MainMenu/Hub/Abyss/New/";
+            var screens = Run.Screens(Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 60}", "wait 1",
+                "point " + Abyss + "Locked", "wait 1", "screen", "click " + Abyss + "Explore", "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5",
+                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", Next, Next,
+                "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
+                "click " + Abyss + "Explore", "wait 1", "screen"));
+
+            // At prestige 1 the lock's tooltip names what is missing, and Explore takes no click.
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Name: Locked: needs", screens[0]);
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Text: - Guild prestige 2", screens[0]);
+            Assert.DoesNotContain("  " + Abyss + "Explore\n", screens[0]);
+            Assert.Contains("Canvas/MainMenu/Library/Tabs/Locked: Upgrades open once the witch's quest is done", screens[1]);
+            Assert.Contains("Canvas/MainMenu/Library/Research/Shelf/Title: Basics", screens[1]);
+            Assert.DoesNotContain("Canvas/MainMenu/Library/Upgrade/", screens[1]);
+            Assert.DoesNotContain("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[1]);
+            // The charter's prestige brings the guild to 2: the Abyss opens.
+            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[2]);
+            Assert.Contains("  " + Abyss + "Explore\n", screens[2]);
+            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[2]);
+            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[3]);
         }
     }
 }

@@ -5,7 +5,8 @@
 // the guild and asks its name on the guild card (GuildNameController), and the Dungeons tab carries its alert. The
 // Quests tab shows the quests' objectives and offers each report quest once its quest is done, and the guild hall
 // once the guild's prestige allows. The witch's quest (the Crypt's) shows her portrait (the story's character) on its
-// report, which opens the library, and on her next quest, which starts a run in the Abyss.
+// report, which opens the library, and on her next quest, which starts a run in the Abyss. Gates: the library's Upgrade
+// tab waits on her quest, the hub's Abyss on the guild's prestige 2.
 using System.Collections.Generic;
 using Characters;
 using Game;
@@ -18,6 +19,8 @@ using UI;
 using UI.Inventory;
 using UI.RootMenu;
 using UI.Tabs;
+using UI.Positioning;
+using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
 using static Example.SceneBuilder;
@@ -96,6 +99,30 @@ namespace Example
             Set(action, "_menuController", main.GetComponent<MenuController>());
             Set(action, "_pageToOpen", main.Find("Library").GetComponent<Page>());
             Set(action, "_tabToSelect", main.Find("Library/Tabs/Upgrade").GetComponent<TabElement>());
+
+            // Until the witch's quest is done the library's Upgrade tab is greyed, with its message beside it.
+            var tabs = main.Find("Library/Tabs");
+            var upgrades = tabs.gameObject.AddComponent<EnabledOnQuestCompleted>();
+            Set(upgrades, "_quest", game.transform.Find("Quests/CryptDelve").GetComponent<Quest>());
+            Set(upgrades, "_buttonToEnable", tabs.Find("Upgrade").GetComponent<Button>());
+            Set(upgrades, "_enableOnQuestNotComplete", Localized(Text("Locked", tabs), "ui_library_upgrade_locked").gameObject);
+
+            // The Abyss opens to a guild of prestige 2: below it, a lock lies over its Explore, whose tooltip lists what
+            // is missing.
+            var abyss = main.Find("Hub/Abyss/New");
+            var gate = Node("Gate", abyss.parent, typeof(RequirementGuildLevel), typeof(RequirementPack));
+            Set(Get<RequirementGuildLevel>(gate), "_requiredGuildLevel", 2);
+            Set(Get<RequirementGuildLevel>(gate), "_descriptionLocalizationKey", "quest_requirement_guild_level");
+            Set(Get<RequirementPack>(gate), "requirementList", new List<Requirement> { Get<RequirementGuildLevel>(gate) });
+            var locked = Node("Locked", abyss, typeof(Image), typeof(TooltipDataAdapterGeneric), typeof(UIAdaptivePositioning), typeof(TooltipTrigger));
+            Set(Get<TooltipTrigger>(locked), "_tooltipType", TooltipType.Generic);
+            Set(Get<TooltipTrigger>(locked), "_tooltipDataAdapter", Get<TooltipDataAdapterGeneric>(locked));
+            Set(Get<TooltipTrigger>(locked), "_tooltipPositioning", Get<UIAdaptivePositioning>(locked));
+            var lockGate = abyss.gameObject.AddComponent<EnabledOnRequirementsAchived>();
+            Set(lockGate, "_requirementPackList", new List<RequirementPack> { Get<RequirementPack>(gate) });
+            Set(lockGate, "_buttonToEnable", abyss.Find("Explore").GetComponent<Button>());
+            Set(lockGate, "_enableOnRequirementsNotAchieved", locked);
+            Set(lockGate, "_tooltipTitleLabel", "ui_locked_requirements");
         }
 
         // A quest asset of Assets/Quests/, instanced under the manager: the story quest T on its root, or its Quest.
