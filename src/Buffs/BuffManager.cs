@@ -149,7 +149,8 @@ namespace Buffs
             // passed on.
             if (eventData.TargetUnit == _buffTarget.GetGameObject())
             {
-                foreach (BuffBehaviour buff in _buffList)
+                // Over a copy: a buff's own blow can defeat the target, which clears the list.
+                foreach (BuffBehaviour buff in _buffList.ToArray())
                 {
                     buff.OnDamageTaken(eventData);
                 }

@@ -1,0 +1,82 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    // The spell cards of the spells and buffs no card carried before, each played from the hand in a Crypt run (see
+    // CardPlayTests for dragging a card, BuffBehaviourTests for the buffs). The hero's saved deck holds the cards, two at
+    // most; a debug build's AddActionPoints gives a point where the turn has none.
+    public class SpellCardTests
+    {
+        const string Hand = "Board/Dungeon/Hand/Cards/";
+        const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
+        const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
+        const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
+        const string PlayArea = "Board/Dungeon/PlayArea";
+        static readonly string[] Engage = { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1" };
+        static readonly string[] Retreat = { "click Board/Dungeon/HUD/CombatPanel/Buttons/Retreat", "wait 1" };
+        static readonly string[] AddPoint = { "click Canvas/DebugOverlay/AddActionPoints" };
+        static readonly string[] Screen = { "screen" };
+
+        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+
+        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
+
+        static string[] Entangle => Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)").Concat(Click(Goblin)).ToArray();
+
+        // A Crypt run from a campaign whose hero (1 the Adventurer, 3 the Druid, chosen on the hub) has researched the cards
+        // and holds them alone in the deck.
+        static string Start(Player player, int hero, string cards, params string[][] steps) => Run.OpenHub("Decline", player, Run.Account.TrimEnd('}')
+            + $", \"UnlockedCardIds\": [{cards}], \"PlayerDecks\": [{{\"Name\": \"{(hero == 3 ? "DRUID" : "ADVENTURER")}_default\", \"HeroId\": {hero}, \"CardIdSet\": [{cards}]}}]}}",
+            new[] { "wait 1" }.Concat(hero == 3 ? new[] { "click Canvas/MainMenu/Hub/Hero/Next" } : new string[0])
+                .Concat(new[] { "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }).Concat(steps.SelectMany(s => s)).ToArray());
+
+        static int Count(string screen, string text) => screen.Split('\n').Count(l => l.Contains(text));
+
+        // Shadow radiance (cost 1) with no creature in reach is refused and stays in the hand, its damage reading 0; once the
+        // corridor brings the goblin within reach it reads 1 (1 a creature) and takes it off the goblin.
+        [Fact]
+        public void ShadowRadianceHitsEachCreatureInReachAndIsRefusedWithNone()
+        {
+            using var player = new Player();
+            player.Settings["UNITY_DEBUG_BUILD"] = "1";
+            var output = Start(player, 1, "1020", AddPoint, Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen,
+                Run.PlayCorridor(turns: 1), Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Description: Deal 0 magic damage to each creature within reach: 1 for each of them.", screens[0]);
+            Assert.Contains("DamageNumber(Clone)/Text: Not on this target", screens[1]);
+            Assert.Equal(Count(screens[0], "/Name: Shadow radiance"), Count(screens[1], "/Name: Shadow radiance"));
+            Assert.Contains(Points + "1/1", screens[1]);
+            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Description: Deal 1 magic damage to each creature within reach: 1 for each of them.", screens[2]);
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 2", output);
+            Assert.Contains(Points + "0/1", screens[3]);
+        }
+
+        // Sealed pact (cost 1) on the entangled goblin: its 2 soul damage, then Entangle's 1 more, and the goblin falls (its
+        // buffs cleared under Entangle's own blow). Spirits flow (cost 0)
+        // after Mirror affliction spent the turn's point on the engaged goblin: the point back, the Mirror bubble gone.
+        [Fact]
+        public void SealedPactHurtsAndSpiritsFlowGainsAPointForEachAfflictedCreatureLiftingItsAfflictions()
+        {
+            using var pact = new Player();
+            var output = Start(pact, 1, "1013, 1018", Run.PlayCorridor(turns: 1), Entangle, Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen);
+            var screens = Run.Screens(output);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Entangle(Clone))", screens[0]);
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 2 Dmg. Hp left 1", output);
+            Assert.Contains("DamageNumber(Clone)/Text: Defeated!", screens[1]);
+            Assert.DoesNotContain("BuffBubble (Entangle(Clone))", screens[1]);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains(Points + "0/1", screens[1]);
+
+            using var flow = new Player();
+            output = Start(flow, 1, "1005, 1024", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Retreat, Screen,
+                Drag("PlayerSpellCard(Clone)", PlayArea), Screen);
+            screens = Run.Screens(output);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (MirrorAffliction(Clone))", screens[0]);
+            Assert.Contains(Points + "0/1", screens[0]);
+            Assert.DoesNotContain("BuffBubble (MirrorAffliction(Clone))", screens[1]);
+            Assert.Contains(Points + "1/1", screens[1]);
+        }
+    }
+}
