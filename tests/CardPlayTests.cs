@@ -194,6 +194,7 @@ namespace Tests
             const string Hero = "Canvas/MainMenu/Heroes/Hero/";
             var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"SpendableXp\": 50, \"SpendableXpSeeded\": true}",
                 new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Research/Shelf/Targeted/Cards/LibraryCardSlot(Clone)[6]/Study",
+                    "click Canvas/MainMenu/Library/Research/Study/Study",
                     "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 0.5", "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
                     "click " + Hero + "Tabs/Deck", "click " + Hero + "Deck/Roster/Cards/CardUI(Clone)[2]/Click", "wait 0.2",
                     "click " + Hero + "Deck/Deck/Confirm", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }
