@@ -77,5 +77,26 @@ namespace Tests
             using var profile = JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "profile.json")));
             Assert.Equal(new[] { "welcome", "place_tile", "backpack" }, profile.RootElement.GetProperty("CompletedTutorialStepIds").EnumerateArray().Select(s => s.GetString()));
         }
+
+        // A tile card is no spell: the discard zone sends it back to the deck. Dropped on the play area it goes to the free
+        // cell under the drop, the board's middle (2, 2); the next one, that cell taken, to the nearest free one, (1, 2).
+        [Fact]
+        public void ATileCardDroppedOnThePlayAreaGoesToTheNearestFreeCell()
+        {
+            using var player = new Player();
+            const string Deck = "Board/Dungeon/DungeonDeck/Cards/";
+            static string[] Autoplace(string cell) => new[] { "point " + Deck + "DungeonTileCard(Clone)", "press", "point Board/Dungeon/PlayArea", "release", "wait 0.5",
+                "point Board/Dungeon/Table/InteractionGrid/" + cell, "wait 0.5", "key Enter", "wait 1" };
+            var output = Run.Start(player, "Crypt", new[] { "point " + Deck + "DungeonTileCard(Clone)", "press", "point Board/Dungeon/HUD/Discard", "wait 0.2", "screen",
+                "release", "wait 1", "screen" }.Concat(Autoplace("Cell(Clone)[5]")).Concat(Autoplace("Cell(Clone)[2]")).ToArray());
+
+            var screens = Run.Screens(output);
+            Assert.Contains("Board/Dungeon/HUD/Discard/Mark: layers 65", screens[0]);
+            Assert.Contains(Deck + "DungeonTileCard(Clone)/Name: Corridor", screens[1]);
+            Assert.DoesNotContain("PLACEMENT CONTROLLER : New position (1, 1", output);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,2", "corridor 2,2", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
+            Assert.Equal(2, snapshot.RootElement.GetProperty("Context").GetProperty("GameTurnNumber").GetInt32());
+        }
     }
 }

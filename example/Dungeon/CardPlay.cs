@@ -1,5 +1,5 @@
 // The parts of DungeonScene's run that play the hand's spell cards: the play area over the table (a combat spell
-// dropped there goes to the engaged creature, a player spell to the player; a card that cannot goes back to the hand,
+// dropped there goes to the engaged creature, a player spell to the player, a tile card to the nearest free cell; a card that cannot goes back to the hand,
 // and a press pans the board), the table of the reasons a refused card shows (as the board's damage numbers, built
 // with the encounters' views), the door manager that checks where a door may stand, the camera rig the tile
 // interactions zoom, and the tile-interaction panel (its Cancel ends the interaction).
@@ -29,6 +29,7 @@ namespace Example
             {
                 Play<ActionPlayCombatSpellCard>(area, DraggingStateEnum.YES, GamePhaseEnum.COMBAT_TURN),
                 Play<ActionPlayPlayerSpellCard>(area, DraggingStateEnum.YES, GamePhaseEnum.DUNGEON_CARD_TURN),
+                Autoplace(area),
                 Play<ActionAbortDragging>(area, DraggingStateEnum.YES, EveryPhase),
                 Play<ActionDragDungeon>(area, DraggingStateEnum.NO, GamePhaseEnum.DUNGEON_CARD_TURN),
             });
@@ -49,6 +50,14 @@ namespace Example
             Button("Cancel", panel.transform, "ui_cancel").onClick.AddListener(Get<TileInteractionPanelController>(panel).AbortInteraction);
             panel.SetActive(false);
             Set(Get<DungeonTileInteractionManager>(services), "_tileInteractionPanelController", Get<TileInteractionPanelController>(panel));
+        }
+
+        // A tile card dropped there goes to the free cell nearest to where it fell, and the drop ends there.
+        static Action Autoplace(GameObject area)
+        {
+            var autoplace = Play<ActionSpawnDungeonTileAutoplace>(area, DraggingStateEnum.YES, GamePhaseEnum.DUNGEON_CARD_TURN);
+            Set(autoplace, "_blocksSubsequentActions", true);
+            return autoplace;
         }
 
         static T Play<T>(GameObject area, DraggingStateEnum dragging, GamePhaseEnum phases) where T : Action
