@@ -60,7 +60,7 @@ namespace Tests
                 Assert.Equal(1, buff.GetProperty("PrimaryAmount").GetInt32());
             }
 
-            var output = player.Play(new[] { "wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1" }
+            var output = player.Play(new[] { "wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1" }
                 .Concat(ShowBuff).Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(new[] { "screen" }).ToArray());
 
             var screens = Run.Screens(output);
@@ -77,7 +77,7 @@ namespace Tests
             var file = Directory.GetFiles(Path.Combine(player.DataPath, "campaigns"), "runSnapshot_crypt_*.json", SearchOption.AllDirectories).Single();
             File.WriteAllText(file, File.ReadAllText(file).Replace("\"poison\"", "\"rotten_luck\""));
 
-            var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1", "screen");
+            var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "screen");
 
             Assert.Contains("RUN_SNAPSHOT : Discarding snapshot for crypt - buff prefab 'rotten_luck' does not resolve", output);
             Assert.Contains("Canvas/MainMenu/Hub/Crypt/New/Explore", Run.LastScreen(output));
@@ -95,7 +95,7 @@ namespace Tests
                 + "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 5000, \"Quantity\": 1}]}]}");
             var output = player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[]
             {
-                "click Canvas/RootMenu/Entries/Continue", "wait 1",
+                "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1",
                 "click Canvas/MainMenu/Tabs/Vault", "wait 0.5", "rightclick Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)",
                 "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen",
             }).Concat(Poisoned()).Concat(new[] { "screen" }).ToArray());

@@ -10,7 +10,7 @@ namespace Tests
     // New campaign, and, started again on the same data folder, Continue, Load and Delete.
     public class CampaignTests
     {
-        const string Entries = "Canvas/RootMenu/Entries/";
+        const string Entries = "Canvas/RootMenu/Entries/Buttons/";
         const string FirstRow = "Canvas/RootMenu/CampaignList/Rows/CampaignSlotRow(Clone)/";
         const string Hub = "Canvas/MainMenu/Hub/GuildInfo/Unregistered/Label: Your guild is not registered yet";
 
@@ -107,13 +107,16 @@ namespace Tests
                 @"CAMPAIGN : created ([0-9a-f]{32}) in slot 2\.").Groups[1].Value;
             const string SecondRow = "Canvas/RootMenu/CampaignList/Rows/CampaignSlotRow(Clone)[2]/";
             var loaded = player.Play("wait 3", "click " + Entries + "LoadCampaign", "click " + SecondRow + "Filled/Load", "wait 2");
-            player.Play("wait 3", "click " + Entries + "LoadCampaign", "click " + SecondRow + "Filled/Delete",
-                "click Canvas/ConfirmationDialog/Panel/Confirm", "type delete", "click Canvas/TextInputDialog/Panel/Confirm", "wait 1");
+            var deleted = player.Play("wait 3", "click " + Entries + "LoadCampaign", "click " + SecondRow + "Filled/Delete",
+                "click Canvas/ConfirmationDialog/Panel/Confirm", "type delete", "click Canvas/TextInputDialog/Panel/Confirm", "wait 1", "screen");
 
             Assert.NotEmpty(second);
             Assert.Contains($"CAMPAIGN : opened {second} (slot 2, Loaded).", loaded);
             Assert.False(Directory.Exists(Data(player, $"campaigns/{second}")));
             Assert.Equal(first, Assert.Single(Index(player).GetProperty("Campaigns").EnumerateArray()).GetProperty("CampaignId").GetString());
+            // The list stays, alone: the entries do not come over it.
+            Assert.Contains(FirstRow + "Filled/Load", LastScreen(deleted));
+            Assert.DoesNotContain(Entries, LastScreen(deleted));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace Tests
     // Jobs whose members the first commit left empty while their callers rely on them.
     public class GapTests
     {
-        const string Entries = "Canvas/RootMenu/Entries/";
+        const string Entries = "Canvas/RootMenu/Entries/Buttons/";
 
         [Fact]
         public void ReloadingTheSceneForAnotherCampaignReportsTheHandlersSweptOffDestroyedObjects()

@@ -46,7 +46,7 @@ namespace Tests
         }
 
         static string[] Reopen(string tab, params string[] lines) =>
-            new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1", "click " + Tabs + tab, "wait 0.5" }.Concat(lines).ToArray();
+            new[] { "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "click " + Tabs + tab, "wait 0.5" }.Concat(lines).ToArray();
 
         // The lines that point at a slot and print the screen with its tooltip.
         static string[] Look(string slot) => new[] { "point " + slot, "wait 1", "screen" };

@@ -129,7 +129,7 @@ namespace Tests
         }
 
         static string[] Continue(params string[] lines) => new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome)
-            .Concat(new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1" }).Concat(lines).ToArray();
+            .Concat(new[] { "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" }).Concat(lines).ToArray();
 
         // The cards of a saved deck.
         static int[] Deck(Player player, string name)

@@ -65,7 +65,7 @@ namespace Tests
             Assert.Contains(Hub + "LeaveCampaign", screens[2]);
             Assert.DoesNotContain("ScreenFade", screens[3]);
             Assert.DoesNotContain(Hub, screens[3]);
-            Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[3]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/Continue/Label: Continue", screens[3]);
         }
 
         // Lightning, a fourth card of the hero's (and the costliest), is unlocked on this account, so the roster of three cards a

@@ -36,7 +36,7 @@ namespace Tests
         // The campaign continued; the first start answers the telemetry question and goes through the welcome quest.
         static string[] Continue(string consent = "Decline", bool first = false) =>
             new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(first ? Player.Welcome : new string[0])
-                .Concat(new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1" }).ToArray();
+                .Concat(new[] { "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" }).ToArray();
 
         static readonly string[] OpenLibrary = { "click Canvas/MainMenu/Tabs/Library", "wait 0.5" };
 

@@ -34,7 +34,7 @@ namespace Tests
         }
 
         static string[] Reopen(params string[] lines) =>
-            new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1", "click Canvas/MainMenu/Tabs/Market", "wait 0.5" }.Concat(lines).ToArray();
+            new[] { "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "click Canvas/MainMenu/Tabs/Market", "wait 0.5" }.Concat(lines).ToArray();
 
         static string Open(Player player, params string[] lines) => Open(player, "Decline", new[] { (Gold, 100), (TomePagesId, 2) }, lines);
 

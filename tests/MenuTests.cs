@@ -21,19 +21,19 @@ namespace Tests
             File.WriteAllText(Path.Combine(player.DataPath, "campaigns", "index.json"),
                 "{\"Version\": 1, \"LastUsedCampaignId\": \"" + Id + "\", \"Campaigns\": [{\"CampaignId\": \"" + Id + "\", \"Slot\": 1, \"GuildName\": \"Ironhold\", \"PrestigeLevel\": 1}]}");
 
-            var screens = player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "screen", "click Canvas/RootMenu/Entries/LoadCampaign",
+            var screens = player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "screen", "click Canvas/RootMenu/Entries/Buttons/LoadCampaign",
                 "screen", "click Canvas/RootMenu/CampaignList/Back", "screen" }).ToArray()).Split("Screen texts:").Skip(1).ToArray();
 
             Assert.Equal(3, screens.Length);
-            Assert.Contains("Canvas/RootMenu/Entries/Continue/Summary: Ironhold · Prestige 1", screens[0]);
-            Assert.Contains("Canvas/RootMenu/Entries/LoadCampaign/Label: Load campaign", screens[0]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/Continue/Summary: Ironhold · Prestige 1", screens[0]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/LoadCampaign/Label: Load campaign", screens[0]);
             Assert.DoesNotContain("Canvas/RootMenu/CampaignList", screens[0]);
 
             Assert.Contains("Canvas/RootMenu/CampaignList/Title: Load a campaign", screens[1]);
             Assert.Contains("Canvas/RootMenu/CampaignList/Rows/CampaignSlotRow(Clone)/Filled/Guild: Ironhold", screens[1]);
             Assert.DoesNotContain("Canvas/RootMenu/Entries", screens[1]);
 
-            Assert.Contains("Canvas/RootMenu/Entries/LoadCampaign/Label: Load campaign", screens[2]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/LoadCampaign/Label: Load campaign", screens[2]);
             Assert.DoesNotContain("Canvas/RootMenu/CampaignList", screens[2]);
         }
     }

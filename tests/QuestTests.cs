@@ -18,10 +18,10 @@ namespace Tests
         const string ToQuests = "click Canvas/MainMenu/Tabs/Quests";
         const int Gold = 1100, Gems = 2002, TomePages = 2008;
 
-        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/NewCampaign",
+        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Buttons/NewCampaign",
             "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2" };
 
-        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1" };
+        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" };
 
         // A campaign migrated from an old save of that prestige and guild vault, continued after the welcome.
         static string Migrated(Player player, int guildLevel, string vault, params string[] lines)
@@ -58,12 +58,12 @@ namespace Tests
             Assert.Contains(Welcome + "Complete/Label: With a guide", screens[1]);
             Assert.Contains(Welcome + "Ongoing/Label: My own way", screens[1]);
             Assert.DoesNotContain(Welcome, screens[2]);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", screens[2]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", screens[2]);
             var profile = Json(player, "profile.json");
             Assert.Equal("quest_story_welcome", Assert.Single(profile.GetProperty("AccountWideQuests").EnumerateArray()).GetString());
             Assert.True(profile.GetProperty("SkipAllTutorials").GetBoolean());
             Assert.DoesNotContain(Welcome, again);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", again);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", again);
         }
 
         [Fact]

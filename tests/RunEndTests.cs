@@ -183,7 +183,7 @@ namespace Tests
         {
             using var player = new Player();
             Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" }).ToArray());
-            var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1", "click " + Hub + "Crypt/Saved/Continue", "wait 1", "screen");
+            var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "click " + Hub + "Crypt/Saved/Continue", "wait 1", "screen");
 
             Assert.Contains("RUN_SNAPSHOT_RESTORE : Restored run at dungeon level 2", output);
             Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", Run.LastScreen(output));

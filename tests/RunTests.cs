@@ -100,7 +100,7 @@ namespace Tests
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "accountData.json"), account);
             return player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(Player.Welcome)
-                .Concat(new[] { "click Canvas/RootMenu/Entries/Continue" }).Concat(lines).ToArray());
+                .Concat(new[] { "click Canvas/RootMenu/Entries/Buttons/Continue" }).Concat(lines).ToArray());
         }
 
         // Drags the dealt corridor card onto a cell of the board (the first, (1, 1), by default), taps the placed tile the given

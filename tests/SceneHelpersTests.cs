@@ -69,7 +69,7 @@ namespace Tests
         {
             using var player = new Player();
             var output = Run.OpenHub("Decline", player, Run.Account, "wait 1", "click Canvas/MainMenu/Hub/Settings", "wait 0.5", "screen",
-                "click Canvas/MainMenu/Settings/Navigation/LeaveCampaign", "wait 1", "click Canvas/RootMenu/Entries/Settings", "wait 0.5", "screen",
+                "click Canvas/MainMenu/Settings/Navigation/LeaveCampaign", "wait 1", "click Canvas/RootMenu/Entries/Buttons/Settings", "wait 0.5", "screen",
                 "click Canvas/RootMenu/Settings/Navigation/Credits", "wait 0.5", "click Canvas/RootMenu/Settings/Credits/Facebook");
             var screens = Run.Screens(output);
 

@@ -11,7 +11,7 @@ namespace Tests
     // question, the page's extras, and the root menu's Credits, links and Exit.
     public class SettingsTests
     {
-        const string Entries = "Canvas/RootMenu/Entries/";
+        const string Entries = "Canvas/RootMenu/Entries/Buttons/";
         const string Page = "Canvas/RootMenu/Settings/";
 
         // Opens the settings page from the root menu; the tab group settles on its first tab a moment after.
@@ -34,7 +34,7 @@ namespace Tests
             Directory.CreateDirectory(player.DataPath);
             File.WriteAllText(Path.Combine(player.DataPath, "deviceSettings.json"), "{\"Entries\": [{\"Key\": \"audio.music\", \"Value\": \"" + music + "\"}]}");
             File.WriteAllText(Path.Combine(player.DataPath, "profile.json"),
-                "{\"VersionMajor\": 1, \"Settings\": [{\"Key\": \"game.language\", \"Value\": \"" + language + "\"}], \"CompletedTutorialStepIds\": [\"intro\"], \"SkipAllTutorials\": true}");
+                "{\"VersionMajor\": 1, \"Settings\": [{\"Key\": \"game.language\", \"Value\": \"" + language + "\"}, {\"Key\": \"game.wall_bar_grid\", \"Value\": \"2\"}], \"CompletedTutorialStepIds\": [\"intro\"], \"SkipAllTutorials\": true}");
         }
 
         [Fact]
@@ -46,6 +46,7 @@ namespace Tests
 
             Assert.Contains(Page + "Audio/audio.music/Label: Volume musica", output);
             Assert.Contains(Page + "Audio/audio.music/Value: 25%", output);
+            Assert.DoesNotContain(Entries, Run.Screens(output)[0]);
             var menu = Run.LastScreen(output);
             Assert.Contains(Entries + "NewCampaign/Label: Nuova campagna", menu);
             Assert.Contains(Entries + "Settings/Label: Impostazioni", menu);
@@ -74,6 +75,8 @@ namespace Tests
             Assert.Equal("0.35", Stored(player, "deviceSettings.json", "audio.music"));
             Assert.Equal("1", Stored(player, "deviceSettings.json", "audio.master"));
             Assert.Equal("en", Stored(player, "profile.json", "game.language"));
+            Assert.Equal("1", Stored(player, "profile.json", "game.wall_bar_grid"));
+            Assert.DoesNotContain("Exception", output);
         }
 
         // The Video tab holds its changes until Apply; a display change then asks, and is reverted unless kept.
@@ -111,7 +114,8 @@ namespace Tests
             Assert.Contains(Page + "Audio/audio.music/Value: 35%", output);
         }
 
-        // From a campaign's hub: the same page, its version label, its FAQ link, and Reset tutorials once confirmed.
+        // From a campaign's hub: the same page (its own tab group beside the root menu's), its version label, its FAQ
+        // link, and Reset tutorials once confirmed.
         [Fact]
         public void TheHubOpensTheSettingsPageWithItsVersionLinksAndTutorialReset()
         {
@@ -121,12 +125,14 @@ namespace Tests
             const string Hub = "Canvas/MainMenu/Settings/";
             var output = player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome).Concat(new[]
             {
+                "click " + Entries + "Settings", "click " + Page + "Navigation/Back",
                 "click " + Entries + "NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2", "click Canvas/MainMenu/Hub/Settings",
                 "wait 0.2", "click " + Hub + "Game/ResetTutorials", "screen", "click Canvas/ConfirmationDialog/Panel/Confirm",
                 "click " + Hub + "Tabs/Account", "screen", "click " + Hub + "Account/Faq", "click " + Hub + "Account/BugReport",
             }).ToArray());
 
             Assert.Contains("Canvas/ConfirmationDialog/Panel/Text: Show every tutorial again?", output);
+            Assert.DoesNotContain("already has 'Game' as default tab", output);
             Assert.Contains(Hub + "Account/Version/Text: 2.3.4", output);
             Assert.Contains("Application.OpenURL: https://help.example/faq", output);
             Assert.Contains("Application.OpenURL: https://help.example/bug-report", output);

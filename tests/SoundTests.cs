@@ -33,8 +33,8 @@ namespace Tests
             using var player = new Player();
             Run.Start(player, "Crypt");
             var output = player.Play("wait 3", "screen", "click Canvas/TelemetryConsentDialog/Decline",
-                "point Canvas/RootMenu/Entries/Continue", "point Canvas/RootMenu/Entries/NewCampaign", "screen",
-                "wait 0.1", "point Canvas/RootMenu/Entries/LoadCampaign", "screen");
+                "point Canvas/RootMenu/Entries/Buttons/Continue", "point Canvas/RootMenu/Entries/Buttons/NewCampaign", "screen",
+                "wait 0.1", "point Canvas/RootMenu/Entries/Buttons/LoadCampaign", "screen");
             var screens = Run.Screens(output).Select(Audio).ToArray();
 
             Assert.Contains("MusicPlayer: MenuTheme (Music", screens[0]);

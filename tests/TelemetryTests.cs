@@ -11,7 +11,7 @@ namespace Tests
     public class TelemetryTests
     {
         const string Answer = "click Canvas/TelemetryConsentDialog/";
-        const string Continue = "click Canvas/RootMenu/Entries/Continue";
+        const string Continue = "click Canvas/RootMenu/Entries/Buttons/Continue";
 
         static string Play(Player player, params string[] lines)
         {

@@ -17,12 +17,12 @@ namespace Tests
         public static string NewCampaignRun(Player player, params string[] lines) => player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }
             .Concat(Player.Welcome).Concat(new[]
             {
-                "click Canvas/RootMenu/Entries/NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2",
+                "click Canvas/RootMenu/Entries/Buttons/NewCampaign", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2",
                 "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1",
             }).Concat(lines).ToArray());
 
         // Started again on the same data: the campaign continued, and its saved run of the Crypt.
-        static string ContinueRun(Player player) => player.Play("wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1",
+        static string ContinueRun(Player player) => player.Play("wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1",
             "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen");
 
         static JsonElement Profile(Player player) => JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "profile.json"))).RootElement;

@@ -58,7 +58,7 @@ namespace Tests
             var output = Play(player, "1.0.0", "1.2.0", Link, true);
 
             Assert.Contains("VERSION CHECK : could not retrieve http://127.0.0.1:47817/latest.ver (ConnectionError", output);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", output);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", output);
             Assert.DoesNotContain(Dialog, output);
         }
 

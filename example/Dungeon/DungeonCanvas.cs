@@ -32,13 +32,16 @@ namespace Example
             Set(Get<Page>(entries), "_exitOnNewPagePush", true);
             var rootMenu = root.gameObject.AddComponent<RootMenuController>();
             Set(rootMenu, "_menuController", root);
-            var continueButton = Button("Continue", entries.transform, "ui_continue");
+            // The buttons, which the menu hides inside their page while the welcome quest stands before them.
+            var buttons = Node("Buttons", entries.transform).transform;
+            Set(rootMenu, "_entries", buttons.gameObject);
+            var continueButton = Button("Continue", buttons, "ui_continue");
             Set(rootMenu, "_continueButton", continueButton);
             Set(rootMenu, "_continueSummary", Text("Summary", continueButton.transform));
-            Set(rootMenu, "_newCampaignButton", Button("NewCampaign", entries.transform, "ui_new_campaign"));
-            Set(rootMenu, "_loadCampaignButton", Button("LoadCampaign", entries.transform, "ui_load_campaign"));
+            Set(rootMenu, "_newCampaignButton", Button("NewCampaign", buttons, "ui_new_campaign"));
+            Set(rootMenu, "_loadCampaignButton", Button("LoadCampaign", buttons, "ui_load_campaign"));
             Set(rootMenu, "_campaignList", BuildCampaignList(root, rootMenu));
-            SettingsPage.BuildRootEntries(root, rootMenu, entries.transform);
+            SettingsPage.BuildRootEntries(root, rootMenu, buttons);
 
             var main = Menu("MainMenu", canvas.transform, "Hub", out var hub);
             BuildGuildInfo(hub.transform);

@@ -38,7 +38,6 @@ namespace Example
             // The welcome stands before the root menu's entries; its second ending skips the tutorials.
             var welcome = Load<StoryQuest>("Welcome", manager.transform);
             Set(Get<RootMenuController>(root.gameObject), "_welcomeQuest", welcome);
-            Set(Get<RootMenuController>(root.gameObject), "_entries", root.Find("Entries").gameObject);
             Section("Welcome", root, welcome, null);
             Get<StoryActionsChoice>(welcome.gameObject).OnSecondaryChosen.AddListener(game.GetComponentInChildren<TutorialManager>(true).SkipAllTutorials);
 

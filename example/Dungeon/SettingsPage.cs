@@ -43,24 +43,25 @@ namespace Example
             Set(rootMenu, "_exitCommand", exit.gameObject.AddComponent<CommandGameExitToDesktop>());
             Set(rootMenu, "_discordButton", Button("Discord", entries, "ui_discord"));
             Set(rootMenu, "_guildRollButton", Button("GuildRoll", entries, "ui_guild_roll"));
-            Set(rootMenu, "_settingsPage", Build(root.transform));
+            Set(rootMenu, "_settingsPage", Build(root.transform, "SettingsTabs"));
             Set(rootMenu, "_creditsPage", Credits(root.transform));
         }
 
         // The hub's Settings entry, whose click the inspector points at the menu's PushPage.
         public static void BuildHubEntry(MenuController main, Transform hub)
         {
-            var page = Build(main.transform);
+            var page = Build(main.transform, "HubSettingsTabs");
             Button("Settings", hub, "ui_settings").onClick.AddListener(() => main.PushPage(page));
         }
 
-        static Page Build(Transform menu)
+        // The page with its own tab group, one per menu tree.
+        static Page Build(Transform menu, string tabGroup)
         {
             var page = Node("Settings", menu, typeof(Page), typeof(SettingsPageNavigation));
             page.SetActive(false);
             Localized(Text("Title", page.transform), "ui_settings");
             var tabs = Node("Tabs", page.transform);
-            var group = Assets.Load<TabGroupDefinition>("Assets/UI/Settings/SettingsTabs.json");
+            var group = Assets.Load<TabGroupDefinition>($"Assets/UI/Settings/{tabGroup}.json");
             foreach (var tab in new[] { SettingsTab.GAME, SettingsTab.AUDIO, SettingsTab.VIDEO, SettingsTab.ACCOUNT })
             {
                 BuildTab(tab, page.transform, tabs.transform, group);

@@ -67,7 +67,14 @@ namespace UnityEngine.Localization.Settings
                 {
                     s_Initialization = StartInitialization();
                 }
-                SelectedLocaleChanged?.Invoke(value);
+                // As Unity's: the event waits for the initialization, and is dropped if the locale changed again.
+                (s_Initialization ??= StartInitialization()).AddCompleted(_ =>
+                {
+                    if (ReferenceEquals(s_SelectedLocale, value))
+                    {
+                        SelectedLocaleChanged?.Invoke(value);
+                    }
+                });
             }
         }
 
