@@ -22,7 +22,7 @@ namespace Example
     {
         public static void Build(GameObject canvas, GameObject board)
         {
-            var entries = canvas.transform.Find("RootMenu/Entries");
+            var entries = canvas.transform.Find("RootMenu/Entries/Buttons");
             var telemetry = Get<TelemetryMenuEntryController>(Node("Telemetry", entries, typeof(TelemetryMenuEntryController)));
             var entry = Button("Entry", telemetry.transform, "ui_telemetry_entry");
             entry.onClick.AddListener(telemetry.OpenChoice);
