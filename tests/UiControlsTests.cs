@@ -98,5 +98,27 @@ namespace Tests
             Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,2", "corridor 2,2", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
             Assert.Equal(2, snapshot.RootElement.GetProperty("Context").GetProperty("GameTurnNumber").GetInt32());
         }
+
+        // The Crypt's grid wall and a corridor's cell wall carry bars in the settings' colours: gold, the first choice, at the
+        // start; after the hub's settings chose blue for the grid and the third choice, which has no colour, for the tiles,
+        // the run goes on with blue grid bars and the tiles' own colour.
+        [Fact]
+        public void TheWallBarsTakeTheColoursChosenInTheSettings()
+        {
+            using var player = new Player();
+            const string Game = "click Canvas/MainMenu/Settings/Game/game.wall_bar_";
+            var screens = Run.Screens(Run.Start(player, "Crypt", "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit",
+                "wait 1", "click Canvas/MainMenu/Hub/Settings", "wait 0.5", Game + "grid/Next", Game + "tile/Next", Game + "tile/Next", "screen",
+                "click Canvas/MainMenu/Settings/Navigation/Back", "wait 0.5", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen"));
+
+            const string Grid = "Board/Dungeon/Table/InteractionGrid/GridWall(Clone)/Bar: layers 1, colour ";
+            const string Tile = "Board/Dungeon/Table/Tiles/Corridor(Clone)/CellWall/Bar: layers 1, colour ";
+            Assert.Contains(Grid + "0.80 0.60 0.20 1.00", screens[0]);
+            Assert.Contains(Tile + "0.80 0.60 0.20 1.00", screens[0]);
+            Assert.Contains("Canvas/MainMenu/Settings/Game/game.wall_bar_grid/Value: <color=#3366FF>Blue</color>", screens[1]);
+            Assert.Contains("Canvas/MainMenu/Settings/Game/game.wall_bar_tile/Value: 3", screens[1]);
+            Assert.Contains(Grid + "0.20 0.40 0.90 1.00", screens[2]);
+            Assert.Contains(Tile + "0.40 0.30 0.20 1.00", screens[2]);
+        }
     }
 }

@@ -154,12 +154,16 @@ namespace UnityStandIn
 {
     using UnityEngine;
 
-    // Host hook: what the game set on a shown renderer (rendering layers beyond the default one, property block colours), or null.
+    // Host hook: what the game set on a shown renderer (rendering layers beyond the default one, property block colours, its
+    // material's base colour), or null.
     public static class RendererOutput
     {
         public static string Describe(Renderer renderer)
         {
-            var colors = renderer.BlockColors.Select(c => string.Format(CultureInfo.InvariantCulture, "colour {0:0.00} {1:0.00} {2:0.00} {3:0.00}", c.r, c.g, c.b, c.a)).ToList();
+            var material = renderer.sharedMaterial;
+            var baseColor = Shader.PropertyToID("_BaseColor");
+            var colors = renderer.BlockColors.Concat(material != null && material.HasProperty(baseColor) ? new[] { material.GetColor(baseColor) } : new Color[0])
+                .Select(c => string.Format(CultureInfo.InvariantCulture, "colour {0:0.00} {1:0.00} {2:0.00} {3:0.00}", c.r, c.g, c.b, c.a)).ToList();
             if (!renderer.enabled || (renderer.renderingLayerMask == 1 && colors.Count == 0)) return null;
             return string.Join(", ", new[] { "layers " + renderer.renderingLayerMask }.Concat(colors));
         }
