@@ -19,7 +19,7 @@ namespace Tests
         const string Detail = Alchemy + "Detail/";
         const string Tabs = "Canvas/MainMenu/Tabs/";
         const string Vault = "Canvas/MainMenu/Vault/Vault/Slots/InventorySlot(Clone)";
-        const string Gear = "Canvas/MainMenu/Vault/Gear/Slots/InventorySlot(Clone)";
+        const string Gear = "Canvas/MainMenu/Vault/Gear/Slots/Artifact1";
         const string Backpack = "Canvas/MainMenu/Vault/Backpack/Slots/InventorySlot(Clone)";
         const string Tooltip = "Canvas/Tooltips/ItemTooltip/";
         const int RedCrystals = 2000, Gems = 2002, TomePages = 2008, Waygate = 3000, PassePartout = 3001, Lifestone = 5000, Pendant = 5001;

@@ -1,5 +1,5 @@
-// The hub's vault: its tab and page with three panels from the inventory slot prefab. A right click on a vault slot
-// goes to VaultSlotClickRouter, which equips an artifact into the gear or loads a mission item into the mission
+// The hub's vault: its tab and page with three panels of the inventory slot prefab (the gear's two slots laid out by
+// hand). A right click on a vault slot goes to VaultSlotClickRouter, which equips an artifact into the gear or loads a mission item into the mission
 // backpack; a right click on a gear slot takes the artifact back to the vault, one on a backpack slot a unit back.
 // Also the containers they show: the hero's gear under the board's player (one artifact a slot, artifacts only), and the
 // guild portal's beside the vault and the backpack, as GuildLogic keeps it; and on the run's HUD the run's backpack.
@@ -49,8 +49,7 @@ namespace Example
             Set(router, "_gearHandler", equip);
             Set(router, "_missionHandler", load);
 
-            var unequip = Get<GearEquipInteractionController>(MarketSection.Panel("Gear", page.transform, gearController.ItemContainer,
-                "ui_vault_gear", typeof(GearEquipInteractionController)));
+            var unequip = Get<GearEquipInteractionController>(GearPanel(page.transform, gearController.ItemContainer));
             Set(unequip, "_side", GearEquipInteractionController.SideEnum.GEAR);
             Set(unequip, "_sourceInventoryController", vaultController);
             Set(unequip, "_gearInventoryController", gearController);
@@ -62,6 +61,24 @@ namespace Example
             Set(unload, "_missionBackpackInventoryController", backpackController);
 
             MarketSection.Panel("Backpack", board.transform.Find("Dungeon/HUD"), player.GetComponent<ItemContainer>(), "ui_hud_backpack");
+        }
+
+        // The gear's panel, whose two artifact slots are laid out by hand (prefab instances in the scene) and filled by
+        // FixedSlotInventoryController.
+        static GameObject GearPanel(Transform page, ItemContainer container)
+        {
+            var panel = Node("Gear", page, typeof(GearEquipInteractionController), typeof(FixedSlotInventoryController));
+            Localized(Text("Title", panel.transform), "ui_vault_gear");
+            var slots = Node("Slots", panel.transform);
+            for (var i = 1; i <= 2; i++)
+            {
+                Object.Instantiate(Assets.Load<GameObject>("Assets/UI/Inventory/InventorySlot.json"), slots.transform).name = "Artifact" + i;
+            }
+            var inventory = Get<FixedSlotInventoryController>(panel);
+            Set(inventory, "_itemContainer", container);
+            Set(inventory, "_slotClickHandlerObject", Get<GearEquipInteractionController>(panel));
+            Set(inventory, "_slotAreaContainer", (RectTransform)slots.transform);
+            return panel;
         }
     }
 }
