@@ -141,6 +141,9 @@ namespace Example
                 case "screen":
                     Screen();
                     return;
+                case "inspect":
+                    Inspect(argument);
+                    return;
                 case "quit":
                     PlayerLoop.QuitRequested = true;
                     return;
@@ -255,6 +258,7 @@ namespace Example
                 {
                     images.Add($"  {PathOf(image.transform)}: {image.sprite.name} (alpha {image.color.a.ToString("0.00", CultureInfo.InvariantCulture)})");
                 }
+                images.AddRange(root.GetComponentsInChildren<Light>().Where(l => l.enabled).Select(l => $"  {PathOf(l.transform)}: light"));
                 images.AddRange(root.GetComponentsInChildren<Renderer>().Select(r => (r, UnityStandIn.RendererOutput.Describe(r))).Where(p => p.Item2 != null).Select(p => $"  {PathOf(p.r.transform)}: {p.Item2}"));
                 foreach (var text in root.GetComponentsInChildren<TMP_Text>())
                 {
@@ -285,6 +289,19 @@ namespace Example
             audio.ForEach(Console.WriteLine);
             Console.WriteLine("Images:");
             images.ForEach(Console.WriteLine);
+        }
+
+        // Prints where an active object stands in its parent (position, rotation in degrees, scale), for what the game moves.
+        static void Inspect(string path)
+        {
+            var target = Find(path);
+            if (target != null)
+            {
+                var t = target.transform;
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: position {1:0.00} {2:0.00} {3:0.00}, rotation {4:0.0} {5:0.0} {6:0.0}, scale {7:0.00} {8:0.00} {9:0.00}",
+                    path, t.localPosition.x, t.localPosition.y, t.localPosition.z, t.localRotation.eulerAngles.x, t.localRotation.eulerAngles.y, t.localRotation.eulerAngles.z,
+                    t.localScale.x, t.localScale.y, t.localScale.z));
+            }
         }
 
         static string PathOf(Transform transform)

@@ -23,7 +23,7 @@ namespace Tests
             Start(player, card, Run.PlayCorridor(turns: 1).Concat(steps.SelectMany(s => s)).ToArray());
 
         // A Crypt run from a campaign whose hero has researched that card and holds it alone in the deck.
-        static string Start(Player player, int card, string[] lines) => Run.OpenHub("Decline", player,
+        internal static string Start(Player player, int card, string[] lines) => Run.OpenHub("Decline", player,
             Run.Account.TrimEnd('}') + $", \"UnlockedCardIds\": [{card}], \"PlayerDecks\": [{{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [{card}]}}]}}",
             new[] { "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }.Concat(lines).ToArray());
 

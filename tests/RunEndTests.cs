@@ -188,8 +188,10 @@ namespace Tests
             Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", after);
             Assert.Contains("Board/Dungeon/Hand/Cards/CombatSpellCard(Clone)[3]/Name: Firebolt", after);
             Assert.DoesNotContain("CombatSpellCard(Clone)[4]", after);
-            // A restore builds the tiles in the snapshot's order, so their encounters stand in another order among the tiles.
-            Assert.Equal(Lines(before, "Board/Dungeon/").OrderBy(l => l), Lines(after, "Board/Dungeon/").OrderBy(l => l));
+            // A restore builds the tiles in the snapshot's order, so their encounters stand in another order among the tiles;
+            // their floors are drawn from the tileset anew.
+            Assert.Equal(Lines(before, "Board/Dungeon/").Where(l => !l.Contains("/Render/Floor")).OrderBy(l => l),
+                Lines(after, "Board/Dungeon/").Where(l => !l.Contains("/Render/Floor")).OrderBy(l => l));
             using var snapshot = Run.Snapshot(player, "crypt");
             Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,1", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
         }
