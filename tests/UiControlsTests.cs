@@ -21,10 +21,10 @@ namespace Tests
             using var player = new Player();
             player.Settings["PROGRAM_VERSION"] = "1.4.2";
             var screens = Run.Screens(player.Play(new[] { "wait 3", "click Canvas/TelemetryConsentDialog/Decline" }.Concat(Player.Welcome)
-                .Concat(new[] { "screen", "click Canvas/RootMenu/Entries/Telemetry/Entry", "screen", "click Canvas/TelemetryConsentDialog/Agree", "wait 1" }).ToArray()));
+                .Concat(new[] { "screen", "click Canvas/RootMenu/Entries/Buttons/Telemetry/Entry", "screen", "click Canvas/TelemetryConsentDialog/Agree", "wait 1" }).ToArray()));
 
-            Assert.Contains("Canvas/RootMenu/Entries/Version/Text: Version 1.4.2", screens[0]);
-            Assert.Contains("Canvas/RootMenu/Entries/Telemetry/Entry/Label: Gameplay statistics", screens[0]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/Version/Text: Version 1.4.2", screens[0]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/Telemetry/Entry/Label: Gameplay statistics", screens[0]);
             Assert.DoesNotContain("Canvas/TelemetryConsentDialog", screens[0]);
             // The question again, with the answer given at the start.
             Assert.Contains("Canvas/TelemetryConsentDialog/Status: Currently: not sending statistics", screens[1]);
