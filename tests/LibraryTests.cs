@@ -10,7 +10,7 @@ namespace Tests
     // vault holds 100 gold and 5 tome pages, with 50 experience to spend. The Basics shelf is open from the start and
     // holds the Adventurer's Firebolt, Wall hammer and Early strike (owned), Shadow bolt, Soul tap, Summon door, Entangle,
     // Meddling tangle and Meditation (six cards a page), the Druid's cards and the Guild's Endless whacks; the Arcane shelf
-    // (Soul burst, Shadow slash, Death promise, Blood pact, the sprouts and Mirror affliction, and the Druid's Wild form and Nature shield) opens at guild level 2. On Basics a random research
+    // (Soul burst, Shadow slash, Death promise, Blood pact, the sprouts, Mirror affliction, Shadow radiance, Sealed pact and Spirits flow, and the Druid's Wild form and Nature shield) opens at guild level 2. On Basics a random research
     // costs 2 tome pages and a targeted one 40 experience. Firebolt's first upgrade adds 1 to its damage of 3 for 20
     // gold, its second 2 more for 40 gold once the guild is at level 3.
     public class LibraryTests
@@ -37,7 +37,7 @@ namespace Tests
         // The campaign continued; the first start answers the telemetry question and goes through the welcome quest.
         static string[] Continue(string consent = "Decline", bool first = false) =>
             new[] { "wait 3", "click Canvas/TelemetryConsentDialog/" + consent }.Concat(first ? Player.Welcome : new string[0])
-                .Concat(new[] { "click Canvas/RootMenu/Entries/Continue", "wait 1" }).ToArray();
+                .Concat(new[] { "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" }).ToArray();
 
         static readonly string[] OpenLibrary = { "click Canvas/MainMenu/Tabs/Library", "wait 0.5" };
 
@@ -66,6 +66,9 @@ namespace Tests
             .Single(i => i.GetProperty("Key").GetString() == "GuildVault").GetProperty("Slots").EnumerateArray()
             .Where(s => s.GetProperty("ItemId").GetInt32() == item).Sum(s => s.GetProperty("Quantity").GetInt32());
 
+
+        // The witch's quest done, which opens the Upgrade tab.
+        const string WitchsQuestDone = "\"Properties\": [{\"Key\": \"quest_completed_quest_crypt_delve\", \"Value\": 1}], ";
 
         [Fact]
         public void TheLibraryShowsTheOpenAndLockedShelvesAndARandomResearchPaysAndShowsTheCardFound()
@@ -148,7 +151,7 @@ namespace Tests
         public void UpgradingACardTakesItsCostAndShowsItsNewLevelAlsoInTheHandOfARun()
         {
             using var player = new Player();
-            var output = Play(player, "Agree", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}",
+            var output = Play(player, "Agree", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, {WitchsQuestDone}\"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}",
                 OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen", "click " + Detail + "NextLevel/Upgrade", "wait 0.5", "screen",
                     "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen" }).ToArray());
 
@@ -184,7 +187,7 @@ namespace Tests
         public void AnUpgradeOfAStudiedCardNamesWhatItChangesAndAsksItsGold()
         {
             using var player = new Player();
-            var screen = Run.LastScreen(Play(player, "Decline", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"UnlockedCardIds\": [1013], " +
+            var screen = Run.LastScreen(Play(player, "Decline", $"{{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, {WitchsQuestDone}\"UnlockedCardIds\": [1013], " +
                 $"\"Inventories\": [{{\"Key\": \"GuildVault\", \"Slots\": {Vault}}}]}}", OpenLibrary.Concat(new[] { "click " + Library + "Tabs/Upgrade", "wait 0.5", "screen" }).ToArray()));
 
             var texts = Texts(screen);
@@ -240,9 +243,9 @@ namespace Tests
             var output = player.Play(Continue().Concat(OpenLibrary).Concat(new[] { "click " + Shelves + "LibraryShelfSlot(Clone)[2]", "screen" }).ToArray());
             var screen = Run.LastScreen(output);
             var library = Texts(screen);
-            Assert.Equal("0/7 (7 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
+            Assert.Equal("0/10 (10 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
             Assert.Contains(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screen));
-            Assert.Equal(("Arcane", "Touchy cactus"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
+            Assert.Equal(("Arcane", "Shadow radiance"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
         }
     }
 }

@@ -8,7 +8,8 @@ namespace Tests
     // The quests from the program's start (Assets/Quests/): the welcome over the root menu, the guild's opening quest on
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
-    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button.
+    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button. The hub's
+    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -18,10 +19,10 @@ namespace Tests
         const string ToQuests = "click Canvas/MainMenu/Tabs/Quests";
         const int Gold = 1100, Gems = 2002, TomePages = 2008;
 
-        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/NewCampaign",
+        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Buttons/NewCampaign",
             "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2" };
 
-        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1" };
+        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" };
 
         // A campaign migrated from an old save of that prestige and guild vault, continued after the welcome.
         static string Migrated(Player player, int guildLevel, string vault, params string[] lines)
@@ -58,12 +59,12 @@ namespace Tests
             Assert.Contains(Welcome + "Complete/Label: With a guide", screens[1]);
             Assert.Contains(Welcome + "Ongoing/Label: My own way", screens[1]);
             Assert.DoesNotContain(Welcome, screens[2]);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", screens[2]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", screens[2]);
             var profile = Json(player, "profile.json");
             Assert.Equal("quest_story_welcome", Assert.Single(profile.GetProperty("AccountWideQuests").EnumerateArray()).GetString());
             Assert.True(profile.GetProperty("SkipAllTutorials").GetBoolean());
             Assert.DoesNotContain(Welcome, again);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", again);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", again);
         }
 
         [Fact]
@@ -178,6 +179,32 @@ namespace Tests
             Assert.Contains(Overlay + "Title: ~ A hall for the guild", screen);
             Assert.Contains(Overlay + "Complete/Label: Pay 200 gold", screen);
             Assert.DoesNotContain("  " + Overlay + "Complete\n", screen.Substring(screen.IndexOf("Buttons:")));
+        }
+
+        [Fact]
+        public void TheAbyssStaysLockedBelowPrestigeTwoWithItsNeedsAndTheUpgradeTabUntilTheWitchsQuestIsDone()
+        {
+            using var player = new Player();
+            const string Abyss = "Canvas/MainMenu/Hub/Abyss/New/";
+            var screens = Run.Screens(Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 60}", "wait 1",
+                "point " + Abyss + "Locked", "wait 1", "screen", "click " + Abyss + "Explore", "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5",
+                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", Next, Next,
+                "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
+                "click " + Abyss + "Explore", "wait 1", "screen"));
+
+            // At prestige 1 the lock's tooltip names what is missing, and Explore takes no click.
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Name: Locked: needs", screens[0]);
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Text: - Guild prestige 2", screens[0]);
+            Assert.DoesNotContain("  " + Abyss + "Explore\n", screens[0]);
+            Assert.Contains("Canvas/MainMenu/Library/Tabs/Locked: Upgrades open once the witch's quest is done", screens[1]);
+            Assert.Contains("Canvas/MainMenu/Library/Research/Shelf/Title: Basics", screens[1]);
+            Assert.DoesNotContain("Canvas/MainMenu/Library/Upgrade/", screens[1]);
+            Assert.DoesNotContain("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[1]);
+            // The charter's prestige brings the guild to 2: the Abyss opens.
+            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[2]);
+            Assert.Contains("  " + Abyss + "Explore\n", screens[2]);
+            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[2]);
+            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[3]);
         }
     }
 }
