@@ -9,7 +9,8 @@ namespace Tests
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
     // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button. The hub's
-    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done.
+    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done, and the
+    // Quests tab notes that its quests wait for the charter.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -188,8 +189,8 @@ namespace Tests
             const string Abyss = "Canvas/MainMenu/Hub/Abyss/New/";
             var screens = Run.Screens(Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 60}", "wait 1",
                 "point " + Abyss + "Locked", "wait 1", "screen", "click " + Abyss + "Explore", "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5",
-                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", Next, Next,
-                "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
+                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5",
+                Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
                 "click " + Abyss + "Explore", "wait 1", "screen"));
 
             // At prestige 1 the lock's tooltip names what is missing, and Explore takes no click.
@@ -200,11 +201,13 @@ namespace Tests
             Assert.Contains("Canvas/MainMenu/Library/Research/Shelf/Title: Basics", screens[1]);
             Assert.DoesNotContain("Canvas/MainMenu/Library/Upgrade/", screens[1]);
             Assert.DoesNotContain("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[1]);
-            // The charter's prestige brings the guild to 2: the Abyss opens.
-            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[2]);
-            Assert.Contains("  " + Abyss + "Explore\n", screens[2]);
-            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[2]);
-            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[3]);
+            Assert.Contains("Canvas/MainMenu/Quests/Unregistered: Quests open to a registered guild: sign its charter on the hub", screens[2]);
+            // The charter's prestige brings the guild to 2: the Abyss opens, and the Quests tab's notice is gone.
+            Assert.DoesNotContain("Canvas/MainMenu/Quests/Unregistered", screens[3]);
+            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[4]);
+            Assert.Contains("  " + Abyss + "Explore\n", screens[4]);
+            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[4]);
+            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[5]);
         }
     }
 }

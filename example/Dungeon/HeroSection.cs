@@ -4,7 +4,8 @@
 // owned cards (three a page, with the page number and the buttons that turn the pages; a click puts a card into the
 // deck, a right click takes one out) and its deck, whose slots a right click empties, with the deck's count, the
 // button that completes a short deck and the one that confirms it. The roster and the deck show only for a hero that
-// is not locked. The page's HeroDeckShortcut opens it on a hero's deck (from the library).
+// is not locked. The page's HeroDeckShortcut opens it on a hero's deck (from the library), closing the Details page
+// that its tab put on the menu's stack (PushPageOnEnable).
 using System.Collections.Generic;
 using UI;
 using UI.Hero;
@@ -55,6 +56,10 @@ namespace Example
         {
             var bar = Node("Tabs", about.transform.parent).transform;
             var detailsTab = HubTabs.Tab(bar, "Details", "ui_hero_details", about, TabGroupPath);
+            // The Details page goes on the main menu's stack whenever its tab shows it; the shortcut closes it again.
+            var push = about.AddComponent<PushPageOnEnable>();
+            Set(push, "_menuController", canvas.Find("MainMenu").GetComponent<MenuController>());
+            Set(push, "_pageToPush", Get<Page>(about));
             Set(detailsTab, "_selectOnStart", true);
             detailsTab.gameObject.AddComponent<ClickButtonOnEnable>();
             var deckTab = HubTabs.Tab(bar, "Deck", "ui_hero_deck", cards, TabGroupPath);

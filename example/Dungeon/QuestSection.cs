@@ -23,6 +23,7 @@ using UI.Positioning;
 using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils;
 using static Example.SceneBuilder;
 using Assets = UnityStandIn.Assets;
 
@@ -61,6 +62,10 @@ namespace Example
             var quests = Node("Board", page, typeof(CanvasGroup), typeof(InteractableWhileQuestCompleted));
             Set(Get<InteractableWhileQuestCompleted>(quests), "_questId", opening.Id);
             Set(Get<InteractableWhileQuestCompleted>(quests), "_canvasGroup", Get<CanvasGroup>(quests));
+            // Until the charter is signed a notice over the greyed board says why.
+            var status = page.gameObject.AddComponent<EnableOnQuestCompletion>();
+            Set(status, "_quests", new List<StoryQuest> { opening });
+            Set(status, "_gameObjectsEnableIfNotCompleted", new List<GameObject> { Localized(Text("Unregistered", page), "ui_quests_unregistered").gameObject });
             var abyss = Load<Quest>("AbyssDepths", manager.transform);
             var abyssSetup = Get<GameSetupData>(board.transform.Find("Abyss").gameObject);
             Set(abyss.GetComponentInChildren<QuestObjectiveExploreDeep>(true), "_gameSetupDataReference", abyssSetup);
