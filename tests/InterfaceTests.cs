@@ -68,7 +68,7 @@ namespace Tests
             Assert.DoesNotContain("ScreenFade", screens[4]);
             Assert.DoesNotContain(Hub, screens[4]);
             Assert.DoesNotContain("Avatar", screens[4]);
-            Assert.Contains("Canvas/RootMenu/Entries/Continue/Label: Continue", screens[4]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/Continue/Label: Continue", screens[4]);
         }
 
         // Lightning, a fourth card of the hero's (and the costliest), is unlocked on this account, so the roster of three cards a
