@@ -5,8 +5,10 @@ using Xunit;
 namespace Tests
 {
     // The Crypt's second floor (see RunEndTests for the way to the vault): its corridors roll other encounters than the
-    // first's, a stone golem (6 HP, 2 armour, Retaliate: it strikes back 1 harder) in the hall and an iron door, which
-    // takes an iron key to open, on the cell. The Iron passe-partout carried in the mission backpack gives three keys.
+    // first's, a stone golem (6 HP, 2 armour, Retaliate: it strikes back 1 harder) in the hall, a strongbox in the alcove
+    // (two of its three treasures, gems, tome pages and gold, then 2 red crystals while fewer than three came) and an iron
+    // door, which takes an iron key to open, on the cell. The Iron passe-partout carried in the mission backpack gives
+    // three keys.
     public class DeeperFloorTests
     {
         const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
@@ -17,18 +19,22 @@ namespace Tests
             .Concat(new[] { "screen", "point " + Corridor + "EncounterDoor(Clone)", "press", "release", "wait 0.5", "screen" }).ToArray();
 
         [Fact]
-        public void TheSecondFloorsIronDoorIsRefusedWithoutAKeyAndItsGolemRetaliates()
+        public void TheSecondFloorsIronDoorIsRefusedWithoutAKeyItsStrongboxGivesTwoTreasuresAndCrystalsAndItsGolemRetaliates()
         {
             using var player = new Player();
             var screens = Run.Screens(Run.Start(player, "Crypt", ToTheIronDoor.Concat(new[]
             {
+                "point " + Corridor + "Alcove/Spawner/EncounterPickable(Clone)", "press", "release", "wait 0.5", "screen", "wait 0.5",
                 "point " + Corridor + "Hall/Spawner/EncounterCombat(Clone)", "press", "release", "wait 0.5", "screen",
                 "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.5", "screen",
             }).ToArray()));
 
-            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[^4]);
-            Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^4]);
-            Assert.Contains("DamageNumber(Clone)/Text: Iron keys needed: 1", screens[^3]);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[^5]);
+            Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^5]);
+            Assert.Contains("DamageNumber(Clone)/Text: Iron keys needed: 1", screens[^4]);
+            var treasures = new[] { "+1 Gems", "+2 Tome pages", "+10 Gold" };
+            Assert.Equal(2, treasures.Count(t => screens[^3].Contains("DamageNumber(Clone)/Text: " + t)));
+            Assert.Contains("DamageNumber(Clone)/Text: +2 Red crystals", screens[^3]);
             Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Traits/TraitLine(Clone)/Description: It strikes back 1 harder.", screens[^2]);
             // The golem strikes back for its 6 HP and 1 more, and names its trait.
             Assert.Contains("DamageNumber(Clone)/Text: Retaliate", screens[^1]);

@@ -66,6 +66,26 @@ namespace Tests
             Assert.Equal(2, Property(account, "exploration_crypt_maxLevel"));
         }
 
+        // The guild receives less of a run's experience the further its level is above the dungeon's tier (the Crypt's I,
+        // the Abyss's II): all of it up to 1 level above, half from 2.
+        [Fact]
+        public void AGuildWellAboveTheCryptsTierReceivesHalfOfTheRunsExperience()
+        {
+            using var player = new Player();
+            var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 3, \"Xp\": 0}", new[]
+            {
+                "wait 1", "screen", "click " + Hub + "Crypt/New/Explore", "wait 1",
+            }.Concat(Run.PlayCorridor(turns: 1)).Concat(Leave).Concat(BackToTheGuild).ToArray());
+
+            var hub = Run.Screens(output)[0];
+            Assert.Contains(Hub + "Crypt/Tier/Value: I", hub);
+            Assert.Contains(Hub + "Crypt/Transfer/Text: The guild's level is 2 above this tier: it receives 50% of a run's experience", hub);
+            Assert.Contains(Hub + "Abyss/Transfer/Text: The guild's level is 1 above this tier: it receives 100% of a run's experience", hub);
+            // The one tile explored earns 20 experience, 10 of which reach the guild.
+            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 10", SummaryScreen(output));
+            Assert.Contains(Hub + "GuildXp/Current: 10", Run.LastScreen(output));
+        }
+
         [Fact]
         public void AbyssRowFilledShiftsTheDungeonAndLeavingRetreatsWithTheDepthRecorded()
         {

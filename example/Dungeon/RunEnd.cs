@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using Enums;
 using Game;
+using Game.Experience;
 using Game.Objective;
 using Game.States;
 using Inventory;
@@ -35,6 +36,10 @@ namespace Example
             var experience = game.GetComponentInChildren<ExperienceManager>(true);
             experience._experiencePerExploredTile = 20;
             experience._experiencePerDungeonCompletionBonusPerc = 50;
+            // The guild receives less of it the further its level at the run's start is above the dungeon's tier.
+            Set(experience, "_experienceTransferTable", Assets.Load<ExperienceTransferTable>("Assets/Game/ExperienceTransferTable.json"));
+            Set(Get<GameSetupData>(board.transform.Find("Crypt").gameObject), "_tier", 1);
+            Set(Get<GameSetupData>(board.transform.Find("Abyss").gameObject), "_tier", 2);
         }
 
         // The Crypt has two floors: a victory on the first shows the floor panel, whose exit builds the next floor
@@ -141,7 +146,8 @@ namespace Example
         }
 
         // On the hub: the guild's experience towards its next level, and under each dungeon the deepest floor (the
-        // Crypt's) or depth (the Abyss's) a run has reached.
+        // Crypt's) or depth (the Abyss's) a run has reached, its tier and, while the guild's level is above it, the share
+        // of a run's experience the guild receives.
         static void BuildHubRecords(Transform canvas)
         {
             var hub = canvas.Find("MainMenu/Hub");
@@ -155,6 +161,13 @@ namespace Example
             {
                 Record<MaxExploredLevelWidget>(info, "Floors", "ui_hub_max_floor");
                 Record<MaxExploredDeepWidget>(info, "Depth", "ui_hub_max_depth");
+                var tier = Node("Tier", info.transform);
+                Localized(Text("Label", tier.transform), "ui_hub_tier");
+                Set(info, "_tierWidget", tier);
+                Set(info, "_tierText", Text("Value", tier.transform));
+                var transfer = Node("Transfer", info.transform);
+                Set(info, "_tierTransferWidget", transfer);
+                Set(info, "_tierTransferText", Text("Text", transfer.transform));
             }
         }
 
