@@ -35,7 +35,7 @@ namespace Example
     static class DungeonScene
     {
         // The string table collections LocalizationManager registers by key prefix.
-        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts", "tooltip_Texts", "quest_Texts" };
+        static readonly string[] StringTables = { "ui_Texts", "entity_Texts", "popup_Texts", "tooltip_Texts", "quest_Texts", "card_Texts" };
 
         const string ItemRegistryPath = "Assets/Items/ItemRegistry.json";
 

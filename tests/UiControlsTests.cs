@@ -120,5 +120,29 @@ namespace Tests
             Assert.Contains(Grid + "0.20 0.40 0.90 1.00", screens[2]);
             Assert.Contains(Tile + "0.40 0.30 0.20 1.00", screens[2]);
         }
+
+        // A hand card pointed at is raised onto the raise line, facing the camera, with its keywords' tooltip; picked up and
+        // dropped short of its action point, it is heard going and coming back to its own place in the hand.
+        [Fact]
+        public void AHoveredHandCardIsRaisedWithItsKeywordsAndAnAbortedDragReturnsItToItsPlace()
+        {
+            using var player = new Player();
+            const string Card = "Board/Dungeon/Hand/Cards/PlayerSpellCard(Clone)";
+            var output = Run.OpenHub("Decline", player, Run.Account.TrimEnd('}') + ", \"UnlockedCardIds\": [1018], \"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1018]}]}",
+                "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "inspect " + Card, "point " + Card, "wait 1", "inspect " + Card, "screen",
+                "press", "wait 0.2", "point Board/Dungeon/PlayArea", "wait 0.2", "release", "wait 0.3", "screen", "wait 1", "inspect " + Card);
+
+            var places = output.Split('\n').Where(l => l.StartsWith(Card + ": position")).ToArray();
+            Assert.Equal(3, places.Length);
+            Assert.Contains("position -0.51 3.00 6.00, rotation 325.0 0.0 0.0", places[1]);
+            Assert.Equal(places[0], places[2]);
+            var screens = Run.Screens(output);
+            // Sealed pact is an Affliction card, and only that keyword is explained.
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Name: Keywords", screens[0]);
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Text: <b>Affliction</b>: Works on the afflictions put on creatures, and lifts them.", screens[0]);
+            Assert.Contains("DamageNumber(Clone)/Text: Not enough action points", screens[1]);
+            Assert.Contains("SoundPlayer: CardPickup (Tile, volume 1.00)", screens[1]);
+            Assert.Contains("SoundPlayer: CardReturn (Tile, volume 1.00)", screens[1]);
+        }
     }
 }

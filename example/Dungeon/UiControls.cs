@@ -3,7 +3,7 @@
 // into the hand, and the pause page's hold on the board's pan; on the run's HUD, the discard zone beside the play area
 // (a spell card dropped there is discarded for its action points, once a turn; while it would be refused, the zone's
 // mark lights up, and a refused card goes back to the hand), and the backpack's slide on hover, refused while the
-// tutorial holds the backpack back.
+// tutorial holds the backpack back; the line hovered hand cards are raised to.
 using Enums;
 using Interaction;
 using Interaction.Actions;
@@ -43,6 +43,10 @@ namespace Example
 
             canvas.transform.Find("InGameMenu/Pause").gameObject.AddComponent<Utils.DisableDungeonMovementOnEnable>();
             BuildDiscard(board.transform.Find("Dungeon/HUD"));
+            // The line a hovered hand card is raised to, above and beyond the hand.
+            var raise = new GameObject("RaiseLine", typeof(Visual.ActionVisualControllers.CardRaiseLine));
+            raise.transform.SetParent(board.transform.Find("Dungeon/Hand"), false);
+            raise.transform.localPosition = new Vector3(0, 3, 6);
 
             var backpack = board.transform.Find("Dungeon/HUD/Backpack").gameObject;
             var slider = backpack.AddComponent<UIOffsetSlider>();

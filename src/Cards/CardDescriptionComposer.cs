@@ -141,7 +141,7 @@ namespace Cards
 
             foreach (CardTagEnum tag in Enum.GetValues(typeof(CardTagEnum)))
             {
-                if (!definition.CardTag.HasFlag(tag)) continue;
+                if (tag == CardTagEnum.NONE || !definition.CardTag.HasFlag(tag)) continue;
 
                 explanations.Add(FormatKeywordExplanation(
                     GlobalLabels.GetTranslatedLabel(tag),
