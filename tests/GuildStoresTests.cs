@@ -71,6 +71,7 @@ namespace Tests
             Assert.False(screens[0].ContainsKey(Detail + "Name"));
             Assert.Equal("<color=#FFFFFFFF>Red crystals</color>", screens[1][Detail + "Costs/CostWidget(Clone)/Name"]);
             Assert.Equal("7/5", screens[1][Detail + "Costs/CostWidget(Clone)/Quantity"]);
+            Assert.Equal("Material", screens[1][Detail + "Family"]);
             Assert.Equal("2/5", screens[2][Detail + "Costs/CostWidget(Clone)/Quantity"]);
             var crafted = output.Substring(output.LastIndexOf("Screen texts:"));
             Assert.DoesNotContain("  " + Detail + "Craft\n", crafted);

@@ -70,6 +70,9 @@ namespace Tests
             Assert.DoesNotContain(screen.Keys, k => k.StartsWith(Vault + Gems + "/"));
             Assert.DoesNotContain(screen.Keys, k => k.StartsWith("Canvas/MainMenu/Hub"));
             Assert.Equal("<color=#FFFFFFFF>Gems</color>", Screen(output)["Canvas/Tooltips/ItemTooltip/Name"]);
+            Assert.Equal("Material", Screen(output)["Canvas/Tooltips/ItemTooltip/Family"]);
+            Assert.DoesNotContain("Name is null or empty", output);
+            Assert.DoesNotContain("ENTITY_FAMILY", output);
         }
 
         [Fact]

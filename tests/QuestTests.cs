@@ -98,12 +98,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TheClerksEndingRegistersTheUsualNameAndATooShortNameIsRefused()
+        public void TheClerksEndingRegistersTheUsualNameAndAnEmptyOrTooShortNameIsRefused()
         {
             using var player = new Player();
             var output = player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
             {
                 Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", "screen",
+                "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "key Enter", "wait 0.5",
                 "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "type ab", "key Enter", "wait 0.5", "screen",
             }).ToArray());
             var screens = Run.Screens(output);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace Tests
             Assert.DoesNotContain("MenuTheme", screens[0]);
             Assert.Contains("SoundPlayer: ButtonOver (Ui", screens[1]);
             Assert.Contains("SoundPlayer: TilePlaced (Tile, volume 1.00)", screens[2]);
-            Assert.Contains("MusicPlayer: MenuTheme (Music, volume 1.00)", screens[3]);
+            Assert.Contains("MusicPlayer: MenuTheme (Music, volume 0.35)", screens[3]);
             Assert.DoesNotContain("RunTheme", screens[3]);
         }
 
@@ -40,6 +41,25 @@ namespace Tests
             Assert.Contains("MusicPlayer: MenuTheme (Music", screens[0]);
             Assert.Single(screens[1].Split('\n'), l => l.Contains("SoundPlayer: ButtonOver (Ui"));
             Assert.Equal(2, screens[2].Split('\n').Count(l => l.Contains("SoundPlayer: ButtonOver (Ui")));
+        }
+
+        // The saved volumes set the mixer: music at 50 % under master at 60 % is heard at 0.30, and the master's slider
+        // moved down to 50 % lowers it and the buttons' cues at once.
+        [Fact]
+        public void TheVolumeSettingsSetTheLevelsHeardThroughTheMixer()
+        {
+            using var player = new Player();
+            Directory.CreateDirectory(player.DataPath);
+            File.WriteAllText(Path.Combine(player.DataPath, "deviceSettings.json"),
+                "{\"Entries\": [{\"Key\": \"audio.music\", \"Value\": \"0.5\"}, {\"Key\": \"audio.master\", \"Value\": \"0.6\"}]}");
+            const string Page = "Canvas/RootMenu/Settings/";
+            var screens = Run.Screens(player.Play(new[] { "wait 3" }.Concat(Player.Welcome).Concat(new[] { "screen",
+                "click Canvas/RootMenu/Entries/Buttons/Settings", "click " + Page + "Tabs/Audio", "click " + Page + "Audio/audio.master/Slider",
+                "key LeftArrow", "screen" }).ToArray())).Select(Audio).ToArray();
+
+            Assert.Contains("MusicPlayer: MenuTheme (Music, volume 0.30)", screens[0]);
+            Assert.Contains("MusicPlayer: MenuTheme (Music, volume 0.25)", screens[1]);
+            Assert.Contains("SoundPlayer: ButtonClick (Ui, volume 0.50)", screens[1]);
         }
     }
 }

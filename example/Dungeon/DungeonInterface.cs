@@ -33,7 +33,8 @@ namespace Example
             BuildEntityHover(board.transform);
         }
 
-        // The labels of the game phases, the cards' types and tags, the stats and the resources, each by the localization key of its name.
+        // The labels of the game phases, the cards' types and tags, the stats, the resources and the entity families, each by the
+        // localization key of its name.
         static void BuildLabels(Transform game)
         {
             var labels = Get<GlobalLabels>(Node("Labels", game, typeof(GlobalLabels)));
@@ -55,6 +56,11 @@ namespace Example
                 "RED_CRYSTALS", "AZURE_CRYSTALS", "GEMS" })
             {
                 Set(labels, "_" + resource, "ui_resource_" + resource.ToLowerInvariant());
+            }
+            // The entity families' names, which the item tooltips and the recipe detail show.
+            foreach (var family in new[] { "KEYS", "COINS", "DOORS", "WEAPONS", "CREATURES", "TRAPS", "MATERIALS", "ARTIFACTS", "CHESTS", "QUEST_ITEMS" })
+            {
+                Set(labels, "_FAMILY_" + family, "ui_family_" + family.ToLowerInvariant());
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and UnityEngine.Audio.AudioMixer/AudioMixerGroup (Unity engine): source settings kept; no sound is made,
 // but a source knows what it plays: its clip from Play until Pause or Stop (or the clip's end, unless it loops), and each one-shot until
-// its clip's length has passed, on unscaled time. UnityStandIn.AudioOutput lets the host read it.
+// its clip's length has passed, on unscaled time, at its volume times its mixer group's level. UnityStandIn.AudioOutput lets the host read it.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Audio;
@@ -82,24 +82,44 @@ namespace UnityEngine
         {
             m_OneShots.RemoveAll(shot => Time.unscaledTime >= shot.end);
             var clipOn = m_Playing && !m_Paused && m_Clip != null && (m_Loop || Time.unscaledTime < m_StartedAt + m_Clip.length / Mathf.Max(pitch, 0.01f));
-            var heard = m_OneShots.Select(shot => (shot.clip, m_Volume * shot.volumeScale));
-            return isActiveAndEnabled ? (clipOn ? heard.Prepend((m_Clip, m_Volume)) : heard).ToList() : new List<(AudioClip, float)>();
+            var level = m_Volume * (m_OutputAudioMixerGroup != null ? m_OutputAudioMixerGroup.Level : 1f);
+            var heard = m_OneShots.Select(shot => (shot.clip, level * shot.volumeScale));
+            return isActiveAndEnabled ? (clipOn ? heard.Prepend((m_Clip, level)) : heard).ToList() : new List<(AudioClip, float)>();
         }
     }
 }
 
 namespace UnityEngine.Audio
 {
+    // A group names its mixer and the exposed parameters that set its level on its way to the output (its own volume,
+    // then its parents').
     public class AudioMixerGroup : Object
     {
+        [SerializeField] AudioMixer m_AudioMixer;
+        [SerializeField] List<string> m_VolumeParameters = new List<string>();
+
+        // The linear gain of that way.
+        internal float Level => m_AudioMixer == null ? 1f : m_VolumeParameters.Aggregate(1f, (level, name) => level * m_AudioMixer.Gain(name));
     }
 
-    // Only the parameters the mixer asset exposes can be set, as in Unity.
+    // Only the parameters the mixer asset exposes can be set, as in Unity; each keeps its value, in decibels.
     public class AudioMixer : Object
     {
         [SerializeField] List<string> m_ExposedParameters = new List<string>();
+        readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
 
-        public bool SetFloat(string name, float value) => m_ExposedParameters.Contains(name);
+        public bool SetFloat(string name, float value)
+        {
+            if (!m_ExposedParameters.Contains(name))
+            {
+                return false;
+            }
+            m_Values[name] = value;
+            return true;
+        }
+
+        // A volume parameter as a linear gain (0 dB until set).
+        internal float Gain(string name) => m_Values.TryGetValue(name, out var decibels) ? Mathf.Pow(10f, decibels / 20f) : 1f;
     }
 }
 

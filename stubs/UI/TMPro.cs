@@ -103,6 +103,11 @@ namespace TMPro
             }
             s_Focused = this;
             m_Focused = true;
+            // As TextMeshPro's: the text component is redrawn from the field's own text.
+            if (m_TextComponent != null)
+            {
+                m_TextComponent.text = m_Text;
+            }
         }
 
         // Editing ends when the field loses its focus: onEndEdit gets the text.
