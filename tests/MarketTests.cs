@@ -9,8 +9,9 @@ namespace Tests
     // The hub's market from the program's start: a campaign migrated from an old save whose guild vault holds gold
     // (slot 1, hidden from the market, which does not buy it) and two tome pages (slot 2), the campaign continued
     // and the Market tab opened. The stock is rolled from Assets/Market/MarketStockTable.json: 5 gems at 25 gold
-    // (sold for 10), 3 tome pages at 40 (sold for 20) and 10 red crystals at 10, in the slots the roll shuffles
-    // them into (gems first, tome pages second with the stand-in's fixed seed). The restock interval is 300 s.
+    // (sold for 10), 3 tome pages at 40 (sold for 20), 10 red crystals at 10 and the artifacts, an action pendant at 200
+    // and a lifestone at 150, in the slots the roll shuffles them into (gems first, tome pages second with the stand-in's
+    // fixed seed). The restock interval is 300 s.
     public class MarketTests
     {
         const string Market = "Canvas/MainMenu/Market/";
@@ -63,7 +64,7 @@ namespace Tests
             // Prices are rolled for every priced item of the registry: the stock's three and four the alchemy and the vault use.
             Assert.Contains("MARKET : Stock generated at guild level 2, 7 priced item(s), restock in 300s.", output);
             var screen = Screen(output.Substring(0, output.LastIndexOf("Screen texts:")));
-            Assert.Equal(new[] { "5 @ 25", "3 @ 40", "10 @ 10" }, Slots(screen, Stock));
+            Assert.Equal(new[] { "5 @ 25", "3 @ 40", "10 @ 10", "1 @ 200", "1 @ 150" }, Slots(screen, Stock));
             Assert.Matches(@"^Restock in 0(5:00|4:5\d)$", screen[Market + "Restock/Text"]);
             Assert.Equal("100", screen[Market + "Gold/Value"]);
             Assert.Equal("2 @ 20", Slot(screen, Vault + TomePages));
@@ -119,7 +120,7 @@ namespace Tests
 
             Assert.Contains("MARKET : Restock window ended with the market open - rerolling now.", output);
             var screen = Screen(output);
-            Assert.Equal(new[] { "10 @ 10", "3 @ 40", "5 @ 25" }, Slots(screen, Stock).OrderBy(s => s));
+            Assert.Equal(new[] { "1 @ 150", "1 @ 200", "10 @ 10", "3 @ 40", "5 @ 25" }, Slots(screen, Stock).OrderBy(s => s));
             Assert.Matches(@"^Restock in 0(5:00|4:5\d)$", screen[Market + "Restock/Text"]);
         }
 

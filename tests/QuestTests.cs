@@ -8,7 +8,8 @@ namespace Tests
     // The quests from the program's start (Assets/Quests/): the welcome over the root menu, the guild's opening quest on
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
-    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button.
+    // and the guild hall, closed below prestige 3; on the Alchemy tab, the alchemist's lesson. A quest's pages are
+    // turned with its overlay's Complete button.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -162,6 +163,31 @@ namespace Tests
             Assert.DoesNotContain(Overlay, screens[2]);
             // 100 gold, 25 for the gem bought, 120 for the gems handed over.
             Assert.Equal($"{Gold} x195", Vault(Account(player)));
+        }
+
+        // The Alchemy tab's alchemist, once the guild is registered: her lesson's first ending teaches gem powder, its second
+        // the waygate stone; either leaves two waygate stones and an iron passe-partout in the vault.
+        [Fact]
+        public void TheAlchemistOfARegisteredGuildTeachesTheRecipeHerLessonsEndingChoosesAndLeavesMissionItems()
+        {
+            using var first = new Player();
+            using var second = new Player();
+            const string Recipe = "Canvas/MainMenu/Alchemy/Recipes/Slots/RecipeListSlot(Clone)[2]/Name: ";
+            string Lesson(Player player, string ending) => player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
+            {
+                "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", Next, Next, "click " + Overlay + "Ongoing",
+                "wait 0.5", "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", Next, "click " + Overlay + ending, "wait 0.5", "screen",
+            }).ToArray());
+            var screens = Run.Screens(Lesson(first, "Complete"));
+            var waygate = Run.LastScreen(Lesson(second, "Ongoing"));
+
+            Assert.DoesNotContain(Overlay, screens[0]);
+            Assert.Contains(Overlay + "Title: ~ The alchemist's lesson", screens[1]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Gem powder</color>", screens[2]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Waygate stone</color>", waygate);
+            Assert.DoesNotContain(Overlay, waygate);
+            Assert.Equal($"{Gold} x100, 3000 x2, 3001 x1", Vault(Account(first)));
+            Assert.Equal("1000, 2000", string.Join(", ", Account(second).GetProperty("UnlockedRecipeIds").EnumerateArray()));
         }
 
         [Fact]

@@ -4,8 +4,10 @@
 // the account-wide welcome quest before its entries; the hub offers the guild's opening quest, whose turn-in registers
 // the guild and asks its name on the guild card (GuildNameController), and the Dungeons tab carries its alert. The
 // Quests tab shows the quests' objectives and offers each report quest once its quest is done, and the guild hall
-// once the guild's prestige allows.
+// once the guild's prestige allows. The Alchemy tab's alchemist, once the guild is registered, teaches one of two recipes.
+using System.Collections.Generic;
 using Game;
+using Guild.Alchemy;
 using Inventory;
 using Quests;
 using Quests.Objectives;
@@ -62,6 +64,14 @@ namespace Example
             }
             var hall = Load<StoryQuest>("GuildHall", manager.transform);
             Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
+
+            // Once the guild is registered, the Alchemy tab's alchemist teaches the recipe her lesson's ending chooses.
+            var lesson = Load<StoryQuest>("AlchemistLesson", manager.transform);
+            Set(lesson.GetComponentInChildren<RequirementQuests>(true), "storyQuestList", new List<StoryQuest> { opening });
+            Section("Lesson", main.Find("Alchemy"), lesson, lesson.transform.Find("Gate").GetComponent<RequirementPack>());
+            var alchemy = game.GetComponentInChildren<AlchemyCraftingLogic>(true);
+            Get<StoryActionsChoice>(lesson.gameObject).OnPrimaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/GemPowder.json")));
+            Get<StoryActionsChoice>(lesson.gameObject).OnSecondaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/WaygateStone.json")));
         }
 
         // A quest asset of Assets/Quests/, instanced under the manager: the story quest T on its root, or its Quest.
