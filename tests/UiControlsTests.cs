@@ -57,5 +57,46 @@ namespace Tests
             Assert.Contains(Points + "1/2", screens[3]);
             Assert.DoesNotContain("Discard/Mark", screens[3]);
         }
+
+        // A first run: while the welcome step shows, the backpack does not slide out; once a tile is laid it does, which
+        // starts the backpack's tutorial step, kept as done in profile.json once its Got it is clicked.
+        [Fact]
+        public void TheBackpackSlidesOutOnHoverOnceTheWelcomeStepLetsItAndItsTutorialStepFollows()
+        {
+            using var player = new Player();
+            const string Backpack = "point Board/Dungeon/HUD/Backpack";
+            var screens = Run.Screens(TutorialTests.NewCampaignRun(player, new[] { Backpack, "wait 0.5", "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.5" }
+                .Concat(Run.PlayCorridor(turns: 0)).Concat(new[] { Backpack, "wait 0.5", "screen", "click Canvas/Tutorial/Backpack/Presentation/Ok", "wait 1", "screen" }).ToArray()));
+
+            Assert.Contains("Canvas/Tutorial/Welcome/Presentation/Text", screens[0]);
+            Assert.DoesNotContain("Board/Dungeon/HUD/Backpack: moved", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Backpack: moved 0 20", screens[1]);
+            Assert.Contains("Canvas/Tutorial/Backpack/Presentation/Text: Your backpack carries", screens[1]);
+            Assert.DoesNotContain("Canvas/Tutorial", screens[2]);
+            Assert.DoesNotContain("Board/Dungeon/HUD/Backpack: moved", screens[2]);
+            using var profile = JsonDocument.Parse(File.ReadAllText(Path.Combine(player.DataPath, "profile.json")));
+            Assert.Equal(new[] { "welcome", "place_tile", "backpack" }, profile.RootElement.GetProperty("CompletedTutorialStepIds").EnumerateArray().Select(s => s.GetString()));
+        }
+
+        // A tile card is no spell: the discard zone sends it back to the deck. Dropped on the play area it goes to the free
+        // cell under the drop, the board's middle (2, 2); the next one, that cell taken, to the nearest free one, (1, 2).
+        [Fact]
+        public void ATileCardDroppedOnThePlayAreaGoesToTheNearestFreeCell()
+        {
+            using var player = new Player();
+            const string Deck = "Board/Dungeon/DungeonDeck/Cards/";
+            static string[] Autoplace(string cell) => new[] { "point " + Deck + "DungeonTileCard(Clone)", "press", "point Board/Dungeon/PlayArea", "release", "wait 0.5",
+                "point Board/Dungeon/Table/InteractionGrid/" + cell, "wait 0.5", "key Enter", "wait 1" };
+            var output = Run.Start(player, "Crypt", new[] { "point " + Deck + "DungeonTileCard(Clone)", "press", "point Board/Dungeon/HUD/Discard", "wait 0.2", "screen",
+                "release", "wait 1", "screen" }.Concat(Autoplace("Cell(Clone)[5]")).Concat(Autoplace("Cell(Clone)[2]")).ToArray());
+
+            var screens = Run.Screens(output);
+            Assert.Contains("Board/Dungeon/HUD/Discard/Mark: layers 65", screens[0]);
+            Assert.Contains(Deck + "DungeonTileCard(Clone)/Name: Corridor", screens[1]);
+            Assert.DoesNotContain("PLACEMENT CONTROLLER : New position (1, 1", output);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,2", "corridor 2,2", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
+            Assert.Equal(2, snapshot.RootElement.GetProperty("Context").GetProperty("GameTurnNumber").GetInt32());
+        }
     }
 }
