@@ -25,7 +25,7 @@ namespace Tests
         {
             using var player = new Player();
             var output = Run.Start(player, "Crypt", new[] { "screen", Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" }
-                .Concat(Run.PlayCorridor(turns: 1)).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
+                .Concat(Run.PlayCorridor(turns: 1)).Append("screen").Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
                 .Concat(Click(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })
                 .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Leave", "wait 1", "screen",
                     "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen", Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", "screen",
@@ -38,32 +38,38 @@ namespace Tests
             Assert.Contains(Rows + "[3]/Text: Open Chest: 0/1", screens[0]);
             Assert.Contains("Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)/Text: Reach the vault", screens[0]);
             Assert.Contains("Canvas/InGameMenu/Pause/Leave/Label: Leave the dungeon", screens[1]);
-            Assert.Contains(Rows + "[2]/Text: Slay Goblin: 1/1", screens[2]);
-            Assert.Contains(Rows + "[3]/Text: Open Chest: 1/1", screens[2]);
-            Assert.Contains(Rows + "/Text: Floors cleared: 0/1", screens[2]);
+            // The goblins and the chest the conditions count are marked on the board until each condition is met.
+            foreach (var marked in new[] { "/Hall/Spawner/EncounterCombat(Clone)", "/Cell/Guard/EncounterGuard(Clone)", "/Alcove/Spawner/EncounterPickable(Clone)" })
+            {
+                Assert.Contains(Corridor + marked + "/ObjectiveMark(Clone): layers 5", screens[2]);
+            }
+            Assert.DoesNotContain("ObjectiveMark", screens[3]);
+            Assert.Contains(Rows + "[2]/Text: Slay Goblin: 1/1", screens[3]);
+            Assert.Contains(Rows + "[3]/Text: Open Chest: 1/1", screens[3]);
+            Assert.Contains(Rows + "/Text: Floors cleared: 0/1", screens[3]);
             // On the second floor every condition is met: the HUD announced it, and leaving now wins the run.
-            Assert.Contains(Rows + "/Text: Floors cleared: 1/1", screens[3]);
-            Assert.Contains("Board/Dungeon/HUD/Announcements/Announcement(Clone)[2]/Text: Success secured: the run is won", screens[3]);
-            Assert.Contains("Canvas/InGameMenu/Pause/Leave/Label: Leave in victory", screens[3]);
-            Assert.Contains("Canvas/InGameMenu/Summary/Outcome/Text: Victory", screens[4]);
+            Assert.Contains(Rows + "/Text: Floors cleared: 1/1", screens[4]);
+            Assert.Contains("Board/Dungeon/HUD/Announcements/Announcement(Clone)[2]/Text: Success secured: the run is won", screens[4]);
+            Assert.Contains("Canvas/InGameMenu/Pause/Leave/Label: Leave in victory", screens[4]);
+            Assert.Contains("Canvas/InGameMenu/Summary/Outcome/Text: Victory", screens[5]);
 
             // The run did what the witch's quest asks: its report shows her portrait and pays, and its button opens the
             // library on its Upgrade tab; her next quest's button starts a run in the Abyss.
             foreach (var objective in new[] { "", "[2]", "[3]" })
             {
-                Assert.Contains(Objective + objective + "/Done: Done", screens[5]);
+                Assert.Contains(Objective + objective + "/Done: Done", screens[6]);
             }
-            Assert.Contains(Objective + "[3]/Description: Defeat a Goblin in the Crypt", screens[5]);
-            Assert.Contains(Overlay + "Box/Title: ~ The Crypt charted", screens[5]);
-            Assert.Contains(Overlay + "Avatar: Streghetta (alpha 1.00)", screens[5]);
-            Assert.Contains(Overlay + "Box/Complete/Label: To the library", screens[5]);
-            Assert.Contains("Canvas/MainMenu/Library/Upgrade/Title: Your cards", screens[6]);
-            Assert.Contains("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[6]);
-            Assert.DoesNotContain("Canvas/MainMenu/Library/Tabs/Locked", screens[6]);
-            Assert.Contains(Overlay + "Box/Title: ~ The Abyss calls", screens[7]);
-            Assert.Contains(Overlay + "Avatar: StreghettaPointing (alpha 1.00)", screens[7]);
-            Assert.Contains(Rows + "/Text: Sink to depth 3: 1/3", screens[8]);
-            Assert.DoesNotContain("Canvas/MainMenu", screens[8]);
+            Assert.Contains(Objective + "[3]/Description: Defeat a Goblin in the Crypt", screens[6]);
+            Assert.Contains(Overlay + "Box/Title: ~ The Crypt charted", screens[6]);
+            Assert.Contains(Overlay + "Avatar: Streghetta (alpha 1.00)", screens[6]);
+            Assert.Contains(Overlay + "Box/Complete/Label: To the library", screens[6]);
+            Assert.Contains("Canvas/MainMenu/Library/Upgrade/Title: Your cards", screens[7]);
+            Assert.Contains("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[7]);
+            Assert.DoesNotContain("Canvas/MainMenu/Library/Tabs/Locked", screens[7]);
+            Assert.Contains(Overlay + "Box/Title: ~ The Abyss calls", screens[8]);
+            Assert.Contains(Overlay + "Avatar: StreghettaPointing (alpha 1.00)", screens[8]);
+            Assert.Contains(Rows + "/Text: Sink to depth 3: 1/3", screens[9]);
+            Assert.DoesNotContain("Canvas/MainMenu", screens[9]);
             var account = RunEndTests.Account(player);
             Assert.Equal(0, account.GetProperty("TotalGamesRetreated").GetInt32());
             Assert.Contains(account.GetProperty("Inventories").EnumerateArray().Single(i => i.GetProperty("Key").GetString() == "GuildVault")

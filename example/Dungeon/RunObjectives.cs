@@ -2,7 +2,7 @@
 // run-long objectives which, once every one has been achieved, make the run a victory however it ends. The Crypt asks
 // for its first floor cleared, a goblin slain and a chest opened; the Abyss for a depth of 3 and the shaft filled (two
 // tiles laid beyond those its last shift left). They stand authored off, as the run enables its own, and take the HUD's
-// top rows in their own row prefab.
+// top rows in their own row prefab; the encounters the Crypt's count are marked on the board until met.
 using Game;
 using Game.Objective;
 using GameEntities;
@@ -39,12 +39,13 @@ namespace Example
             return condition;
         }
 
-        // One encounter of that entity (Assets/Encounters/Entities/).
+        // One encounter of that entity (Assets/Encounters/Entities/), each marked on the board until it is done.
         static void Encounters<T>(Transform dungeon, string name, string label, string entity) where T : GameObjectiveEncounterBase
         {
             var condition = Condition<T>(dungeon, name, label);
             Set(condition, "_encounterGameEntityReference", Assets.Load<GameObject>($"Assets/Encounters/Entities/{entity}.json").GetComponent<GameEntity>());
             Set(condition, "_encountersToBeTerminated", 1);
+            Set(condition, "_objectiveEffectPrefab", Assets.Load<GameObject>("Assets/Encounters/ObjectiveMark.json"));
         }
     }
 }
