@@ -8,25 +8,25 @@ namespace Tests
     // is dealt: the first at the run's start, the next one each time a corridor is laid. A corridor's hall has an empty
     // corner beside its goblin, and its alcove a nook of red crystals beside its chest. The scene's rule makes a chest
     // rolled while another lies unopened on the board a loot bag; the Crypt's make red crystals rolled while the player
-    // carries some gold coins, and put gold coins into a corner once two turns have gone by without any.
+    // carries some gold coins, and put gold coins into a corner once two turns have gone by without any. Gold coins are
+    // picked up as their room is explored (EncounterPropertyOverride).
     public class EncounterDirectorTests
     {
         // Three corridors laid towards the vault, with the given lines played once the first is laid.
         internal static string[] ThreeCorridors(params string[] afterFirst) => Run.PlayCorridor(1).Concat(afterFirst)
             .Concat(Run.PlayCorridor(3, "Cell(Clone)[4]")).Concat(Run.PlayCorridor(1, "Cell(Clone)[5]")).ToArray();
 
-        // What a laid tile's spawners hold, as "spawner entity amount".
+        // What a laid tile's spawners rolled, as "spawner entity amount".
         static string[] Encounters(JsonElement root, int x, int y) => root.GetProperty("Board").GetProperty("Tiles").EnumerateArray()
             .Single(t => t.GetProperty("X").GetInt32() == x && t.GetProperty("Y").GetInt32() == y)
             .GetProperty("Rooms").EnumerateArray().SelectMany(r => r.GetProperty("Encounters").EnumerateArray())
-            .Where(e => !e.GetProperty("Terminated").GetBoolean())
             .Select(e => $"{e.GetProperty("SpawnerPath").GetString()} {e.GetProperty("EntityKey").GetString()} {e.GetProperty("Amount").GetInt32()}").ToArray();
 
         [Fact]
         public void WithNothingPickedUpAChestLyingOnTheBoardTurnsTheNextIntoLootBagsAndTwoTurnsWithoutCoinsFillACorner()
         {
             using var player = new Player();
-            Run.Start(player, "Crypt", ThreeCorridors());
+            var output = Run.Start(player, "Crypt", ThreeCorridors().Append("screen").ToArray());
 
             using var snapshot = Run.Snapshot(player, "crypt");
             var root = snapshot.RootElement;
@@ -37,6 +37,7 @@ namespace Tests
             // The third was built on turn 2, with no coins since the run's start.
             Assert.Equal(new[] { "Hall/Spawner goblin 1", "Hall/Corner coins 5", "Alcove/Spawner loot_bag 1", "Alcove/Nook crystals 2", "Cell/Spawner spikes 1", "Cell/Guard goblin 1" },
                 Encounters(root, 2, 2));
+            Assert.Contains("Board/Dungeon/HUD/Gold/Value: 5", Run.LastScreen(output));
         }
 
         [Fact]
