@@ -6,10 +6,12 @@
 // Quests tab shows the quests' objectives and offers each report quest once its quest is done, and the guild hall
 // once the guild's prestige allows. The witch's quest (the Crypt's) shows her portrait (the story's character) on its
 // report, which opens the library, and on her next quest, which starts a run in the Abyss. Gates: the library's Upgrade
-// tab waits on her quest, the hub's Abyss on the guild's prestige 2.
+// tab waits on her quest, the hub's Abyss on the guild's prestige 2. The Alchemy tab's alchemist, once the guild is
+// registered, teaches one of two recipes.
 using System.Collections.Generic;
 using Characters;
 using Game;
+using Guild.Alchemy;
 using Inventory;
 using Quests;
 using Quests.Objectives;
@@ -85,6 +87,14 @@ namespace Example
             Section("CryptDelveDescend", page, Get<StoryQuest>(descend.gameObject), crypt.transform.Find("DescendGate").GetComponent<RequirementPack>());
             var hall = Load<StoryQuest>("GuildHall", manager.transform);
             Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
+
+            // Once the guild is registered, the Alchemy tab's alchemist teaches the recipe her lesson's ending chooses.
+            var lesson = Load<StoryQuest>("AlchemistLesson", manager.transform);
+            Set(lesson.GetComponentInChildren<RequirementQuests>(true), "storyQuestList", new List<StoryQuest> { opening });
+            Section("Lesson", main.Find("Alchemy"), lesson, lesson.transform.Find("Gate").GetComponent<RequirementPack>());
+            var alchemy = game.GetComponentInChildren<AlchemyCraftingLogic>(true);
+            Get<StoryActionsChoice>(lesson.gameObject).OnPrimaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/GemPowder.json")));
+            Get<StoryActionsChoice>(lesson.gameObject).OnSecondaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/WaygateStone.json")));
         }
 
         // The story's character, whose portrait the overlay shows beside her quests (Assets/Characters/).
