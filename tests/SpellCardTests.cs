@@ -78,5 +78,79 @@ namespace Tests
             Assert.DoesNotContain("BuffBubble (MirrorAffliction(Clone))", screens[1]);
             Assert.Contains(Points + "1/1", screens[1]);
         }
+
+        // Life drain (cost 1; 2 damage, 2 HP healed, 1 point at full HP) after Shadow slash left the goblin 1 HP and the turn
+        // 1 of its 2 points: the goblin falls, and the hero at full HP gets the point back that the card then costs.
+        [Fact]
+        public void LifeDrainGivesAPointToAHeroAtFullHp()
+        {
+            using var player = new Player();
+            player.Settings["UNITY_DEBUG_BUILD"] = "1";
+            var output = Start(player, 1, "1000, 1021", Run.PlayCorridor(turns: 1), AddPoint, Click(Goblin), Screen,
+                Drag("CombatSpellCard(Clone)", PlayArea), Drag("CombatSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Shadow slash", screens[0]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Description: Deal 2 magic damage and heal 2 HP; gain 1 action point if your HP was full.", screens[0]);
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 0", output);
+            Assert.Contains("DamageNumber(Clone)/Text: Defeated!", screens[1]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 10/10", screens[1]);
+            Assert.Contains(Points + "1/2", screens[1]);
+        }
+
+        // Last word (cost 0) beside Lightning (cost 2): Lightning leaves the hand and the goblin takes its 2 and 1 more, and
+        // falls; the other Last word stays.
+        [Fact]
+        public void LastWordDiscardsTheCostliestOtherCardAndDealsItsCostAndOneMore()
+        {
+            using var player = new Player();
+            var output = Start(player, 1, "1019, 1004", Run.PlayCorridor(turns: 1), Click(Goblin), Screen, Drag("CombatSpellCard(Clone)[2]", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Lightning", screens[0]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Last word", screens[0]);
+            Assert.Contains("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 3 Dmg. Hp left 0", output);
+            Assert.DoesNotContain("/Name: Lightning", screens[1]);
+            Assert.Equal(1, Count(screens[1], "/Name: Last word"));
+            Assert.Contains(Points + "1/1", screens[1]);
+        }
+
+        // Blood pact (cost 0, sacrifice) on the cell's guard, the hero at 8 HP after the cell's spikes: 7 HP spent, 7 damage
+        // (its 3 HP taken), and the guard falls. At 1 HP the other Blood pact is refused on the hall's goblin and stays.
+        [Fact]
+        public void BloodPactSpendsAllHpButOneAndIsRefusedAtOne()
+        {
+            using var player = new Player();
+            var output = Start(player, 1, "1022", Run.PlayCorridor(turns: 3), Click(Corridor + "EncounterDoor(Clone)"), Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"),
+                Screen, Drag("CombatSpellCard(Clone)", PlayArea), Screen, Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Description: <b><smallcaps><font=\"CardDescriptionTags\">Sacrifice</font></smallcaps></b>: "
+                + "Spend all your HP but 1 and deal 1 soul damage for each HP spent, plus 0.", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screens[0]);
+            Assert.Contains("InflictsDamage to Player (Player.PlayerInstance) for 7 Dmg. Hp left 1", output);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 1/10", screens[1]);
+            Assert.Contains("DamageNumber(Clone)/Text: Defeated!", screens[1]);
+            Assert.Contains("DamageNumber(Clone)/Text: Not on this target", screens[2]);
+            Assert.Equal(Count(screens[1], "/Name: Blood pact"), Count(screens[2], "/Name: Blood pact"));
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 3", screens[2]);
+        }
+
+        // Fear (cost 1, two turns) on the engaged goblin: the fight is over and exploration goes on, the goblin frightened
+        // under its bubble, whose tooltip says so.
+        [Fact]
+        public void AFrightenedCreatureNoLongerBlocksTheWay()
+        {
+            using var player = new Player();
+            var output = Start(player, 1, "1002", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea),
+                new[] { "point " + Goblin + "/BuffBubbleBar/BuffBubble (Fear(Clone))", "wait 1", "screen" });
+
+            var screen = Run.LastScreen(output);
+            Assert.Contains("Game phase changed from COMBAT_TURN to DUNGEON_CARD_TURN", output);
+            Assert.Contains("DungeonBoardController : Starting Exploration", output);
+            Assert.DoesNotContain("Board/Dungeon/HUD/CombatPanel", screen);
+            Assert.Contains("Canvas/Tooltips/EntityTooltip/Text: Frightened: does not block the way. /  / 1 turn left", screen);
+            Assert.Contains(Points + "0/1", screen);
+        }
     }
 }
