@@ -245,7 +245,7 @@ namespace Tests
             var library = Texts(screen);
             Assert.Equal("0/13 (13 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
             Assert.Contains(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screen));
-            Assert.Equal(("Arcane", "Shadow radiance"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
+            Assert.Equal(("Arcane", "Mirror affliction"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
         }
     }
 }
