@@ -8,8 +8,9 @@ namespace Tests
     // The quests from the program's start (Assets/Quests/): the welcome over the root menu, the guild's opening quest on
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
-    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button. The hub's
-    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done.
+    // and the guild hall, closed below prestige 3; on the Alchemy tab, the alchemist's lesson. A quest's pages are
+    // turned with its overlay's Complete button. The hub's Abyss is locked below prestige 2, the library's Upgrade tab
+    // until the witch's quest (ObjectiveTests) is done, and the Quests tab notes that its quests wait for the charter.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -19,10 +20,10 @@ namespace Tests
         const string ToQuests = "click Canvas/MainMenu/Tabs/Quests";
         const int Gold = 1100, Gems = 2002, TomePages = 2008;
 
-        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/NewCampaign",
+        static readonly string[] NewCampaign = { "wait 3", "click Canvas/TelemetryConsentDialog/Decline", "click Canvas/RootMenu/Entries/Buttons/NewCampaign",
             "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 2" };
 
-        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Continue", "wait 1" };
+        static readonly string[] Continue = { "wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1" };
 
         // A campaign migrated from an old save of that prestige and guild vault, continued after the welcome.
         static string Migrated(Player player, int guildLevel, string vault, params string[] lines)
@@ -59,12 +60,12 @@ namespace Tests
             Assert.Contains(Welcome + "Complete/Label: With a guide", screens[1]);
             Assert.Contains(Welcome + "Ongoing/Label: My own way", screens[1]);
             Assert.DoesNotContain(Welcome, screens[2]);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", screens[2]);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", screens[2]);
             var profile = Json(player, "profile.json");
             Assert.Equal("quest_story_welcome", Assert.Single(profile.GetProperty("AccountWideQuests").EnumerateArray()).GetString());
             Assert.True(profile.GetProperty("SkipAllTutorials").GetBoolean());
             Assert.DoesNotContain(Welcome, again);
-            Assert.Contains("Canvas/RootMenu/Entries/NewCampaign/Label: New campaign", again);
+            Assert.Contains("Canvas/RootMenu/Entries/Buttons/NewCampaign/Label: New campaign", again);
         }
 
         [Fact]
@@ -98,12 +99,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TheClerksEndingRegistersTheUsualNameAndATooShortNameIsRefused()
+        public void TheClerksEndingRegistersTheUsualNameAndAnEmptyOrTooShortNameIsRefused()
         {
             using var player = new Player();
             var output = player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
             {
                 Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", "screen",
+                "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "key Enter", "wait 0.5",
                 "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "type ab", "key Enter", "wait 0.5", "screen",
             }).ToArray());
             var screens = Run.Screens(output);
@@ -165,6 +167,31 @@ namespace Tests
             Assert.Equal($"{Gold} x195", Vault(Account(player)));
         }
 
+        // The Alchemy tab's alchemist, once the guild is registered: her lesson's first ending teaches gem powder, its second
+        // the waygate stone; either leaves two waygate stones and an iron passe-partout in the vault.
+        [Fact]
+        public void TheAlchemistOfARegisteredGuildTeachesTheRecipeHerLessonsEndingChoosesAndLeavesMissionItems()
+        {
+            using var first = new Player();
+            using var second = new Player();
+            const string Recipe = "Canvas/MainMenu/Alchemy/Recipes/Slots/RecipeListSlot(Clone)[2]/Name: ";
+            string Lesson(Player player, string ending) => player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
+            {
+                "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", Next, Next, "click " + Overlay + "Ongoing",
+                "wait 0.5", "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", Next, "click " + Overlay + ending, "wait 0.5", "screen",
+            }).ToArray());
+            var screens = Run.Screens(Lesson(first, "Complete"));
+            var waygate = Run.LastScreen(Lesson(second, "Ongoing"));
+
+            Assert.DoesNotContain(Overlay, screens[0]);
+            Assert.Contains(Overlay + "Title: ~ The alchemist's lesson", screens[1]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Gem powder</color>", screens[2]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Waygate stone</color>", waygate);
+            Assert.DoesNotContain(Overlay, waygate);
+            Assert.Equal($"{Gold} x100, 3000 x2, 3001 x1", Vault(Account(first)));
+            Assert.Equal("1000, 2000", string.Join(", ", Account(second).GetProperty("UnlockedRecipeIds").EnumerateArray()));
+        }
+
         [Fact]
         public void TheGuildHallStaysClosedBelowPrestigeThreeAndAtItWaitsForItsGold()
         {
@@ -188,8 +215,8 @@ namespace Tests
             const string Abyss = "Canvas/MainMenu/Hub/Abyss/New/";
             var screens = Run.Screens(Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 60}", "wait 1",
                 "point " + Abyss + "Locked", "wait 1", "screen", "click " + Abyss + "Explore", "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5",
-                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", Next, Next,
-                "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
+                "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5", "screen", ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5",
+                Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", "wait 0.5", "screen",
                 "click " + Abyss + "Explore", "wait 1", "screen"));
 
             // At prestige 1 the lock's tooltip names what is missing, and Explore takes no click.
@@ -200,11 +227,13 @@ namespace Tests
             Assert.Contains("Canvas/MainMenu/Library/Research/Shelf/Title: Basics", screens[1]);
             Assert.DoesNotContain("Canvas/MainMenu/Library/Upgrade/", screens[1]);
             Assert.DoesNotContain("  Canvas/MainMenu/Library/Tabs/Upgrade\n", screens[1]);
-            // The charter's prestige brings the guild to 2: the Abyss opens.
-            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[2]);
-            Assert.Contains("  " + Abyss + "Explore\n", screens[2]);
-            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[2]);
-            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[3]);
+            Assert.Contains("Canvas/MainMenu/Quests/Unregistered: Quests open to a registered guild: sign its charter on the hub", screens[2]);
+            // The charter's prestige brings the guild to 2: the Abyss opens, and the Quests tab's notice is gone.
+            Assert.DoesNotContain("Canvas/MainMenu/Quests/Unregistered", screens[3]);
+            Assert.Contains("Canvas/MainMenu/Hub/GuildInfo/Registered/Prestige/Value: 2", screens[4]);
+            Assert.Contains("  " + Abyss + "Explore\n", screens[4]);
+            Assert.DoesNotContain("Canvas/Tooltips/GenericTooltip", screens[4]);
+            Assert.Contains("Canvas/InGameMenu/Run/DepthMode/Depth/Value: 1", screens[5]);
         }
     }
 }

@@ -6,10 +6,12 @@
 // Quests tab shows the quests' objectives and offers each report quest once its quest is done, and the guild hall
 // once the guild's prestige allows. The witch's quest (the Crypt's) shows her portrait (the story's character) on its
 // report, which opens the library, and on her next quest, which starts a run in the Abyss. Gates: the library's Upgrade
-// tab waits on her quest, the hub's Abyss on the guild's prestige 2.
+// tab waits on her quest, the hub's Abyss on the guild's prestige 2. The Alchemy tab's alchemist, once the guild is
+// registered, teaches one of two recipes.
 using System.Collections.Generic;
 using Characters;
 using Game;
+using Guild.Alchemy;
 using Inventory;
 using Quests;
 using Quests.Objectives;
@@ -23,6 +25,7 @@ using UI.Positioning;
 using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils;
 using static Example.SceneBuilder;
 using Assets = UnityStandIn.Assets;
 
@@ -46,7 +49,6 @@ namespace Example
             // The welcome stands before the root menu's entries; its second ending skips the tutorials.
             var welcome = Load<StoryQuest>("Welcome", manager.transform);
             Set(Get<RootMenuController>(root.gameObject), "_welcomeQuest", welcome);
-            Set(Get<RootMenuController>(root.gameObject), "_entries", root.Find("Entries").gameObject);
             Section("Welcome", root, welcome, null);
             Get<StoryActionsChoice>(welcome.gameObject).OnSecondaryChosen.AddListener(game.GetComponentInChildren<TutorialManager>(true).SkipAllTutorials);
 
@@ -61,6 +63,10 @@ namespace Example
             var quests = Node("Board", page, typeof(CanvasGroup), typeof(InteractableWhileQuestCompleted));
             Set(Get<InteractableWhileQuestCompleted>(quests), "_questId", opening.Id);
             Set(Get<InteractableWhileQuestCompleted>(quests), "_canvasGroup", Get<CanvasGroup>(quests));
+            // Until the charter is signed a notice over the greyed board says why.
+            var status = page.gameObject.AddComponent<EnableOnQuestCompletion>();
+            Set(status, "_quests", new List<StoryQuest> { opening });
+            Set(status, "_gameObjectsEnableIfNotCompleted", new List<GameObject> { Localized(Text("Unregistered", page), "ui_quests_unregistered").gameObject });
             var abyss = Load<Quest>("AbyssDepths", manager.transform);
             var abyssSetup = Get<GameSetupData>(board.transform.Find("Abyss").gameObject);
             Set(abyss.GetComponentInChildren<QuestObjectiveExploreDeep>(true), "_gameSetupDataReference", abyssSetup);
@@ -81,6 +87,14 @@ namespace Example
             Section("CryptDelveDescend", page, Get<StoryQuest>(descend.gameObject), crypt.transform.Find("DescendGate").GetComponent<RequirementPack>());
             var hall = Load<StoryQuest>("GuildHall", manager.transform);
             Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
+
+            // Once the guild is registered, the Alchemy tab's alchemist teaches the recipe her lesson's ending chooses.
+            var lesson = Load<StoryQuest>("AlchemistLesson", manager.transform);
+            Set(lesson.GetComponentInChildren<RequirementQuests>(true), "storyQuestList", new List<StoryQuest> { opening });
+            Section("Lesson", main.Find("Alchemy"), lesson, lesson.transform.Find("Gate").GetComponent<RequirementPack>());
+            var alchemy = game.GetComponentInChildren<AlchemyCraftingLogic>(true);
+            Get<StoryActionsChoice>(lesson.gameObject).OnPrimaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/GemPowder.json")));
+            Get<StoryActionsChoice>(lesson.gameObject).OnSecondaryChosen.AddListener(() => alchemy.AddRecipe(Assets.Load<RecipeDefinition>("Assets/Resources/Alchemy/WaygateStone.json")));
         }
 
         // The story's character, whose portrait the overlay shows beside her quests (Assets/Characters/).
