@@ -62,6 +62,24 @@ namespace Tests
             Assert.Contains(Points + "0/1", screen);
         }
 
+        // The deaths Death promise causes come one after another (ChainDeathSequencer): the hall's goblin at once, the spikes
+        // and the cell's guard each half a second after the last.
+        [Fact]
+        public void ADungeonSpellsDeathsComeOneAfterAnother()
+        {
+            using var player = new Player();
+            var output = Play(player, 1017, new[] { "point " + Hand + "DungeonSpellCard(Clone)", "press", "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)",
+                "release", "wait 0.7", "screen", "wait 1", "screen" });
+
+            var screens = Run.Screens(output);
+            const string Guard = "Board/Dungeon/Table/Tiles/Corridor(Clone)/Cell/Guard/EncounterGuard(Clone)/Goblin";
+            Assert.DoesNotContain(Goblin + "/Goblin", screens[^2]);
+            Assert.Contains(Guard, screens[^2]);
+            Assert.DoesNotContain(Guard, screens[^1]);
+            var deaths = output.Split("Screen texts:").Select(s => s.Split("entityId=CREATURE_MONSTER_GOBLIN_1").Length - 1).ToArray();
+            Assert.Equal(new[] { 1, 1 }, deaths[^3..^1]);
+        }
+
         [Fact]
         public void ADungeonSpellOnACellWithoutATileIsRefused()
         {

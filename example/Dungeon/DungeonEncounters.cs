@@ -2,7 +2,7 @@
 // (the engaged creature's EntityInfoView with its name, description and stats, and the Engage and Retreat
 // buttons), and the damage numbers on the run's services: the board's spawners (a refusal, a card's rejection...),
 // the numbers of the damage dealt (over the HP widget for the player's), and the defeat popup over the combat; and
-// the camera's shake and particles when damage is dealt.
+// the camera's shake and particles when damage is dealt; the sequencer that paces the deaths of a card's strikes.
 using CameraShake;
 using Combat;
 using DamageNumbersPro;
@@ -42,6 +42,8 @@ namespace Example
             Set(Get<CombatPanelController>(panel), "_buttonsContainer", buttons.transform);
             panel.SetActive(false);
             Set(combat, "_combatPanelController", Get<CombatPanelController>(panel));
+            // The deaths a card's strikes cause come one after another (the game settings' chain death delay).
+            services.AddComponent<ChainDeathSequencer>();
 
             var number = Assets.Load<DamageNumber>("Assets/Game/DamageNumber.json");
             var spawners = services.AddComponent<DamageNumberSpawnerBoard>();
