@@ -152,5 +152,50 @@ namespace Tests
             Assert.Contains("Canvas/Tooltips/EntityTooltip/Text: Frightened: does not block the way. /  / 1 turn left", screen);
             Assert.Contains(Points + "0/1", screen);
         }
+
+        // The Druid's combo cards on the engaged goblin, his turn's 2 points: Staff swipe (cost 1) takes 2 and makes the next
+        // combo card cost 0; Staff combo then deals 1 for each of the fight's two combo cards (the goblin's last HP), at no
+        // cost, and draws a combo card.
+        [Fact]
+        public void ComboCardsCountTheFightsComboCardsCostLessAfterStaffSwipeAndDrawAnother()
+        {
+            using var player = new Player();
+            var output = Start(player, 3, "1012, 1015", Run.PlayCorridor(turns: 1), Click(Goblin), Screen, Drag("CombatSpellCard(Clone)[2]", PlayArea), Screen,
+                Drag("CombatSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Staff swipe", screens[0]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Cost/Value: 1", screens[0]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Staff combo", screens[1]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Description: <b><smallcaps><font=\"CardDescriptionTags\">Combo</font></smallcaps></b>: "
+                + "Deal 1 melee damage for each combo card played in this fight, this one too; draw a combo card.", screens[1]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Cost/Value: 0", screens[1]);
+            Assert.Contains(Points + "1/2", screens[1]);
+            Assert.Contains("CombatSpellDrawCard : Casting spell to draw card with tag COMBO", output);
+            Assert.Contains("DamageNumber(Clone)/Text: Defeated!", screens[2]);
+            Assert.Contains(Points + "1/2", screens[2]);
+            Assert.Equal(2, Count(screens[2], "/Cost/Value: 1"));
+        }
+
+        // The Druid's Bamboo snack (cost 0) before the first tile: a point gained and shown. Minor healing potion (cost 1) after
+        // the goblin's blow: 1 HP back at once, and its widget beside the poison's.
+        [Fact]
+        public void BambooSnackGainsAPointAndAHealingPotionHealsUnderItsBuff()
+        {
+            using var player = new Player();
+            var output = Start(player, 3, "1010, 1011", Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen, Run.PlayCorridor(turns: 1), Click(Goblin),
+                Engage, Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Name: Bamboo snack", screens[0]);
+            Assert.Contains(Points + "1/2", screens[0]);
+            Assert.Contains(Points + "2/2", screens[1]);
+            Assert.Contains("DamageNumber(Clone)/Text: +1 Action points", screens[1]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 6/8", screens[2]);
+            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Description: Heal 1 HP now and at the start of each of the next 2 turns.", screens[2]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/8", screens[3]);
+            Assert.Contains("Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)[2]/Illustration: HealingOverTime", screens[3]);
+            Assert.Contains(Points + "1/2", screens[3]);
+        }
     }
 }
