@@ -197,5 +197,23 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)[2]/Illustration: HealingOverTime", screens[3]);
             Assert.Contains(Points + "1/2", screens[3]);
         }
+
+        // The Druid's Clingy vines (cost 1) on the engaged goblin: it poisons only a creature already entangled, so the first
+        // one entangles it alone (and the fight is over, as it no longer blocks the way); the second, once the goblin is
+        // engaged again, poisons it too.
+        [Fact]
+        public void ClingyVinesPoisonsOnlyAnEntangledCreature()
+        {
+            using var player = new Player();
+            var output = Start(player, 3, "1026", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Screen,
+                Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Entangle(Clone))", screens[0]);
+            Assert.DoesNotContain("BuffBubble (Poison(Clone))", screens[0]);
+            Assert.Contains(Points + "1/2", screens[0]);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Poison(Clone))", screens[1]);
+            Assert.Contains(Points + "0/2", screens[1]);
+        }
     }
 }
