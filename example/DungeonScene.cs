@@ -43,6 +43,8 @@ namespace Example
         {
             var camera = Root("Main Camera", typeof(Camera));
             camera.tag = "MainCamera";
+            // The overlay camera under it keeps the main camera's lens.
+            Node("OverlayCamera", camera.transform, typeof(Camera), typeof(Visual.CameraLensFollower));
             var events = Root("EventSystem", typeof(EventSystem), typeof(UnityEngine.InputSystem.UI.InputSystemUIInputModule));
             var game = BuildGame();
             var canvas = DungeonCanvas.Build(game.GetComponentInChildren<MenuManager>(true));

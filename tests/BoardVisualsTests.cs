@@ -55,7 +55,8 @@ namespace Tests
             Assert.Contains(Tiles + "Corridor(Clone)/Hall/Render: layers 3", screens[2]);
         }
 
-        // The models the board builds and moves, read with `inspect`: the dragged tile card tilts and, played, drops its cost;
+        // The models the board builds and moves, read with `inspect`: the dragged tile card tilts and, played, drops its cost,
+        // and the action points it brings pulse on the HUD;
         // the placed corridor's floors come from the tileset (one of two) and its hall's lamp lights with the room; the
         // external wall swaps its placeholder for the tileset's model; the vault's loot bag spins and bobs, the spikes lie
         // askew, the goblin's label stays upright on the turned tile; a dungeon spell held over the tile lifts and shakes it;
@@ -70,7 +71,7 @@ namespace Tests
             var output = CardPlayTests.Start(player, 1008, new[]
             {
                 "point " + Card.TrimEnd('/'), "press", "point " + Grid + "Cell(Clone)", "inspect " + Card.TrimEnd('/'), "release", "inspect " + Card + "Cost",
-                "wait 0.5", "press", "release", "wait 0.5", "key Enter", "wait 1", "screen",
+                "wait 0.5", "press", "release", "wait 0.5", "key Enter", "wait 0.25", "inspect Board/Dungeon/HUD/ActionPoints", "wait 0.75", "screen",
                 "inspect " + Tiles + "ExternalWall(Clone)/ExternalWallModel(Clone)", "inspect " + Tiles + "ExternalWall(Clone)/Placeholder",
                 "inspect " + Bag, "wait 0.5", "inspect " + Bag,
                 "inspect " + Tiles + "Corridor(Clone)/Cell/Spawner/EncounterTrap(Clone)/Spikes(Clone)/SpikesModel(Clone)/Spikes",
@@ -85,6 +86,7 @@ namespace Tests
 
             Assert.DoesNotContain("rotation 0.0 0.0 0.0", Where(Card.TrimEnd('/')));
             Assert.StartsWith("No active object", Where(Card + "Cost"));
+            Assert.DoesNotContain("scale 1.00 1.00 1.00", Where("Board/Dungeon/HUD/ActionPoints"));
             var screen = Run.Screens(output)[0];
             Assert.Contains(Tiles + "Corridor(Clone)/Hall/Lamp: light", screen);
             Assert.Matches(@"Corridor\(Clone\)/Hall/Render/Floor/Floor(Flagstones|Cobbles)\(Clone\): layers 3", screen);

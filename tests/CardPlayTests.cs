@@ -101,13 +101,17 @@ namespace Tests
         public void AJammedTrapDoesNotSpringWhenItsRoomIsExplored()
         {
             using var player = new Player();
-            // Turned three quarters, the corridor's cell opens through its door onto the entrance (see EncounterTests).
+            // Turned three quarters, the corridor's cell opens through its door onto the entrance (see EncounterTests). The jam
+            // sets one marker a turn left around the trap.
+            const string Markers = Corridor + "Cell/Spawner/JamMarkers(Clone)/Markers/Marker(Clone)";
             var output = Start(player, 1029, Run.PlayCorridor(turns: 3)
                 .Concat(Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"))
-                .Concat(Click(Corridor + "Cell/Spawner/EncounterTrap(Clone)")).Concat(Click(Corridor + "EncounterDoor(Clone)"))
-                .Concat(new[] { "screen" }).ToArray());
+                .Concat(Click(Corridor + "Cell/Spawner/EncounterTrap(Clone)")).Concat(new[] { "inspect " + Markers + "[3]", "inspect " + Markers + "[4]" })
+                .Concat(Click(Corridor + "EncounterDoor(Clone)")).Concat(new[] { "screen" }).ToArray());
 
             Assert.Contains("BuffGlobalManager : Registering Jam(Clone)", output);
+            Assert.Contains(Markers + "[3]: position -0.43 0.00 -0.25", output);
+            Assert.Contains("No active object at " + Markers + "[4]", output);
             Assert.Contains("GAME MANAGER : Exploration blocked by encounter", output);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 10/10", Run.LastScreen(output));
         }

@@ -153,7 +153,7 @@ namespace Tests
             var vault = $"{{\"SlotIndex\": 0, \"ItemId\": {Gold}, \"Quantity\": 100}}, {{\"SlotIndex\": 1, \"ItemId\": {Gems}, \"Quantity\": 2}}";
             var screens = Run.Screens(Migrated(player, 2, vault, ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Market", "wait 0.5",
                 "click Canvas/MainMenu/Market/Stock/Slots/InventorySlot(Clone)", "click Canvas/QuantityDialog/Panel/Confirm", "wait 0.5",
-                ToQuests, "wait 0.5", "screen", Next, "wait 0.5", "screen"));
+                ToQuests, "wait 0.5", "screen", Next, "inspect Canvas/UiParticles/Sparkles", "wait 0.5", "screen"));
 
             Assert.Contains(Objective + "Description: Keep 3 gems in the vault", screens[0]);
             Assert.Contains(Objective + "Progress: 2/3", screens[0]);
@@ -162,6 +162,8 @@ namespace Tests
             Assert.Contains(Overlay + "Title: ~ The jeweller's order", screens[1]);
             Assert.Contains(Overlay + "Complete/Label: Hand over 3 gems", screens[1]);
             Assert.DoesNotContain(Overlay, screens[2]);
+            // The gems handed over sparkle, their particles moved to the canvas's container.
+            Assert.Contains("Canvas/UiParticles/Sparkles: position", string.Join("\n", screens));
             // 100 gold, 25 for the gem bought, 120 for the gems handed over.
             Assert.Equal($"{Gold} x195", Vault(Account(player)));
         }

@@ -34,14 +34,17 @@ namespace Tests
         public void AFirstRunShowsTheStepsInTurnAndANextStartShowsNone()
         {
             using var player = new Player();
-            var screens = Run.Screens(NewCampaignRun(player, new[] { "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.5", "screen" }
-                .Concat(Run.PlayCorridor(turns: 0)).Append("screen").ToArray()));
+            var output = NewCampaignRun(player, new[] { "screen", "click Canvas/Tutorial/Welcome/Presentation/Ok", "wait 0.3",
+                "inspect Canvas/Tutorial/PlaceTile/Presentation", "wait 0.2", "screen" }.Concat(Run.PlayCorridor(turns: 0)).Append("screen").ToArray());
+            var screens = Run.Screens(output);
 
             Assert.Contains(Welcome, screens[0]);
             Assert.Contains(Dialog + "SkipStep/Label: Skip", screens[0]);
             Assert.DoesNotContain(PlaceTile, screens[0]);
             Assert.DoesNotContain(Welcome, screens[1]);
             Assert.Contains(PlaceTile, screens[1]);
+            // The step's presentation bumps as it shows.
+            Assert.Matches(@"PlaceTile/Presentation: position 0\.00 0\.00 0\.00, rotation 0\.0 0\.0 0\.0, scale 1\.[1-2]", output);
             Assert.DoesNotContain("Canvas/Tutorial", screens[2]);
             Assert.DoesNotContain(Dialog, screens[2]);
             Assert.Equal(new[] { "welcome", "place_tile" }, Completed(player));
@@ -55,9 +58,13 @@ namespace Tests
         public void SkipAllEndsTheTutorialAndKeepsItOffOnTheNextStart()
         {
             using var player = new Player();
-            var screens = Run.Screens(NewCampaignRun(player, "point " + Dialog + "SkipAll", "screen", "click " + Dialog + "SkipAll", "wait 1", "screen"));
+            // The pointer on the button's label counts as on the button; the hint hangs below it.
+            var output = NewCampaignRun(player, "point " + Dialog + "SkipAll/Label", "screen", "inspect " + Dialog + "SkipAll/Hint",
+                "click " + Dialog + "SkipAll", "wait 1", "screen");
+            var screens = Run.Screens(output);
 
             Assert.Contains(Dialog + "SkipAll/Hint: No more tutorial steps", screens[0]);
+            Assert.Contains(Dialog + "SkipAll/Hint: position 0.00 -70.00", output);
             Assert.DoesNotContain("Canvas/Tutorial", screens[1]);
             Assert.True(Profile(player).GetProperty("SkipAllTutorials").GetBoolean());
             // Only the step on screen is recorded; the next is held back by the skip, not by being done.

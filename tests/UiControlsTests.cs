@@ -33,8 +33,8 @@ namespace Tests
         }
 
         // Debug build: two points added and Shadow slash drawn from the overlay; a Firebolt (cost 1) dropped on the discard zone
-        // goes for its point, with its sound; a second discard in the turn is refused while held (the zone's mark lights up)
-        // and the card goes back to the hand.
+        // goes for its point, with its sound (the zone glows while it is held); a second discard in the turn is refused while
+        // held (the zone's mark lights up) and the card goes back to the hand.
         [Fact]
         public void ADrawnCardJoinsTheHandAndTheDiscardZoneTakesOneCardATurnForItsPoints()
         {
@@ -42,20 +42,22 @@ namespace Tests
             player.Settings["UNITY_DEBUG_BUILD"] = "1";
             var screens = Run.Screens(Run.Start(player, "Crypt", new[] { "click Canvas/DebugOverlay/AddActionPoints", "click Canvas/DebugOverlay/AddActionPoints",
                 "click Canvas/DebugOverlay/DrawCard/SHADOW_SLASH", "wait 1", "screen" }
-                .Concat(Drag("CombatSpellCard(Clone)[2]", "Board/Dungeon/HUD/Discard")).Concat(new[] { "screen" })
+                .Concat(Drag("CombatSpellCard(Clone)[2]", "Board/Dungeon/HUD/Discard", "screen")).Concat(new[] { "screen" })
                 .Concat(Drag("CombatSpellCard(Clone)", "Board/Dungeon/HUD/Discard", "screen")).Concat(new[] { "wait 1", "screen" }).ToArray()));
 
             Assert.Contains(Hand + "CombatSpellCard(Clone)[3]/Name: Shadow slash", screens[0]);
             Assert.Contains(Points + "2/2", screens[0]);
-            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[1]);
-            Assert.DoesNotContain(Hand + "CombatSpellCard(Clone)[3]", screens[1]);
-            Assert.Contains(Points + "1/2", screens[1]);
-            Assert.Contains("SoundPlayer: CardDiscard (Tile, volume 1.00)", screens[1]);
-            Assert.Contains("Board/Dungeon/HUD/Discard/Mark: layers 65", screens[2]);
-            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Firebolt", screens[3]);
-            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[3]);
-            Assert.Contains(Points + "1/2", screens[3]);
-            Assert.DoesNotContain("Discard/Mark", screens[3]);
+            Assert.Contains("Board/Dungeon/HUD/Discard/Glow: Glow (alpha 1.00)", screens[1]);
+            Assert.DoesNotContain("Discard/Glow", screens[2]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[2]);
+            Assert.DoesNotContain(Hand + "CombatSpellCard(Clone)[3]", screens[2]);
+            Assert.Contains(Points + "1/2", screens[2]);
+            Assert.Contains("SoundPlayer: CardDiscard (Tile, volume 1.00)", screens[2]);
+            Assert.Contains("Board/Dungeon/HUD/Discard/Mark: layers 65", screens[3]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/Name: Firebolt", screens[4]);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)[2]/Name: Shadow slash", screens[4]);
+            Assert.Contains(Points + "1/2", screens[4]);
+            Assert.DoesNotContain("Discard/Mark", screens[4]);
         }
 
         // A first run: while the welcome step shows, the backpack does not slide out; once a tile is laid it does, which

@@ -140,13 +140,15 @@ namespace Example
             return deck;
         }
 
-        // The in-run HUD: action points, and the panels of the victory and defeat states.
+        // The in-run HUD: action points (pulsing as they change), and the panels of the victory and defeat states.
         static GameObject BuildHud(Transform dungeon, out GameObject winPanel, out GameObject depthPanel, out GameObject defeatPanel)
         {
             var hud = Node("HUD", dungeon, typeof(Canvas));
             var actionPoints = Node("ActionPoints", hud.transform, typeof(ActionPointWidget));
             Localized(Text("Label", actionPoints.transform), "ui_hud_action_points");
-            Set(Get<ActionPointWidget>(actionPoints), "_valueText", Text("Value", actionPoints.transform));
+            var value = Text("Value", actionPoints.transform);
+            Set(Get<ActionPointWidget>(actionPoints), "_valueText", value);
+            Set(actionPoints.AddComponent<PulseEffect>(), "_valueText", value);
             winPanel = Panel("VictoryPanel", hud.transform, "ui_hud_victory");
             depthPanel = Panel("DepthPanel", hud.transform, "ui_hud_depth_reached");
             defeatPanel = Panel("DefeatPanel", hud.transform, "ui_hud_defeat");

@@ -1,7 +1,8 @@
 // DungeonScene's helper components, on the objects the scene puts them on: the debug overlay (shown in a debug build
 // while a game runs, one line a label the game reports, and a debug tool's button) and the raycast debugger beside it,
-// the pause page's hold on the board's input and tooltips, the settings page's way out of the campaign (shown while a
-// campaign is open, so not on the root menu's page), and the credits pages' links.
+// the pause page's hold on the board's input and tooltips and its dimming of the run's bar, the UI particles' container,
+// the settings page's way out of the campaign (shown while a campaign is open, so not on the root menu's page), and the
+// credits pages' links.
 using UI;
 using UI.SettingsPage;
 using UnityEngine;
@@ -25,6 +26,13 @@ namespace Example
             var pause = canvas.transform.Find("InGameMenu/Pause").gameObject;
             Set(pause.AddComponent<Utils.ToggleInteractionIfEnabled>(), "_alsoTooltips", true);
             Set(Get<Page>(pause), "_exitOnNewPagePush", true);
+            // The run's bar dims while the pause page is open.
+            var dim = pause.AddComponent<UIColorChanger>();
+            Set(dim, "_rootObject", canvas.transform.Find("InGameMenu/Run").gameObject);
+            Set(dim, "_brightShift", -30);
+            Set(dim, "_triggerOnEnable", true);
+            // The UI particles (a quest step's success sparkles) are moved under one container over the canvas.
+            Node("UiParticles", canvas.transform, typeof(UiParticleContainer));
 
             foreach (var settings in canvas.GetComponentsInChildren<SettingsPageNavigation>(true))
             {

@@ -2,7 +2,8 @@
 // scene's TutorialManager, with its presentation: a panel, authored hidden, with its text, which plays one of two
 // chimes at random as it shows. "welcome" starts with a run and ends with its Got it button; "place_tile" depends on
 // it and ends when the player lays a tile; "backpack" starts when the HUD's backpack first slides out (which "welcome"
-// holds back) and ends with its Got it. The common dialog's Skip all shows a hint while the pointer is over it.
+// holds back) and ends with its Got it; a presentation bumps as it shows. The common dialog's Skip all shows a hint
+// below it while the pointer is over it or its label.
 using System.Collections.Generic;
 using Enums;
 using Sound;
@@ -39,12 +40,16 @@ namespace Example
             var hint = Localized(Text("Hint", skipAll), "ui_tutorial_skip_all_hint").gameObject;
             hint.SetActive(false);
             Set(skipAll.gameObject.AddComponent<UIHoverHandler>(), "_objectToEnable", hint);
+            // The hint hangs under the button, and the pointer on the button's label counts as on the button.
+            Set(hint.AddComponent<UIFollowRectBottom>(), "_target", (RectTransform)skipAll);
+            Set(hint.GetComponent<UIFollowRectBottom>(), "_offset", -20f);
+            skipAll.Find("Label").gameObject.AddComponent<RaycastPassthrough>();
         }
 
         static TutorialStep Step(string name, Transform parent, string id, string textKey, out Transform panel)
         {
             var step = Node(name, parent, typeof(TutorialStep));
-            var presentation = Node("Presentation", step.transform, typeof(CanvasGroup), typeof(RandomAudioPlayer));
+            var presentation = Node("Presentation", step.transform, typeof(CanvasGroup), typeof(RandomAudioPlayer), typeof(Visual.BumpOnEnable));
             Localized(Text("Text", presentation.transform), textKey);
             Set(Get<RandomAudioPlayer>(presentation), "_cues", new[] { DungeonAudio.Cue("HintChime", "Ui"), DungeonAudio.Cue("HintBell", "Ui") });
             Set(Get<RandomAudioPlayer>(presentation), "_playOnEnable", true);

@@ -1,8 +1,9 @@
-// DungeonScene's controls of the menus and of the run's HUD: the root menu's version label and its entry into the
+// DungeonScene's controls of the menus and of the run's HUD: the root menu's version label (shown once the texts are
+// loaded) and its entry into the
 // telemetry choice (shown while the telemetry manager offers it), the debug overlay's buttons that draw a chosen card
 // into the hand, and the pause page's hold on the board's pan; on the run's HUD, the discard zone beside the play area
-// (a spell card dropped there is discarded for its action points, once a turn; while it would be refused, the zone's
-// mark lights up, and a refused card goes back to the hand), and the backpack's slide on hover, refused while the
+// (a spell card dropped there is discarded for its action points, once a turn; while it would be taken, the zone glows,
+// while it would be refused, the zone's mark lights up, and a refused card goes back to the hand), and the backpack's slide on hover, refused while the
 // tutorial holds the backpack back.
 using Enums;
 using Interaction;
@@ -30,6 +31,9 @@ namespace Example
             var version = Get<VersionWidget>(Node("Version", entries, typeof(VersionWidget)));
             Set(version, "_versionLocalizationLabel", "ui_version");
             Set(version, "_versionText", Text("Text", version.transform));
+            // Shown once the string tables are loaded, so the label never shows its key.
+            version.gameObject.AddComponent<Utils.EnableOnLocalizedLoaded>();
+            version.gameObject.SetActive(false);
 
             var draw = Node("DrawCard", canvas.transform.Find("DebugOverlay"));
             Localized(Text("Label", draw.transform), "ui_debug_draw_card");
@@ -70,6 +74,14 @@ namespace Example
             var abort = zone.AddComponent<ActionAbortDragging>();
             Set(abort, "_allowedDraggingState", DraggingStateEnum.YES);
             Set(abort, "_allowedGamePhase", GamePhaseEnum.DUNGEON_CARD_TURN | GamePhaseEnum.COMBAT_TURN);
+            // While a card held over the zone would be taken, the zone brightens and shows its glow.
+            var glow = Get<Image>(Node("Glow", zone.transform, typeof(Image)));
+            glow.sprite = UnityStandIn.Assets.Load<Sprite>("Assets/UI/Glow.png");
+            glow.enabled = false;
+            var highlight = zone.AddComponent<CardHighlighVisualController>();
+            Set(highlight, "_backgroundImage", Get<Image>(zone));
+            Set(highlight, "_backgroundHighlightImage", glow);
+            Set(discard, "_actionVisualController", highlight);
             Get<InteractionController>(zone).SetAction(new Action[] { discard, abort });
             var ui = Get<UiActionController>(zone);
             Set(ui, "_interactionController", Get<InteractionController>(zone));
