@@ -8,9 +8,9 @@ namespace Tests
     // The quests from the program's start (Assets/Quests/): the welcome over the root menu, the guild's opening quest on
     // the hub, whose turn-in registers the guild and asks its name on the guild card, and on the Quests tab the
     // objectives of the Abyss's depths (a run) and of the gem hoard (the vault), each paid by its report quest once done,
-    // and the guild hall, closed below prestige 3. A quest's pages are turned with its overlay's Complete button. The hub's
-    // Abyss is locked below prestige 2, the library's Upgrade tab until the witch's quest (ObjectiveTests) is done, and the
-    // Quests tab notes that its quests wait for the charter.
+    // and the guild hall, closed below prestige 3; on the Alchemy tab, the alchemist's lesson. A quest's pages are
+    // turned with its overlay's Complete button. The hub's Abyss is locked below prestige 2, the library's Upgrade tab
+    // until the witch's quest (ObjectiveTests) is done, and the Quests tab notes that its quests wait for the charter.
     public class QuestTests
     {
         const string Overlay = "Canvas/MainMenu/QuestOverlay/Box/";
@@ -99,12 +99,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TheClerksEndingRegistersTheUsualNameAndATooShortNameIsRefused()
+        public void TheClerksEndingRegistersTheUsualNameAndAnEmptyOrTooShortNameIsRefused()
         {
             using var player = new Player();
             var output = player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
             {
                 Next, Next, "click " + Overlay + "Ongoing", "wait 0.5", "screen",
+                "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "key Enter", "wait 0.5",
                 "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "type ab", "key Enter", "wait 0.5", "screen",
             }).ToArray());
             var screens = Run.Screens(output);
@@ -166,6 +167,31 @@ namespace Tests
             Assert.Contains("Canvas/UiParticles/Sparkles: position", string.Join("\n", screens));
             // 100 gold, 25 for the gem bought, 120 for the gems handed over.
             Assert.Equal($"{Gold} x195", Vault(Account(player)));
+        }
+
+        // The Alchemy tab's alchemist, once the guild is registered: her lesson's first ending teaches gem powder, its second
+        // the waygate stone; either leaves two waygate stones and an iron passe-partout in the vault.
+        [Fact]
+        public void TheAlchemistOfARegisteredGuildTeachesTheRecipeHerLessonsEndingChoosesAndLeavesMissionItems()
+        {
+            using var first = new Player();
+            using var second = new Player();
+            const string Recipe = "Canvas/MainMenu/Alchemy/Recipes/Slots/RecipeListSlot(Clone)[2]/Name: ";
+            string Lesson(Player player, string ending) => player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
+            {
+                "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons", Next, Next, "click " + Overlay + "Ongoing",
+                "wait 0.5", "click Canvas/MainMenu/Tabs/Alchemy", "wait 0.5", "screen", Next, "click " + Overlay + ending, "wait 0.5", "screen",
+            }).ToArray());
+            var screens = Run.Screens(Lesson(first, "Complete"));
+            var waygate = Run.LastScreen(Lesson(second, "Ongoing"));
+
+            Assert.DoesNotContain(Overlay, screens[0]);
+            Assert.Contains(Overlay + "Title: ~ The alchemist's lesson", screens[1]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Gem powder</color>", screens[2]);
+            Assert.Contains(Recipe + "<color=#FFFFFFFF>Waygate stone</color>", waygate);
+            Assert.DoesNotContain(Overlay, waygate);
+            Assert.Equal($"{Gold} x100, 3000 x2, 3001 x1", Vault(Account(first)));
+            Assert.Equal("1000, 2000", string.Join(", ", Account(second).GetProperty("UnlockedRecipeIds").EnumerateArray()));
         }
 
         [Fact]

@@ -100,5 +100,51 @@ namespace Tests
             Assert.Equal(new[] { "crypt_start 1,0", "corridor 1,2", "corridor 2,2", "goal 3,3" }, Run.Tiles(snapshot.RootElement));
             Assert.Equal(2, snapshot.RootElement.GetProperty("Context").GetProperty("GameTurnNumber").GetInt32());
         }
+
+        // The Crypt's grid wall and a corridor's cell wall carry bars in the settings' colours: gold, the first choice, at the
+        // start; after the hub's settings chose blue for the grid and the third choice, which has no colour, for the tiles,
+        // the run goes on with blue grid bars and the tiles' own colour.
+        [Fact]
+        public void TheWallBarsTakeTheColoursChosenInTheSettings()
+        {
+            using var player = new Player();
+            const string Game = "click Canvas/MainMenu/Settings/Game/game.wall_bar_";
+            var screens = Run.Screens(Run.Start(player, "Crypt", "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit",
+                "wait 1", "click Canvas/MainMenu/Hub/Settings", "wait 0.5", Game + "grid/Next", Game + "tile/Next", Game + "tile/Next", "screen",
+                "click Canvas/MainMenu/Settings/Navigation/Back", "wait 0.5", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen"));
+
+            const string Grid = "Board/Dungeon/Table/InteractionGrid/GridWall(Clone)/Bar: layers 1, colour ";
+            const string Tile = "Board/Dungeon/Table/Tiles/Corridor(Clone)/CellWall/Bar: layers 1, colour ";
+            Assert.Contains(Grid + "0.80 0.60 0.20 1.00", screens[0]);
+            Assert.Contains(Tile + "0.80 0.60 0.20 1.00", screens[0]);
+            Assert.Contains("Canvas/MainMenu/Settings/Game/game.wall_bar_grid/Value: <color=#3366FF>Blue</color>", screens[1]);
+            Assert.Contains("Canvas/MainMenu/Settings/Game/game.wall_bar_tile/Value: 3", screens[1]);
+            Assert.Contains(Grid + "0.20 0.40 0.90 1.00", screens[2]);
+            Assert.Contains(Tile + "0.40 0.30 0.20 1.00", screens[2]);
+        }
+
+        // A hand card pointed at is raised onto the raise line, facing the camera, with its keywords' tooltip; picked up and
+        // dropped short of its action point, it is heard going and coming back to its own place in the hand.
+        [Fact]
+        public void AHoveredHandCardIsRaisedWithItsKeywordsAndAnAbortedDragReturnsItToItsPlace()
+        {
+            using var player = new Player();
+            const string Card = "Board/Dungeon/Hand/Cards/PlayerSpellCard(Clone)";
+            var output = Run.OpenHub("Decline", player, Run.Account.TrimEnd('}') + ", \"UnlockedCardIds\": [1018], \"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1018]}]}",
+                "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "inspect " + Card, "point " + Card, "wait 1", "inspect " + Card, "screen",
+                "press", "wait 0.2", "point Board/Dungeon/PlayArea", "wait 0.2", "release", "wait 0.3", "screen", "wait 1", "inspect " + Card);
+
+            var places = output.Split('\n').Where(l => l.StartsWith(Card + ": position")).ToArray();
+            Assert.Equal(3, places.Length);
+            Assert.Contains("position -0.51 3.00 6.00, rotation 325.0 0.0 0.0", places[1]);
+            Assert.Equal(places[0], places[2]);
+            var screens = Run.Screens(output);
+            // Sealed pact is an Affliction card, and only that keyword is explained.
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Name: Keywords", screens[0]);
+            Assert.Contains("Canvas/Tooltips/GenericTooltip/Text: <b>Affliction</b>: Works on the afflictions put on creatures, and lifts them.", screens[0]);
+            Assert.Contains("DamageNumber(Clone)/Text: Not enough action points", screens[1]);
+            Assert.Contains("SoundPlayer: CardPickup (Tile, volume 1.00)", screens[1]);
+            Assert.Contains("SoundPlayer: CardReturn (Tile, volume 1.00)", screens[1]);
+        }
     }
 }
