@@ -1,6 +1,7 @@
 // DungeonScene's controls of the menus and of the run's HUD: the root menu's version label (shown once the texts are
-// loaded) and its entry into the telemetry choice (shown while the telemetry manager offers it), the debug overlay's buttons that draw a chosen card
-// into the hand, and the pause page's hold on the board's pan; on the run's HUD, the discard zone beside the play area
+// loaded) and its entry into the telemetry choice (shown while the telemetry manager offers it), the debug overlay's
+// buttons that draw a chosen card into the hand, and the pause page's hold on the board's pan; on the run's HUD, the
+// discard zone beside the play area
 // (a spell card dropped there is discarded for its action points, once a turn; while it would be taken, the zone glows,
 // while it would be refused, the zone's mark lights up, and a refused card goes back to the hand), and the backpack's
 // slide on hover, refused while the tutorial holds the backpack back; the line hovered hand cards are raised to.
