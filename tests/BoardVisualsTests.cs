@@ -76,7 +76,7 @@ namespace Tests
                 "inspect " + Bag, "wait 0.5", "inspect " + Bag,
                 "inspect " + Tiles + "Corridor(Clone)/Cell/Spawner/EncounterTrap(Clone)/Spikes(Clone)/SpikesModel(Clone)/Spikes",
                 "inspect " + Goblin + "/Goblin(Clone)/GoblinModel(Clone)/Label",
-                "point Board/Dungeon/Hand/Cards/DungeonSpellCard(Clone)", "press", "point " + Grid + "Cell(Clone)", "wait 0.5", "inspect " + Tiles + "Corridor(Clone)",
+                "point " + Run.Key("DungeonSpellCard(Clone)"), "press", "point " + Grid + "Cell(Clone)", "wait 0.5", "inspect " + Tiles + "Corridor(Clone)",
                 "point Board/Dungeon/PlayArea", "wait 0.5", "inspect " + Tiles + "Corridor(Clone)", "release", "wait 1",
                 "point " + Chest, "press", "release", "wait 0.2", "inspect " + Chest + "/Chest(Clone)/ChestModel(Clone)/Cover",
                 "inspect " + Chest + "/Chest(Clone)/ChestModel(Clone)/Glow", "wait 1",

@@ -13,7 +13,7 @@ namespace Tests
         const string Widget = "Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)";
         const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
 
-        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 

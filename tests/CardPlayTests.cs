@@ -15,7 +15,7 @@ namespace Tests
         const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
         static readonly string[] SaveAndExit = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" };
 
-        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
@@ -68,7 +68,7 @@ namespace Tests
         public void ADungeonSpellsDeathsComeOneAfterAnother()
         {
             using var player = new Player();
-            var output = Play(player, 1017, new[] { "point " + Hand + "DungeonSpellCard(Clone)", "press", "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)",
+            var output = Play(player, 1017, new[] { "point " + Run.Key("DungeonSpellCard(Clone)"), "press", "point Board/Dungeon/Table/InteractionGrid/Cell(Clone)",
                 "release", "wait 0.7", "screen", "wait 1", "screen" });
 
             var screens = Run.Screens(output);

@@ -112,6 +112,10 @@ namespace Tests
         }.Concat(Enumerable.Repeat(new[] { "press", "release" }, turns).SelectMany(l => l))
             .Concat(new[] { "wait 0.5", "key Enter", "wait 1" }).ToArray();
 
+        // What a pointer meets of a hand card ("CombatSpellCard(Clone)[2]"): the hand's hover key that stands in for it.
+        public static string Key(string card) => "Board/Dungeon/Hand/Cards/HandHoverKeys/HandHoverKey (" +
+            (card.Contains(")[") ? card.Insert(card.IndexOf(")[") + 1, ")") : card + ")");
+
         public static string LastScreen(string output) => output.Substring(output.LastIndexOf("Screen texts:"));
 
         // Each screen the game printed, in order.

@@ -18,7 +18,7 @@ namespace Tests
         static readonly string[] AddPoint = { "click Canvas/DebugOverlay/AddActionPoints" };
         static readonly string[] Screen = { "screen" };
 
-        static string[] Drag(string card, string target) => new[] { "point " + Hand + card, "press", "point " + target, "release", "wait 1" };
+        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
 
         static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 

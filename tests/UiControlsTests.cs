@@ -13,7 +13,7 @@ namespace Tests
         const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
 
         static string[] Drag(string card, string target, params string[] held) =>
-            new[] { "point " + Hand + card, "press", "point " + target, "wait 0.2" }.Concat(held).Concat(new[] { "release", "wait 0.3" }).ToArray();
+            new[] { "point " + Run.Key(card), "press", "point " + target, "wait 0.2" }.Concat(held).Concat(new[] { "release", "wait 0.3" }).ToArray();
 
         [Fact]
         public void TheRootMenuNamesTheVersionAndItsTelemetryEntryReopensTheConsentChoice()
@@ -130,14 +130,22 @@ namespace Tests
         {
             using var player = new Player();
             const string Card = "Board/Dungeon/Hand/Cards/PlayerSpellCard(Clone)";
+            var Key = Run.Key("PlayerSpellCard(Clone)") + "/Display";
             var output = Run.OpenHub("Decline", player, Run.Account.TrimEnd('}') + ", \"UnlockedCardIds\": [1018], \"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1018]}]}",
-                "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "inspect " + Card, "point " + Card, "wait 1", "inspect " + Card, "screen",
-                "press", "wait 0.2", "point Board/Dungeon/PlayArea", "wait 0.2", "release", "wait 0.3", "screen", "wait 1", "inspect " + Card);
+                "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "inspect " + Card, "inspect " + Key, "point " + Run.Key("PlayerSpellCard(Clone)"),
+                "wait 1", "inspect " + Card, "inspect " + Key, "screen", "press", "wait 0.2", "point Board/Dungeon/PlayArea", "wait 0.2", "release", "wait 0.3",
+                "screen", "wait 1", "inspect " + Card, "inspect " + Key);
 
             var places = output.Split('\n').Where(l => l.StartsWith(Card + ": position")).ToArray();
             Assert.Equal(3, places.Length);
             Assert.Contains("position -0.51 3.00 6.00, rotation 325.0 0.0 0.0", places[1]);
             Assert.Equal(places[0], places[2]);
+            // The card's hover key, where the pointer meets it, reaches 8 further beyond the viewed card, and back.
+            var keys = output.Split('\n').Where(l => l.StartsWith(Key + ": position")).ToArray();
+            Assert.Equal(3, keys.Length);
+            Assert.Contains("scale 1.00 1.00 1.00", keys[0]);
+            Assert.Contains("scale 1.00 9.00 1.00", keys[1]);
+            Assert.Equal(keys[0], keys[2]);
             var screens = Run.Screens(output);
             // Sealed pact is an Affliction card, and only that keyword is explained.
             Assert.Contains("Canvas/Tooltips/GenericTooltip/Name: Keywords", screens[0]);

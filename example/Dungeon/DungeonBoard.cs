@@ -78,6 +78,12 @@ namespace Example
             Set(Get<PlayerDeckManager>(hand), "_deckOfCards", Get<DeckOfCards>(hand));
             Set(Get<PlayerDeckManager>(hand), "_deckOfCardsId", DeckOfCardsId.PLAYER_DECK);
             Set(Get<PlayerDeckManager>(hand), "_cardHandLayout", Get<CardHandLayout>(hand));
+            // The hand is pointed at through one key per card (Cards/HandHoverKeys), a card wide and long.
+            var strip = hand.AddComponent<CardHandHoverStrip>();
+            Set(strip, "_cardSpace", handTop);
+            Set(strip, "_keyWidth", 1f);
+            Set(strip, "_keyDepth", 1f);
+            Set(Get<CardHandLayout>(hand), "_hoverStrip", strip);
             Set(Get<DeckOfCards>(hand), "_loopCards", true);
             var hud = BuildHud(dungeon.transform, out var winPanel, out var depthPanel, out var defeatPanel);
             DungeonEncounters.Build(services, hud.transform, camera);
