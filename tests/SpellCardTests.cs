@@ -215,5 +215,25 @@ namespace Tests
             Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (Poison(Clone))", screens[1]);
             Assert.Contains(Points + "0/2", screens[1]);
         }
+
+        // Soul tap (cost 0) marks the creature it hits (a charge buff: charged as a fight ends, then 3 damage): the hall's goblin
+        // tapped to 1 HP and left, its bubble counting the 1 fight it waits for; the cell's guard then tapped, and slain by a
+        // Shadow slash the debug tools deal with a point, which ends a fight, and the mark takes the goblin's last HP.
+        [Fact]
+        public void SoulTapsMarkFellsTheCreatureOnceAnotherFightEnds()
+        {
+            using var player = new Player();
+            player.Settings["UNITY_DEBUG_BUILD"] = "1";
+            var output = Start(player, 1, "1003", Run.PlayCorridor(turns: 3), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Retreat, Screen,
+                Click(Corridor + "EncounterDoor(Clone)"), Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"), Drag("CombatSpellCard(Clone)", PlayArea),
+                new[] { "click Canvas/DebugOverlay/DrawCard/SHADOW_SLASH" }, AddPoint, Drag("CombatSpellCard(Clone)", PlayArea), Screen);
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (DeathMark(Clone))/Counter: 1", screens[0]);
+            Assert.Contains(Goblin + "/Goblin", screens[0]);
+            Assert.Equal(2, output.Split("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 0").Length - 1);
+            Assert.DoesNotContain(Goblin + "/Goblin", screens[1]);
+            Assert.DoesNotContain("Exception", output);
+        }
     }
 }
