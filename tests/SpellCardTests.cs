@@ -232,7 +232,8 @@ namespace Tests
             Assert.Contains(Goblin + "/BuffBubbleBar/BuffBubble (DeathMark(Clone))/Counter: 1", screens[0]);
             Assert.Contains(Goblin + "/Goblin", screens[0]);
             Assert.Equal(2, output.Split("InflictsDamage to Goblin(Clone) (GameEntities.GameEntityCreature) for 1 Dmg. Hp left 0").Length - 1);
-            Assert.DoesNotContain(Goblin + "/Goblin", screens[1]);
+            Assert.Equal(2, Count(screens[1], "DamageNumber(Clone)/Text: Defeated!"));
+            Assert.DoesNotContain("BuffBubble (DeathMark(Clone))", screens[1]);
             Assert.DoesNotContain("Exception", output);
         }
     }
