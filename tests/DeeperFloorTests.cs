@@ -7,15 +7,16 @@ namespace Tests
     // The Crypt's second floor (see RunEndTests for the way to the vault): its corridors roll other encounters than the
     // first's, a stone golem (6 HP, 2 armour, Retaliate: it strikes back 1 harder) in the hall, a strongbox in the alcove
     // (two of its three treasures, gems, tome pages and gold, then 2 red crystals while fewer than three came) and an iron
-    // door, which takes an iron key to open, on the cell. The Iron passe-partout carried in the mission backpack gives
-    // three keys.
+    // door, which takes an iron key to open, on the cell; nor has it the first's cobwebs or grid wall. The Iron
+    // passe-partout carried in the mission backpack gives three keys.
     public class DeeperFloorTests
     {
         const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
 
-        // To the second floor, where a corridor at (1, 1) turned thrice has its iron door on the south side, onto the
-        // entrance; a click on that door.
-        static readonly string[] ToTheIronDoor = RunEndTests.ToTheVault.Concat(Run.PlayCorridor(turns: 3))
+        // To the second floor (with a screen once the first corridor is laid), where a corridor at (1, 1) turned thrice has
+        // its iron door on the south side, onto the entrance; a click on that door.
+        static readonly string[] ToTheIronDoor = RunEndTests.ToTheVault.Take(10).Append("screen").Concat(RunEndTests.ToTheVault.Skip(10))
+            .Concat(Run.PlayCorridor(turns: 3))
             .Concat(new[] { "screen", "point " + Corridor + "EncounterDoor(Clone)", "press", "release", "wait 0.5", "screen" }).ToArray();
 
         [Fact]
@@ -51,6 +52,11 @@ namespace Tests
                     "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }.Concat(ToTheIronDoor).ToArray());
 
             var screens = Run.Screens(output);
+            // The first floor's halls have cobwebs and its grid a wall, which the second floor's lack (ChancePresence, Chance).
+            Assert.Contains(Corridor + "Hall/Cobwebs: layers 2", screens[0]);
+            Assert.DoesNotContain("Cobwebs", screens[^1]);
+            using var snapshot = Run.Snapshot(player, "crypt");
+            Assert.Equal(0, snapshot.RootElement.GetProperty("Board").GetProperty("GridWalls").GetArrayLength());
             const string Keys = "Board/Dungeon/HUD/Backpack/Slots/InventorySlot(Clone)/Quantity: ";
             Assert.Contains(Keys + "3", screens[^2]);
             Assert.Contains("GAME EVENT MANAGER : Spawned Game Event 'OpenDoor'", output);
