@@ -26,6 +26,8 @@ namespace Tests
         public void WithNothingPickedUpAChestLyingOnTheBoardTurnsTheNextIntoLootBagsAndTwoTurnsWithoutCoinsFillACorner()
         {
             using var player = new Player();
+            // A stream where the director's 99 % rolls come out (seed 0's third misses since the corridors' cobwebs roll too).
+            player.Settings["UNITY_STANDIN_SEED"] = "1";
             var output = Run.Start(player, "Crypt", ThreeCorridors().Append("screen").ToArray());
 
             using var snapshot = Run.Snapshot(player, "crypt");
