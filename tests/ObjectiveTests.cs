@@ -76,6 +76,27 @@ namespace Tests
                 .GetProperty("Slots").EnumerateArray(), s => s.GetProperty("ItemId").GetInt32() == 2008 && s.GetProperty("Quantity").GetInt32() == 3); // ITEM_TOME_PAGES
         }
 
+        // The Crypt's floor asks for its vault reached, seven tiles laid and the vault's treasure opened: reached with four
+        // corridors, the treasure refuses the click while a tile is still to lay; a fifth corridor, and it opens and clears the floor.
+        [Fact]
+        public void TheVaultsTreasureStaysSealedUntilTheFloorsOtherObjectivesAreMet()
+        {
+            using var player = new Player();
+            string[] open = { "point " + RunEndTests.Treasure, "press", "release", "wait 0.5", "screen" };
+            var output = Run.Start(player, "Crypt", RunEndTests.ToTheVault.SkipLast(Run.PlayCorridor(0).Length + 4).Concat(open)
+                .Concat(Run.PlayCorridor(0, "Cell(Clone)[2]")).Concat(open).Concat(new[] { "wait 3", "screen" }).ToArray());
+            var screens = Run.Screens(output);
+
+            const string Floor = "Board/Dungeon/HUD/Objectives/ObjectiveWidget(Clone)";
+            Assert.Contains(Floor + "[2]/Text: Tiles to lay: 1", screens[0]);
+            Assert.Contains(Floor + "[3]/Text: Open Vault treasure: 0/1", screens[0]);
+            Assert.Contains("DamageNumber(Clone)/Text: Sealed until the floor's other objectives are met", screens[0]);
+            Assert.Contains("Objective still outstanding : LayTiles", output);
+            Assert.Contains(Floor + "[3]/Text: Open Vault treasure: 1/1", screens[1]);
+            Assert.Contains("DamageNumber(Clone)/Text: +20 Gold", screens[1]);
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[2]);
+        }
+
         [Fact]
         public void TheAbyssFilledToDepthThreeWinsARunItsLastShiftWouldHaveLost()
         {

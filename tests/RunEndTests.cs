@@ -7,7 +7,8 @@ namespace Tests
 {
     // The end of a run (see RunTests for the Crypt and its corridor, whose hall opens north and east, and BoardTests for
     // the Abyss). The Crypt has two floors; four corridors laid from the entrance reach its vault at (3, 3): at (1, 1)
-    // turned once, (2, 1) turned thrice, (2, 2) turned once and (3, 2) turned thrice. The Abyss asks to fill its first
+    // turned once, (2, 1) turned thrice, (2, 2) turned once and (3, 2) turned thrice; a fifth at (1, 2) makes the seven
+    // tiles a floor asks for, and the vault's treasure, sealed until then, opened clears the floor. The Abyss asks to fill its first
     // row and to keep a starting room; every second shift takes it a level deeper. A run earns 20 experience a tile
     // explored, and half as much again when won.
     public class RunEndTests
@@ -15,8 +16,10 @@ namespace Tests
         const string Summary = "Canvas/InGameMenu/Summary/";
         const string Hub = "Canvas/MainMenu/Hub/";
 
-        internal static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3) }
-            .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "wait 3" }).ToArray();
+        internal const string Treasure = "Board/Dungeon/Table/Tiles/Goal(Clone)/Vault/Treasure/EncounterPickable(Clone)";
+
+        internal static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3), ("Cell(Clone)[2]", 0) }
+            .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "point " + Treasure, "press", "release", "wait 3" }).ToArray();
 
         static readonly string[] Leave = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1" };
 

@@ -39,6 +39,13 @@ namespace GameEvents
             _currentState.OnEnter(_parentGameObject);
         }
 
+        // An event destroyed while it plays (its tile despawned as the floor ends) unregisters, or its hold on interaction stays.
+        void OnDestroy()
+        {
+            if (_currentState != null)
+            { Managers.GlobalManager.GameEventManager.RemoveGameEvent(this); }
+        }
+
         public void SetParentGameObject(GameObject parentGameObject)
         { _parentGameObject = parentGameObject; }
 

@@ -179,8 +179,8 @@ namespace Game.Objective
         public override bool Achived() => _progress >= _encountersToBeTerminated;
         public override bool Achievable() => true;
 
-        // Spawns the objective effects for the encounters present after a restore
-        public override void RefreshFeedback() => SpawnEncounterEffects();
+        // Spawns the objective effects for the encounters present after a restore (none without a prefab, as in OnEnable)
+        public override void RefreshFeedback() { if (_objectiveEffectPrefab != null) { SpawnEncounterEffects(); } }
 
         public override int CaptureProgress() => _progress;
         /// <summary>
