@@ -118,15 +118,17 @@ namespace Tests
             Assert.Contains(Hud + "Experience/Value: (20/100)", screens[2]);
         }
 
-        // The Crypt's vault reached on its first floor: the second is the last, and the tiles explored gain a level.
+        // The tiles explored up to the Crypt's vault gain a level, and the first floor cleared leads to the second, the last.
         [Fact]
         public void ReachingTheCryptsLastFloorAnnouncesItAndTheLevelGainedForAWhile()
         {
             using var player = new Player();
-            var screens = Run.Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(new[] { "screen", "wait 3", "screen" }).ToArray()));
+            var clear = Run.PlayCorridor(0).Length + 4;
+            var screens = Run.Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.SkipLast(clear).Append("screen")
+                .Concat(RunEndTests.ToTheVault.TakeLast(clear)).Concat(new[] { "screen", "wait 3", "screen" }).ToArray()));
 
+            Assert.Contains(Hud + "Announcements/Announcement(Clone)/Text: Level 2 reached", screens[^3]);
             Assert.Contains(Hud + "Announcements/Announcement(Clone)/Text: The last floor", screens[^2]);
-            Assert.Contains(Hud + "Announcements/Announcement(Clone)[2]/Text: Level 2 reached", screens[^2]);
             Assert.DoesNotContain(Hud + "Announcements/", screens[^1]);
         }
     }

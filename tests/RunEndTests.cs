@@ -51,20 +51,20 @@ namespace Tests
 
             var summary = SummaryScreen(output);
             Assert.Contains(Summary + "Outcome/Text: Victory", summary);
-            // 9 tiles explored over both floors: 180 experience, and 90 for the victory.
-            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 270", summary);
-            Assert.Contains(Summary + "TotalTilePlaced/Value: 8", summary);
+            // 11 tiles explored over both floors: 220 experience, and 110 for the victory.
+            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 330", summary);
+            Assert.Contains(Summary + "TotalTilePlaced/Value: 10", summary);
             Assert.Contains(Summary + "ExploredFloors/Value: 2", summary);
 
-            // The guild had 30 of the 250 experience its level 2 needs: it reaches level 3 with 50 over.
+            // The guild had 30 of the 250 experience its level 2 needs: it reaches level 3 with 110 over.
             var hub = Run.LastScreen(output);
-            Assert.Contains(Hub + "GuildXp/Current: 50", hub);
+            Assert.Contains(Hub + "GuildXp/Current: 110", hub);
             Assert.Contains(Hub + "Crypt/Floors/Value: 2/2", hub);
             Assert.Contains(Hub + "Crypt/New/Explore", hub);
             var account = Account(player);
             Assert.Equal(3, account.GetProperty("GuildLevel").GetInt32());
-            Assert.Equal(50, account.GetProperty("Xp").GetInt32());
-            Assert.Equal(400, account.GetProperty("SpendableXp").GetInt32());
+            Assert.Equal(110, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(460, account.GetProperty("SpendableXp").GetInt32());
             Assert.Equal(1, Property(account, "exploration_crypt_victory"));
             Assert.Equal(2, Property(account, "exploration_crypt_maxLevel"));
         }

@@ -31,7 +31,7 @@ namespace Tests
             Assert.Equal(new[] { 1006 }, root.GetProperty("Decks").GetProperty("PlayerDeckSource").EnumerateArray().Select(c => c.GetInt32())); // FIREBOLT
             Assert.Equal("corridor_card", root.GetProperty("Decks").GetProperty("FlippedDungeonCardKey").GetString());
             Assert.Equal(9, root.GetProperty("Decks").GetProperty("DungeonDeckKeys").GetArrayLength());
-            Assert.False(Assert.Single(root.GetProperty("Objectives").EnumerateArray()).GetProperty("Achieved").GetBoolean());
+            Assert.Equal(new[] { false, false, false }, root.GetProperty("Objectives").EnumerateArray().Select(o => o.GetProperty("Achieved").GetBoolean()));
             Assert.Equal(2, root.GetProperty("Context").GetProperty("GamePhase").GetInt32()); // DUNGEON_CARD_TURN
             Assert.Equal(new[] { "crypt_start 1,0", "goal 3,3" }, Run.Tiles(root));
         }
