@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -7,8 +8,8 @@ namespace Tests
     // The Crypt's second floor (see RunEndTests for the way to the vault): its corridors roll other encounters than the
     // first's, a stone golem (6 HP, 2 armour, Retaliate: it strikes back 1 harder) in the hall, a strongbox in the alcove
     // (two of its three treasures, gems, tome pages and gold, then 2 red crystals while fewer than three came) and an iron
-    // door, which takes an iron key to open, on the cell; nor has it the first's cobwebs or grid wall. The Iron
-    // passe-partout carried in the mission backpack gives three keys.
+    // door, which takes an iron key to open, on the cell; nor has it the first's cobwebs or grid wall, and its vault lies
+    // at (3, 1) rather than (3, 3). The Iron passe-partout carried in the mission backpack gives three keys.
     public class DeeperFloorTests
     {
         const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)/";
@@ -40,6 +41,18 @@ namespace Tests
             // The golem strikes back for its 6 HP and 1 more, and names its trait.
             Assert.Contains("DamageNumber(Clone)/Text: Retaliate", screens[^1]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 3/10", screens[^1]);
+        }
+
+        // The two vaults of the board's "vault" group, one allowed on each floor (GroupPresence).
+        [Fact]
+        public void TheSecondFloorsVaultLiesElsewhere()
+        {
+            using var player = new Player();
+            const string Inspect = "inspect Board/Dungeon/Table/Tiles/Goal(Clone)";
+            var output = Run.Start(player, "Crypt", RunEndTests.ToTheVault.Prepend(Inspect).Append(Inspect).ToArray());
+
+            var vaults = Regex.Matches(output, @"Goal\(Clone\): position (\S+ \S+ \S+),").Select(m => m.Groups[1].Value);
+            Assert.Equal(new[] { "25.00 0.00 25.00", "25.00 0.00 5.00" }, vaults);
         }
 
         [Fact]

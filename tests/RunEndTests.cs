@@ -7,7 +7,8 @@ namespace Tests
 {
     // The end of a run (see RunTests for the Crypt and its corridor, whose hall opens north and east, and BoardTests for
     // the Abyss). The Crypt has two floors; four corridors laid from the entrance reach its vault at (3, 3): at (1, 1)
-    // turned once, (2, 1) turned thrice, (2, 2) turned once and (3, 2) turned thrice. The Abyss asks to fill its first
+    // turned once, (2, 1) turned thrice, (2, 2) turned once and (3, 2) turned thrice (twice on the second floor, whose
+    // vault lies at (3, 1)). The Abyss asks to fill its first
     // row and to keep a starting room; every second shift takes it a level deeper. A run earns 20 experience a tile
     // explored, and half as much again when won.
     public class RunEndTests
@@ -15,7 +16,9 @@ namespace Tests
         const string Summary = "Canvas/InGameMenu/Summary/";
         const string Hub = "Canvas/MainMenu/Hub/";
 
-        internal static readonly string[] ToTheVault = new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", 3) }
+        internal static readonly string[] ToTheVault = ToTheVaultTurningTheLast(3);
+
+        static string[] ToTheVaultTurningTheLast(int turns) => new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", turns) }
             .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "wait 3" }).ToArray();
 
         static readonly string[] Leave = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1" };
@@ -37,7 +40,7 @@ namespace Tests
         public void CryptPlayedToTheVaultOnBothFloorsEndsInVictoryAndBanksIntoTheGuild()
         {
             using var player = new Player();
-            var output = Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "screen" }).Concat(ToTheVault).Concat(BackToTheGuild).ToArray());
+            var output = Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "screen" }).Concat(ToTheVaultTurningTheLast(2)).Concat(BackToTheGuild).ToArray());
 
             // The first floor's victory leads down: the board is built anew at level 2 with its objective renewed.
             var floor2 = output.Substring(output.IndexOf("Screen texts:", output.IndexOf("GAME CONTEXT : Incrementing dungeon level to 2")));
