@@ -153,6 +153,29 @@ namespace Tests
             Assert.Contains(Points + "0/1", screen);
         }
 
+        // Fear upgraded on the library's Upgrade tab (30 gold, the witch's quest done) weakens the frightened goblin's
+        // counter-attack by 1, as its bubble's tooltip says: engaged again, the goblin's 3 HP strike back for 2.
+        [Fact]
+        public void AnUpgradedFearWeakensTheFrightenedCreaturesCounterAttack()
+        {
+            using var player = new Player();
+            var output = Run.OpenHub("Decline", player, Run.Account.TrimEnd('}') + ", \"Properties\": [{\"Key\": \"quest_completed_quest_crypt_delve\", \"Value\": 1}], "
+                + "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 1100, \"Quantity\": 30}]}], \"UnlockedCardIds\": [1002], "
+                + "\"PlayerDecks\": [{\"Name\": \"ADVENTURER_default\", \"HeroId\": 1, \"CardIdSet\": [1002]}]}",
+                new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Tabs/Upgrade", "wait 0.5",
+                    "click Canvas/MainMenu/Library/Upgrade/Detail/NextLevel/Upgrade", "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons",
+                    "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }.Concat(Run.PlayCorridor(turns: 1)).Concat(Click(Goblin))
+                    .Concat(Drag("CombatSpellCard(Clone)", PlayArea)).Concat(new[] { "point " + Goblin + "/BuffBubbleBar/BuffBubble (Fear(Clone))", "wait 1", "screen" })
+                    .Concat(Click(Goblin)).Concat(Screen).Concat(Engage).Concat(Screen).ToArray());
+
+            var screens = Run.Screens(output);
+            Assert.Contains(Hand + "CombatSpellCard(Clone)/UpgradeMark: II", screens[0]);
+            Assert.Contains("Canvas/Tooltips/EntityTooltip/Text: Frightened: does not block the way. / Its counter-attack is weakened. /  / 1 turn left", screens[0]);
+            Assert.Contains("Board/Dungeon/HUD/CombatPanel/Info/Stats/Hp/Value: 3", screens[1]);
+            Assert.Contains("counter-attacks Player (Player.PlayerInstance) for potential 2 damage", output);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 8/10", screens[2]);
+        }
+
         // The Druid's combo cards on the engaged goblin, his turn's 2 points: Staff swipe (cost 1) takes 2 and makes the next
         // combo card cost 0; Staff combo then deals 1 for each of the fight's two combo cards (the goblin's last HP), at no
         // cost, and draws a combo card.
