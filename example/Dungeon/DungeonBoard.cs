@@ -47,9 +47,12 @@ namespace Example
                 typeof(GameObjectiveSystem), typeof(CardManager), typeof(DungeonBuilder), typeof(DungeonTileBuilder),
                 typeof(DungeonExploration), typeof(ActionPointsManager), typeof(DragController), typeof(AbortActionManager),
                 typeof(GameEventManager), typeof(DungeonTileInteractionManager), typeof(CombatController), typeof(HeroManager), typeof(Visual.ColorsBoard), typeof(GameMetricsCollector),
-                typeof(Buffs.BuffGlobalManager));
+                typeof(Buffs.BuffGlobalManager), typeof(DungeonStructureProcessor));
             Set(Get<HeroManager>(services), "_heroDefinitionList", new List<HeroDefinition> { Assets.Load<HeroDefinition>("Assets/Heroes/Adventurer.json"), Assets.Load<HeroDefinition>("Assets/Heroes/Druid.json") });
             Set(Get<ActionPointsManager>(services), "_damageNumberPrefab", Assets.Load<DamageNumbersPro.DamageNumber>("Assets/Game/ActionPointNumber.json"));
+            // Side walls: a placed tile's open sides that face a wall, a door or a grid wall get one (the tileset's model).
+            Set(Get<DungeonStructureProcessor>(services), "_sideConnectionPositionTable", Assets.Load<SideConnectionPositionTable>("Assets/Dungeon/SideConnectionPositionTable.json"));
+            Set(Get<DungeonStructureProcessor>(services), "_wallPrefab", Assets.Load<GameObject>("Assets/Dungeon/Tiles/SideWall.json"));
 
             var player = Node("Player", board.transform, typeof(PlayerInstance), typeof(UnitStats), typeof(PlayerTraitTargetAdapter), typeof(TraitManager),
                 typeof(ItemContainer), typeof(PlayerInventoryController), typeof(CardIdSet));
