@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -12,10 +13,6 @@ namespace Tests
         const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
         const string Widget = "Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)";
         const string Tooltip = "Canvas/Tooltips/GenericTooltip/";
-
-        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         // A Crypt run from a campaign whose hero (1 the Adventurer, 3 the Druid, chosen on the hub) has researched the cards
         // and holds them alone in the deck.

@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -14,10 +15,6 @@ namespace Tests
         const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
         const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
         static readonly string[] SaveAndExit = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" };
-
-        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         static string Play(Player player, int card, params string[][] steps) =>
             Start(player, card, Run.PlayCorridor(turns: 1).Concat(steps.SelectMany(s => s)).ToArray());

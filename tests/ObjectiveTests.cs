@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -17,8 +18,6 @@ namespace Tests
         const string Overlay = "Canvas/MainMenu/QuestOverlay/";
         const string Quest = "click " + Overlay + "Box/Complete";
         const string Objective = "Canvas/MainMenu/Quests/Board/CryptDelve/QuestObjectiveWidget(Clone)";
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         [Fact]
         public void TheCryptsConditionsCountOnTheHudAndLeavingOnceAllAreMetWinsTheRunAndTheWitchsQuest()

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -266,8 +267,6 @@ namespace Tests
             Assert.Equal(1, run.GetProperty("dungeon_level").GetInt32());
             Assert.Equal(new[] { "FIREBOLT" }, run.GetProperty("deck").EnumerateArray().Select(c => c.GetString()));
         }
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         static string[] Fight(string creature) => Click(creature).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1" }).ToArray();
 

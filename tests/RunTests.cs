@@ -112,6 +112,11 @@ namespace Tests
         }.Concat(Enumerable.Repeat(new[] { "press", "release" }, turns).SelectMany(l => l))
             .Concat(new[] { "wait 0.5", "key Enter", "wait 1" }).ToArray();
 
+        // Drags a hand card ("CombatSpellCard(Clone)[2]") onto a target, and clicks an object of the board.
+        public static string[] Drag(string card, string target) => new[] { "point " + Key(card), "press", "point " + target, "release", "wait 1" };
+
+        public static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
+
         // What a pointer meets of a hand card ("CombatSpellCard(Clone)[2]"): the hand's hover key that stands in for it.
         public static string Key(string card) => "Board/Dungeon/Hand/Cards/HandHoverKeys/HandHoverKey (" +
             (card.Contains(")[") ? card.Insert(card.IndexOf(")[") + 1, ")") : card + ")");

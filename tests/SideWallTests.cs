@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -12,10 +13,6 @@ namespace Tests
         const string Tiles = "Board/Dungeon/Table/Tiles/";
         const string Wall = "/Hall/Render/SideWall(Clone)";
         const string Cells = "Board/Dungeon/Table/InteractionGrid/";
-
-        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         // A door summoned on the first corridor's east side; a second corridor east of it, turned thrice, has its hall's
         // north-west side walled up against that door. The door opened, the run saved and continued, the first corridor's

@@ -1,5 +1,6 @@
 using System.Linq;
 using Xunit;
+using static Tests.Run;
 
 namespace Tests
 {
@@ -17,10 +18,6 @@ namespace Tests
         static readonly string[] Retreat = { "click Board/Dungeon/HUD/CombatPanel/Buttons/Retreat", "wait 1" };
         static readonly string[] AddPoint = { "click Canvas/DebugOverlay/AddActionPoints" };
         static readonly string[] Screen = { "screen" };
-
-        static string[] Drag(string card, string target) => new[] { "point " + Run.Key(card), "press", "point " + target, "release", "wait 1" };
-
-        static string[] Click(string path) => new[] { "point " + path, "press", "release", "wait 1" };
 
         static string[] Entangle => Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)").Concat(Click(Goblin)).ToArray();
 
