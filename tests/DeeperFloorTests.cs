@@ -21,19 +21,28 @@ namespace Tests
             .Concat(new[] { "screen", "point " + Corridor + "EncounterDoor(Clone)", "press", "release", "wait 0.5", "screen" }).ToArray();
 
         [Fact]
-        public void TheSecondFloorsIronDoorIsRefusedWithoutAKeyItsStrongboxGivesTwoTreasuresAndCrystalsAndItsGolemRetaliates()
+        public void TheSecondFloorsIronDoorIsRefusedWithoutAKey()
         {
             using var player = new Player();
-            var screens = Run.Screens(Run.Start(player, "Crypt", ToTheIronDoor.Concat(new[]
+            var screens = Run.Screens(Run.Start(player, "Crypt", ToTheIronDoor));
+
+            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[^2]);
+            Assert.Contains("DamageNumber(Clone)/Text: Iron keys needed: 1", screens[^1]);
+        }
+
+        // The hall and alcove of a second-floor corridor turned once, which the entrance reaches.
+        [Fact]
+        public void TheSecondFloorsStrongboxGivesTwoTreasuresAndCrystalsAndItsGolemRetaliates()
+        {
+            using var player = new Player();
+            var screens = Run.Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
             {
-                "point " + Corridor + "Alcove/Spawner/EncounterPickable(Clone)", "press", "release", "wait 0.5", "screen", "wait 0.5",
+                "screen", "point " + Corridor + "Alcove/Spawner/EncounterPickable(Clone)", "press", "release", "wait 0.5", "screen", "wait 0.5",
                 "point " + Corridor + "Hall/Spawner/EncounterCombat(Clone)", "press", "release", "wait 0.5", "screen",
                 "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.5", "screen",
             }).ToArray()));
 
-            Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", screens[^5]);
-            Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^5]);
-            Assert.Contains("DamageNumber(Clone)/Text: Iron keys needed: 1", screens[^4]);
+            Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^4]);
             var treasures = new[] { "+1 Gems", "+2 Tome pages", "+10 Gold" };
             Assert.Equal(2, treasures.Count(t => screens[^3].Contains("DamageNumber(Clone)/Text: " + t)));
             Assert.Contains("DamageNumber(Clone)/Text: +2 Red crystals", screens[^3]);

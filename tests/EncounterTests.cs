@@ -31,6 +31,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEncounterInARoomNotYetExploredRefusesTheClick()
+        {
+            using var player = new Player();
+            var screen = Run.LastScreen(Run.Start(player, "Crypt",
+                Run.Click(Tiles + "Goal(Clone)/Vault/Guard/EncounterCombat(Clone)").Concat(new[] { "screen" }).ToArray()));
+
+            // The pointer meets the vault's guard, whose tooltip shows, but no combat opens before the vault is reached.
+            Assert.Matches(@"Canvas/Tooltips/EntityTooltip/Name: .*(Goblin|Stone golem)", screen);
+            Assert.DoesNotContain("Board/Dungeon/HUD/CombatPanel", screen);
+        }
+
+        [Fact]
         public void EngagingACreatureTradesBlowsAndTakesItOffTheBoard()
         {
             using var player = new Player();
@@ -100,10 +112,12 @@ namespace Tests
         }
 
         [Fact]
-        public void AGuardBehindTheDoorBlocksExplorationUntilItFallsAndLeavesALootBag()
+        public void AGuardBehindTheCellWallBlocksExplorationUntilItFallsAndLeavesALootBag()
         {
             using var player = new Player();
-            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(Click(Tiles + "Corridor(Clone)/EncounterDoor(Clone)"))
+            // Wall hammer (1008) knocks down the cell wall of the corridor turned once: the cell joins the hall, its spikes spring.
+            var output = CardPlayTests.Start(player, 1008, Run.PlayCorridor(turns: 1)
+                .Concat(Run.Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)")).Concat(Click(Tiles + "Corridor(Clone)/CellWall"))
                 .Concat(new[] { "wait 1" }).Concat(Click(PlacedAlcove + "EncounterPickable(Clone)")).Concat(new[] { "screen" })
                 .Concat(Click(PlacedCell + "Guard/EncounterGuard(Clone)"))
                 .Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })

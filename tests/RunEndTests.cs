@@ -135,13 +135,13 @@ namespace Tests
         public void PlayerKilledInCombatEndsInDefeatAndStillBanksTheRunsExperienceAndLoot()
         {
             using var player = new Player();
-            // Turned thrice, the corridor's door opens onto the entrance: its spikes (2) and guard (3, and its poison 1 at the next
-            // turn), then the chest, leave 4 HP; a second corridor laid north of it holds a goblin (3), and the first's hall goblin
-            // deals the last blow.
+            // Wall hammer (1008) knocks down the cell wall of the corridor turned once: its spikes (2) and guard (3, and its poison 1
+            // at the next turn), then the chest, leave 4 HP; a second corridor laid east of it holds a goblin (3), and the first's
+            // hall goblin deals the last blow.
             const string Corridor = "Board/Dungeon/Table/Tiles/Corridor(Clone)";
-            var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 3).Concat(Click(Corridor + "/EncounterDoor(Clone)")).Concat(new[] { "wait 1" })
-                .Concat(Fight(Corridor + "/Cell/Guard/EncounterGuard(Clone)")).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
-                .Concat(Run.PlayCorridor(turns: 2, cell: "Cell(Clone)[2]")).Concat(Fight(Corridor + "[4]/Hall/Spawner/EncounterCombat(Clone)"))
+            var output = CardPlayTests.Start(player, 1008, Run.PlayCorridor(turns: 1).Concat(Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"))
+                .Concat(Click(Corridor + "/CellWall")).Concat(Fight(Corridor + "/Cell/Guard/EncounterGuard(Clone)")).Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
+                .Concat(Run.PlayCorridor(turns: 3, cell: "Cell(Clone)[4]")).Concat(Fight(Corridor + "[3]/Hall/Spawner/EncounterCombat(Clone)"))
                 .Concat(Fight(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "screen", "wait 3" }).Concat(BackToTheGuild).ToArray());
 
             Assert.Contains("COMBAT LOGIC : Player (Player.PlayerInstance) has been defeated!", output);
@@ -151,13 +151,14 @@ namespace Tests
 
             var summary = SummaryScreen(output);
             Assert.Contains(Summary + "Outcome/Text: Defeat", summary);
-            // The one tile explored earns its 20 experience, with no bonus; the chest's crystals go to the vault.
-            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 20", summary);
+            // The two tiles explored earn their 40 experience, with no bonus; the chest's crystals and the gold coins of the second
+            // corridor's hall go to the vault.
+            Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 40", summary);
             var account = Account(player);
             Assert.Equal(1, account.GetProperty("TotalGamesLost").GetInt32());
-            Assert.Equal(50, account.GetProperty("Xp").GetInt32());
-            Assert.Equal(new[] { (2000, 2) }, Vault(account)); // ITEM_RED_CRYSTALS
-            Assert.Contains(Hub + "GuildXp/Current: 50", Run.LastScreen(output));
+            Assert.Equal(70, account.GetProperty("Xp").GetInt32());
+            Assert.Equal(new[] { (2000, 2), (1100, 5) }, Vault(account)); // ITEM_RED_CRYSTALS, gold coins
+            Assert.Contains(Hub + "GuildXp/Current: 70", Run.LastScreen(output));
         }
 
         [Fact]

@@ -14,6 +14,7 @@ namespace Tests
         const string Goblin = Corridor + "Hall/Spawner/EncounterCombat(Clone)";
         const string Points = "Board/Dungeon/HUD/ActionPoints/Value: ";
         const string PlayArea = "Board/Dungeon/PlayArea";
+        const string Cell = "Board/Dungeon/Table/InteractionGrid/Cell(Clone)";
         static readonly string[] Engage = { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1" };
         static readonly string[] Retreat = { "click Board/Dungeon/HUD/CombatPanel/Buttons/Retreat", "wait 1" };
         static readonly string[] AddPoint = { "click Canvas/DebugOverlay/AddActionPoints" };
@@ -112,13 +113,15 @@ namespace Tests
             Assert.Contains(Points + "1/1", screens[1]);
         }
 
-        // Blood pact (cost 0, sacrifice) on the cell's guard, the hero at 8 HP after the cell's spikes: 7 HP spent, 7 damage
-        // (its 3 HP taken), and the guard falls. At 1 HP the other Blood pact is refused on the hall's goblin and stays.
+        // Blood pact (cost 0, sacrifice) on the cell's guard, the hero at 8 HP after the cell's spikes (the cell wall knocked down
+        // with Wall hammer): 7 HP spent, 7 damage (its 3 HP taken), and the guard falls. At 1 HP the other Blood pact is refused
+        // on the hall's goblin and stays.
         [Fact]
         public void BloodPactSpendsAllHpButOneAndIsRefusedAtOne()
         {
             using var player = new Player();
-            var output = Start(player, 1, "1022", Run.PlayCorridor(turns: 3), Click(Corridor + "EncounterDoor(Clone)"), Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"),
+            var output = Start(player, 1, "1022, 1008", Run.PlayCorridor(turns: 1), Drag("DungeonSpellCard(Clone)", Cell), Click(Corridor + "CellWall"),
+                Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"),
                 Screen, Drag("CombatSpellCard(Clone)", PlayArea), Screen, Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Screen);
 
             var screens = Run.Screens(output);
@@ -237,15 +240,16 @@ namespace Tests
         }
 
         // Soul tap (cost 0) marks the creature it hits (a charge buff: charged as a fight ends, then 3 damage): the hall's goblin
-        // tapped to 1 HP and left, its bubble counting the 1 fight it waits for; the cell's guard then tapped, and slain by a
-        // Shadow slash the debug tools deal with a point, which ends a fight, and the mark takes the goblin's last HP.
+        // tapped to 1 HP and left, its bubble counting the 1 fight it waits for; the cell's guard (its wall knocked down with Wall
+        // hammer) then tapped, and slain by a Shadow slash the debug tools deal with a point, which ends a fight, and the mark
+        // takes the goblin's last HP.
         [Fact]
         public void SoulTapsMarkFellsTheCreatureOnceAnotherFightEnds()
         {
             using var player = new Player();
             player.Settings["UNITY_DEBUG_BUILD"] = "1";
-            var output = Start(player, 1, "1003", Run.PlayCorridor(turns: 3), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Retreat, Screen,
-                Click(Corridor + "EncounterDoor(Clone)"), Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"), Drag("CombatSpellCard(Clone)", PlayArea),
+            var output = Start(player, 1, "1003, 1008", Run.PlayCorridor(turns: 1), Click(Goblin), Drag("CombatSpellCard(Clone)", PlayArea), Retreat, Screen,
+                Drag("DungeonSpellCard(Clone)", Cell), Click(Corridor + "CellWall"), Click(Corridor + "Cell/Guard/EncounterGuard(Clone)"), Drag("CombatSpellCard(Clone)", PlayArea),
                 new[] { "click Canvas/DebugOverlay/DrawCard/SHADOW_SLASH" }, AddPoint, Drag("CombatSpellCard(Clone)", PlayArea), Screen);
 
             var screens = Run.Screens(output);
