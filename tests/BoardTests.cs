@@ -32,10 +32,10 @@ namespace Tests
 
             using var snapshot = Run.Snapshot(player, "crypt");
             var root = snapshot.RootElement;
-            // The entrance opens north onto the hall, which now opens south; the alcove hangs on the hall; the cell
+            // The entrance opens north onto the hall, which now opens south; the alcove and the niche hang on the hall; the cell
             // is walled off from both and opens north onto an empty cell; the vault is far off.
             Assert.Equal(new[] { true }, Explored(root, "crypt_start"));
-            Assert.Equal(new[] { true, true, false }, Explored(root, "corridor"));
+            Assert.Equal(new[] { true, true, false, true }, Explored(root, "corridor"));
             Assert.Equal(new[] { false }, Explored(root, "goal"));
         }
 

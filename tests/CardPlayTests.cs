@@ -188,6 +188,42 @@ namespace Tests
             Assert.Equal(3, rooms[2].GetProperty("Encounters")[1].GetProperty("HpCurrent").GetInt32());
         }
 
+        // Wayfarer's berry takes the empty niche of a corridor laid apart, not yet explored; it grows a stage a turn and, when
+        // a corridor joins that corridor's hall to the first, heals the hero (hurt by the first hall's goblin) for its stage less one.
+        [Fact]
+        public void AWayfarersBerryGrowsInAnUnexploredRoomAndHealsTheHeroWhenTheRoomIsExplored()
+        {
+            using var player = new Player();
+            const string Spot = "Board/Dungeon/Table/Tiles/Corridor(Clone)[2]/Niche/SproutSpot/";
+            var hover = new[] { "point " + Spot + "EncounterSprout(Clone)", "wait 1", "screen" };
+            var output = Play(player, 1031, Click(Goblin), new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1" },
+                Run.PlayCorridor(1, "Cell(Clone)[5]"), Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)[5]"),
+                Click(Spot + "Selector"), hover, Run.PlayCorridor(0, "Cell(Clone)[7]"), Run.PlayCorridor(0, "Cell(Clone)[8]"), hover,
+                Run.PlayCorridor(3, "Cell(Clone)[4]"), new[] { "screen" });
+
+            var screens = Run.Screens(output);
+            const string Tooltip = "Canvas/Tooltips/EntityTooltip/Text: A sprout whose berries heal. / ";
+            Assert.Contains(Tooltip + "Stage 0/4 / No berries yet", screens[0]);
+            Assert.Contains(Tooltip + "Stage 2/4 / Heals 1 HP", screens[1]);
+            Assert.Contains("HealingLogic : Healed Player for 1 HP (from 6 to 7)", output);
+            Assert.Contains("DamageNumber(Clone)/Text: +1 HP", screens[2]);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", screens[2]);
+        }
+
+        // By the first corridor every room is explored (the entrance, the hall, its alcove and niche) or taken (the cell's
+        // spikes and guard): the berry is refused and keeps its point.
+        [Fact]
+        public void AWayfarersBerryIsRefusedWhereEachRoomIsExploredOrTaken()
+        {
+            using var player = new Player();
+            var output = Play(player, 1031, Drag("DungeonSpellCard(Clone)", "Board/Dungeon/Table/InteractionGrid/Cell(Clone)"), new[] { "screen" });
+
+            var screen = Run.LastScreen(output);
+            Assert.Contains("DamageNumber(Clone)/Text: Not on this target", screen);
+            Assert.Contains(Points + "1/1", screen);
+            Assert.DoesNotContain("TileInteractionPanel", screen);
+        }
+
         // A press on the play area pans the board while the button is held; a card dropped within the moment after the pan is
         // refused (silently, by no rule of the table), and the same drop a second later plays it.
         [Fact]
