@@ -204,23 +204,27 @@ namespace Tests
             Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", Run.LastScreen(output));
         }
 
-        // A campaign at its start, with 50 experience to spend, studies Meditation on the library's Basics shelf (the first
-        // page's sixth card), puts it into the hero's deck beside Firebolt and plays it in a run.
+        // A campaign at guild level 2, with 60 experience to spend, studies Minor healing on the library's Arcane shelf (the
+        // second page's first card), puts it into the hero's deck beside Firebolt (the roster's fourth card) and, once the
+        // corridor's goblin has struck, plays it in a run: 2 HP back.
         [Fact]
         public void ACardStudiedInTheLibraryGoesIntoTheDeckAndIsPlayedInARun()
         {
             using var player = new Player();
-            const string Hero = "Canvas/MainMenu/Heroes/Hero/";
-            var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, \"SpendableXp\": 50, \"SpendableXpSeeded\": true}",
-                new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Research/Shelf/Targeted/Cards/LibraryCardSlot(Clone)[6]/Study",
+            const string Hero = "Canvas/MainMenu/Heroes/Hero/", Shelf = "Canvas/MainMenu/Library/Research/Shelf/Targeted/";
+            var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 2, \"Xp\": 30, \"SpendableXp\": 60, \"SpendableXpSeeded\": true}",
+                new[] { "wait 1", "click Canvas/MainMenu/Tabs/Library", "wait 0.5", "click Canvas/MainMenu/Library/Research/Shelves/Slots/LibraryShelfSlot(Clone)[2]",
+                    "click " + Shelf + "Pagination/Next", "click " + Shelf + "Cards/LibraryCardSlot(Clone)/Study",
                     "click Canvas/MainMenu/Library/Research/Study/Study", "click Canvas/ConfirmationDialog/Panel/Confirm", "wait 0.5", "click Canvas/MainMenu/Tabs/Heroes", "wait 0.5",
-                    "click " + Hero + "Tabs/Deck", "click " + Hero + "Deck/Roster/Cards/CardUI(Clone)[2]/Click", "wait 0.2",
+                    "click " + Hero + "Tabs/Deck", "click " + Hero + "Deck/Roster/Pagination/Next", "click " + Hero + "Deck/Roster/Cards/CardUI(Clone)/Click", "wait 0.2",
                     "click " + Hero + "Deck/Deck/Confirm", "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1" }
+                    .Concat(Run.PlayCorridor(turns: 1)).Concat(Click(Goblin)).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })
                     .Concat(Drag("PlayerSpellCard(Clone)", "Board/Dungeon/PlayArea")).Concat(new[] { "screen" }).ToArray());
 
-            Assert.Contains("CARD_LIBRARY : TARGETED research of shelf BASE for ADVENTURER obtained MEDITATION", output);
+            Assert.Contains("CARD_LIBRARY : TARGETED research of shelf SHELF_1 for ADVENTURER obtained MINOR_HEALING", output);
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             Assert.Contains("PlayerSpellCard played", output);
-            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 2", Run.LastScreen(output));
+            Assert.Contains("Board/Dungeon/HUD/Hp/Value: 9/10", Run.LastScreen(output));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Tests
     // The dungeons' success conditions (see RunEndTests for the floors and shifts): run-long objectives on the HUD's top
     // rows which, once all achieved, make the run a victory however it ends. The Crypt asks for its first floor cleared,
     // a goblin slain and a chest opened; the Abyss for depth 3 and its four cells filled. On the Quests tab the witch's
-    // quest asks for the Crypt's first floor cleared, a victory there and a goblin defeated; its report, and her next
+    // quest asks for both the Crypt's floors cleared, a victory there and a goblin defeated; its report, and her next
     // quest once that is claimed, are hers.
     public class ObjectiveTests
     {
@@ -20,14 +20,17 @@ namespace Tests
         const string Objective = "Canvas/MainMenu/Quests/Board/CryptDelve/QuestObjectiveWidget(Clone)";
 
         [Fact]
-        public void TheCryptsConditionsCountOnTheHudAndLeavingOnceAllAreMetWinsTheRunAndTheWitchsQuest()
+        public void TheCryptsConditionsCountOnTheHudAndOnceAllAreMetLeavingWouldWinAndClearingBothFloorsDoesTheWitchsQuest()
         {
             using var player = new Player();
-            var output = Run.Start(player, "Crypt", new[] { "screen", Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" }
+            var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, " +
+                "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 1100, \"Quantity\": 200}]}]}",
+                new[] { "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen", Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" }
                 .Concat(Run.PlayCorridor(turns: 1)).Append("screen").Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
                 .Concat(Click(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })
-                .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Leave", "wait 1", "screen",
-                    "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen", Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", "screen",
+                .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" })
+                .Concat(RunEndTests.ToTheVaultTurningTheLast(2)).Concat(new[] { "screen", "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen",
+                    Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", Quest, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", ToQuests, "wait 0.5", "screen",
                     Quest, "wait 1", "screen" })
                 .ToArray());
             var screens = Run.Screens(output);
@@ -46,14 +49,15 @@ namespace Tests
             Assert.Contains(Rows + "[2]/Text: Slay Goblin: 1/1", screens[3]);
             Assert.Contains(Rows + "[3]/Text: Open Chest: 1/1", screens[3]);
             Assert.Contains(Rows + "/Text: Floors cleared: 0/1", screens[3]);
-            // On the second floor every condition is met: the HUD announced it, and leaving now wins the run.
+            // On the second floor every condition is met: the HUD announced it, and leaving now would win the run; its vault wins it.
             Assert.Contains(Rows + "/Text: Floors cleared: 1/1", screens[4]);
             Assert.Contains("Board/Dungeon/HUD/Announcements/Announcement(Clone)[2]/Text: Success secured: the run is won", screens[4]);
             Assert.Contains("Canvas/InGameMenu/Pause/Leave/Label: Leave in victory", screens[4]);
             Assert.Contains("Canvas/InGameMenu/Summary/Outcome/Text: Victory", screens[5]);
 
             // The run did what the witch's quest asks: its report shows her portrait and pays, and its button opens the
-            // library on its Upgrade tab; her next quest's button starts a run in the Abyss.
+            // library on its Upgrade tab; her next quest's button starts a run in the Abyss (once the guild's 200 gold has
+            // paid for the hall that the report's prestige opened).
             foreach (var objective in new[] { "", "[2]", "[3]" })
             {
                 Assert.Contains(Objective + objective + "/Done: Done", screens[6]);

@@ -22,7 +22,7 @@ namespace Tests
 
         internal static readonly string[] ToTheVault = ToTheVaultTurningTheLast(3);
 
-        static string[] ToTheVaultTurningTheLast(int turns) => new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", turns), ("Cell(Clone)[2]", 0) }
+        internal static string[] ToTheVaultTurningTheLast(int turns) => new[] { ("Cell(Clone)", 1), ("Cell(Clone)[4]", 3), ("Cell(Clone)[5]", 1), ("Cell(Clone)[8]", turns), ("Cell(Clone)[2]", 0) }
             .SelectMany(p => Run.PlayCorridor(p.Item2, p.Item1)).Concat(new[] { "point " + Treasure, "press", "release", "wait 3" }).ToArray();
 
         static readonly string[] Leave = { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1" };
@@ -82,7 +82,7 @@ namespace Tests
             var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 3, \"Xp\": 0}", new[]
             {
                 "wait 1", "screen", "click " + Hub + "Crypt/New/Explore", "wait 1",
-            }.Concat(Run.PlayCorridor(turns: 1)).Concat(Leave).Concat(BackToTheGuild).ToArray());
+            }.Concat(Run.PlayCorridor(turns: 1)).Concat(Leave).Concat(BackToTheGuild).Concat(new[] { "click Canvas/MainMenu/Tabs/Quests", "wait 0.5", "screen" }).ToArray());
 
             var hub = Run.Screens(output)[0];
             Assert.Contains(Hub + "Crypt/Tier/Value: I", hub);
@@ -90,7 +90,11 @@ namespace Tests
             Assert.Contains(Hub + "Abyss/Transfer/Text: The guild's level is 1 above this tier: it receives 100% of a run's experience", hub);
             // The one tile explored earns 20 experience, 10 of which reach the guild.
             Assert.Contains(Summary + "Experience/Transferred: Experience to the guild: 10", SummaryScreen(output));
-            Assert.Contains(Hub + "GuildXp/Current: 10", Run.LastScreen(output));
+            Assert.Contains(Hub + "GuildXp/Current: 10", Run.Screens(output)[^2]);
+            // The run cleared no floor: the witch's quest still asks for both.
+            Assert.Contains("Canvas/MainMenu/Quests/Board/CryptDelve/QuestObjectiveWidget(Clone)/Description: Clear both floors of the Crypt", Run.LastScreen(output));
+            Assert.Contains("Canvas/MainMenu/Quests/Board/CryptDelve/QuestObjectiveWidget(Clone)/Progress: 1/2", Run.LastScreen(output));
+            Assert.DoesNotContain("CryptDelve/QuestObjectiveWidget(Clone)/Done", Run.LastScreen(output));
         }
 
         [Fact]

@@ -198,13 +198,15 @@ namespace Tests
         }
 
         // The Druid's Bamboo snack (cost 0) before the first tile: a point gained and shown. Minor healing potion (cost 1) after
-        // the goblin's blow: 1 HP back at once, and its widget beside the poison's.
+        // the goblin's blow: 1 HP back at once, and its widget beside the poison's; then at the start of the next two turns
+        // (the tiles laid), and no more in the third.
         [Fact]
         public void BambooSnackGainsAPointAndAHealingPotionHealsUnderItsBuff()
         {
             using var player = new Player();
             var output = Start(player, 3, "1010, 1011", Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen, Run.PlayCorridor(turns: 1), Click(Goblin),
-                Engage, Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen);
+                Engage, Screen, Drag("PlayerSpellCard(Clone)", PlayArea), Screen, Run.PlayCorridor(0, "Cell(Clone)[7]"), Run.PlayCorridor(0, "Cell(Clone)[8]"),
+                Run.PlayCorridor(0, "Cell(Clone)[2]"), Screen);
 
             var screens = Run.Screens(output);
             Assert.Contains(Hand + "PlayerSpellCard(Clone)/Name: Bamboo snack", screens[0]);
@@ -212,10 +214,12 @@ namespace Tests
             Assert.Contains(Points + "2/2", screens[1]);
             Assert.Contains("DamageNumber(Clone)/Text: +1 Action points", screens[1]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 6/8", screens[2]);
-            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Description: Heal 1 HP now and at the start of each of the next 2 turns.", screens[2]);
+            Assert.Contains(Hand + "PlayerSpellCard(Clone)/Description: For 3 turns, this one included, heal 1 HP each turn.", screens[2]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/8", screens[3]);
             Assert.Contains("Board/Dungeon/HUD/Buffs/Area/BuffWidget(Clone)[2]/Illustration: HealingOverTime", screens[3]);
             Assert.Contains(Points + "1/2", screens[3]);
+            Assert.Equal(3, output.Split("HealingLogic : Healed Player for 1 HP").Length - 1);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 5", screens[4]);
         }
 
         // The Druid's Clingy vines (cost 1) on the engaged goblin: it poisons only a creature already entangled, so the first
