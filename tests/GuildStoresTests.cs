@@ -131,6 +131,9 @@ namespace Tests
             var screens = Screens(output);
             Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[0][Tooltip + "Name"]);
             Assert.EndsWith("Right click to unequip</color>", screens[0][Tooltip + "Text"]);
+            // Its bonus line styled by Resources/ItemBonusTextStyle: the bonus colour at 115%.
+            Assert.Contains("<size=115%><color=#F0C770FF>+1 Max action points</color></size>", screens[0][Tooltip + "Text"]);
+            Assert.DoesNotContain("No style asset", output);
             // The emptied vault slot shows no icon any more.
             var images = Run.Screens(output)[0];
             Assert.Contains(Gear + "/Icon: ActionPendant", images);

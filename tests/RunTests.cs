@@ -43,6 +43,8 @@ namespace Tests
             var output = Run.Start(player, "Crypt", Run.PlayCorridor(turns: 1).Concat(new[] { "screen" }).ToArray());
 
             Assert.Contains("PLACEMENT CONTROLLER : New position (1, 1, N) first time True", output);
+            // The placing tile's highlight finds its effect object (the tile itself).
+            Assert.DoesNotContain("effect object is null", output);
             Assert.Contains("[GameMetricsCollector] Turn 1 started. Explored tiles : 1/1", output);
             using var snapshot = Run.Snapshot(player, "crypt");
             var root = snapshot.RootElement;
