@@ -98,6 +98,21 @@ namespace Tests
             Assert.DoesNotContain(Overlay, again);
         }
 
+        // The field selects its whole text when clicked, so a new name typed there replaces the old one.
+        [Fact]
+        public void ANameTypedOverTheGuildsNameRenamesIt()
+        {
+            using var player = new Player();
+            var output = player.Play(NewCampaign.Take(2).Concat(Player.Welcome).Concat(NewCampaign.Skip(2)).Concat(new[]
+            {
+                Next, Next, Next, "click " + Card + "Name/Input", "type Ironhold", "key Enter", "wait 0.5",
+                "click " + Card + "Name/Rename", "click " + Card + "Name/Input", "type Stonewatch", "key Enter", "wait 0.5", "screen",
+            }).ToArray());
+
+            Assert.Contains(Card + "GuildName: Stonewatch", Run.LastScreen(output));
+            Assert.Equal("Stonewatch", Account(player).GetProperty("GuildName").GetString());
+        }
+
         [Fact]
         public void TheClerksEndingRegistersTheUsualNameAndAnEmptyOrTooShortNameIsRefused()
         {

@@ -227,11 +227,14 @@ namespace Tests
         public void ARunSavedOnTheSecondFloorIsContinuedInANewSessionAtThatFloor()
         {
             using var player = new Player();
-            Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" }).ToArray());
+            var before = Run.LastScreen(Run.Start(player, "Crypt", ToTheVault.Concat(new[] { "screen", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1" }).ToArray()));
             var output = player.Play("wait 3", "click Canvas/RootMenu/Entries/Buttons/Continue", "wait 1", "click " + Hub + "Crypt/Saved/Continue", "wait 1", "screen");
 
             Assert.Contains("RUN_SNAPSHOT_RESTORE : Restored run at dungeon level 2", output);
             Assert.Contains("Canvas/InGameMenu/Run/DungeonLevel/Value: 2/2", Run.LastScreen(output));
+            // The HUD counts the run's turns, not the floor's: the same after Continue as before the save.
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 7", before);
+            Assert.Contains("Canvas/InGameMenu/Run/Turn/Value: 7", Run.LastScreen(output));
         }
 
         [Fact]

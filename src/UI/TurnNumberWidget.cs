@@ -25,7 +25,7 @@ namespace UI
         /// </summary>
         void OnEnable()
         {
-            UpdateTurnNumber(GlobalManager.GameContext.LevelTurnNumber);
+            UpdateTurnNumber(GlobalManager.GameContext.GameTurnNumber);
         }
 
         private void OnTurnStartEvent(TurnStartEvent eventData)

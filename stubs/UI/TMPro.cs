@@ -1,4 +1,4 @@
-// Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus (its text shown in its text component, an edit ended by Enter or the focus leaving), and the host's typing hook.
+// Stand-in for TMPro (TextMesh Pro package): text components keeping their text and style, the input field with focus (its text shown in its text component, its whole text selected by the focus, an edit ended by Enter or the focus leaving), and the host's typing hook.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -58,6 +58,8 @@ namespace TMPro
         [SerializeField] UnityEvent<string> m_OnEndEdit = new UnityEvent<string>();
         [SerializeField] TMP_Text m_TextComponent;
         bool m_Focused;
+        // As TextMeshPro's onFocusSelectAll (on by default): the focus selects the whole text, so what is typed first replaces it.
+        bool m_AllSelected;
 
         internal static TMP_InputField Focused => s_Focused != null && s_Focused.m_Focused && s_Focused.isActiveAndEnabled ? s_Focused : null;
 
@@ -103,6 +105,7 @@ namespace TMPro
             }
             s_Focused = this;
             m_Focused = true;
+            m_AllSelected = true;
             // As TextMeshPro's: the text component is redrawn from the field's own text.
             if (m_TextComponent != null)
             {
@@ -143,7 +146,11 @@ namespace TMPro
         internal override void OnSelected() => ActivateInputField();
         internal override void OnDeselected() => DeactivateInputField();
 
-        internal void TypeText(string typed) => SetText(m_Text + typed);
+        internal void TypeText(string typed)
+        {
+            SetText((m_AllSelected ? "" : m_Text) + typed);
+            m_AllSelected = false;
+        }
 
         void OnDisable() => DeactivateInputField();
     }
@@ -154,7 +161,8 @@ namespace UnityStandIn
     // Host hook for the keyboard's text: types into the focused TMP_InputField.
     public static class TextInput
     {
-        // Appends to the focused field (cut to its characterLimit), firing onValueChanged; false when none is focused.
+        // Types into the focused field, over its text when the focus has just selected it (cut to its characterLimit), firing
+        // onValueChanged; false when none is focused.
         public static bool Type(string typed)
         {
             var field = TMPro.TMP_InputField.Focused;
