@@ -197,6 +197,24 @@ namespace Tests
             Assert.Contains(Detail + "NextLevel/Upgrade", Buttons(screen));
         }
 
+        // The language switched to Italian on the hub's settings page: the library's tab, shelves and buttons speak it.
+        [Fact]
+        public void InItalianTheLibraryShowsItsItalianTexts()
+        {
+            using var player = new Player();
+            const string Settings = "Canvas/MainMenu/Settings/";
+            var output = Play(player, "Decline", "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0}", new[] { "click Canvas/MainMenu/Hub/Settings", "wait 0.2",
+                "click " + Settings + "Game/game.language/Next", "wait 1.2", "click " + Settings + "Navigation/Back" }.Concat(OpenLibrary).Concat(new[] { "screen" }).ToArray());
+
+            var library = Texts(Run.LastScreen(output));
+            Assert.Equal(("Biblioteca", "Ricerca", "Potenziamento", "Vai al mazzo"), (library["Canvas/MainMenu/Tabs/Library/Label"],
+                library[Library + "Tabs/Research/Label"], library[Library + "Tabs/Upgrade/Label"], library[Library + "Heroes/GoToDeck/Label"]));
+            Assert.Equal(("Arcano", "Livello della gilda 2"), (library[Shelves + "LibraryShelfSlot(Clone)[2]/Name"], library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]));
+            Assert.Equal(("Carte per Avventuriero", "3/9 (6 da scoprire)", "Cerca"), (library[Shelf + "CardsOf"],
+                library[Shelves + "LibraryShelfSlot(Clone)/Detail"], library[Shelf + "Random/Research/Label"]));
+            Assert.DoesNotContain("Missing localization key", output);
+        }
+
         [Fact]
         public void TheHerosDeckOpensTheLibrary()
         {
