@@ -10,7 +10,7 @@ namespace Tests
     // vault holds 100 gold and 5 tome pages, with 50 experience to spend. The Basics shelf is open from the start and
     // holds the Adventurer's Firebolt, Wall hammer and Early strike (owned), Shadow bolt, Soul tap, Summon door, Entangle,
     // Meddling tangle and Meditation (six cards a page), the Druid's cards and the Guild's Endless whacks; the Arcane shelf
-    // (Soul burst, Shadow slash, Death promise, Blood pact, the sprouts, Mirror affliction, Shadow radiance, Sealed pact, Spirits flow, Life drain, Last word and Fear, and the Druid's Wild form and Nature shield) opens at guild level 2. On Basics a random research
+    // (Soul burst, Shadow slash, Death promise, Blood pact, the sprouts, Mirror affliction, Shadow radiance, Sealed pact, Spirits flow, Life drain, Last word, Fear, Lightning and Minor healing, and the Druid's Wild form and Nature shield) opens at guild level 2. On Basics a random research
     // costs 2 tome pages and a targeted one 40 experience. Firebolt's first upgrade adds 1 to its damage of 3 for 20
     // gold, its second 2 more for 40 gold once the guild is at level 3.
     public class LibraryTests
@@ -197,6 +197,24 @@ namespace Tests
             Assert.Contains(Detail + "NextLevel/Upgrade", Buttons(screen));
         }
 
+        // The language switched to Italian on the hub's settings page: the library's tab, shelves and buttons speak it.
+        [Fact]
+        public void InItalianTheLibraryShowsItsItalianTexts()
+        {
+            using var player = new Player();
+            const string Settings = "Canvas/MainMenu/Settings/";
+            var output = Play(player, "Decline", "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0}", new[] { "click Canvas/MainMenu/Hub/Settings", "wait 0.2",
+                "click " + Settings + "Game/game.language/Next", "wait 1.2", "click " + Settings + "Navigation/Back" }.Concat(OpenLibrary).Concat(new[] { "screen" }).ToArray());
+
+            var library = Texts(Run.LastScreen(output));
+            Assert.Equal(("Biblioteca", "Ricerca", "Potenziamento", "Vai al mazzo"), (library["Canvas/MainMenu/Tabs/Library/Label"],
+                library[Library + "Tabs/Research/Label"], library[Library + "Tabs/Upgrade/Label"], library[Library + "Heroes/GoToDeck/Label"]));
+            Assert.Equal(("Arcano", "Livello della gilda 2"), (library[Shelves + "LibraryShelfSlot(Clone)[2]/Name"], library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]));
+            Assert.Equal(("Carte per Avventuriero", "3/9 (6 da scoprire)", "Cerca"), (library[Shelf + "CardsOf"],
+                library[Shelves + "LibraryShelfSlot(Clone)/Detail"], library[Shelf + "Random/Research/Label"]));
+            Assert.DoesNotContain("Missing localization key", output);
+        }
+
         [Fact]
         public void TheHerosDeckOpensTheLibrary()
         {
@@ -243,7 +261,7 @@ namespace Tests
             var output = player.Play(Continue().Concat(OpenLibrary).Concat(new[] { "click " + Shelves + "LibraryShelfSlot(Clone)[2]", "screen" }).ToArray());
             var screen = Run.LastScreen(output);
             var library = Texts(screen);
-            Assert.Equal("0/13 (13 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
+            Assert.Equal("0/15 (15 to discover)", library[Shelves + "LibraryShelfSlot(Clone)[2]/Detail"]);
             Assert.Contains(Shelves + "LibraryShelfSlot(Clone)[2]", Buttons(screen));
             Assert.Equal(("Arcane", "Mirror affliction"), (library[Shelf + "Title"], library[Cards + "LibraryCardSlot(Clone)[6]/Card/CardUI(Clone)/Name"]));
         }
