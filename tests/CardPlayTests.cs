@@ -242,7 +242,7 @@ namespace Tests
 
         // A campaign at guild level 2, with 60 experience to spend, studies Minor healing on the library's Arcane shelf (the
         // second page's first card), puts it into the hero's deck beside Firebolt (the roster's fourth card) and, once the
-        // corridor's goblin has struck, plays it in a run: 2 HP back.
+        // corridor's goblin has struck, plays it in a run: 2 HP back, and shown.
         [Fact]
         public void ACardStudiedInTheLibraryGoesIntoTheDeckAndIsPlayedInARun()
         {
@@ -261,6 +261,7 @@ namespace Tests
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 7/10", Run.LastScreen(output.Substring(0, output.LastIndexOf("Screen texts:"))));
             Assert.Contains("PlayerSpellCard played", output);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 9/10", Run.LastScreen(output));
+            Assert.Contains("DamageNumber(Clone)/Text: +2 HP", Run.LastScreen(output));
         }
 
         [Fact]

@@ -24,13 +24,13 @@ namespace Tests
         {
             using var player = new Player();
             var output = Run.OpenHub("Decline", player, "{\"VersionMajor\": 1, \"GuildLevel\": 1, \"Xp\": 0, " +
-                "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 1100, \"Quantity\": 200}]}]}",
+                "\"Inventories\": [{\"Key\": \"GuildVault\", \"Slots\": [{\"SlotIndex\": 0, \"ItemId\": 1100, \"Quantity\": 100}]}]}",
                 new[] { "wait 1", "click Canvas/MainMenu/Hub/Crypt/New/Explore", "wait 1", "screen", Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" }
                 .Concat(Run.PlayCorridor(turns: 1)).Append("screen").Concat(Click(Corridor + "/Alcove/Spawner/EncounterPickable(Clone)"))
                 .Concat(Click(Corridor + "/Hall/Spawner/EncounterCombat(Clone)")).Concat(new[] { "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 1", "screen" })
                 .Concat(RunEndTests.ToTheVault.Skip(Run.PlayCorridor(1).Length)).Concat(new[] { Pause, "wait 0.5", "screen", "click Canvas/InGameMenu/Pause/Back", "wait 0.5" })
                 .Concat(RunEndTests.ToTheVaultTurningTheLast(2)).Concat(new[] { "screen", "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen",
-                    Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", Quest, "wait 0.5", "click Canvas/MainMenu/Tabs/Dungeons", ToQuests, "wait 0.5", "screen",
+                    Quest, "wait 0.5", "screen", ToQuests, "wait 0.5", "screen",
                     Quest, "wait 1", "screen" })
                 .ToArray());
             var screens = Run.Screens(output);
@@ -56,8 +56,8 @@ namespace Tests
             Assert.Contains("Canvas/InGameMenu/Summary/Outcome/Text: Victory", screens[5]);
 
             // The run did what the witch's quest asks: its report shows her portrait and pays, and its button opens the
-            // library on its Upgrade tab; her next quest's button starts a run in the Abyss (once the guild's 200 gold has
-            // paid for the hall that the report's prestige opened).
+            // library on its Upgrade tab; her next quest's button starts a run in the Abyss. The guild hall, which the report's
+            // prestige opens and the guild's gold can't pay, hides neither.
             foreach (var objective in new[] { "", "[2]", "[3]" })
             {
                 Assert.Contains(Objective + objective + "/Done: Done", screens[6]);

@@ -222,7 +222,15 @@ namespace Tests
             var screen = Run.LastScreen(at);
             Assert.Contains(Overlay + "Title: ~ A hall for the guild", screen);
             Assert.Contains(Overlay + "Complete/Label: Pay 200 gold", screen);
+            Assert.Contains(Overlay + "Description: A guild of renown deserves a hall. The builders ask for gold.", screen);
             Assert.DoesNotContain("  " + Overlay + "Complete\n", screen.Substring(screen.IndexOf("Buttons:")));
+            Assert.DoesNotContain("Name is null or empty", at);
+
+            // With 200 gold the hall is paid: the gold goes, its prestige experience comes.
+            using var rich = new Player();
+            Assert.DoesNotContain(Overlay, Run.LastScreen(Migrated(rich, 3, vault.Replace("150", "200"), ToQuests, "wait 0.5", Next, "wait 0.5", ToQuests, "wait 0.5", "screen")));
+            Assert.Equal("", Vault(Account(rich)));
+            Assert.Equal(180, Account(rich).GetProperty("Xp").GetInt32());
         }
 
         [Fact]

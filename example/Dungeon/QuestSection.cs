@@ -75,6 +75,10 @@ namespace Example
             Set(crypt.GetComponentInChildren<QuestObjectiveExploreLevel>(true), "_gameSetupDataReference", cryptSetup);
             Set(crypt.GetComponentInChildren<QuestObjectiveDungeonCompletion>(true), "_gameSetupDataToBeExplored", cryptSetup);
             Set(crypt.GetComponentInChildren<QuestObjectiveEncounterInteraction>(true), "_gameSetupDataReference", cryptSetup);
+            // The sections share the overlay and the last one opened shows: the hall, which may wait on gold, comes first so
+            // that it hides no report.
+            var hall = Load<StoryQuest>("GuildHall", manager.transform);
+            Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
             foreach (var quest in new[] { abyss, Load<Quest>("GemHoard", manager.transform), crypt })
             {
                 Widget(quests.transform, quest);
@@ -85,8 +89,6 @@ namespace Example
             Set(Get<StoryActionsExploreDungeon>(descend.gameObject), "_gameSetupData", abyssSetup);
             Set(Get<StoryActionsExploreDungeon>(descend.gameObject), "_gameStarter", board.GetComponentInChildren<GameStarter>(true));
             Section("CryptDelveDescend", page, Get<StoryQuest>(descend.gameObject), crypt.transform.Find("DescendGate").GetComponent<RequirementPack>());
-            var hall = Load<StoryQuest>("GuildHall", manager.transform);
-            Section("GuildHall", page, hall, hall.transform.Find("Gate").GetComponent<RequirementPack>());
 
             // Once the guild is registered, the Alchemy tab's alchemist teaches the recipe her lesson's ending chooses.
             var lesson = Load<StoryQuest>("AlchemistLesson", manager.transform);
