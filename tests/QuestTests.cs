@@ -137,22 +137,25 @@ namespace Tests
         {
             using var player = new Player();
             const string Objective = Board + "AbyssDepths/QuestObjectiveWidget(Clone)/";
-            var output = Migrated(player, 2, "", new[] { ToQuests, "wait 0.5", "screen", "click Canvas/MainMenu/Tabs/Dungeons",
-                "click Canvas/MainMenu/Hub/Abyss/New/Explore", "wait 1" }.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
-            {
-                "wait 3", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1",
-                "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen", Next, "wait 0.5", "screen",
-            }).ToArray());
+            string[] Leave = { "wait 3", "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/Leave", "wait 1",
+                "click Canvas/InGameMenu/Summary/ToGuild", "wait 1", ToQuests, "wait 0.5", "screen" };
+            string[] Explore = { "click Canvas/MainMenu/Tabs/Dungeons", "click Canvas/MainMenu/Hub/Abyss/New/Explore", "wait 1" };
+            // A run left before its first tile stays at depth 1; the next one's corridor fills the first row and it sinks.
+            var output = Migrated(player, 2, "", new[] { ToQuests, "wait 0.5", "screen" }.Concat(Explore).Concat(Leave).Concat(Explore)
+                .Concat(Run.PlayCorridor(turns: 1)).Concat(Leave).Concat(new[] { Next, "wait 0.5", "screen" }).ToArray());
             var screens = Run.Screens(output);
             var again = player.Play(Continue.Concat(new[] { ToQuests, "wait 0.5", "screen" }).ToArray());
 
             Assert.Contains(Objective + "Description: Let the Abyss sink a level", screens[0]);
-            Assert.Contains(Objective + "Progress: 0/1", screens[0]);
+            Assert.Contains(Objective + "Progress: 0/2", screens[0]);
             Assert.DoesNotContain(Overlay, screens[0]);
-            Assert.Contains(Objective + "Done: Done", screens[1]);
-            Assert.Contains(Overlay + "Title: ~ Back from the Abyss", screens[1]);
-            Assert.Contains(Overlay + "Complete/Label: Claim", screens[1]);
-            Assert.DoesNotContain(Overlay, screens[2]);
+            Assert.Contains(Objective + "Progress: 1/2", screens[1]);
+            Assert.DoesNotContain(Objective + "Done: Done", screens[1]);
+            Assert.DoesNotContain(Overlay, screens[1]);
+            Assert.Contains(Objective + "Done: Done", screens[2]);
+            Assert.Contains(Overlay + "Title: ~ Back from the Abyss", screens[2]);
+            Assert.Contains(Overlay + "Complete/Label: Claim", screens[2]);
+            Assert.DoesNotContain(Overlay, screens[3]);
             var account = Account(player);
             Assert.Equal($"{TomePages} x2", Vault(account));
             // 30 before, 20 for the tile the run explored, 100 for the report.
