@@ -120,8 +120,9 @@ namespace Cards
             // locale changes, so one that was dealt off-screen regains its text.
             Locale selectedLocale = LocalizationSettings.SelectedLocale;
             // Texts are rewritten only if the locale changed while the card was disabled.
-            // Otherwise the text written at setup is kept.
+            // Otherwise only the description is recomposed, as it may have missed refresh events.
             if (_definition != null && _textLocale != selectedLocale) WriteTexts();
+            else RefreshDescription();
             if (_definition != null) RefreshCostDisplay();
         }
 
