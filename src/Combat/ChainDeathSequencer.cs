@@ -27,10 +27,15 @@ namespace Combat
         [SerializeField] private bool _debugLog;
 
         /// <summary>
-        /// A linked list because reserved deaths are pushed to the front while deferred ones join
-        /// the back; only the head is ever removed.
+        /// A linked list because reserved deaths are inserted at the front section while deferred
+        /// ones join the back; only the head is ever removed.
         /// </summary>
         private readonly LinkedList<PendingDeath> _queue = new LinkedList<PendingDeath>();
+        /// <summary>
+        /// The most recently reserved entry; while still in the queue, the next reservation goes
+        /// right after it.
+        /// </summary>
+        private LinkedListNode<PendingDeath> _lastReservedNode;
         /// <summary>
         /// Counts open card swings; any value above zero makes TryDeferDeath hold every new death.
         /// </summary>
@@ -94,7 +99,7 @@ namespace Combat
         }
 
         /// <summary>
-        /// Puts a creature's death at the head of the queue, marks its encounter as
+        /// Puts a creature's death ahead of any deferred death (after earlier reservations), marks its encounter as
         /// death-pending and takes the interaction hold, synchronously.
         ///
         /// Safe to run more than once for the same creature: an encounter that is
@@ -117,9 +122,12 @@ namespace Combat
                 return;
             }
 
-            // AddFirst, not AddLast: the creature just struck resolves before anything deferred
-            // earlier, keeping the order the strikes landed.
-            _queue.AddFirst(new PendingDeath(controller, EncounterOutcome.DEFEATED));
+            // Inserted after earlier reservations but before anything deferred earlier, keeping
+            // the order the strikes landed.
+            var pendingDeath = new PendingDeath(controller, EncounterOutcome.DEFEATED);
+            _lastReservedNode = _lastReservedNode != null && _lastReservedNode.List == _queue
+                ? _queue.AddAfter(_lastReservedNode, pendingDeath)
+                : _queue.AddFirst(pendingDeath);
             // Marked before anything else can run, so a later TryDeferDeath for this controller
             // takes the duplicate branch and returns true.
             controller.MarkDeathPending();
