@@ -85,8 +85,8 @@ namespace Combat
                 }
                 else
                 {
-                    // Second strike for the defender's remaining HP.
-                    Damage playerToCreatureDamage2 = new Damage(DamageTypeEnum.PHYSICAL, encounterUnit.UnitHP, DamageEventSourceEnum.COMBAT, playerInstance.GameObject);
+                    // Second strike for the defender's remaining HP plus armour.
+                    Damage playerToCreatureDamage2 = new Damage(DamageTypeEnum.PHYSICAL, encounterUnit.UnitHP + encounterUnit.UnitArmor, DamageEventSourceEnum.COMBAT, playerInstance.GameObject);
                     InflictsDamage(playerToCreatureDamage2, encounterUnit);
 
                     Debug.Log($"COMBAT LOGIC : {encounterUnit} has been defeated after counter-attack!");
