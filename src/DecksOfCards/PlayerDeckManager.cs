@@ -51,6 +51,11 @@ namespace DecksOfCards
             GameEventDispatcher.OnPlayedCard += OnPlayedCard;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnPlayedCard -= OnPlayedCard;
+        }
+
         public void Initialize(CardIdSet cardSetSource)
         {
             ClearDeck();
@@ -122,6 +127,7 @@ namespace DecksOfCards
             }
 
             CardDefinition cardDefinition = null;
+            bool cardFound = false;
             // Each rejected draw is removed from the deck for good, not put back. Up to 100 cards
             // can be used up looking for one that fits.
             for (int i = 0; i < 100; i++)
@@ -135,12 +141,13 @@ namespace DecksOfCards
                 }
                 if (cardDefinition != null && CardIsAllowed(cardDefinition))
                 {
+                    cardFound = true;
                     break;
                 }
             }
 
-            // Null is reached only when the deck ran dry and GetNextCard returned null.
-            if (cardDefinition == null)
+            // Reached when the deck ran dry or no drawn card fit within the max iterations.
+            if (cardDefinition == null || !cardFound)
             {
                 Debug.LogWarning("PLAYER DECK MANAGER : No card definition found for the top card after max iterations");
                 return;
