@@ -105,10 +105,15 @@ namespace Dungeon
 
         public void DisableMovement()
         {
-            // Clearing held input and any focus here stops the board from drifting on after it is
-            // locked.
+            // Clearing held input, any drag and any focus here stops the board from drifting on
+            // after it is locked.
             _movementDisableCount++;
             _inputMovement = Vector2.zero;
+            if (_isMouseDragging)
+            {
+                _lastMouseDraggingTimestamp = Time.time;
+                _isMouseDragging = false;
+            }
             CancelAutoFocus();
         }
 
