@@ -90,6 +90,11 @@ namespace DungeonTiles
             _relativeConnectionSide = connectionSide;
             _connectionSideInspector = _relativeConnectionSide;
             _isSideConnection = true;
+
+            if (isActiveAndEnabled && !_globalSideConnectionList.Contains(this))
+            {
+                _globalSideConnectionList.Add(this);
+            }
         }
 
         /// <summary>
