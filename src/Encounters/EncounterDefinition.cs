@@ -193,9 +193,9 @@ namespace Encounters
                 return Mathf.RoundToInt(Mathf.Lerp(minAmount, maxAmount, value));
             }
 
-            // Integer Random.Range excludes the max, so without the curve the max amount itself is
-            // never rolled.
-            return UnityEngine.Random.Range(minAmount, maxAmount);
+            // Integer Random.Range excludes the max, so one is added to keep the max amount itself
+            // reachable.
+            return UnityEngine.Random.Range(minAmount, maxAmount + 1);
         }
 
         public bool IsEligible(int dungeonLevel)
