@@ -29,9 +29,8 @@ namespace Encounters
 
         public static EncounterController SpawnEncounter(EncounterDefinition encounterDefinition, Transform transform)
         {
-            // The instance is parented under the definition's spawner object; the transform
-            // argument is not used.
-            GameObject spawned = GameObject.Instantiate(encounterDefinition.EncounterControllerPrefab, encounterDefinition.EncounterSpawnerObject.transform);
+            // The instance is parented under the given transform.
+            GameObject spawned = GameObject.Instantiate(encounterDefinition.EncounterControllerPrefab, transform);
             // First() throws if the controller prefab has no EncounterController; the first one
             // found is the one initialized.
             EncounterController encounter = spawned.GetComponents<EncounterController>().First();
