@@ -61,7 +61,7 @@ namespace Game
             {
                 // Disabling before the reference is dropped matters: an objective missing from the
                 // new pool would otherwise stay enabled and keep running.
-                previous.enabled = false;
+                if (previous != null) previous.enabled = false;
             }
 
             _gameObjectiveList = gameObjectiveList;
@@ -71,6 +71,8 @@ namespace Game
 
             foreach (GameObjective objective in _gameObjectiveList)
             {
+                if (objective == null) continue;
+
                 // Activation must be evaluated before IsActive is read; objectives that fail stay
                 // disabled but remain in the pool for snapshot indexing.
                 objective.EvaluateActivation(setupData);
