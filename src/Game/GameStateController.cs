@@ -20,6 +20,8 @@ namespace Game
         /// pending requests have been consumed.
         /// </summary>
         private int _isTransitioning = 0;
+        /// <summary>Set once the current state has exited, so later pending steps don't exit it again.</summary>
+        private bool _currentStateExited;
         #endregion
 
         #region Public Methods
@@ -133,9 +135,10 @@ namespace Game
 
         private void CompleteStateTransition()
         {
-            if (_currentState != null)
+            if (_currentState != null && !_currentStateExited)
             {
                 _currentState.OnExit();
+                _currentStateExited = true;
             }
 
             // Example: two requests give a count of 2; the first call drops it to 1 and returns,
@@ -151,6 +154,7 @@ namespace Game
             }
 
             _currentState = _nextState;
+            _currentStateExited = false;
 
             if (_currentState != null)
             {
