@@ -27,6 +27,12 @@ namespace Game.States
             GameEventDispatcher.OnGameStart += OnGameStart;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnDungeonExplorationEnd -= OnDungeonExplorationEnd;
+            GameEventDispatcher.OnGameStart -= OnGameStart;
+        }
+
         public void PrepareMidTurnResume() => _resumingMidTurn = true;
 
         public override void OnEnterLogic()
