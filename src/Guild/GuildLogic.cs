@@ -414,15 +414,20 @@ namespace Guild
                 movedStacks.Add(new ItemStack(definition, slotInformation.Stack.quantity));
             }
 
+            List<ItemStack> actuallyMoved = new List<ItemStack>();
             foreach (ItemStack stack in movedStacks)
             {
-                // Vault overflow returned by AddItem is not checked, yet the full quantity is
-                // removed from the source.
-                _vaultInventoryController.ItemContainer.AddItem(new ItemStack(stack.definition, stack.quantity));
-                source.RemoveItem(stack.definition, stack.quantity);
+                // Only what the vault took leaves the source; the overflow stays there and is not reported.
+                int moved = stack.quantity - _vaultInventoryController.ItemContainer.AddItem(new ItemStack(stack.definition, stack.quantity));
+                if (moved <= 0)
+                {
+                    continue;
+                }
+                source.RemoveItem(stack.definition, moved);
+                actuallyMoved.Add(new ItemStack(stack.definition, moved));
             }
 
-            return movedStacks;
+            return actuallyMoved;
         }
 
         public GuildState AddExperience(int currentLevel, int currentXp)
