@@ -20,8 +20,8 @@ namespace Heroes
         {
             foreach (HeroDefinition heroDefinition in _heroDefinitionList)
             {
-                // An entry already registered by Awake is skipped, so SetupStatTable is not run
-                // for it here.
+                // An entry already registered by Awake is not registered again, but its stat table
+                // is still set up here.
                 if (_heroDefinitionDictionary.TryGetValue(heroDefinition.HeroId, out HeroDefinition existingDefinition) && existingDefinition != null)
                 {
                     // The same object registered twice is fine; only a different definition with
@@ -29,6 +29,10 @@ namespace Heroes
                     if (existingDefinition != heroDefinition)
                     {
                         Debug.LogError($"HERO_MANAGER : HeroDefinition with HeroId {heroDefinition.HeroId} already exists");
+                    }
+                    else if (heroDefinition.TryGetComponent(out UnitDefinition registeredUnitDefinition))
+                    {
+                        registeredUnitDefinition.SetupStatTable();
                     }
                 }
                 else
