@@ -83,7 +83,7 @@ namespace Interaction.Actions
         public void SetActionVisualController(ActionVisualController controller) => _actionVisualController = controller;
 
         /// <summary>
-        /// Null entries are not skipped here, unlike in DeactivatePlayerFeedback.
+        /// Null or destroyed entries are skipped here, as in DeactivatePlayerFeedback.
         /// </summary>
         public void ActivatePlayerFeedback(GameContext gameState)
         {
@@ -96,6 +96,11 @@ namespace Interaction.Actions
             {
                 foreach (ActionVisualController visualController in _actionVisualControllerList)
                 {
+                    if (visualController == null || visualController.gameObject.IsDestroyed())
+                    {
+                        continue;
+                    }
+                    
                     visualController.Activate(gameState);
                 }
             }
