@@ -49,7 +49,7 @@ namespace Loot
                 if (lootChance != null)
                 {
                     var chance = lootChance.CalculateChance(level);
-                    Debug.Log($"------ Chance for {lootChance.Table.name} in {name} is {chance}%");
+                    Debug.Log($"------ Chance for {(lootChance.Table != null ? lootChance.Table.name : "none")} in {name} is {chance}%");
                     // Tests the raw Chance, so a non-zero entry below its minimum level adds 0
                     // instead of joining the shared entries.
                     if (lootChance.Chance == 0)
@@ -85,7 +85,7 @@ namespace Loot
 
                 var compiledLootChanceData = new LootChanceData(originalLootChanceData.Table, calculatedChance);
 
-                accumulation += calculatedChance == 0 ? chancePartial : calculatedChance;
+                accumulation += originalLootChanceData.Chance == 0 ? chancePartial : calculatedChance;
                 // Stores the cumulative upper bound, not the entry's own chance.
                 compiledLootChanceData.Chance = Mathf.Min(100, accumulation);
 
@@ -96,7 +96,7 @@ namespace Loot
             {
                 if (lootChance != null)
                 {
-                    Debug.Log($"------ Compiled Chance for {lootChance.Table.name} in {name} is {lootChance.Chance}%");
+                    Debug.Log($"------ Compiled Chance for {(lootChance.Table != null ? lootChance.Table.name : "none")} in {name} is {lootChance.Chance}%");
                 }
             }
 
