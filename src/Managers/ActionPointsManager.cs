@@ -47,6 +47,14 @@ namespace Managers
             GameEventDispatcher.OnTurnStart += OnTurnStart;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnPlayerLevelUp -= OnPlayerLevelUp;
+            GameEventDispatcher.OnDungeonTilePlaced -= OnDungeonTilePlaced;
+            GameEventDispatcher.OnGameStart -= OnGameStart;
+            GameEventDispatcher.OnTurnStart -= OnTurnStart;
+        }
+
         private void OnPlayerLevelUp(PlayerLevelUpEvent eventData)
         {
             // New level must be greater than 1 (players always start at level 1)
@@ -130,11 +138,10 @@ namespace Managers
             Debug.Log($"ActionPointsManager: Mods {_actionPointEvaluationModifiers.Count} | NewTurn {eventData.TurnNumber} | ExploredRooms {eventData.ExploredRoomsInThePreviousTurn} | ExploredTiles {eventData.ExploredTilesInThePreviousTurn}");
 
             // The tile can be destroyed between its placement and the next turn start; in that
-            // case this turn gives no reward at all, not even one without a floating number.
+            // case the reward is still given, only without a floating number.
             if (_lastPlacedTile.IsDestroyed())
             {
                 _lastPlacedTile = null;
-                return;
             }
 
             // The transform only anchors the floating "+N AP" number; a null anchor still lets the
