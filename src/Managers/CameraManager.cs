@@ -43,6 +43,7 @@ namespace Managers
             // below then restore the overview distances and show them again, so this order has to
             // stay.
             ZoomCameraTarget(_dungeonOverviewTransform.position);
+            _cameraTargetTransform.position = _dungeonOverviewTransform.position;
             _cinemachineThirdPersonFollow.VerticalArmLength = _overviewArmLength;
             _cinemachineThirdPersonFollow.CameraDistance = _overviewCameraDistance;
             _objectsToHideDuringZoom.ForEach(obj => obj.SetActive(true));
