@@ -491,9 +491,13 @@ namespace Managers
         private void ProcessDefinitiveWalls(DungeonTileController dungeonTileController)
         {
             DebugLog("ProcessDefinitiveWalls Start " + dungeonTileController.Position.ToString());
-            // Assumes the tile has a SideConnectionProcessMask whenever it has side walls; without
-            // one the AddDefinitiveWall call fails.
+            // Definitive walls are recorded on the tile's SideConnectionProcessMask; a tile without
+            // one has nowhere to record them and is skipped.
             SideConnectionProcessMask sideConnectionProcessMask = dungeonTileController.GetComponent<SideConnectionProcessMask>();
+            if (sideConnectionProcessMask == null)
+            {
+                return;
+            }
             List<DungeonTileSideConnection> sideWalls = GetSideWalls(dungeonTileController);
             
             foreach (DungeonTileSideConnection sideWall in sideWalls)
