@@ -592,6 +592,17 @@ namespace Player
 
                 ApplySave(save);
             }
+            else
+            {
+                ApplySave(new AccountDataSave
+                {
+                    GuildName = DefaultGuildName,
+                    GuildLevel = 1,
+                    SpendableXpSeeded = true,
+                    SelectedHeroId = HeroId.WITCH
+                });
+                _playTimeSeconds = 0;
+            }
 
             _campaignId = campaignId;
             // A stored slot index of 1 or more wins over the caller's slot; the caller's value is
