@@ -264,20 +264,28 @@ namespace Player
 
             // Checkouts left by an earlier run of the same dungeon are replaced by this run's.
             _accountCheckouts.RemoveAll(checkout => checkout.RunTag == dungeonTag);
+            // Artifacts still checked out by another run stay with that run and are not carried here.
+            var runGear = new List<ItemStackSave>();
             foreach (var gearEntry in _accountGear)
             {
+                if (GetCheckoutTag(gearEntry.ItemId) != null)
+                {
+                    continue;
+                }
+
+                runGear.Add(gearEntry);
                 _accountCheckouts.Add(new GearCheckoutEntry { ItemId = gearEntry.ItemId, RunTag = dungeonTag });
             }
 
             _runOwnerTag = dungeonTag;
             // The container is rebuilt from the record, so the run starts with exactly the
             // checked-out artifacts.
-            RestoreFromSave(_accountGear);
+            RestoreFromSave(runGear);
             // Stamped after the restore, so the flag lands on the restored stacks.
             StampContainer(boundToRun: true);
             ReconcileBonuses();
             RaiseSlotLockChanged();
-            Debug.Log($"PLAYER_GEAR : Run '{dungeonTag}' carries {_accountGear.Count} account artifact(s), locked in place until it ends.", this);
+            Debug.Log($"PLAYER_GEAR : Run '{dungeonTag}' carries {runGear.Count} account artifact(s), locked in place until it ends.", this);
             // Ownership changes are saved at once, so a crash cannot lose a checkout.
             PersistAccountState();
         }
