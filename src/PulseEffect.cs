@@ -44,6 +44,14 @@ public class PulseEffect : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // Disabling stops any running pulse, so return to rest and allow later pulses.
+        _rectTransform.localScale = _originalScale;
+        _isPulsing = false;
+        _queuedPulse = false;
+    }
+
     public void NotifyValueChanged()
     {
         if (_isPulsing)
