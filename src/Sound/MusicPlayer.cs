@@ -22,6 +22,7 @@ namespace Sound
         private float _fadeTarget;
         private float _fadeSeconds;
         private bool _reportedMissingClip;
+        private Object _owner;
 
         /// <summary>
         /// Statics survive a play session when domain reload is off; this clears them so a stale
@@ -117,6 +118,8 @@ namespace Sound
                 return;
             }
 
+            _owner = owner;
+
             // Same clip already loaded: resume, keep playing, or reverse a fade-out, without
             // restarting from the top.
             if (_active && _source.clip == track.Clip)
@@ -171,6 +174,8 @@ namespace Sound
         {
             // A paused track is already silent, so there is nothing to fade.
             if (!_active || _paused) return;
+            // A fade from an owner other than the one that last asked for music is ignored.
+            if (owner != null && _owner != null && owner != _owner) return;
             Log($"'{_source.clip.name}' fading out over {seconds:0.##}s", owner);
             StartFade(0f, seconds);
         }
