@@ -194,13 +194,15 @@ namespace Sprouts
             else if (modelChanged)
             {
                 KillTween();
-                // During a running bounce the scale is left alone; KillBounce later restores
-                // _restScale.
+                // During a running bounce the new size becomes its rest scale, which KillBounce
+                // restores.
                 if (_bounce == null) target.localScale = size;
+                else _restScale = size;
                 Bounce();
             }
-            else if (_bounce == null && target.localScale != size)
+            else if ((_bounce != null ? _restScale : target.localScale) != size)
             {
+                KillBounce();
                 KillTween();
                 _tween = target.DOScale(size, _growSeconds).SetEase(_growEase);
             }
