@@ -81,7 +81,7 @@ namespace Telemetry
                 _state = TelemetryState.Load(_config.ConsentMode);
                 if (_state.ResetByModeChange)
                 {
-                    // Nothing recorded under the old mode survives the switch.
+                    // Nothing recorded under the old mode but its deletion requests survives the switch.
                     TelemetryPaths.DeleteQueue();
                     TelemetryPaths.DeleteEconomyBuffers();
                     _state.Save();

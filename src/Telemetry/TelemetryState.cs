@@ -63,8 +63,8 @@ namespace Telemetry
         // The second half of the legacy two-part id, or null when there is none.
         public string LegacyCampaignPart => HasLegacyCampaignPart ? InstallId.Substring(IdPartLength) : null;
 
-        // Loads the state, creating it on first run. A mode change resets everything: the store starts
-        // from scratch, so nothing recorded under the old mode is kept after the switch.
+        // Loads the state, creating it on first run. A mode change resets the state: the store starts
+        // from scratch, so nothing recorded under the old mode except pending deletion requests is kept after the switch.
         public static TelemetryState Load(TelemetryConsentMode buildMode)
         {
             TelemetryState state = null;
@@ -93,7 +93,9 @@ namespace Telemetry
             if (state.ConsentMode != buildMode)
             {
                 // The old file is not deleted here; the next Save overwrites it.
-                return new TelemetryState { ConsentMode = buildMode, ResetByModeChange = true };
+                List<TelemetryPendingDeletion> pending = state.PendingDeletions ?? new List<TelemetryPendingDeletion>();
+                pending.RemoveAll(entry => entry == null || string.IsNullOrEmpty(entry.Payload));
+                return new TelemetryState { ConsentMode = buildMode, ResetByModeChange = true, PendingDeletions = pending };
             }
 
             // Fields missing from an older file may load as null; resolve them before anything reads the state.
