@@ -36,7 +36,7 @@ namespace UI
         { AccountDataField.GuildName, () => _accountData.GuildName },
         { AccountDataField.GuildLevel, () => _accountData.GuildLevel.ToString() },
         { AccountDataField.Px, () => _accountData.Xp.ToString() },
-        { AccountDataField.Gold, () => GlobalManager.GuildLogic.GetResourceAmount(GuildResourceTypeEnum.GOLD).ToString() },
+        { AccountDataField.Gold, () => GlobalManager.Instance == null || GlobalManager.GuildLogic == null ? string.Empty : GlobalManager.GuildLogic.GetResourceAmount(GuildResourceTypeEnum.GOLD).ToString() },
         { AccountDataField.TotalGamesPlayed, () => _accountData.TotalGamesPlayed.ToString() },
         { AccountDataField.TotalGamesWon, () => _accountData.TotalGamesWon.ToString() },
         { AccountDataField.TotalGamesLost, () => _accountData.TotalGamesLost.ToString() },
@@ -87,8 +87,8 @@ namespace UI
 
     private static ItemContainer ResolveVault()
     {
-      // Returns null before the managers exist. Gold still displays then, but vault changes won't
-      // refresh it until the next enable.
+      // Returns null before the managers exist. Gold then shows empty until a later refresh, and
+      // vault changes won't refresh it until the next enable.
       if (GlobalManager.Instance == null || GlobalManager.GuildLogic == null)
       {
         return null;
