@@ -15,9 +15,15 @@ namespace UI
 
         private void Awake()
         {
-            // Subscribed in Awake and never removed, so turn starts also update the widget while
+            // Subscribed in Awake and removed only in OnDestroy, so turn starts also update the widget while
             // it is inactive.
             GameEventDispatcher.OnTurnStart += OnTurnStartEvent;
+        }
+
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnTurnStart -= OnTurnStartEvent;
         }
 
 
