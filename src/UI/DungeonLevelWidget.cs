@@ -12,8 +12,13 @@ namespace UI
 
         private void Awake()
         {
-            // Never unsubscribed; updates also come while disabled.
+            // Unsubscribed on destroy; updates also come while disabled.
             GameEventDispatcher.OnTurnStart += OnTurnStartEvent;
+        }
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnTurnStart -= OnTurnStartEvent;
         }
 
         private void OnEnable()
