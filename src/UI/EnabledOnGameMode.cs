@@ -18,9 +18,14 @@ namespace UI
 
         void Awake()
         {
-            // Subscribed in Awake only, never removed, so a game start can enable the object even
+            // Subscribed in Awake and removed only in OnDestroy, so a game start can enable the object even
             // while this one is disabled.
             GameEventDispatcher.OnGameStart += OnGameStart;
+        }
+
+        void OnDestroy()
+        {
+            GameEventDispatcher.OnGameStart -= OnGameStart;
         }
 
 
