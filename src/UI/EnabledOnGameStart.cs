@@ -21,6 +21,13 @@ namespace UI
         }
 
 
+        void OnDestroy()
+        {
+            GameEventDispatcher.OnGameStart -= OnGameStart;
+            GameEventDispatcher.OnGameEnd -= OnGameEnd;
+        }
+
+
         void OnGameStart(GameStartEvent eventData)
         {
             gameObject.SetActive(true);
