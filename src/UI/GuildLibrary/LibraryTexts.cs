@@ -150,7 +150,7 @@ namespace UI.GuildLibrary
             // A shelf holding no cards for this hero says so instead of showing 0/0.
             if (total == 0)
             {
-                return Get(ShelfNoCards);
+                return Get(ShelfNoCards, HeroName(heroId));
             }
 
             // E.g. 4 discovered of 10 reads 4/10 with 6 to discover; at 10 of 10 the completed
