@@ -76,16 +76,21 @@ namespace UI.Hero
 
         /// <summary>
         /// Wraps past the end, skipping locked heroes when only available ones are wanted. With
-        /// that flag set and every hero locked, or with no heroes at all, this never ends or fails
-        /// on the modulo.
+        /// that flag set and every hero locked, this stops after one full lap; with no heroes at
+        /// all it does nothing.
         /// </summary>
         public void NextHero()
         {
+            if (_heroIds == null || _heroIds.Length == 0)
+                return;
+
+            int steps = 0;
             do
             {
                 _currentHeroIndex++;
                 _currentHeroIndex %= _heroIds.Length;
-            } while (_onlyAvailableHeroes && _heroDefinitionsById[_heroIds[_currentHeroIndex]].Locked);
+                steps++;
+            } while (steps < _heroIds.Length && _onlyAvailableHeroes && _heroDefinitionsById[_heroIds[_currentHeroIndex]].Locked);
 
             UpdateHeroDetails();
         }
@@ -95,6 +100,10 @@ namespace UI.Hero
         /// </summary>
         public void PreviousHero()
         {
+            if (_heroIds == null || _heroIds.Length == 0)
+                return;
+
+            int steps = 0;
             do
             {
                 _currentHeroIndex--;
@@ -102,7 +111,8 @@ namespace UI.Hero
                 {
                     _currentHeroIndex = _heroIds.Length - 1;
                 }
-            } while (_onlyAvailableHeroes && _heroDefinitionsById[_heroIds[_currentHeroIndex]].Locked);
+                steps++;
+            } while (steps < _heroIds.Length && _onlyAvailableHeroes && _heroDefinitionsById[_heroIds[_currentHeroIndex]].Locked);
 
             UpdateHeroDetails();
         }
