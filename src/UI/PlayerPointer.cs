@@ -159,8 +159,8 @@ namespace UI
                 return;
             }
 
-            var previousActionSet = new HashSet<Action>(_availableActionList);
-            var currentActionSet = new HashSet<Action>(availableActionList);
+            var previousActionSet = GetFeedbackActionSet(_availableActionList);
+            var currentActionSet = GetFeedbackActionSet(availableActionList);
 
             // Feedback changes stop at the first blocking action, matching how clicks are
             // dispatched in OnClickEvent.
@@ -210,6 +210,18 @@ namespace UI
                     return;
                 }
             }
+        }
+
+        private static HashSet<Action> GetFeedbackActionSet(List<Action> actionList)
+        {
+            var set = new HashSet<Action>();
+            foreach (var action in actionList)
+            {
+                set.Add(action);
+                if (action.BlocksSubsequentActions)
+                    break;
+            }
+            return set;
         }
 
         private static bool HaveSameActionSequence(List<Action> previousActionList, List<Action> currentActionList)
