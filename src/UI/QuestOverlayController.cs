@@ -830,6 +830,8 @@ namespace UI
                 _currentStoryQuest.ResetProgress();
             }
 
+            _currentStoryQuest = null;
+
             // Rewards are cleared here because RefreshRewards runs only when a quest is shown.
             ClearRewards();
 
@@ -865,6 +867,7 @@ namespace UI
             // After a non-terminal step, both buttons are refreshed because the new step may
             // change their text and whether the secondary button shows.
             RefreshCompletedActionButtonText();
+            _actionButtonCompleted.interactable = _currentStoryQuest.IsCompletable();
             RefreshSecondaryButton();
         }
 
