@@ -240,8 +240,8 @@ namespace UI
                 return;
             }
 
-            // Runs while _hasAnActiveQuest is still true, so the elements stay in their
-            // quest-active state.
+            // Cleared first so the elements return to their no-quest state.
+            _hasAnActiveQuest = false;
             ManageUiElements();
 
             QuestOverlayController overlayController =
