@@ -24,6 +24,9 @@ namespace UI.SettingsPage
 
         private bool _tickPending;
 
+        // Set while Refresh changes the slider's range, whose clamping would otherwise store its value.
+        private bool _applyingRange;
+
         private void Awake()
         {
             if (_slider != null)
@@ -50,7 +53,7 @@ namespace UI.SettingsPage
 
         private void OnSliderMoved(float value)
         {
-            if (!IsBound)
+            if (!IsBound || _applyingRange)
                 return;
 
             // The value is stored on every move, not only on release; only the cue is deferred.
@@ -98,8 +101,10 @@ namespace UI.SettingsPage
 
             if (_slider != null)
             {
+                _applyingRange = true;
                 _slider.minValue = Definition.Min;
                 _slider.maxValue = Definition.Max;
+                _applyingRange = false;
                 // The range is set before the value, so that a value outside the old range is not
                 // clamped to it. The value is set without notify, so redrawing does not store it
                 // again or play the cue.
