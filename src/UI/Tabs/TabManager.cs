@@ -65,7 +65,7 @@ namespace UI.Tabs
             if (!isDefault) return;
 
             // The first default registered for a group wins; later ones are reported and ignored.
-            if (_defaultTabMapping.TryGetValue(tabGroup, out TabElement defaultTabElement))
+            if (_defaultTabMapping.TryGetValue(tabGroup, out TabElement defaultTabElement) && defaultTabElement != null)
             {
                 Debug.LogError($"TabGroup '{tabGroup.name}' already has '{defaultTabElement.name}' as default tab, ignoring '{tabElement.name}'.");
                 return;
@@ -202,7 +202,7 @@ namespace UI.Tabs
             // remember the tab, first
             RecordSelection(tabElement);
             
-            if (_selectedTabMapping.TryGetValue(tabElement.TabGroup, out TabElement previousTabElement))
+            if (_selectedTabMapping.TryGetValue(tabElement.TabGroup, out TabElement previousTabElement) && previousTabElement != null)
             {
                 if (previousTabElement == tabElement)
                 {
