@@ -3,14 +3,15 @@ using UnityEngine;
 namespace Utils
 {
   /// <summary>
-  /// ExecuteAlways makes Awake run in edit mode too, so the object deactivates there as well.
+  /// ExecuteAlways makes Awake run in edit mode too, so the object is only deactivated outside the editor.
   /// </summary>
   [ExecuteAlways]
   public class DisableIfBuild : MonoBehaviour
   {
     private void Awake()
     {
-      gameObject.SetActive(false);
+      if (!Application.isEditor)
+        gameObject.SetActive(false);
     }
   }
 }
