@@ -263,6 +263,7 @@ namespace Visual.ActionVisualControllers
         {
             Deactivate(GlobalManager.GameContext);
             _hoverHighlighted = false;
+            ApplyHighlightState();
             _highlightApplied = false;
         }
 
