@@ -56,6 +56,12 @@ namespace Visual.ActionVisualControllers
             // Stops any running lerp so the reverse lerp starts from the current _raiseProgress
             // instead of competing with it.
             StopAllCoroutines();
+            if (!gameObject.activeInHierarchy)
+            {
+                _raiseProgress = 0f;
+                ApplyPosition();
+                return;
+            }
             StartCoroutine(LerpRaise(0f));
         }
 
