@@ -34,8 +34,12 @@ namespace Visual.ActionVisualControllers
 		
 		private void OnDisable()
 		{
-			if (_activateOnEnable)
-				Deactivate(GlobalManager.GameContext);
+			if ((_activateOnEnable && _shaking) || (!_shaking && _shakeStrength > 0f))
+			{
+				_shaking = false;
+				_shakeStrength = 0f;
+				SetTargetLocalPosition(_originalPosition);
+			}
 		}
 
 		public override void Activate(GameContext gameState)
@@ -51,8 +55,8 @@ namespace Visual.ActionVisualControllers
 
 		public override void Deactivate(GameContext gameState)
 		{
-			// _shaking is cleared here, but the fade-out still runs, and Update stops driving the
-			// position. The coroutine resets the position at the end.
+			// _shaking is cleared here, but the fade-out still runs, and Update keeps driving the
+			// position while strength remains. The coroutine resets the position at the end.
 			if (!_shaking) return;
 
 			_shaking = false;
@@ -62,9 +66,9 @@ namespace Visual.ActionVisualControllers
 
 		private void Update()
 		{
-			// While not shaking, Update never writes the position, so the fade-out coroutine does
-			// not move the tile until it finishes.
-			if (!_shaking) return;
+			// While not shaking, Update keeps writing the position only while the fade-out
+			// strength remains above zero.
+			if (!_shaking && _shakeStrength <= 0f) return;
 
 			if (_shakeStrength > 0f)
 			{
