@@ -17,8 +17,13 @@ namespace Visual.DamageNumbers
 
         void Start()
         {
-            // Subscribed without unsubscribing.
+            // Unsubscribed in OnDestroy.
             GameEventDispatcher.OnDamageDealt += OnDamageDealt;
+        }
+
+        void OnDestroy()
+        {
+            GameEventDispatcher.OnDamageDealt -= OnDamageDealt;
         }
 
         void OnDamageDealt(DamageDealtEvent eventData)
