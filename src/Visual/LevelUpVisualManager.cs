@@ -23,12 +23,23 @@ namespace Visual
         private int _lastLevel;
 
         /// <summary>
-        /// Subscribed in Start and never removed, so the static event keeps a reference to this
-        /// instance for as long as the dispatcher lives.
+        /// Subscribed in Start and removed in OnDestroy, so the static event does not keep a
+        /// reference to a destroyed instance.
         /// </summary>
         private void Start()
         {
             GameEventDispatcher.OnPlayerLevelUp += OnPlayerLevelUp;
+        }
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnPlayerLevelUp -= OnPlayerLevelUp;
+        }
+
+        private void OnEnable()
+        {
+            // Disabling stops running coroutines, so a popup still pending starts again here.
+            if (_pending) StartCoroutine(SpawnLevelUpNextFrame());
         }
 
         private void OnPlayerLevelUp(PlayerLevelUpEvent eventData)
@@ -44,8 +55,8 @@ namespace Visual
             _pending = true;
 
             // NOT spawned here: listeners are expected to act after the event
-            // dispatch has resolved — hence one frame.
-            StartCoroutine(SpawnLevelUpNextFrame());
+            // dispatch has resolved — hence one frame. An inactive object starts it once enabled.
+            if (isActiveAndEnabled) StartCoroutine(SpawnLevelUpNextFrame());
         }
 
         // Debug entry point: drives the same flow as a real level-up.
