@@ -73,6 +73,11 @@ namespace Dungeon
             GameEventDispatcher.OnGameEnd += OnGameEnd;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnGameEnd -= OnGameEnd;
+        }
+
         private void OnValidate()
         {
             if (Application.isPlaying)

@@ -98,13 +98,21 @@ namespace Game
 
         private void Start()
         {
-            // Subscriptions are never removed. This component is expected to live as long as the
-            // dispatcher.
+            // Subscriptions are removed in OnDestroy, so a reloaded scene leaves no handler behind.
             GameEventDispatcher.OnEncounterEnd += OnEncounterEnd;
             GameEventDispatcher.OnPlayedCard += OnPlayedCard;
             GameEventDispatcher.OnPlayerDefeat += OnPlayerDefeat;
             GameEventDispatcher.OnObjectiveAchieved += OnObjectiveAchieved;
             GameEventDispatcher.OnObjectiveFailed += OnObjectiveFailed;
+        }
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnEncounterEnd -= OnEncounterEnd;
+            GameEventDispatcher.OnPlayedCard -= OnPlayedCard;
+            GameEventDispatcher.OnPlayerDefeat -= OnPlayerDefeat;
+            GameEventDispatcher.OnObjectiveAchieved -= OnObjectiveAchieved;
+            GameEventDispatcher.OnObjectiveFailed -= OnObjectiveFailed;
         }
 
         public void InitGame()

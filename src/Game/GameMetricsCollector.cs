@@ -24,6 +24,14 @@ namespace Game
             GameEventDispatcher.OnTurnStart += OnTurnStart;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnEncounterEnd -= OnEncounterEnd;
+            GameEventDispatcher.OnGameStart -= OnGameStart;
+            GameEventDispatcher.OnDungeonTilePlaced -= OnDungeonTilePlaced;
+            GameEventDispatcher.OnTurnStart -= OnTurnStart;
+        }
+
         private void OnGameStart(GameStartEvent eventData)
         {
             _gameMetrics = new GameMetrics();

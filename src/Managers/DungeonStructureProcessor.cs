@@ -23,6 +23,12 @@ namespace Managers
             GameEventDispatcher.OnDungeonBuildEnd += OnDungeonBuildEnd;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnDungeonTilePlaced -= OnDungeonTilePlaced;
+            GameEventDispatcher.OnDungeonBuildEnd -= OnDungeonBuildEnd;
+        }
+
         private void OnDungeonTilePlaced(DungeonTilePlacedEvent eventData)
         {
             // Assumes the placed object carries a DungeonTileController.

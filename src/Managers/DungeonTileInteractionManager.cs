@@ -28,6 +28,11 @@ namespace Managers
             GameEventDispatcher.OnTileInteractionEnd += OnTileInteractionEnd;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnTileInteractionEnd -= OnTileInteractionEnd;
+        }
+
         public void SetCardController(Cards.Card cardController)
         {
             _cardController = cardController;

@@ -29,6 +29,12 @@ namespace Managers
             GameEventDispatcher.OnDungeonBuildEnd += OnDungeonBuildEnd;
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnDungeonTilePlaced -= OnDungeonTilePlaced;
+            GameEventDispatcher.OnDungeonBuildEnd -= OnDungeonBuildEnd;
+        }
+
         private void OnDungeonBuildEnd(DungeonBuildEndEvent obj)
         {
             // An empty placement event is enough here because the handler does not read it; it

@@ -33,6 +33,13 @@ namespace Managers
             _gameObjectiveWidgetList = new List<GameObjectiveWidget>();
         }
 
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnGameStart -= OnGameStart;
+            GameEventDispatcher.OnDungeonNextLevelStart -= OnDungeonNextLevelStart;
+            GameEventDispatcher.OnGameEnd -= OnGameEnd;
+        }
+
 
         public void OnGameStart(GameStartEvent eventData)
         {

@@ -21,8 +21,7 @@ namespace Sound
         private SoundCue _uiButtonOverCue;
 
         /// <summary>
-        /// Subscribed in Start and never unsubscribed, so the dispatcher keeps these handlers as
-        /// long as it lives.
+        /// Subscribed in Start and removed in OnDestroy.
         /// </summary>
         private void Start()
         {
@@ -30,6 +29,14 @@ namespace Sound
             GameEventDispatcher.OnDungeonTileMoved += PlayDungeonTileMovedSound;
             GameEventDispatcher.OnDungeonTilePlaced += PlayDungeonTilePlacedSound;
             GameEventDispatcher.OnPlayerHandReset += PlayPlayerCardHandResetSound;
+        }
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnDungeonTileRotation -= PlayDungeonTileRatationSound;
+            GameEventDispatcher.OnDungeonTileMoved -= PlayDungeonTileMovedSound;
+            GameEventDispatcher.OnDungeonTilePlaced -= PlayDungeonTilePlacedSound;
+            GameEventDispatcher.OnPlayerHandReset -= PlayPlayerCardHandResetSound;
         }
 
         public void PlayDungeonTileRatationSound(DungeonTileRotationEvent eventData)

@@ -45,6 +45,11 @@ namespace Interaction.Actions
                 _registeredToEvents = true;
             }
         }
+
+        private void OnDestroy()
+        {
+            GameEventDispatcher.OnTurnStart -= OnTurnStart;
+        }
         
         private void OnTurnStart(TurnStartEvent eventData)
         {
