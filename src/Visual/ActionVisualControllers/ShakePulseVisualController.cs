@@ -25,6 +25,17 @@ namespace Visual.ActionVisualControllers
 		private float _shakeStrength;
 		private float _activationTime;
 
+		private void OnDisable()
+		{
+			// Disabling stops a running fade, so return to rest and allow later pulses.
+			if (!_fadingIn && !_fadingOut) return;
+
+			_fadingIn = false;
+			_fadingOut = false;
+			_shakeStrength = 0f;
+			SetTargetLocalPosition(_originalPosition);
+		}
+
 		public override void Activate(GameContext gameState)
 		{
 			if (_fadingIn || _fadingOut) return;
