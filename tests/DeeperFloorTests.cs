@@ -35,12 +35,13 @@ namespace Tests
         public void TheSecondFloorsStrongboxGivesTwoTreasuresAndCrystalsAndItsGolemRetaliates()
         {
             using var player = new Player();
-            var screens = Run.Screens(Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
+            var output = Run.Start(player, "Crypt", RunEndTests.ToTheVault.Concat(Run.PlayCorridor(turns: 1)).Concat(new[]
             {
                 "screen", "point " + Corridor + "Alcove/Spawner/EncounterPickable(Clone)", "press", "release", "wait 0.5", "screen", "wait 0.5",
                 "point " + Corridor + "Hall/Spawner/EncounterCombat(Clone)", "press", "release", "wait 0.5", "screen",
                 "click Board/Dungeon/HUD/CombatPanel/Buttons/Engage", "wait 0.5", "screen",
-            }).ToArray()));
+            }).ToArray());
+            var screens = Run.Screens(output);
 
             Assert.Contains(Corridor + "Hall/Spawner/EncounterCombat(Clone)/Golem(Clone)/GolemModel(Clone)/Label: Enemy 6", screens[^4]);
             var treasures = new[] { "+1 Gems", "+2 Tome pages", "+10 Gold" };
@@ -50,6 +51,8 @@ namespace Tests
             // The golem strikes back for its 6 HP and 1 more, and names its trait.
             Assert.Contains("DamageNumber(Clone)/Text: Retaliate", screens[^1]);
             Assert.Contains("Board/Dungeon/HUD/Hp/Value: 3/10", screens[^1]);
+            // The second strike goes through its armour too, so the golem falls.
+            Assert.Contains("InflictsDamage to Golem(Clone) (GameEntities.GameEntityCreature) for 8 Dmg. Hp left 0", output);
         }
 
         // The two vaults of the board's "vault" group, one allowed on each floor (GroupPresence).

@@ -159,17 +159,20 @@ namespace Tests
             {
                 "click Canvas/InGameMenu/Run/Pause", "wait 0.5", "click Canvas/InGameMenu/Pause/SaveAndExit", "wait 1",
                 "click " + Tabs + "Vault", "wait 0.5", "rightclick " + Gear,
-            }).Concat(Look(Gear)).Concat(new[] { "click " + Tabs + "Dungeons", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen" })
+            }).Concat(Look(Gear)).Concat(new[] { "click " + Tabs + "Dungeons", "click Canvas/MainMenu/Hub/Abyss/New/Explore", "wait 1", "screen" }).Concat(Leave)
+                .Concat(new[] { "click " + Tabs + "Dungeons", "click Canvas/MainMenu/Hub/Crypt/Saved/Continue", "wait 1", "screen" })
                 .Concat(Leave).Concat(new[] { "click " + Tabs + "Vault", "wait 0.5", "rightclick " + Gear }).Concat(Look(Vault)).ToArray());
 
             var screens = Screens(output);
             Assert.Contains("PLAYER_GEAR : ActionPendant is in use by the run in 'crypt' and cannot be moved until it ends.", output);
             Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[1][Tooltip + "Name"]);
             Assert.EndsWith("Carried by a run until it ends</color>", screens[1][Tooltip + "Text"]);
-            Assert.Equal("0/2", screens[2]["Board/Dungeon/HUD/ActionPoints/Value"]);
+            // A run started in the Abyss meanwhile goes without it; the saved run still has it.
+            Assert.Equal("0/1", screens[2]["Board/Dungeon/HUD/ActionPoints/Value"]);
+            Assert.Equal("0/2", screens[3]["Board/Dungeon/HUD/ActionPoints/Value"]);
             // The run over, the pendant goes back to the vault.
-            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[3][Tooltip + "Name"]);
-            Assert.EndsWith("Right click to equip</color>", screens[3][Tooltip + "Text"]);
+            Assert.Equal("<color=#FFFFFFFF>Action pendant</color>", screens[4][Tooltip + "Name"]);
+            Assert.EndsWith("Right click to equip</color>", screens[4][Tooltip + "Text"]);
         }
         [Fact]
         public void MissionItemsLoadedIntoTheBackpackGoIntoTheRunAndWhatIsLeftComesBack()

@@ -63,6 +63,22 @@ namespace Tests
             Assert.Empty(Received(player));
         }
 
+        // A campaign's deletion request recorded under the other consent mode, its queued file gone with the switch.
+        [Fact]
+        public void ADeletionRequestOutlivesAConsentModeChangeAndIsSent()
+        {
+            using var player = new Player();
+            Directory.CreateDirectory(Telemetry(player, ""));
+            File.WriteAllText(Telemetry(player, "state.json"), """
+                {"ConsentMode": 0, "PendingDeletions": [{"CampaignId": "old", "QueueFile": "gone.json.gz",
+                 "Payload": "{\"payload_type\":\"economy\",\"events\":[{\"action\":\"campaign_deleted\"}]}"}]}
+                """);
+            Play(player, Answer + "Agree", Continue);
+
+            Assert.Contains(Received(player), path => File.ReadAllText(path).Contains("\"campaign_deleted\""));
+            Assert.Empty(Queued(player));
+        }
+
         [Fact]
         public void ServerDownLeavesThePayloadQueued()
         {
