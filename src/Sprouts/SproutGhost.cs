@@ -66,8 +66,8 @@ namespace Sprouts
             Matrix4x4 placement = model.worldToLocalMatrix;
             // With a stage model only its meshes are copied; without one every mesh in the model
             // is a candidate.
-            var masks = (stageModel != null ? stageModel : model).GetComponentsInChildren<MeshRenderer>(true);
-            foreach (var meshRenderer in masks)
+            var renderers = (stageModel != null ? stageModel : model).GetComponentsInChildren<MeshRenderer>(true);
+            foreach (var meshRenderer in renderers)
             {
                 if (!IsShown(meshRenderer.transform, model, prefix, stageModel)) continue;
                 if (meshRenderer.GetComponent<TMPro.TMP_Text>() != null) continue; // labels are skipped
@@ -76,17 +76,17 @@ namespace Sprouts
                 // For example, a mesh at world (1,0,0) under a root at (1,0,0) ends up at local
                 // (0,0,0) under the ghost.
                 Matrix4x4 local = placement * meshRenderer.transform.localToWorldMatrix;
-                var layerL = new GameObject(meshRenderer.name);
-                layerL.layer = meshRenderer.gameObject.layer;
-                var t2 = layerL.transform;
-                t2.SetParent(ghost.transform, false);
-                t2.localPosition = local.GetPosition();
-                t2.localRotation = local.rotation;
+                var meshCopy = new GameObject(meshRenderer.name);
+                meshCopy.layer = meshRenderer.gameObject.layer;
+                var copyTransform = meshCopy.transform;
+                copyTransform.SetParent(ghost.transform, false);
+                copyTransform.localPosition = local.GetPosition();
+                copyTransform.localRotation = local.rotation;
                 // lossyScale cannot represent skew, so a sheared hierarchy is only approximated.
-                t2.localScale = local.lossyScale;
+                copyTransform.localScale = local.lossyScale;
 
-                layerL.AddComponent<MeshFilter>().sharedMesh = meshFilter.sharedMesh;
-                var target = layerL.AddComponent<MeshRenderer>();
+                meshCopy.AddComponent<MeshFilter>().sharedMesh = meshFilter.sharedMesh;
+                var target = meshCopy.AddComponent<MeshRenderer>();
                 // At least one slot, so a renderer with no materials still draws with the ghost
                 // material.
                 int subMeshes = Mathf.Max(1, meshRenderer.sharedMaterials.Length);
