@@ -17,7 +17,7 @@ public class EnemyBullet : MonoBehaviour
     /// <summary>
     /// Delay in seconds, 0.05, before the bullet object is destroyed.
     /// </summary>
-    float i = 0.05f;
+    float destroyDelay = 0.05f;
    
     private void Update()
     {
@@ -39,7 +39,7 @@ public class EnemyBullet : MonoBehaviour
             // equality is reached rather than overshot.
             if (transform.position == lastBulletPosition) // if it's reaches to target position destroy itself
             {
-               Destroy(gameObject,i);
+               Destroy(gameObject,destroyDelay);
                 if (impactParticle != null)
                 {
                     impactParticle = Instantiate(impactParticle, transform.position, Quaternion.FromToRotation(Vector3.up, impactNormal));
@@ -58,7 +58,7 @@ public class EnemyBullet : MonoBehaviour
             // The target must carry TowerHP; GetComponent gives null otherwise and the call
             // throws.
             target.GetComponent<TowerHP>().Dmg_2(twr.Creature_Damage); //this component was requuired on the target instead of using public gameobject and collect component cus every single turret can hold this compennet even different variatons
-            Destroy(gameObject,i); // destory this bullet to prevent target destroyed condition with else if(target)
+            Destroy(gameObject,destroyDelay); // destory this bullet to prevent target destroyed condition with else if(target)
             impactParticle = Instantiate(impactParticle, transform.position, Quaternion.FromToRotation(Vector3.up, impactNormal)); // holder variable to instantiate the effect in this game object and delete it after wih 3s waith
             impactParticle.transform.parent = target.transform; // assing the impact particle effect to the target so if the target destroyed it will destroy the effect too
             Destroy(impactParticle, 3f); // destroy the particle

@@ -17,7 +17,7 @@ public class TowerBullet : MonoBehaviour
     /// <summary>
     /// Delay in seconds, 0.05, before the bullet object is destroyed.
     /// </summary>
-    float i = 0.05f;
+    float destroyDelay = 0.05f;
    
     // Update is called once per frame
     private void Update()
@@ -40,7 +40,7 @@ public class TowerBullet : MonoBehaviour
             // equality is reached rather than overshot.
             if (transform.position == lastBulletPosition) // if it's reaches to target position destroy itself
             {
-               Destroy(gameObject,i);
+               Destroy(gameObject,destroyDelay);
                 if (impactParticle != null)
                 {
                     impactParticle = Instantiate(impactParticle, transform.position, Quaternion.FromToRotation(Vector3.up, impactNormal));
@@ -59,7 +59,7 @@ public class TowerBullet : MonoBehaviour
             // The target must carry EnemyHp; GetComponent gives null otherwise and the call
             // throws.
             target.GetComponent<EnemyHp>().Dmg(twr.dmg); //this component was required on the target instead of using public gameobject and collect component cus every single turret can hold this compennet even different variatons
-            Destroy(gameObject,i); // destory this bullet to prevent target destroyed condition with else if(target)
+            Destroy(gameObject,destroyDelay); // destory this bullet to prevent target destroyed condition with else if(target)
             // Unlike the other branch, the effect spawns at the target's position, not at the
             // bullet's.
             impactParticle = Instantiate(impactParticle, target.transform.position, Quaternion.FromToRotation(Vector3.up, impactNormal)); // holder variable to instantiate the effect in this game object and delete it after wih 3s waith
