@@ -31,10 +31,10 @@ namespace UI.Tooltip
 
         public override void Refresh()
         {
-            var buffB = CurrentBuff;
-            if (buffB == null || !buffB.TryGetComponent(out BuffVisualData buffVisualData))
+            var buff = CurrentBuff;
+            if (buff == null || !buff.TryGetComponent(out BuffVisualData buffVisualData))
             {
-                if (buffB != null)
+                if (buff != null)
                 {
                     Debug.LogWarning("TooltipDataAdapterBuff: BuffVisualData component not found on BuffBehaviour.");
                 }
@@ -52,15 +52,15 @@ namespace UI.Tooltip
 
                 string description = Managers.GlobalManager.LocalizationManager.GetLocalizedStringOrDefault(buffVisualData.Description);
 
-                if (buffB.HasFeature(CardFeature.WEAKEN_ATTACK))
+                if (buff.HasFeature(CardFeature.WEAKEN_ATTACK))
                 {
                     description += "\n" + Managers.GlobalManager.LocalizationManager.GetLocalizedStringOrDefault(FearWeakenAttackKey);
                 }
 
                 // buffs with a duration show their remaining turns
-                if (buffB.Duration > 0)
+                if (buff.Duration > 0)
                 {
-                    var turns = buffB.RemainingTurns;
+                    var turns = buff.RemainingTurns;
                     // The turn count fills the placeholder and also selects the plural form.
                     var roundCounter = Managers.GlobalManager.LocalizationManager.GetLocalizedStringOrDefault("tooltip_buff_round_counter", "missing_amount", turns, turns);
                     description += "\n\n" + roundCounter;
