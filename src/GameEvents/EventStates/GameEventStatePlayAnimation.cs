@@ -16,13 +16,13 @@ namespace GameEvents.EventStates
                 Debug.LogWarning("GameEntity component not found on GameObject: " + parentGameObject.name);
                 return;
             }
-            if (!gameEntity.RendererObject.TryGetComponent(out Visual.GameEntities.GameEntityVisualControllerCreature ggevc))
+            if (!gameEntity.RendererObject.TryGetComponent(out Visual.GameEntities.GameEntityVisualControllerCreature creatureVisual))
             {
                 Debug.LogWarning("GameEntityVisualControllerCreature component not found on GameObject: " + gameEntity.gameObject.name);
                 return;
             }
             // Runs once, when the phase fires. It does not wait for the animation to finish.
-            ggevc.PlayAnimation(Visual.AnimationNames.GetAnimationName(_animationName));
+            creatureVisual.PlayAnimation(Visual.AnimationNames.GetAnimationName(_animationName));
         }
     }
 }
