@@ -477,11 +477,11 @@ namespace Dungeon
             // still found.
             DungeonStartRoom[] _entranceRooms =
                 _dungeonTileContainer.GetComponentsInChildren<DungeonStartRoom>(true);
-            foreach (DungeonStartRoom dsr in _entranceRooms)
+            foreach (DungeonStartRoom startRoom in _entranceRooms)
             {
-                if (dsr.TryGetComponent(out DungeonTileRoom dtr))
+                if (startRoom.TryGetComponent(out DungeonTileRoom room))
                 {
-                    _startingRoomList.Add(dtr);
+                    _startingRoomList.Add(room);
                 }
             }
 
@@ -552,8 +552,8 @@ namespace Dungeon
 
         private void DisableNonReachableRooms()
         {
-            foreach (DungeonTileRoom dungeonTileRoom in _dungeonGrid.GetAllTileRooms().Where(dtr =>
-                         dtr.Explored && !dtr.Reachable))
+            foreach (DungeonTileRoom dungeonTileRoom in _dungeonGrid.GetAllTileRooms().Where(room =>
+                         room.Explored && !room.Reachable))
             {
                 dungeonTileRoom.Deactivate();
                 dungeonTileRoom.DisableEncounters();
