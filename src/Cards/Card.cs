@@ -377,10 +377,10 @@ namespace Cards
             // Was already bloating project heavily
             // MaterialPropertyBlocks just overwrites the shader property so it's all good
             // https://docs.unity3d.com/2023.2/Documentation/ScriptReference/MaterialPropertyBlock.html
-            MaterialPropertyBlock mbp = new MaterialPropertyBlock();
-            _illustrationRender.GetPropertyBlock(mbp);
-            mbp.SetTexture("_BaseMap", illustrationTexture);
-            _illustrationRender.SetPropertyBlock(mbp);
+            MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+            _illustrationRender.GetPropertyBlock(propertyBlock);
+            propertyBlock.SetTexture("_BaseMap", illustrationTexture);
+            _illustrationRender.SetPropertyBlock(propertyBlock);
         }
 
         public void SetPointCost(int pointCost)
