@@ -52,16 +52,16 @@ namespace CombatSpells
             CastLogic(cardController, combatController);
         }
 
-        protected void SpawnEventPrefab(EncounterController encountercontroller)
+        protected void SpawnEventPrefab(EncounterController encounterController)
         {
             if (_gameEventPrefab != null)
             {
                 // The effect is parented to the encounter's room but positioned 0.1 above the
                 // encounter entity.
                 GameObject gameEvent =
-                    Instantiate(_gameEventPrefab, encountercontroller.ParentDungeonTileRoom.transform);
+                    Instantiate(_gameEventPrefab, encounterController.ParentDungeonTileRoom.transform);
                 gameEvent.transform.position =
-                    encountercontroller.EncounterGameEntity.transform.position + Vector3.up * 0.1f;
+                    encounterController.EncounterGameEntity.transform.position + Vector3.up * 0.1f;
             }
         }
     }

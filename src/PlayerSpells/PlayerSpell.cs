@@ -66,13 +66,13 @@ namespace PlayerSpells
             return gameEventObject;
         }
 
-        protected void SpawnEventPrefab(EncounterController encountercontroller)
+        protected void SpawnEventPrefab(EncounterController encounterController)
         {
             if (_targetGameEventPrefab != null)
             {
-                GameObject gameEventObject = Instantiate(_targetGameEventPrefab, encountercontroller.ParentDungeonTileRoom.transform);
+                GameObject gameEventObject = Instantiate(_targetGameEventPrefab, encounterController.ParentDungeonTileRoom.transform);
                 // Raised slightly above the encounter entity so it shows on top of it.
-                gameEventObject.transform.position = encountercontroller.EncounterGameEntity.transform.position + Vector3.up * 0.1f;
+                gameEventObject.transform.position = encounterController.EncounterGameEntity.transform.position + Vector3.up * 0.1f;
             }
         }
     }
