@@ -51,7 +51,7 @@ namespace Example
             {
                 Set(spawners, field, number);
             }
-            services.AddComponent<DamageNumberSpawner>().SetDamageNumberPreafb(number);
+            services.AddComponent<DamageNumberSpawner>().SetDamageNumberPrefab(number);
             var numbers = services.AddComponent<DamageNumbersController>();
             numbers._damageNumberPrefab_3D = number;
             numbers._damageNumberPrefab_UI = number;

@@ -35,7 +35,7 @@ namespace UI.Buffs
             {
                 // Only replaced when the buff provides one; otherwise the spawner keeps what it
                 // had.
-                _damageNumberSpawner.SetDamageNumberPreafb(buffUiData.DamageNumberPrefab);
+                _damageNumberSpawner.SetDamageNumberPrefab(buffUiData.DamageNumberPrefab);
 
             }
 

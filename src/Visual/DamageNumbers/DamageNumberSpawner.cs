@@ -23,7 +23,7 @@ namespace Visual.DamageNumbers
             }
         }
     
-        public void SetDamageNumberPreafb(DamageNumber damageNumberPrefab)
+        public void SetDamageNumberPrefab(DamageNumber damageNumberPrefab)
         {
             _damageNumberPrefab = damageNumberPrefab;
         }
