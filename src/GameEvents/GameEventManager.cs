@@ -9,10 +9,10 @@ namespace GameEvents
     public class GameEventManager : MonoBehaviour
     {
         List<GameEventController> _activeGameEventList = new();
-        int _interactionHinibitingEventsCount;
+        int _interactionInhibitingEventsCount;
 
         public bool ThereAreOngoingGameEvents() => _activeGameEventList.Count > 0;
-        public bool InteractionIsAllowed() => _interactionHinibitingEventsCount == 0;
+        public bool InteractionIsAllowed() => _interactionInhibitingEventsCount == 0;
 
         /// <summary>
         /// The triggering object becomes the parent handed to every state. A prefab without a
@@ -36,7 +36,7 @@ namespace GameEvents
             // Read again on removal, so InhibitsInteraction must not change while the event is
             // registered, or the counter drifts.
             if (gameEventController.InhibitsInteraction)
-            { _interactionHinibitingEventsCount += 1; }
+            { _interactionInhibitingEventsCount += 1; }
 
             Managers.GlobalManager.DebugOverlayController.UpdateDebugInfo("GameEvents", _activeGameEventList.Count.ToString());
         }
@@ -48,7 +48,7 @@ namespace GameEvents
             _activeGameEventList.Remove(gameEventController);
 
             if (gameEventController.InhibitsInteraction)
-            { _interactionHinibitingEventsCount -= 1; }
+            { _interactionInhibitingEventsCount -= 1; }
 
             Managers.GlobalManager.DebugOverlayController.UpdateDebugInfo("GameEvents", _activeGameEventList.Count.ToString());
         }
