@@ -114,7 +114,7 @@ namespace Dungeon
         /// <summary>
         /// Callers test the position first; this does no bounds check.
         /// </summary>
-        public bool PositionContainslExternalWall(TilePosition position)
+        public bool PositionContainsExternalWall(TilePosition position)
         {
             DungeonTileController tile = _grid[position.x, position.y];
             return tile != null && tile.IsExternalWall;

@@ -448,7 +448,7 @@ namespace Managers
                 return;
             }
 
-            if (GlobalManager.DungeonBoardController.DungeonGrid.PositionContainslExternalWall(positionOfMatchingTile))
+            if (GlobalManager.DungeonBoardController.DungeonGrid.PositionContainsExternalWall(positionOfMatchingTile))
             {
                 DebugLog("SetupAdjacentWall facing an external wall");
                 return;
@@ -554,7 +554,7 @@ namespace Managers
                 return true;
             }
             
-            if (GlobalManager.DungeonBoardController.DungeonGrid.PositionContainslExternalWall(positionOfMatchingTile))
+            if (GlobalManager.DungeonBoardController.DungeonGrid.PositionContainsExternalWall(positionOfMatchingTile))
             {
                 DebugLog("ProcessDefinitiveWalls is adjacent to external wall");
                 return true;
