@@ -52,7 +52,7 @@ namespace Helpers
             {
                 // The method name carries the misspelling as declared, so callers must use it
                 // exactly.
-                DisableRoomIlluimination(room.RenderObject);
+                DisableRoomIllumination(room.RenderObject);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Helpers
         /// Helper method to disable illumination for a dungeon room.
         /// </summary>
         /// <param name="roomRenderObject">The room render game object.</param>
-        public static void DisableRoomIlluimination(GameObject roomRenderObject)
+        public static void DisableRoomIllumination(GameObject roomRenderObject)
         {
             if (!roomRenderObject.TryGetComponent<IlluminationController>(out var illuminationComponent))
             {
