@@ -121,16 +121,16 @@ namespace DungeonTiles
         /// </summary>
         public static GameObject ReplaceBaseElementWithTileset(GameObject placeholder, Transform parentTransform)
         {
-            Transform baseElemenetTransform = placeholder.transform;
+            Transform baseElementTransform = placeholder.transform;
             Visual.DungeonTileVisual.DungeonTileElementType baseAssetType;
             if (!placeholder.TryGetComponent<Visual.DungeonTileVisual.DungeonTileElementType>(out baseAssetType)) return null;
 
             // Needs the static tileset to be set, otherwise this throws.
             GameObject newAsset = Instantiate(_dungeonTileset.GetPrefabByType(baseAssetType.Type), parentTransform);
-            newAsset.transform.position = baseElemenetTransform.position;
-            newAsset.transform.rotation = baseElemenetTransform.rotation;
-            newAsset.transform.localScale = baseElemenetTransform.localScale;
-            newAsset.name = baseElemenetTransform.name; // Export the eventual inspector tag.
+            newAsset.transform.position = baseElementTransform.position;
+            newAsset.transform.rotation = baseElementTransform.rotation;
+            newAsset.transform.localScale = baseElementTransform.localScale;
+            newAsset.name = baseElementTransform.name; // Export the eventual inspector tag.
             // Copies the active state, so a hidden placeholder such as a broken wall stays hidden
             // after the swap.
             newAsset.SetActive(placeholder.gameObject.activeSelf);
@@ -142,7 +142,7 @@ namespace DungeonTiles
 
             // Gate internal connections can change from one tileset to another,
             // they need to preserve its information.
-            if (baseElemenetTransform.TryGetComponent<DungeonTileInternalConnection>(out var baseInternalConnection) && baseInternalConnection.IsInternalConnection
+            if (baseElementTransform.TryGetComponent<DungeonTileInternalConnection>(out var baseInternalConnection) && baseInternalConnection.IsInternalConnection
                 && newAsset.TryGetComponent<DungeonTileInternalConnection>(out var newInternalConnection))
             {
                 newInternalConnection.Import(baseInternalConnection);
