@@ -55,7 +55,7 @@ namespace Traits.TraitBehaviours
         /// Null before Initialize and after ShutDown, so callbacks that run outside that window
         /// must not assume a target.
         /// </summary>
-        protected ITraitTarget _traitTartget;
+        protected ITraitTarget _traitTarget;
 
         public string TraitBehaviourName => _traitBehaviourName;
         public string TraitBehaviourDescription => _traitBehaviourDescription;
@@ -73,12 +73,12 @@ namespace Traits.TraitBehaviours
         /// </summary>
         public virtual void Initialize(ITraitTarget traitTarget)
         {
-            _traitTartget = traitTarget;
+            _traitTarget = traitTarget;
         }
 
         public virtual void ShutDown()
         {
-            _traitTartget = null;
+            _traitTarget = null;
         }
 
         /// <summary>

@@ -16,10 +16,10 @@ namespace Traits.TraitBehaviours
         /// </summary>
         public override void OnDungeonLevelStart()
         {
-            if (_traitTartget.GetStat(StatID.CURRENT_ACTION_POINT) < _startingMaxActionPoints)
-                _traitTartget.TrySetStat(StatID.CURRENT_ACTION_POINT, _startingMaxActionPoints);
+            if (_traitTarget.GetStat(StatID.CURRENT_ACTION_POINT) < _startingMaxActionPoints)
+                _traitTarget.TrySetStat(StatID.CURRENT_ACTION_POINT, _startingMaxActionPoints);
 
-            _traitTartget.TryAddResource(ResourceTypeEnum.ACTION_POINTS, _extraStartingActionPoints);
+            _traitTarget.TryAddResource(ResourceTypeEnum.ACTION_POINTS, _extraStartingActionPoints);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Traits.TraitBehaviours
             // each level.
             foreach (ResourceAmount resourceAmount in _startingResourcePack)
             {
-                _traitTartget.TryAddResource(resourceAmount.resourceType, resourceAmount.amount);
+                _traitTarget.TryAddResource(resourceAmount.resourceType, resourceAmount.amount);
             }
         }
     }

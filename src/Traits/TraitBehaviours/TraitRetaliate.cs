@@ -33,7 +33,7 @@ namespace Traits.TraitBehaviours
         {
             // The target may already be cleared by ShutDown, so the message is skipped without a
             // holder.
-            GameObject holder = _traitTartget?.GetGameObject();
+            GameObject holder = _traitTarget?.GetGameObject();
             if (holder == null || string.IsNullOrEmpty(TraitBehaviourName)) return;
 
             // The trait name is used as a localization key, not as display text.
