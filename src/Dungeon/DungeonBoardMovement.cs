@@ -192,11 +192,11 @@ namespace Dungeon
             _currentVelocity = Vector3.zero;
         }
 
-        public void CenterOnEncounter(EncounterController encounterCountroller)
+        public void CenterOnEncounter(EncounterController encounterController)
         {
             // Offset from the board to the encounter, negated below so the board moves the
             // encounter towards the origin, with 15 added to Z.
-            var targetPosition = encounterCountroller.transform.position - transform.position;
+            var targetPosition = encounterController.transform.position - transform.position;
             //Note : On the Y axis the target position must be compenstated by the board height (which is based on the dungeon height GlobalManager.GameManager.CurrentGameSetupData.DungeonDefinition.SizeY)
             targetPosition.y = transform.position.y;
 
