@@ -819,7 +819,7 @@ namespace Dungeon
                 {
                     PurgeGridPosition(0, 0);
                     _externalWallSpawner
-                        .SpawnExternalWallConrner_SW()
+                        .SpawnExternalWallCorner_SW()
                         .SmoothPositionFromOffset(new Vector3(0f, -5f, 0f));
                 }
 
@@ -827,7 +827,7 @@ namespace Dungeon
                 {
                     PurgeGridPosition(_gridSizeX - 1, 0);
                     _externalWallSpawner
-                        .SpawnExternalWallConrner_SE()
+                        .SpawnExternalWallCorner_SE()
                         .SmoothPositionFromOffset(new Vector3(0f, -5f, 0f));
                 }
 

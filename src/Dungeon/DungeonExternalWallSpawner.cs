@@ -51,8 +51,8 @@ namespace Dungeon
         /// </summary>
         public void BuildExternalWalls(GameModeEnum gameMode)
         {
-            if (_dungeonGrid[1, 0] == null) SpawnExternalWallConrner_SW();
-            if (_dungeonGrid[_gridSizeX - 2, 0] == null) SpawnExternalWallConrner_SE();
+            if (_dungeonGrid[1, 0] == null) SpawnExternalWallCorner_SW();
+            if (_dungeonGrid[_gridSizeX - 2, 0] == null) SpawnExternalWallCorner_SE();
 
             if (gameMode != GameModeEnum.INFINITE)
             {
@@ -71,12 +71,12 @@ namespace Dungeon
         /// <summary>
         /// The corner cell is expected to be empty; null when it is not.
         /// </summary>
-        public GameObject SpawnExternalWallConrner_SW()
+        public GameObject SpawnExternalWallCorner_SW()
         {
             return SpawnExternalWall(_externalWallCornerPrefab, 0, 0, TileRotationEnum.W);
         }
 
-        public GameObject SpawnExternalWallConrner_SE()
+        public GameObject SpawnExternalWallCorner_SE()
         {
             return SpawnExternalWall(_externalWallCornerPrefab, _gridSizeX - 1, 0, TileRotationEnum.S);
         }
