@@ -25,7 +25,7 @@ namespace Sound
         /// </summary>
         private void Start()
         {
-            GameEventDispatcher.OnDungeonTileRotation += PlayDungeonTileRatationSound;
+            GameEventDispatcher.OnDungeonTileRotation += PlayDungeonTileRotationSound;
             GameEventDispatcher.OnDungeonTileMoved += PlayDungeonTileMovedSound;
             GameEventDispatcher.OnDungeonTilePlaced += PlayDungeonTilePlacedSound;
             GameEventDispatcher.OnPlayerHandReset += PlayPlayerCardHandResetSound;
@@ -33,13 +33,13 @@ namespace Sound
 
         private void OnDestroy()
         {
-            GameEventDispatcher.OnDungeonTileRotation -= PlayDungeonTileRatationSound;
+            GameEventDispatcher.OnDungeonTileRotation -= PlayDungeonTileRotationSound;
             GameEventDispatcher.OnDungeonTileMoved -= PlayDungeonTileMovedSound;
             GameEventDispatcher.OnDungeonTilePlaced -= PlayDungeonTilePlacedSound;
             GameEventDispatcher.OnPlayerHandReset -= PlayPlayerCardHandResetSound;
         }
 
-        public void PlayDungeonTileRatationSound(DungeonTileRotationEvent eventData)
+        public void PlayDungeonTileRotationSound(DungeonTileRotationEvent eventData)
         {
             SoundPlayer.Play(_dungeonTileRotationCue, this);
         }
