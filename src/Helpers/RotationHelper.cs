@@ -46,7 +46,7 @@ namespace Helpers
             }
         }
 
-        public static void AlignRotationTovisual(UnityEngine.Transform transform, Enums.TileRotationEnum rotationEnum)
+        public static void AlignRotationToVisual(UnityEngine.Transform transform, Enums.TileRotationEnum rotationEnum)
         {
             transform.rotation = new UnityEngine.Quaternion(0, 0, 0, 1);
         }
