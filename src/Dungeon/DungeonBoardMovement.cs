@@ -27,7 +27,7 @@ namespace Dungeon
 
         [Tooltip("How far a pan gesture must travel, in world units, before it raises DungeonBoardMovedEvent. A stray nudge while clicking is not a move South.")]
         [SerializeField] private float _minPanGestureDisplacement = 0.5f;
-        [Tooltip("Auto focus (Taiga #462): a target closer than this to the centre of the screen, in world units, counts as centred and does not move the board. The dead zone that keeps a focus from twitching on a target it is already on.")]
+        [Tooltip("Auto focus: a target closer than this to the centre of the screen, in world units, counts as centred and does not move the board. The dead zone that keeps a focus from twitching on a target it is already on.")]
         [SerializeField] private float _autoFocusArrivalRadius = 0.5f;
 
         private bool _initialized = false;
@@ -54,7 +54,7 @@ namespace Dungeon
         private int _dungeonSizeX;
         private int _dungeonSizeY;
 
-        // Auto focus (Taiga #462). The board slides until a world point sits at the
+        // Auto focus. The board slides until a world point sits at the
         // centre of the screen. The point is kept as a local offset from the board,
         // so the slide stays right while the board is still moving underneath it.
         private Transform _autoFocusTarget;
@@ -228,7 +228,7 @@ namespace Dungeon
             _boundariesEnabled = enabled;
         }
 
-        // Auto focus (Taiga #462). Slides the board until an encounter sits at the
+        // Auto focus. Slides the board until an encounter sits at the
         // centre of the screen.
         public void FocusOn(EncounterController encounterController)
         {

@@ -24,7 +24,7 @@ namespace Game
         /// </summary>
         private List<GameObjective> _activeObjectiveList = new List<GameObjective>();
 
-        // Success conditions: a second, run-long objective layer (Taiga #437). Held apart from the
+        // Success conditions: a second, run-long objective layer. Held apart from the
         // floor objectives above so the level-progression path - active list, setup, snapshots -
         // never sees them. They are set up once per dungeon and never reset, because a condition is judged
         // over the whole run, not over a single floor.

@@ -24,7 +24,7 @@ namespace Game
         public IReadOnlyList<DeckSizeLimitEntry> DeckSizeLimits => _deckSizeLimits;
 
         [Tooltip("The row of buff bubbles an encounter shows above itself while it carries a buff authored with" +
-                 " ShowBubble (Taiga #465). Instantiated under the encounter on its first such buff.")]
+                 " ShowBubble. Instantiated under the encounter on its first such buff.")]
         [SerializeField]
         private BuffBubbleBar _buffBubbleBarPrefab;
 

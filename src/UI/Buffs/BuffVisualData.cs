@@ -25,7 +25,7 @@ namespace UI.Buffs
         /// <summary>
         /// The player's buffs are shown by the HUD panel instead, whatever this flag holds.
         /// </summary>
-        [Tooltip("Show this buff as a bubble above the encounter carrying it (Taiga #465). Off by default. "
+        [Tooltip("Show this buff as a bubble above the encounter carrying it. Off by default. "
             + "The player's buffs never show a bubble - they have the HUD buff panel.")]
         [SerializeField]
         private bool _showBubble;
