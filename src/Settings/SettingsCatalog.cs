@@ -28,7 +28,7 @@ namespace Settings {
 
             // --- Audio: device ---
             AddVolume( "audio.master", "MasterVolume" ).TickingWhenMoved();
-            AddVolume( "audio.music", "MusicVolume", defaultVolume: 0.35f );
+            AddVolume( "audio.music", "MusicVolume", defaultVolume: AudioVolumeSettings.DefaultMusicVolume );
             AddVolume( "audio.effects", "EffectsVolume" );
             AddVolume( "audio.interface", "InterfaceVolume" ).TickingWhenMoved();
             AddVolume( "audio.ambient", "AmbientVolume" ).Disabled();
