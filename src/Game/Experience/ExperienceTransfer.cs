@@ -59,7 +59,7 @@ namespace Game.Experience
         {
             if (baseXp <= 0) return 0;
             // Widened to long so large XP times the percent cannot overflow before the division.
-            long scaled = (long)baseXp * Mathf.Clamp(percent, 0, FullPercent) / 100L;
+            long scaled = (long)baseXp * Mathf.Clamp(percent, 0, FullPercent) / FullPercent;
             // Any positive XP transfers at least 1, even at 0 percent.
             return Mathf.Max(1, (int)scaled);
         }
