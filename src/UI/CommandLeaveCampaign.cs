@@ -16,7 +16,7 @@ namespace UI
                 CampaignSession.ShowRootMenu();
                 Managers.GlobalManager.BackgroundManager.SetBlackBackground();
                 return true;
-            }, true, 0.2f, 0.2f);
+            }, true, ScreenFade.DefaultFadeInSeconds, ScreenFade.DefaultFadeOutSeconds);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace UI.RootMenu
         {
             // The cue plays only when the fade actually starts, so a repeated click gives no
             // second cue.
-            if (!ScreenFade.Play(openCampaign, true, 0.2f, 0.2f))
+            if (!ScreenFade.Play(openCampaign, true, ScreenFade.DefaultFadeInSeconds, ScreenFade.DefaultFadeOutSeconds))
                 return false;
 
             CampaignConfig config = CampaignBootstrap.Instance != null
