@@ -124,7 +124,7 @@ namespace UI.GuildLibrary
                 .Where(card => CardCollection.IsUnlocked(card.CardId)
                                && CardCollection.GetLevel(card.CardId) < card.MaxUpgradeLevel)
                 // Cheapest first at the current level, ties by id.
-                .OrderBy(card => (int)CardCollection.GetResolved(card.CardId).ActionPointCost)
+                .OrderBy(card => CardCollection.GetResolved(card.CardId).ActionPointCost)
                 .ThenBy(card => card.CardId)
                 .ToList();
 
