@@ -17,8 +17,7 @@ namespace Helpers
         public static TileConnectionsEnum GetConnectionOnThisSide(
             TileConnectionsEnum connections, TileRotationEnum rotation)
         {
-            var returnValue = connections & (TileConnectionsEnum)Values[(int)rotation];
-            return returnValue;
+            return connections & (TileConnectionsEnum)Values[(int)rotation];
         }
 
         public static TileConnectionsEnum FromRelativeToAbsolute(this TileConnectionsEnum connections,
@@ -31,9 +30,8 @@ namespace Helpers
             // Rotating the byte left by two bits per quarter turn carries the top side round to
             // the bottom. E with 3 (bits 0-1) gives 12, and W with 192 gives 48 because bits 6-7
             // wrap to bits 4-5.
-            var result = (TileConnectionsEnum)(byte)(((byte)connections << numberShift) |
-                                                     ((byte)connections >> (8 - numberShift)));
-            return result;
+            return (TileConnectionsEnum)(byte)(((byte)connections << numberShift) |
+                                               ((byte)connections >> (8 - numberShift)));
         }
 
         public static TileConnectionsEnum FromAbsoluteToRelative(this TileConnectionsEnum connections,
@@ -44,9 +42,8 @@ namespace Helpers
             byte connectionProcessed = (byte)connections;
             // This is the inverse of FromRelativeToAbsolute. It rotates right by the same shift,
             // so passing a value through both methods with one rotation returns the original.
-            var result = (TileConnectionsEnum)(byte)((connectionProcessed >> numberShift) |
-                                                     (connectionProcessed << (8 - numberShift)));
-            return result;
+            return (TileConnectionsEnum)(byte)((connectionProcessed >> numberShift) |
+                                               (connectionProcessed << (8 - numberShift)));
         }
 
         /// <summary>
