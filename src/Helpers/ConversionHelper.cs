@@ -130,9 +130,7 @@ namespace Helpers
             var tileX = Mathf.RoundToInt(localPosition.x / 10f + 0.5f);
             var tileZ = Mathf.RoundToInt(localPosition.z / 10f + 0.5f);
 
-            var tilePosition = new TilePosition(tileX, tileZ, TileRotationEnum.N);
-
-            return tilePosition;
+            return new TilePosition(tileX, tileZ, TileRotationEnum.N);
         }
 
         public static Vector3 TilePositionToLocalPosition(TilePosition tilePosition, float z = 0)
