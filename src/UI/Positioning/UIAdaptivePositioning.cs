@@ -45,7 +45,7 @@ namespace UI.Positioning
 
         private Transform _sourceTransform;
 
-        private Transform SourceTransform => _sourceTransform != null ? _sourceTransform : base.transform;
+        private Transform SourceTransform => _sourceTransform != null ? _sourceTransform : transform;
 
         public void SetSourceTransform(Transform sourceTransform)
         {
@@ -64,45 +64,45 @@ namespace UI.Positioning
             RectTransform rectTransform = targetTransform as RectTransform;
             if (rectTransform == null)
             {
-                base.X = 0;
-                base.Y = 0;
+                X = 0;
+                Y = 0;
                 return;
             }
             Camera eventCamera = GetEventCamera(rectTransform.GetComponentInParent<Canvas>());
             Transform sourceTransform = SourceTransform;
             // A UI source is measured from its rect corners. Any other transform is treated as a
             // world object and projected through a camera.
-            Rect sourceBounds = ((!(sourceTransform is RectTransform rectTransform2)) ? GetWorldSpaceScreenBounds(sourceTransform, eventCamera, _measureOrientedBounds) : GetScreenBounds(rectTransform2, eventCamera, _cornersBufferA));
+            Rect sourceBounds = ((!(sourceTransform is RectTransform sourceRect)) ? GetWorldSpaceScreenBounds(sourceTransform, eventCamera, _measureOrientedBounds) : GetScreenBounds(sourceRect, eventCamera, _cornersBufferA));
             // The visible bounds can be smaller or larger than the target's own rect, depending on
             // the measure flags. These bounds decide whether the target fits on screen.
             Rect visibleScreenBounds = GetVisibleScreenBounds(rectTransform, eventCamera);
-            Vector2 vector = new Vector2(Screen.width, Screen.height);
+            Vector2 screenSize = new Vector2(Screen.width, Screen.height);
             Vector2 center = sourceBounds.center;
-            Vector2 vector2 = vector * 0.5f;
-            UIPositioningSide uIPositioningSide = _side;
-            int num = _distance;
-            Vector2 zero = Vector2.zero;
+            Vector2 screenCenter = screenSize * 0.5f;
+            UIPositioningSide side = _side;
+            int distance = _distance;
+            Vector2 offset = Vector2.zero;
             if (_placementSource != null)
             {
-                UIAdaptivePlacement uIAdaptivePlacement = _placementSource();
-                uIPositioningSide = uIAdaptivePlacement.Side;
-                num = uIAdaptivePlacement.Distance;
-                zero = uIAdaptivePlacement.Offset;
+                UIAdaptivePlacement placement = _placementSource();
+                side = placement.Side;
+                distance = placement.Distance;
+                offset = placement.Offset;
             }
             // The order of attempts is the requested side, then a perpendicular side facing the
             // screen centre, then that side's opposite. If none fits, the centre is clamped onto
             // the screen.
-            if (!TryPositionForSide(uIPositioningSide, sourceBounds, visibleScreenBounds.size, vector, num, _alignTopWhenBeside, out var tooltipCenter))
+            if (!TryPositionForSide(side, sourceBounds, visibleScreenBounds.size, screenSize, distance, _alignTopWhenBeside, out var tooltipCenter))
             {
-                uIPositioningSide = GetFallbackTowardCenter(uIPositioningSide, center, vector2);
-                if (!TryPositionForSide(uIPositioningSide, sourceBounds, visibleScreenBounds.size, vector, num, _alignTopWhenBeside, out tooltipCenter))
+                side = GetFallbackTowardCenter(side, center, screenCenter);
+                if (!TryPositionForSide(side, sourceBounds, visibleScreenBounds.size, screenSize, distance, _alignTopWhenBeside, out tooltipCenter))
                 {
-                    if (!TryPositionForSide(GetOpposite(uIPositioningSide), sourceBounds, visibleScreenBounds.size, vector, num, _alignTopWhenBeside, out tooltipCenter))
+                    if (!TryPositionForSide(GetOpposite(side), sourceBounds, visibleScreenBounds.size, screenSize, distance, _alignTopWhenBeside, out tooltipCenter))
                     {
-                        Vector2 vector4 = visibleScreenBounds.size * 0.5f;
+                        Vector2 halfSize = visibleScreenBounds.size * 0.5f;
                         // If the target is larger than the screen, the clamp range is inverted and
                         // Mathf.Clamp returns the lower bound.
-                        tooltipCenter = new Vector2(Mathf.Clamp(center.x, vector4.x, vector.x - vector4.x), Mathf.Clamp(center.y, vector4.y, vector.y - vector4.y));
+                        tooltipCenter = new Vector2(Mathf.Clamp(center.x, halfSize.x, screenSize.x - halfSize.x), Mathf.Clamp(center.y, halfSize.y, screenSize.y - halfSize.y));
                     }
                 }
             }
@@ -112,20 +112,20 @@ namespace UI.Positioning
             // chosen spot. For example, content centred 10px left of the rect moves the rect 10px
             // right.
             tooltipCenter += screenBounds.center - visibleScreenBounds.center;
-            if (!(((Transform)rectTransform).parent is RectTransform rectTransform3))
+            if (!(rectTransform.parent is RectTransform parentRect))
             {
                 // With no RectTransform parent, the screen position is used directly.
-                base.X = Mathf.RoundToInt(tooltipCenter.x + zero.x);
-                base.Y = Mathf.RoundToInt(tooltipCenter.y + zero.y);
+                X = Mathf.RoundToInt(tooltipCenter.x + offset.x);
+                Y = Mathf.RoundToInt(tooltipCenter.y + offset.y);
             }
             else
             {
                 // Converts the screen point into the parent's local space so it can be used as a
                 // local position.
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform3, tooltipCenter, eventCamera, out var localPoint);
-                localPoint += zero;
-                base.X = Mathf.RoundToInt(localPoint.x);
-                base.Y = Mathf.RoundToInt(localPoint.y);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, tooltipCenter, eventCamera, out var localPoint);
+                localPoint += offset;
+                X = Mathf.RoundToInt(localPoint.x);
+                Y = Mathf.RoundToInt(localPoint.y);
             }
         }
 
@@ -136,33 +136,33 @@ namespace UI.Positioning
         /// </summary>
         private static bool TryPositionForSide(UIPositioningSide side, Rect sourceBounds, Vector2 tooltipSize, Vector2 screenSize, int distance, bool alignTopWhenBeside, out Vector2 tooltipCenter)
         {
-            float num = tooltipSize.x * 0.5f;
-            float num2 = tooltipSize.y * 0.5f;
+            float halfWidth = tooltipSize.x * 0.5f;
+            float halfHeight = tooltipSize.y * 0.5f;
             // With alignTopWhenBeside, the target's top edge lines up with the source's top edge
             // instead of centring the two vertically.
-            float num3 = (alignTopWhenBeside ? (sourceBounds.yMax - num2) : sourceBounds.center.y);
-            float x = sourceBounds.xMin - (float)distance - num;
-            float x2 = sourceBounds.xMax + (float)distance + num;
-            float yMax = sourceBounds.yMax + (float)distance + num2;
-            float yMin = sourceBounds.yMin - (float)distance - num2;
+            float besideY = (alignTopWhenBeside ? (sourceBounds.yMax - halfHeight) : sourceBounds.center.y);
+            float leftX = sourceBounds.xMin - distance - halfWidth;
+            float rightX = sourceBounds.xMax + distance + halfWidth;
+            float aboveY = sourceBounds.yMax + distance + halfHeight;
+            float belowY = sourceBounds.yMin - distance - halfHeight;
             switch (side)
             {
             case UIPositioningSide.Top:
-                tooltipCenter = new Vector2(sourceBounds.center.x, yMax);
-                tooltipCenter.x = Mathf.Clamp(tooltipCenter.x, num, screenSize.x - num);
-                return tooltipCenter.y + num2 <= screenSize.y;
+                tooltipCenter = new Vector2(sourceBounds.center.x, aboveY);
+                tooltipCenter.x = Mathf.Clamp(tooltipCenter.x, halfWidth, screenSize.x - halfWidth);
+                return tooltipCenter.y + halfHeight <= screenSize.y;
             case UIPositioningSide.Bottom:
-                tooltipCenter = new Vector2(sourceBounds.center.x, yMin);
-                tooltipCenter.x = Mathf.Clamp(tooltipCenter.x, num, screenSize.x - num);
-                return tooltipCenter.y - num2 >= 0f;
+                tooltipCenter = new Vector2(sourceBounds.center.x, belowY);
+                tooltipCenter.x = Mathf.Clamp(tooltipCenter.x, halfWidth, screenSize.x - halfWidth);
+                return tooltipCenter.y - halfHeight >= 0f;
             case UIPositioningSide.Left:
-                tooltipCenter = new Vector2(x, num3);
-                tooltipCenter.y = Mathf.Clamp(tooltipCenter.y, num2, screenSize.y - num2);
-                return tooltipCenter.x - num >= 0f;
+                tooltipCenter = new Vector2(leftX, besideY);
+                tooltipCenter.y = Mathf.Clamp(tooltipCenter.y, halfHeight, screenSize.y - halfHeight);
+                return tooltipCenter.x - halfWidth >= 0f;
             case UIPositioningSide.Right:
-                tooltipCenter = new Vector2(x2, num3);
-                tooltipCenter.y = Mathf.Clamp(tooltipCenter.y, num2, screenSize.y - num2);
-                return tooltipCenter.x + num <= screenSize.x;
+                tooltipCenter = new Vector2(rightX, besideY);
+                tooltipCenter.y = Mathf.Clamp(tooltipCenter.y, halfHeight, screenSize.y - halfHeight);
+                return tooltipCenter.x + halfWidth <= screenSize.x;
             default:
                 tooltipCenter = sourceBounds.center;
                 return false;
@@ -179,18 +179,18 @@ namespace UI.Positioning
             {
             case UIPositioningSide.Top:
             case UIPositioningSide.Bottom:
-                if (!(sourceCenter.x >= screenCenter.x))
+                if (sourceCenter.x >= screenCenter.x)
                 {
-                    return UIPositioningSide.Right;
+                    return UIPositioningSide.Left;
                 }
-                return UIPositioningSide.Left;
+                return UIPositioningSide.Right;
             case UIPositioningSide.Left:
             case UIPositioningSide.Right:
-                if (!(sourceCenter.y >= screenCenter.y))
+                if (sourceCenter.y >= screenCenter.y)
                 {
-                    return UIPositioningSide.Top;
+                    return UIPositioningSide.Bottom;
                 }
-                return UIPositioningSide.Bottom;
+                return UIPositioningSide.Top;
             default:
                 return UIPositioningSide.Top;
             }
@@ -215,19 +215,19 @@ namespace UI.Positioning
             Camera camera = ((Camera.main != null) ? Camera.main : eventCamera);
             if (camera == null)
             {
-                Vector2 vector = new Vector2((float)Screen.width * 0.5f, (float)Screen.height * 0.5f);
-                return new Rect(vector.x, vector.y, 0f, 0f);
+                Vector2 screenCenter = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+                return new Rect(screenCenter.x, screenCenter.y, 0f, 0f);
             }
-            Renderer componentInChildren = t.GetComponentInChildren<Renderer>();
-            if (componentInChildren != null)
+            Renderer sourceRenderer = t.GetComponentInChildren<Renderer>();
+            if (sourceRenderer != null)
             {
                 // In oriented mode, the local bounds are transformed by the renderer's matrix so
                 // that rotated objects give tighter screen bounds. Otherwise the
                 // world-axis-aligned bounds are used unchanged.
-                Bounds bounds = (oriented ? componentInChildren.localBounds : componentInChildren.bounds);
-                Matrix4x4 matrix4x = (oriented ? componentInChildren.localToWorldMatrix : Matrix4x4.identity);
-                Vector2 a = new Vector2(float.MaxValue, float.MaxValue);
-                Vector2 a2 = new Vector2(float.MinValue, float.MinValue);
+                Bounds bounds = (oriented ? sourceRenderer.localBounds : sourceRenderer.bounds);
+                Matrix4x4 toWorld = (oriented ? sourceRenderer.localToWorldMatrix : Matrix4x4.identity);
+                Vector2 min = new Vector2(float.MaxValue, float.MaxValue);
+                Vector2 max = new Vector2(float.MinValue, float.MinValue);
                 Vector3 center = bounds.center;
                 Vector3 extents = bounds.extents;
                 // Projects all 8 box corners and keeps the screen min and max.
@@ -237,19 +237,19 @@ namespace UI.Positioning
                     {
                         for (int k = -1; k <= 1; k += 2)
                         {
-                                            Vector3 point = center + new Vector3(extents.x * (float)i, extents.y * (float)j, extents.z * (float)k);
-                                            Vector3 worldPoint = matrix4x.MultiplyPoint3x4(point);
-                                            Vector2 vector2 = camera.WorldToScreenPoint(worldPoint);
-                                            a = Vector2.Min(a, vector2);
-                            a2 = Vector2.Max(a2, vector2);
+                                            Vector3 point = center + new Vector3(extents.x * i, extents.y * j, extents.z * k);
+                                            Vector3 worldPoint = toWorld.MultiplyPoint3x4(point);
+                                            Vector2 screenCorner = camera.WorldToScreenPoint(worldPoint);
+                                            min = Vector2.Min(min, screenCorner);
+                            max = Vector2.Max(max, screenCorner);
                         }
                     }
                 }
-                return Rect.MinMaxRect(a.x, a.y, a2.x, a2.y);
+                return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
             }
             // Without a renderer, the source is a single point at the transform's position.
-            Vector2 vector3 = camera.WorldToScreenPoint(t.position);
-            return new Rect(vector3.x, vector3.y, 0f, 0f);
+            Vector2 screenPoint = camera.WorldToScreenPoint(t.position);
+            return new Rect(screenPoint.x, screenPoint.y, 0f, 0f);
         }
 
         /// <summary>
@@ -268,13 +268,13 @@ namespace UI.Positioning
             {
                 return screenBounds;
             }
-            RectTransform[] componentsInChildren = tooltipRect.GetComponentsInChildren<RectTransform>();
-            foreach (RectTransform rectTransform in componentsInChildren)
+            RectTransform[] childRects = tooltipRect.GetComponentsInChildren<RectTransform>();
+            foreach (RectTransform rectTransform in childRects)
             {
-                if (!(rectTransform == tooltipRect))
+                if (rectTransform != tooltipRect)
                 {
-                    Rect screenBounds2 = GetScreenBounds(rectTransform, eventCamera, _cornersBufferB);
-                    screenBounds = Rect.MinMaxRect(Mathf.Min(screenBounds.xMin, screenBounds2.xMin), Mathf.Min(screenBounds.yMin, screenBounds2.yMin), Mathf.Max(screenBounds.xMax, screenBounds2.xMax), Mathf.Max(screenBounds.yMax, screenBounds2.yMax));
+                    Rect childBounds = GetScreenBounds(rectTransform, eventCamera, _cornersBufferB);
+                    screenBounds = Rect.MinMaxRect(Mathf.Min(screenBounds.xMin, childBounds.xMin), Mathf.Min(screenBounds.yMin, childBounds.yMin), Mathf.Max(screenBounds.xMax, childBounds.xMax), Mathf.Max(screenBounds.yMax, childBounds.yMax));
                 }
             }
             return screenBounds;
@@ -282,19 +282,19 @@ namespace UI.Positioning
 
         private Rect GetContentScreenBounds(RectTransform tooltipRect, Camera eventCamera, Rect rootBounds)
         {
-            bool flag = false;
+            bool hasContent = false;
             // If no graphic qualifies, the root bounds are returned unchanged.
             Rect result = rootBounds;
-            Graphic[] componentsInChildren = tooltipRect.GetComponentsInChildren<Graphic>(false);
-            foreach (Graphic graphic in componentsInChildren)
+            Graphic[] graphics = tooltipRect.GetComponentsInChildren<Graphic>(false);
+            foreach (Graphic graphic in graphics)
             {
                 // The tooltip root's own graphic and fully transparent or disabled graphics do not
                 // count as content.
                 if (!(graphic.transform == tooltipRect) && graphic.enabled && !(graphic.color.a <= 0f))
                 {
                     Rect screenBounds = GetScreenBounds(graphic.rectTransform, eventCamera, _cornersBufferB);
-                    result = (flag ? Rect.MinMaxRect(Mathf.Min(result.xMin, screenBounds.xMin), Mathf.Min(result.yMin, screenBounds.yMin), Mathf.Max(result.xMax, screenBounds.xMax), Mathf.Max(result.yMax, screenBounds.yMax)) : screenBounds);
-                    flag = true;
+                    result = (hasContent ? Rect.MinMaxRect(Mathf.Min(result.xMin, screenBounds.xMin), Mathf.Min(result.yMin, screenBounds.yMin), Mathf.Max(result.xMax, screenBounds.xMax), Mathf.Max(result.yMax, screenBounds.yMax)) : screenBounds);
+                    hasContent = true;
                 }
             }
             return result;
@@ -303,15 +303,15 @@ namespace UI.Positioning
         private static Rect GetScreenBounds(RectTransform rectTransform, Camera eventCamera, Vector3[] cornersBuffer)
         {
             rectTransform.GetWorldCorners(cornersBuffer);
-            Vector2 vector = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[0]);
-            Vector2 vector2 = vector;
+            Vector2 min = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[0]);
+            Vector2 max = min;
             for (int i = 1; i < 4; i++)
             {
-                Vector2 vector3 = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[i]);
-                vector = Vector2.Min(vector, vector3);
-                vector2 = Vector2.Max(vector2, vector3);
+                Vector2 corner = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[i]);
+                min = Vector2.Min(min, corner);
+                max = Vector2.Max(max, corner);
             }
-            return Rect.MinMaxRect(vector.x, vector.y, vector2.x, vector2.y);
+            return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
         }
 
         /// <summary>
