@@ -24,8 +24,8 @@ namespace UI.Positioning
             {
                 return false;
             }
-            RectTransform rectTransform = ((Transform)panelRect).parent as RectTransform;
-            if (rectTransform == null)
+            RectTransform parentRect = panelRect.parent as RectTransform;
+            if (parentRect == null)
             {
                 return false;
             }
@@ -34,117 +34,116 @@ namespace UI.Positioning
             Camera eventCamera = GetEventCamera(canvas);
             // The order of preference is the explicit world camera, then the main camera, then the
             // canvas event camera.
-            Camera camera = ((worldCamera != null) ? worldCamera : ((!(Camera.main != null)) ? eventCamera : Camera.main));
+            Camera camera = ((worldCamera != null) ? worldCamera : ((Camera.main != null) ? Camera.main : eventCamera));
             if (camera == null)
             {
                 return false;
             }
-            Vector3 vector = camera.WorldToScreenPoint(worldTarget.position);
-            Vector2 sourceScreenPoint = new Vector2(vector.x, vector.y);
+            Vector3 targetScreen = camera.WorldToScreenPoint(worldTarget.position);
+            Vector2 sourceScreenPoint = new Vector2(targetScreen.x, targetScreen.y);
             Rect screenBounds = GetScreenBounds(panelRect, eventCamera, _cornersBuffer);
             Vector2 size = screenBounds.size;
-            Vector2 vector2 = new Vector2(Screen.width, Screen.height);
+            Vector2 screenSize = new Vector2(Screen.width, Screen.height);
             // The horizontal preference faces the screen centre. The order tried is Top, the
             // facing side, Bottom, then the other side.
-            Placement placement = ((sourceScreenPoint.x < vector2.x * 0.5f) ? Placement.Right : Placement.Left);
-            Placement[] array = new Placement[4]
+            Placement facingSide = ((sourceScreenPoint.x < screenSize.x * 0.5f) ? Placement.Right : Placement.Left);
+            Placement[] order = new Placement[4]
             {
                 Placement.Top,
-                placement,
+                facingSide,
                 Placement.Bottom,
-                (placement == Placement.Left) ? Placement.Right : Placement.Left
+                (facingSide == Placement.Left) ? Placement.Right : Placement.Left
             };
             Vector2 screenCenter = sourceScreenPoint;
-            bool flag = false;
-            Placement[] array2 = array;
-            foreach (Placement placement2 in array2)
+            bool placed = false;
+            foreach (Placement candidate in order)
             {
-                if (TryGetCenterForPlacement(placement2, sourceScreenPoint, size, vector2, offset, out screenCenter))
+                if (TryGetCenterForPlacement(candidate, sourceScreenPoint, size, screenSize, offset, out screenCenter))
                 {
-                    flag = true;
+                    placed = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!placed)
             {
                 // If no side fits, it falls back to Top clamped onto the screen. This may overlap
                 // the target.
-                screenCenter = ClampCenterToScreen(GetCenterForPlacement(Placement.Top, sourceScreenPoint, size, offset), size, vector2);
+                screenCenter = ClampCenterToScreen(GetCenterForPlacement(Placement.Top, sourceScreenPoint, size, offset), size, screenSize);
             }
             // Returns false without moving the panel if the screen point cannot be mapped onto the
             // parent plane.
-            if (!RectTransformUtility.ScreenPointToWorldPointInRectangle(rectTransform, screenCenter, eventCamera, out var worldPoint))
+            if (!RectTransformUtility.ScreenPointToWorldPointInRectangle(parentRect, screenCenter, eventCamera, out var worldPoint))
             {
                 return false;
             }
-            ((Transform)panelRect).position = worldPoint;
+            panelRect.position = worldPoint;
             return true;
         }
 
         private static bool TryGetCenterForPlacement(Placement placement, Vector2 sourceScreenPoint, Vector2 panelSize, Vector2 screenSize, float offset, out Vector2 screenCenter)
         {
             screenCenter = GetCenterForPlacement(placement, sourceScreenPoint, panelSize, offset);
-            float num = panelSize.x * 0.5f;
-            float num2 = panelSize.y * 0.5f;
+            float halfWidth = panelSize.x * 0.5f;
+            float halfHeight = panelSize.y * 0.5f;
             if (placement == Placement.Top || placement == Placement.Bottom)
             {
-                screenCenter.x = Mathf.Clamp(screenCenter.x, num, screenSize.x - num);
+                screenCenter.x = Mathf.Clamp(screenCenter.x, halfWidth, screenSize.x - halfWidth);
             }
             else
             {
-                screenCenter.y = Mathf.Clamp(screenCenter.y, num2, screenSize.y - num2);
+                screenCenter.y = Mathf.Clamp(screenCenter.y, halfHeight, screenSize.y - halfHeight);
             }
             return IsFullyOnScreen(screenCenter, panelSize, screenSize);
         }
 
         private static Vector2 GetCenterForPlacement(Placement placement, Vector2 sourceScreenPoint, Vector2 panelSize, float offset)
         {
-            float num = panelSize.x * 0.5f;
-            float num2 = panelSize.y * 0.5f;
+            float halfWidth = panelSize.x * 0.5f;
+            float halfHeight = panelSize.y * 0.5f;
             return placement switch
             {
-                Placement.Top => new Vector2(sourceScreenPoint.x, sourceScreenPoint.y + num2 + offset),
-                Placement.Left => new Vector2(sourceScreenPoint.x - num - offset, sourceScreenPoint.y),
-                Placement.Right => new Vector2(sourceScreenPoint.x + num + offset, sourceScreenPoint.y),
-                Placement.Bottom => new Vector2(sourceScreenPoint.x, sourceScreenPoint.y - num2 - offset),
+                Placement.Top => new Vector2(sourceScreenPoint.x, sourceScreenPoint.y + halfHeight + offset),
+                Placement.Left => new Vector2(sourceScreenPoint.x - halfWidth - offset, sourceScreenPoint.y),
+                Placement.Right => new Vector2(sourceScreenPoint.x + halfWidth + offset, sourceScreenPoint.y),
+                Placement.Bottom => new Vector2(sourceScreenPoint.x, sourceScreenPoint.y - halfHeight - offset),
                 _ => sourceScreenPoint,
             };
         }
 
         private static bool IsFullyOnScreen(Vector2 screenCenter, Vector2 panelSize, Vector2 screenSize)
         {
-            float num = panelSize.x * 0.5f;
-            float num2 = panelSize.y * 0.5f;
-            float num3 = screenCenter.x - num;
-            float num4 = screenCenter.x + num;
-            float num5 = screenCenter.y - num2;
-            float num6 = screenCenter.y + num2;
-            if (num3 >= 0f && num4 <= screenSize.x && num5 >= 0f)
+            float halfWidth = panelSize.x * 0.5f;
+            float halfHeight = panelSize.y * 0.5f;
+            float left = screenCenter.x - halfWidth;
+            float right = screenCenter.x + halfWidth;
+            float bottom = screenCenter.y - halfHeight;
+            float top = screenCenter.y + halfHeight;
+            if (left >= 0f && right <= screenSize.x && bottom >= 0f)
             {
-                return num6 <= screenSize.y;
+                return top <= screenSize.y;
             }
             return false;
         }
 
         private static Vector2 ClampCenterToScreen(Vector2 screenCenter, Vector2 panelSize, Vector2 screenSize)
         {
-            float num = panelSize.x * 0.5f;
-            float num2 = panelSize.y * 0.5f;
-            return new Vector2(Mathf.Clamp(screenCenter.x, num, screenSize.x - num), Mathf.Clamp(screenCenter.y, num2, screenSize.y - num2));
+            float halfWidth = panelSize.x * 0.5f;
+            float halfHeight = panelSize.y * 0.5f;
+            return new Vector2(Mathf.Clamp(screenCenter.x, halfWidth, screenSize.x - halfWidth), Mathf.Clamp(screenCenter.y, halfHeight, screenSize.y - halfHeight));
         }
 
         private static Rect GetScreenBounds(RectTransform rectTransform, Camera eventCamera, Vector3[] cornersBuffer)
         {
             rectTransform.GetWorldCorners(cornersBuffer);
-            Vector2 vector = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[0]);
-            Vector2 vector2 = vector;
+            Vector2 min = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[0]);
+            Vector2 max = min;
             for (int i = 1; i < 4; i++)
             {
-                Vector2 vector3 = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[i]);
-                vector = Vector2.Min(vector, vector3);
-                vector2 = Vector2.Max(vector2, vector3);
+                Vector2 corner = RectTransformUtility.WorldToScreenPoint(eventCamera, cornersBuffer[i]);
+                min = Vector2.Min(min, corner);
+                max = Vector2.Max(max, corner);
             }
-            return Rect.MinMaxRect(vector.x, vector.y, vector2.x, vector2.y);
+            return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
         }
 
         private static Camera GetEventCamera(Canvas canvas)
