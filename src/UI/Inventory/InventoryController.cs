@@ -79,11 +79,11 @@ namespace UI.Inventory
             // Existing children are removed first so that rebuilding never duplicates slots.
             ClearSlotArea();
             ConfigureLayoutFromPrefab();
-            int num = (_hideEmptySlots ? CountFilledSlots() : _itemContainer.SlotCount);
-            for (int i = 0; i < num; i++)
+            int slotViewCount = (_hideEmptySlots ? CountFilledSlots() : _itemContainer.SlotCount);
+            for (int i = 0; i < slotViewCount; i++)
             {
-                InventorySlotController component = Object.Instantiate(_slotPrefab, _slotArea).GetComponent<InventorySlotController>();
-                _spawnedSlots.Add(component);
+                InventorySlotController slotView = Object.Instantiate(_slotPrefab, _slotArea).GetComponent<InventorySlotController>();
+                _spawnedSlots.Add(slotView);
             }
             return _spawnedSlots;
         }
@@ -96,15 +96,15 @@ namespace UI.Inventory
 
         private int CountFilledSlots()
         {
-            int num = 0;
+            int filled = 0;
             for (int i = 0; i < _itemContainer.SlotCount; i++)
             {
                 if (!_itemContainer.GetSlot(i).IsEmpty)
                 {
-                    num++;
+                    filled++;
                 }
             }
-            return num;
+            return filled;
         }
 
         /// <summary>
@@ -135,19 +135,19 @@ namespace UI.Inventory
         private void ClearSlotArea()
         {
             _spawnedSlots.Clear();
-            for (int num = _slotArea.childCount - 1; num >= 0; num--)
+            for (int i = _slotArea.childCount - 1; i >= 0; i--)
             {
-                GameObject gameObject = _slotArea.GetChild(num).gameObject;
+                GameObject child = _slotArea.GetChild(i).gameObject;
                 if (Application.isPlaying)
                 {
                     // Destroy is deferred, so the child is detached first. This keeps it out of
                     // the layout and the child count in the meantime.
-                    gameObject.transform.SetParent(null, worldPositionStays: false);
-                    Object.Destroy(gameObject);
+                    child.transform.SetParent(null, worldPositionStays: false);
+                    Object.Destroy(child);
                 }
                 else
                 {
-                    Object.DestroyImmediate(gameObject);
+                    Object.DestroyImmediate(child);
                 }
             }
         }
@@ -159,9 +159,9 @@ namespace UI.Inventory
             {
                 gridLayoutGroup = _slotArea.gameObject.AddComponent<GridLayoutGroup>();
             }
-            if (_slotPrefab.TryGetComponent<RectTransform>(out var component))
+            if (_slotPrefab.TryGetComponent<RectTransform>(out var prefabRect))
             {
-                gridLayoutGroup.cellSize = component.rect.size;
+                gridLayoutGroup.cellSize = prefabRect.rect.size;
             }
             gridLayoutGroup.childAlignment = _childAlignment;
             gridLayoutGroup.startCorner = GridLayoutGroup.Corner.UpperLeft;
