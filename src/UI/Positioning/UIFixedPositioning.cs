@@ -15,8 +15,8 @@ namespace UI.Positioning
 
         public override void Refresh(Transform targetTransform)
         {
-            base.X = _x;
-            base.Y = _y;
+            X = _x;
+            Y = _y;
         }
     }
 }
