@@ -116,7 +116,7 @@ namespace Interaction
         {
             if (_isProxy)
             {
-                if (!base.enabled || _proxyTarget == null)
+                if (!enabled || _proxyTarget == null)
                 {
                     return new List<Action>();
                 }
@@ -126,7 +126,7 @@ namespace Interaction
             
             List<Action> availableActionList = new List<Action>();
 
-            if (!base.enabled)
+            if (!enabled)
             {
                 return availableActionList;
             }
@@ -178,10 +178,10 @@ namespace Interaction
             
             if (_isProxy)
             {
-                return base.enabled && _proxyTarget != null && _proxyTarget.TryGetCardPlayRejection(gameState, out reasons);
+                return enabled && _proxyTarget != null && _proxyTarget.TryGetCardPlayRejection(gameState, out reasons);
             }
             
-            if (!base.enabled || _actionArray == null)
+            if (!enabled || _actionArray == null)
             {
                 return false;
             }
@@ -226,10 +226,10 @@ namespace Interaction
 
             if (_isProxy)
             {
-                return base.enabled && _proxyTarget != null && _proxyTarget.TryGetPhaseRefusedAction(gameState, out refusedAction);
+                return enabled && _proxyTarget != null && _proxyTarget.TryGetPhaseRefusedAction(gameState, out refusedAction);
             }
 
-            if (!base.enabled || _actionArray == null)
+            if (!enabled || _actionArray == null)
             {
                 return false;
             }
