@@ -133,7 +133,7 @@ namespace Combat
             controller.MarkDeathPending();
             AcquireInteractionHold();
             LogDebug(
-                $"RESERVE {Describe(controller)} at front (" +
+                $"RESERVE {Describe(controller)} ahead of deferred deaths (" +
                 $"queue {_queue.Count})");
         }
 
