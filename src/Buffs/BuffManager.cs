@@ -406,9 +406,11 @@ namespace Buffs
                     {
                         buffVisualDuration.SetBehaviour(buffBehaviour);
 
-                        // This relies on the effect prefab also carrying a GameEventController; if
-                        // it does not, buffGameEventController is unassigned here.
-                        buffGameEventController.SetParentGameObject(gameObject);
+                        // An effect prefab without a GameEventController has no controller to parent.
+                        if (buffGameEventController != null)
+                        {
+                            buffGameEventController.SetParentGameObject(gameObject);
+                        }
                     }
                 }
             }
