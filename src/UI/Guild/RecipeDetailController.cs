@@ -59,6 +59,7 @@ namespace UI.Guild
             GlobalManager.GuildLogic.VaultItemContainer.OnSlotChanged += OnVaultSlotChanged;
             AccountData.OnSpendableXpChanged += RefreshCosts;
             RefreshCosts();
+            RebuildLayout();
         }
 
         private void OnDisable()
@@ -111,7 +112,7 @@ namespace UI.Guild
         private void RebuildLayout()
         {
             // Coroutines cannot start on an inactive object, so a hidden panel skips the rebuild
-            // until it is shown again.
+            // until OnEnable runs it.
             if (!isActiveAndEnabled) return;
 
             // Bake the description's INITIAL height before the rebuild so it is the same height as when
