@@ -79,9 +79,14 @@ namespace UI.Inventory
             // Existing children are removed first so that rebuilding never duplicates slots.
             ClearSlotArea();
             ConfigureLayoutFromPrefab();
-            int slotViewCount = (_hideEmptySlots ? CountFilledSlots() : _itemContainer.SlotCount);
-            for (int i = 0; i < slotViewCount; i++)
+            for (int i = 0; i < _itemContainer.SlotCount; i++)
             {
+                // Views bind to slots by index, so a hidden empty slot keeps its place as a null view.
+                if (_hideEmptySlots && _itemContainer.GetSlot(i).IsEmpty)
+                {
+                    _spawnedSlots.Add(null);
+                    continue;
+                }
                 InventorySlotController slotView = Object.Instantiate(_slotPrefab, _slotArea).GetComponent<InventorySlotController>();
                 _spawnedSlots.Add(slotView);
             }
@@ -93,19 +98,6 @@ namespace UI.Inventory
         /// mismatch is not reported.
         /// </summary>
         protected override bool WarnOnMissingSlotViews => !_hideEmptySlots;
-
-        private int CountFilledSlots()
-        {
-            int filled = 0;
-            for (int i = 0; i < _itemContainer.SlotCount; i++)
-            {
-                if (!_itemContainer.GetSlot(i).IsEmpty)
-                {
-                    filled++;
-                }
-            }
-            return filled;
-        }
 
         /// <summary>
         /// Rebuilds the container before the slot area so the grid lays out against the container's
